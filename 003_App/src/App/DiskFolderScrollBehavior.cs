@@ -1,0 +1,91 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using TS.MvvmLight.Interactivity;
+using SytaRel.Models;
+
+namespace App
+{
+	public sealed partial class DiskFolderScrollBehavior : Behavior<Selector>
+	{
+		/// <summary>
+		/// Unloaded is never removed in OnDetaching, so it can run again when the element unloads.
+		/// </summary>
+		protected override void OnAttached()
+		{
+			base.AssociatedObject.Loaded += new RoutedEventHandler(this.hxx);
+			base.AssociatedObject.Unloaded += new RoutedEventHandler(this.OnUnloaded);
+		}
+
+		/// <summary>
+		/// Also called from OnUnloaded. The null checks let it run before Loaded has set the window
+		/// or collection, and let it run more than once.
+		/// </summary>
+		protected override void OnDetaching()
+		{
+			bool flag = this.window != null;
+			if (flag)
+			{
+				this.window.StateChanged -= new EventHandler(this.OnWindowStateChanged);
+			}
+			bool flag2 = this.folders != null;
+			if (flag2)
+			{
+				this.folders.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.OnCollectionChanged);
+			}
+			base.AssociatedObject.Loaded -= new RoutedEventHandler(this.hxx);
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			this.OnDetaching();
+		}
+
+		/// <summary>
+		/// Scrolls to the right end so the deepest part of a long path stays visible after a
+		/// resize.
+		/// </summary>
+		private void OnWindowStateChanged(object sender, EventArgs e)
+		{
+			try
+			{
+				bool flag = this.scrollViewer != null;
+				if (flag)
+				{
+					this.scrollViewer.ScrollToRightEnd();
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// Each change to the folder collection scrolls to the right end, keeping the newest path
+		/// segment in view.
+		/// </summary>
+		private void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			try
+			{
+				bool flag = this.scrollViewer != null;
+				if (flag)
+				{
+					this.scrollViewer.ScrollToRightEnd();
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		private ObservableCollection<DiskFolder> folders;
+
+		private ScrollViewer scrollViewer;
+
+		private Window window;
+	}
+}

@@ -1,0 +1,17 @@
+using System.CodeDom.Compiler;
+using ValbeRia.Models;
+using TS.Media;
+
+namespace App
+{
+  public sealed partial class MediaPlayerControl
+  {
+    /// <summary>
+    /// All behaviour is wired up through the handlers named in the XAML.
+    /// </summary>
+    public MediaPlayerControl()
+    {
+      InitializeComponent();
+    }
+  }
+}

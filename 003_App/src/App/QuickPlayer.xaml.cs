@@ -1,0 +1,30 @@
+using ValbeRia.Controls;
+using ValbeRia.Diginverse.Entities;
+using ValbeRia.Lite.Convert;
+using ValbeRia.Manages;
+using ValbeRia.Models;
+using ValbeRia.Model;
+using ValbeRia.Tools;
+using ValbeRia.Utils;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using SytaRel.Helpers;
+
+namespace App
+{
+    /// <summary>
+    /// Interaction logic for QuickPlayer.xaml
+    /// </summary>
+    public sealed partial class PlayerPage : Page
+    {
+        /// <summary>
+        /// Page hosting a status text inside a border; no logic beyond loading its XAML.
+        /// </summary>
+        public PlayerPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

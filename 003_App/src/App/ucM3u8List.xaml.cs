@@ -1,0 +1,20 @@
+using ValbeRia.Controls;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace App
+{
+    /// <summary>
+    /// ucM3u8List.xaml 的交互逻辑
+    /// </summary>
+    public sealed partial class InputWindow : Window
+    {
+        /// <summary>
+        /// Window with a single text box; no logic beyond loading its XAML.
+        /// </summary>
+        public InputWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

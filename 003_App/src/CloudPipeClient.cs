@@ -1,0 +1,451 @@
+using App;
+using System;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using System.IO.Pipes;
+using System.Security;
+using System.Runtime.ExceptionServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using SytaRel;
+using SytaRel.Helper;
+using SytaRel.Models.PipeMsg;
+
+/// <summary>
+/// Singleton client for the cloud-scanning helper; one connection, one shared-memory view and one
+/// pair of events at a time.
+/// </summary>
+public sealed class CloudPipeClient : PipeClientBase2
+{
+	public Action<int> ScanCompleted;
+	private MemoryMappedFile mappedFile;
+	private MemoryMappedViewStream viewStream;
+	private readonly object cancelLock = new object();
+	private CancellationTokenSource cancellationSource;
+	private volatile IntPtr dataReadyEvent = IntPtr.Zero;
+	private volatile IntPtr dataReadEvent = IntPtr.Zero;
+	private int cloudType;
+	private static CloudPipeClient instance;
+
+	private CloudPipeClient()
+	{
+	}
+
+	public override string Name => DecodeBase64(RuntimeGuard.dpy(2051079482));
+
+	public override string InPipeName() => DecodeBase64(RuntimeGuard.dpy(2051079451)) + RuntimeGuard.dpy(2051021783) + NativeMethods2.InstanceId;
+
+	public override string OutPipeName() => DecodeBase64(RuntimeGuard.dpy(2051072716)) + RuntimeGuard.dpy(2051021783) + NativeMethods2.InstanceId;
+
+	public override string ProcessArguments() => NativeMethods2.InstanceId ?? string.Empty;
+
+	public override uint GetBufferSize() => 1048576u;
+
+	public int CloudType
+	{
+		get
+		{
+			return cloudType;
+		}
+		private set
+		{
+			cloudType = value;
+		}
+	}
+
+	private static readonly object instanceLock = new object();
+
+	/// <summary>
+	/// Double-checked lock: only the first caller creates the instance.
+	/// </summary>
+	public static CloudPipeClient GetInstance()
+	{
+		if (instance == null)
+		{
+			lock (instanceLock)
+			{
+				if (instance == null)
+					instance = new CloudPipeClient();
+			}
+		}
+		return instance;
+	}
+
+	/// <summary>
+	/// Removes every ScanCompleted subscriber so handlers from an earlier scan do not fire again.
+	/// </summary>
+	public void PruneScanHandlers()
+	{
+		try
+		{
+			Delegate[] array = (ScanCompleted != null) ? ScanCompleted.GetInvocationList() : null;
+			if (array != null)
+			{
+				Delegate[] array2 = array;
+				for (int i = 0; i < array2.Length; i++)
+				{
+					Action<int> action = array2[i] as Action<int>;
+					if (action != null)
+						ScanCompleted -= action;
+				}
+			}
+		}
+		catch
+		{
+		}
+	}
+
+	[SecurityCritical, HandleProcessCorruptedStateExceptions, SuppressUnmanagedCodeSecurity]
+	public Tuple<int, string> OpenCloudSession(int what, string success_text, PipeCommand cmdType)
+	{
+		try
+		{
+			CloudType = what;
+			if (!Connect())
+			{
+				return Tuple.Create(-1, string.Empty);
+			}
+			inPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), InPipeName(), PipeDirection.InOut);
+			outPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), OutPipeName(), PipeDirection.InOut);
+			if (!WaitForConnection(inPipe, GetTimeout()) || !WaitForConnection(outPipe, GetTimeout()))
+			{
+				return Tuple.Create(-1, string.Empty);
+			}
+			// The mapped file and both events are named after the instance id so they pair with
+			// this client's helper. They are opened after the pipes connect, and a missing event
+			// fails the session.
+			mappedFile = MemoryMappedFile.OpenExisting(RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId, MemoryMappedFileRights.ReadWrite);
+			// The view is 94372352 bytes (90 MiB) from offset 0.
+			viewStream = mappedFile.CreateViewStream(0L, 94372352L, MemoryMappedFileAccess.ReadWrite);
+			dataReadyEvent = NativeMethods2.fya(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072667));
+			dataReadEvent = NativeMethods2.fya(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072616));
+			if (dataReadyEvent == IntPtr.Zero || dataReadEvent == IntPtr.Zero)
+			{
+				return Tuple.Create(-1, string.Empty);
+			}
+			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<CloudLogin>
+			{
+				Cmd = (sbyte)cmdType,
+				Data = new CloudLogin
+				{
+					Cloud_type = what,
+					Success_text = success_text
+				}
+			});
+			PipeMsg<string> pipeMsg;
+			SendRequest(exp, out pipeMsg);
+			if (pipeMsg != null)
+			{
+				// Returns the helper's code and text on a reply. Every failure path yields (-1,
+				// empty).
+				return Tuple.Create(pipeMsg.Code, pipeMsg.Data);
+			}
+		}
+		catch (Exception ex)
+		{
+			ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051072633));
+		}
+		return Tuple.Create(-1, string.Empty);
+	}
+
+	public void StartListening()
+	{
+		try
+		{
+			cancellationSource = new CancellationTokenSource();
+			// The read loop starts before command 3 is sent, so data written right after the
+			// helper starts is not missed.
+			Task.Factory.StartNew(new Action(RunReadLoop), cancellationSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+			{
+				Cmd = 3
+			});
+			SendRequest(exp, out PipeMsg<string> _);
+		}
+		catch (Exception exc)
+		{
+			ProcessHelper.LogError(exc, RuntimeGuard.dpy(2051072587));
+		}
+	}
+
+	public bool TryFinishScan()
+	{
+		bool flag = false;
+		try
+		{
+			// Returns true only when the process check after the helper call reports no crash. A
+			// crash is reported to analytics instead. Dispose runs either way.
+			if (process != null)
+			{
+				process.jso();
+				if (process != null)
+				{
+					ProcessHelper.LogInfo(string.Format(RuntimeGuard.dpy(2051072545), process.brv()));
+					if (NativeMethods2.fya(process.brv()))
+					{
+						AnalyticsReporter2.ReportCrashScan();
+					}
+					else
+					{
+						flag = true;
+					}
+				}
+			}
+		}
+		catch
+		{
+		}
+		Dispose();
+		return flag;
+	}
+
+	public void SendStopCommand()
+	{
+		if (!IsProcessActive())
+		{
+			return;
+		}
+		string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+		{
+			Cmd = 4
+		});
+		SendRequest(exp, out PipeMsg<string> _);
+		ProcessHelper.LogInfo(RuntimeGuard.dpy(2051072568));
+	}
+
+	public void SendStartCommand()
+	{
+		if (!IsProcessActive())
+		{
+			return;
+		}
+		string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+		{
+			Cmd = 5
+		});
+		SendRequest(exp, out PipeMsg<string> _);
+		ProcessHelper.LogInfo(RuntimeGuard.dpy(2051072529));
+	}
+
+	public void ClosePipes()
+	{
+		try
+		{
+			inPipe?.Close();
+		}
+		catch
+		{
+		}
+		try
+		{
+			outPipe?.Close();
+		}
+		catch
+		{
+		}
+		try
+		{
+			process?.jsn();
+		}
+		catch
+		{
+		}
+		ProcessHelper.LogInfo(RuntimeGuard.dpy(2051073001));
+	}
+
+	[SecurityCritical, HandleProcessCorruptedStateExceptions, SuppressUnmanagedCodeSecurity]
+	private void ReadLoop()
+	{
+		byte[] array;
+		try
+		{
+			while (!cancellationSource.IsCancellationRequested)
+			{
+				try
+				{
+					// Waits with uint.MaxValue as the timeout, so the wait never expires. Any
+					// nonzero result, or state already torn down by Dispose, ends the loop.
+					if (NativeMethods2.fya(dataReadyEvent, uint.MaxValue) != 0u || mappedFile == null || viewStream == null || dataReadyEvent == IntPtr.Zero)
+					{
+						return;
+					}
+					viewStream.Seek(0L, SeekOrigin.Begin);
+					array = new byte[4];
+					viewStream.Read(array, 0, array.Length);
+					int type = BitConverter.ToInt32(array, 0);
+					viewStream.Read(array, 0, array.Length);
+					int length = BitConverter.ToInt32(array, 0);
+					// A negative or oversized length would read past the mapped view, so the frame
+					// is skipped. The finally block still signals the event, so the writer is not
+					// left waiting.
+					if (length < 0 || length > viewStream.Length - viewStream.Position)
+					{
+						continue;
+					}
+					array = new byte[length];
+					int offset = 0;
+					// A single Read may return fewer bytes than asked, so this keeps reading until
+					// the whole payload is in or the stream returns nothing.
+					while (offset < length)
+					{
+						int read = viewStream.Read(array, offset, length - offset);
+						if (read <= 0)
+						{
+							break;
+						}
+						offset += read;
+					}
+					// A short payload is dropped rather than parsed half-filled.
+					if (offset < length)
+					{
+						continue;
+					}
+					if (type == 1)
+					{
+						SytaRel.DataParser.ParseBufferAsync(array);
+					}
+					else if (type == 2)
+					{
+						int code = SytaRel.DataParser.ParseScanResult(array).Code;
+						ScanCompleted?.Invoke(code);
+						process?.jsn();
+						return;
+					}
+				}
+				catch (Exception)
+				{
+				}
+				finally
+				{
+					// This runs after every frame, even a skipped or failed one, so the writer
+					// side is handed the next turn.
+					try
+					{
+						if (dataReadyEvent != IntPtr.Zero)
+						{
+							NativeMethods2.fyg(dataReadyEvent);
+						}
+						if (dataReadEvent != IntPtr.Zero)
+						{
+							NativeMethods2.fyf(dataReadEvent);
+						}
+					}
+					catch
+					{
+					}
+				}
+			}
+		}
+		finally
+		{
+			// The loop owns the token source once it ends. Taking cancelLock here keeps Dispose
+			// from cancelling a source that is being disposed.
+			try
+			{
+				lock (cancelLock)
+				{
+					if (cancellationSource != null)
+					{
+						cancellationSource.Dispose();
+						cancellationSource = null;
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+	}
+
+	private void SendRequest<T>(string req, out PipeMsg<T> rsp)
+	{
+		rsp = null;
+		byte[] array;
+		// requestLock serialises each write/read pair so replies are not swapped between callers.
+		// Each request is sent as Base64 of its UTF-8 text.
+		lock (requestLock)
+		{
+			try
+			{
+				if (inPipe != null && inPipe.IsConnected && outPipe != null && outPipe.IsConnected)
+				{
+					array = Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(req)));
+					inPipe.Write(array, 0, array.Length);
+					inPipe.Flush();
+					inPipe.WaitForPipeDrain();
+					array = new byte[GetBufferSize()];
+					// One Read of up to 1 MiB is taken as the whole reply.
+					int count = outPipe.Read(array, 0, array.Length);
+					string @string = Encoding.UTF8.GetString(array, 0, count);
+					rsp = ((@string != null) ? SerializableHelper.JsonDerialize<PipeMsg<T>>(@string) : null);
+				}
+			}
+			catch (Exception ex)
+			{
+				ProcessHelper.LogError(ex, Name + RuntimeGuard.dpy(2051072967));
+			}
+		}
+	}
+
+	[SecurityCritical, HandleProcessCorruptedStateExceptions, SuppressUnmanagedCodeSecurity]
+	public override void Dispose()
+	{
+		try
+		{
+			// Cancels before releasing resources so the read loop sees the request on its next
+			// pass.
+			lock (cancelLock)
+			{
+				if (cancellationSource != null)
+				{
+					if (!cancellationSource.IsCancellationRequested)
+					{
+						cancellationSource.Cancel();
+					}
+				}
+			}
+		}
+		catch
+		{
+		}
+		try
+		{
+			base.Dispose();
+			lock (disposeLock)
+			{
+				if (viewStream != null)
+				{
+					viewStream.Dispose();
+				}
+				if (mappedFile != null)
+				{
+					mappedFile.Dispose();
+				}
+				if (dataReadEvent != IntPtr.Zero)
+				{
+					NativeMethods2.fya(dataReadEvent);
+				}
+				if (dataReadyEvent != IntPtr.Zero)
+				{
+					NativeMethods2.fyf(dataReadyEvent);
+					NativeMethods2.fya(dataReadyEvent);
+				}
+			}
+		}
+		catch
+		{
+		}
+		// The handles are zeroed outside the try so later calls see a released state even if a
+		// release threw.
+		dataReadEvent = IntPtr.Zero;
+		dataReadyEvent = IntPtr.Zero;
+		this.mappedFile = null;
+		this.viewStream = null;
+	}
+
+	private void RunReadLoop()
+	{
+		ReadLoop();
+	}
+}

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+
+public abstract partial class ComponentBase : PipeClientBase2
+{
+    private string componentName;
+    /// <summary>
+    /// Used as the timeout in seconds by RunWithTimeout, so the default is three minutes.
+    /// </summary>
+    private int priority = 180;
+    private readonly object syncRoot = new object();
+
+    /// <summary>
+    /// Both directories sit next to the entry executable, so they need a managed entry assembly.
+    /// </summary>
+    protected static readonly string CacheDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), RuntimeGuard.dpy(2051073809));
+    protected static readonly string BackupDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), RuntimeGuard.dpy(2051073253));
+
+    public override string Name
+    {
+        get { return PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051073259)); }
+    }
+
+    public virtual string ComponentName()
+    {
+        return componentName;
+    }
+
+    private void SetComponentName(string value)
+    {
+        componentName = value;
+    }
+
+    public virtual int Priority()
+    {
+        return priority;
+    }
+
+    private void SetPriority(int value)
+    {
+        priority = value;
+    }
+
+    public override string InPipeName()
+    {
+        // The instance id keeps pipe names apart when several copies run at once.
+        return ComponentName() + RuntimeGuard.dpy(2051073228) + NativeMethods2.InstanceId;
+    }
+
+    public override string OutPipeName()
+    {
+        return ComponentName() + RuntimeGuard.dpy(2051073244) + NativeMethods2.InstanceId;
+    }
+
+    public override string ProcessArguments()
+    {
+        return RuntimeGuard.dpy(2051072848) + ComponentName() + RuntimeGuard.dpy(2051076375) + NativeMethods2.InstanceId;
+    }
+
+    /// <summary>
+    /// Returns the task result, or -100 after a timeout, when the component is disposed; the task
+    /// itself is not cancelled.
+    /// </summary>
+    public int RunWithTimeout(string sourcePath, string targetPath)
+    {
+        RunContext context = new RunContext();
+        context.owner = this;
+        context.sourcePath = sourcePath;
+        context.targetPath = targetPath;
+        Task<int> task = Task.Factory.StartNew<int>(new Func<int>(context.asg), TaskCreationOptions.PreferFairness);
+        if (task.Wait(TimeSpan.FromSeconds(Priority())))
+        {
+            return task.Result;
+        }
+        Dispose();
+        return -100;
+    }
+
+    /// <summary>
+    /// Renames every file in the directory to a numbered name keeping its extension, in GetFiles
+    /// order, which is not guaranteed sorted.
+    /// </summary>
+    public static bool RenameFiles(string directory, out string firstFile, out int count)
+    {
+        count = 0;
+        firstFile = string.Empty;
+        if (Directory.Exists(directory))
+        {
+            string[] files = Directory.GetFiles(directory);
+            if (files != null && files.Length != 0)
+            {
+                for (int i = 0; i < files.Length; i++)
+                {
+                    string extension = Path.GetExtension(files[i]);
+                    string newPath = Path.Combine(directory, string.Format(RuntimeGuard.dpy(2051073197), i + 1, extension));
+                    // Skips files already carrying their target name; a name clash with a later
+                    // file makes Directory.Move throw.
+                    if (files[i] != newPath)
+                    {
+                        Directory.Move(files[i], newPath);
+                        files[i] = newPath;
+                    }
+                }
+                // Reports the count and the first file's new path; empty or missing directories
+                // return false.
+                count = files.Length;
+                firstFile = files[0];
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public static bool TryGetFirstFile(string directory, out string firstFile)
+    {
+        firstFile = string.Empty;
+        if (Directory.Exists(directory))
+        {
+            string[] files = Directory.GetFiles(directory);
+            if (files != null && files.Length != 0)
+            {
+                firstFile = files[0];
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Overwrites existing targets; the target directory must already exist.
+    /// </summary>
+    public static void CopyFilesNumbered(string sourceDirectory, string targetDirectory, string prefix)
+    {
+        if (Directory.Exists(sourceDirectory))
+        {
+            string[] files = Directory.GetFiles(sourceDirectory);
+            if (files != null && files.Length != 0)
+            {
+                for (int i = 0; i < files.Length; i++)
+                {
+                    string extension = Path.GetExtension(files[i]);
+                    string newPath = Path.Combine(targetDirectory, string.Format(RuntimeGuard.dpy(2051073211), prefix, i + 1, extension));
+                    File.Copy(files[i], newPath, true);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Only the first subdirectory is tried; code stays 1 whatever the outcome.
+    /// </summary>
+    public bool TryFindSubdirectory(string directory, string target, out int code)
+    {
+        code = 1;
+        if (Directory.Exists(directory))
+        {
+            string[] directories = Directory.GetDirectories(directory);
+            if (directories != null && directories.Length != 0 && ArchiveUtilities.BuildLaunchCommand(directories[0], target, string.Empty))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    private sealed partial class RunContext
+    {
+        public ComponentBase owner;
+        public string sourcePath;
+        public string targetPath;
+    }
+}

@@ -1,0 +1,195 @@
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using App;
+using TS.MvvmLight.Command;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
+
+public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
+	private ScanProgress2 progressStatus;
+	private bool isRegistered;
+	private ContextMenuKind contextMenuMode;
+	private List<int> folderIndexs;
+	private List<int> typeFolderIndexs;
+	private long showNetError;
+	private Task filterTask;
+	private ConcurrentQueue<FilterCondition> filterQueue;
+	private AutoResetEvent filterEvent;
+	private CancellationTokenSource filterCancellation;
+	private readonly List<DiskBaseWrapper> highlightedItems = new List<DiskBaseWrapper>();
+	private ConcurrentQueue<DiskFolder> pendingFolders = new ConcurrentQueue<DiskFolder>();
+	private CancellationTokenSource folderCancellation = new CancellationTokenSource();
+	private AutoResetEvent folderEvent = new AutoResetEvent(false);
+	public ScanProgress2 ProgressStatus {
+		get {
+			return progressStatus;
+		}
+		set {
+			if ((this.progressStatus != value)) {
+				this.progressStatus = value;
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063142));
+			}
+		}
+	}
+	public bool IsRegsitered {
+		get {
+			return isRegistered;
+		}
+		set {
+			if ((isRegistered != value)) {
+				isRegistered = value;
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051047760));
+			}
+		}
+	}
+	/// <summary>
+	/// Each read of a command property builds a new DelegateCommand, so a binding that reads it
+	/// twice receives two distinct instances.
+	/// </summary>
+	public DelegateCommand ExecuteBuy {
+		get {
+			return new DelegateCommand(OnBuy);
+		}
+	}
+	public DelegateCommand ExecuteRecoverHighlightedItems {
+		get {
+			return new DelegateCommand(RecoverHighlightedItems);
+		}
+	}
+	public DelegateCommand ExecuteToggleHighlightedChecked {
+		get {
+			return new DelegateCommand(ToggleHighlightedChecked);
+		}
+	}
+	public DelegateCommand ExecuteCheckUnrecoveredItems {
+		get {
+			return new DelegateCommand(CheckUnrecoveredItems);
+		}
+	}
+	public DelegateCommand ExecuteToggleAllItems {
+		get {
+			return new DelegateCommand(ToggleAllItems);
+		}
+	}
+	/// <summary>
+	/// Always true, so the advanced menu is never switched off from here.
+	/// </summary>
+	public bool EnableAdvancedContextMenu {
+		get {
+			return true;
+		}
+	}
+	/// <summary>
+	/// The localized format takes the highlighted count as argument {0}; for example, three
+	/// highlighted items put 3 into the header.
+	/// </summary>
+	public string RecoverHighlightedHeader {
+		get {
+			string format = LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056359));
+			return string.Format(format, highlightedItems.Count);
+		}
+	}
+	public string ToggleHighlightedCheckedHeader {
+		get {
+			// With nothing highlighted, or with any highlighted item unchecked, the toggle offers
+			// the same header; the other header appears only when every highlighted item is
+			// checked.
+			if ((highlightedItems.Count == 0)) {
+				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
+			}
+			// Reads IsChecked.Value, so any highlighted item whose IsChecked is null throws here
+			// instead of counting as unchecked.
+			if ((!(highlightedItems.All(item => item.IsChecked.Value)))) {
+				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
+			}
+			return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056346));
+		}
+	}
+	public string ToggleAllItemsHeader {
+		get {
+			if (IsAllChecked()) {
+				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056274));
+			}
+			return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056319));
+		}
+	}
+	public List<int> FolderIndexs {
+		get {
+			return folderIndexs;
+		}
+		set {
+			// Compares references, so setting the same list again after changing its contents
+			// raises no notification.
+			if ((this.folderIndexs != value)) {
+				this.folderIndexs = value;
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051056243));
+			}
+		}
+	}
+	public List<int> TypeFolderIndexs {
+		get {
+			return typeFolderIndexs;
+		}
+		set {
+			if ((this.typeFolderIndexs != value)) {
+				this.typeFolderIndexs = value;
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051056204));
+			}
+		}
+	}
+	public DiskExplorerViewModel() {
+		Initialize();
+	}
+	public bool IsSingleFileMenu {
+		get {
+			return ContextMenuMode == ContextMenuKind.SingleFile;
+		}
+	}
+	public bool IsSingleFolderMenu {
+		get {
+			return ContextMenuMode == ContextMenuKind.SingleFolder;
+		}
+	}
+	public bool IsMultiMenu {
+		get {
+			return ContextMenuMode == ContextMenuKind.MultiMenu;
+		}
+	}
+	public bool IsBlankMenu {
+		get {
+			return ContextMenuMode == ContextMenuKind.BlankMenu;
+		}
+	}
+	/// <summary>
+	/// Stored as a long of 0 or 1 and accessed through Interlocked, so the flag can be read and
+	/// written from several threads without a lock.
+	/// </summary>
+	public bool IsShowNetError {
+		get {
+			return Interlocked.Read(ref showNetError) == 1;
+		}
+		private set {
+			Interlocked.Exchange(ref showNetError, value ? 1 : 0);
+		}
+	}
+	public ContextMenuKind ContextMenuMode {
+		get {
+			return contextMenuMode;
+		}
+		// One change of the menu kind raises five notifications, one for the kind itself and one
+		// for each derived menu flag, so bindings on those flags refresh together.
+		set {
+			if ((contextMenuMode != value)) {
+				contextMenuMode = value;
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063165));
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063115));
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063072));
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063099));
+				base.RaisePropertyChanged(RuntimeGuard.GetText(2051063061));
+			}
+		}
+	}
+}

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using SytaRel.Models;
+
+/// <summary>
+/// 将磁盘文件分到四个分组中
+/// </summary>
+internal sealed class DiskFileBuckets
+{
+    private readonly List<DiskFile> files;
+    private readonly DiskFileBucket firstBucket;
+    private readonly DiskFileBucket secondBucket;
+    private readonly DiskFileBucket thirdBucket;
+    private readonly DiskFileBucket fourthBucket;
+
+    internal DiskFileBuckets(List<DiskFile> files)
+    {
+        this.files = files;
+        // The second constructor argument is 4 for the first two buckets and 0 for the other two.
+        firstBucket = new DiskFileBucket(0, 4);
+        secondBucket = new DiskFileBucket(1, 4);
+        thirdBucket = new DiskFileBucket(2, 0);
+        fourthBucket = new DiskFileBucket(3, 0);
+    }
+
+    internal List<DiskFile> GetFiles()
+    {
+        return files;
+    }
+
+    internal DiskFileBucket GetFirstBucket()
+    {
+        return firstBucket;
+    }
+
+    internal DiskFileBucket GetSecondBucket()
+    {
+        return secondBucket;
+    }
+
+    internal DiskFileBucket GetThirdBucket()
+    {
+        return thirdBucket;
+    }
+
+    internal DiskFileBucket GetFourthBucket()
+    {
+        return fourthBucket;
+    }
+
+    internal bool HasAnyItems()
+    {
+        // The fourth bucket is left out on purpose in this check, so files held only there count
+        // as "no items".
+        return GetFirstBucket().Count > 0 || GetSecondBucket().Count > 0 || GetThirdBucket().Count > 0;
+    }
+}

@@ -1,0 +1,1979 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using App;
+using ValbeRia.Behaviors;
+using TS.MvvmLight.Command;
+using SytaRel.Helper;
+using SytaRel.Helper.Filter;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
+
+public class FileListViewModel : ViewModelBase2
+{
+    private bool _hasFilterCondition;
+    private string _searchText;
+    private string _searchKeyword;
+    private bool _isSearchFocused;
+    private string _typeSearchText;
+    private bool _isTypeSearchFocused;
+    private bool _isQuerying;
+    private bool _isTextSearching;
+    private bool _isFiltering;
+    private bool _enableBackUpFolder;
+    private List<FilterItem> _filterItems = new List<FilterItem>() {
+        new FilterItem(){ FilterType = FilterType.Status, Condition = new CommonFilterCondition<FileStatusFilter>() },
+        new FilterItem(){ FilterType =  FilterType.Type, Condition= new ChildFilterCondition<FileTypeFilter>() },
+        new FilterItem(){ FilterType =  FilterType.ModifyTime, Condition= new CommonFilterCondition<DateTimeFilter>() },
+        new FilterItem(){ FilterType =  FilterType.Size, Condition = new CommonFilterCondition<FileSizeFilter>() },
+        new FilterItem() { FilterType =  FilterType.Tags, Condition = new ChildFilterCondition<FileTagsFilter>() }
+    };
+
+    private bool _isFilterOpen = true;
+    private long _checkedItemCount;
+    private double _checkedItemSize;
+    private long _searchItemCount;
+    private double _searchItemSize;
+    private bool _isHasRecoveryItems;
+    private DiskBase _selectedData;
+    private long _listType = (long)ListLayout.List;
+    private ObservableCollection<DiskFolder> _folderPaths = new ObservableCollection<DiskFolder>();
+    protected DiskBaseWrapper selectedItem;
+    private volatile ScanMode _scanType;
+    private ConcurrentCollection<DiskBaseWrapper> _dataSource;
+    private long _isSupportMergeScan;
+
+    private bool _isEnhancedVideoScan = false;
+    protected readonly object syncLock = new object();
+    protected readonly SafeDictionary<int, string> folderIdSet = new SafeDictionary<int, string>();
+    protected readonly SafeDictionary<int, string> fileIdSet = new SafeDictionary<int, string>();
+    protected bool isReady = true;
+    protected bool isEnabled = true;
+
+    private bool _isResetSort = false;
+    private string _sortMemberPath = nameof(DiskPartition.Id);
+    private ListSortDirection? _sortDirection = ListSortDirection.Ascending;
+    private bool _isCustomSort = false;
+
+    private DiskFolder _rootFolder;
+    private DiskFolder _rootTypeFolder;
+
+    private long _folderStartIndex;
+    private long _fileStartIndex;
+    private long _folderCount;
+    private long _fileCount;
+
+    private long _scanStatus;
+
+    protected System.Timers.Timer scanTimer;
+
+    public FileListViewModel()
+    {
+    }
+
+    #region Property
+    /// <summary>
+    /// Each get returns a new command instance, so a binding that reads the property again gets a
+    /// different object.
+    /// </summary>
+    public DelegateCommand ExecuteFileRecovery
+    {
+        get
+        {
+            return new DelegateCommand(FileRecovery);
+        }
+    }
+
+    public DelegateCommand<object> ExecuteRightMenuRecovery
+    {
+        get
+        {
+            return new DelegateCommand<object>(RightMenuRecovery);
+        }
+    }
+
+    public DelegateCommand<object> ExecuteIconClickPreview
+    {
+        get
+        {
+            return new DelegateCommand<object>(IconClickPreview);
+        }
+    }
+
+    public DelegateCommand<object> ExecutePanelClickPreview
+    {
+        get
+        {
+            return new DelegateCommand<object>(PanelClickPreview);
+        }
+    }
+
+    public DelegateCommand<object> ExecuteRightMenuPreview
+    {
+        get
+        {
+            return new DelegateCommand<object>(RightMenuPreview);
+        }
+    }
+
+    public DelegateCommand<object> ExecuteRightMenuFind
+    {
+        get
+        {
+            return new DelegateCommand<object>(FindFromRightMenu);
+        }
+    }
+
+    public DelegateCommand ExecuteTextSearch
+    {
+        get { return new DelegateCommand(TextSearch); }
+    }
+
+    public DelegateCommand<object> ExecuteFastSearch
+    {
+        get { return new DelegateCommand<object>(RunFastSearch); }
+    }
+
+    public DelegateCommand ExecuteClearSearch
+    {
+        get { return new DelegateCommand(ClearSearch); }
+    }
+
+    public DelegateCommand ExecuteTypeTextSearch
+    {
+        get { return new DelegateCommand(TypeTextSearch); }
+    }
+
+    public DelegateCommand ExecuteClearTypeSearch
+    {
+        get { return new DelegateCommand(ClearTypeSearch); }
+    }
+
+    public DelegateCommand ExecuteBackUpFolder
+    {
+        get { return new DelegateCommand(BackUpFolder); }
+    }
+
+    public DelegateCommand<object> ExecuteFolderPathChanged
+    {
+        get { return new DelegateCommand<object>(OnFolderPathChanged); }
+    }
+
+    public DelegateCommand<object> ExecuteDataCheckChanged
+    {
+        get { return new DelegateCommand<object>(OnDataCheckChanged); }
+    }
+
+    public DelegateCommand<object> ExecuteDataDoubleClickChanged
+    {
+        get { return new DelegateCommand<object>(OnDataDoubleClick); }
+    }
+
+    public DelegateCommand<object> ExecuteSelectionCheckSync
+    {
+        get { return new DelegateCommand<object>(SelectionCheckSync); }
+    }
+
+    public DelegateCommand ExecuteClearHighlightedItems
+    {
+        get { return new DelegateCommand(ClearHighlightedItems); }
+    }
+
+    public DelegateCommand<object> ExecuteColumnHeaderSort
+    {
+        get { return new DelegateCommand<object>(ColumnHeaderSort); }
+    }
+
+    public DelegateCommand<object> ExecuteClearFilter
+    {
+        get { return new DelegateCommand<object>(ClearFilterItem); }
+    }
+
+    public DelegateCommand<object> ExecuteFilter
+    {
+        get { return new DelegateCommand<object>(ApplyFilter); }
+    }
+
+    public DelegateCommand ExecuteResetFilter
+    {
+        get { return new DelegateCommand(ResetAllFilters); }
+    }
+
+    public DelegateCommand ExecuteOpenFilter
+    {
+        get { return new DelegateCommand(OpenFilter); }
+    }
+
+    public bool HasFilterCondition
+    {
+        get { return _hasFilterCondition; }
+        set
+        {
+            if (_hasFilterCondition != value)
+            {
+                _hasFilterCondition = value;
+                this.RaisePropertyChanged(nameof(HasFilterCondition));
+            }
+        }
+    }
+
+    public bool IsOpenFilter
+    {
+        get { return _isFilterOpen; }
+        set
+        {
+            if (_isFilterOpen != value)
+            {
+                _isFilterOpen = value;
+                this.RaisePropertyChanged(nameof(IsOpenFilter));
+            }
+        }
+    }
+
+    public List<FilterItem> FilterItems
+    {
+        get { return _filterItems; }
+        set
+        {
+            if (_filterItems != value)
+            {
+                _filterItems = value;
+                this.RaisePropertyChanged(nameof(FilterItems));
+            }
+        }
+    }
+
+    public string SearchText
+    {
+        get { return _searchText; }
+        set
+        {
+            if (_searchText != value)
+            {
+                _searchText = value;
+                this.RaisePropertyChanged(nameof(SearchText));
+            }
+        }
+    }
+
+    public string SearchKeyword
+    {
+        get { return _searchKeyword; }
+        set
+        {
+            if (_searchKeyword != value)
+            {
+                _searchKeyword = value;
+                this.RaisePropertyChanged(nameof(SearchKeyword));
+            }
+        }
+    }
+
+    public bool IsSearchFocused
+    {
+        get { return _isSearchFocused; }
+        set
+        {
+            if (_isSearchFocused != value)
+            {
+                _isSearchFocused = value;
+                this.RaisePropertyChanged(nameof(IsSearchFocused));
+            }
+        }
+    }
+
+    public string TypeSearchText
+    {
+        get { return _typeSearchText; }
+        set
+        {
+            if (_typeSearchText != value)
+            {
+                _typeSearchText = value;
+                this.RaisePropertyChanged(nameof(TypeSearchText));
+            }
+        }
+    }
+
+    public bool IsTypeSearchFocused
+    {
+        get { return _isTypeSearchFocused; }
+        set
+        {
+            if (_isTypeSearchFocused != value)
+            {
+                _isTypeSearchFocused = value;
+                this.RaisePropertyChanged(nameof(IsTypeSearchFocused));
+            }
+        }
+    }
+
+    public bool IsQuerying
+    {
+        get { return _isQuerying; }
+        set
+        {
+            if (_isQuerying != value)
+            {
+                _isQuerying = value;
+                this.RaisePropertyChanged(nameof(IsQuerying));
+            }
+        }
+    }
+
+    public bool IsTextSearching
+    {
+        get { return _isTextSearching; }
+        set
+        {
+            if (_isTextSearching != value)
+            {
+                _isTextSearching = value;
+                this.RaisePropertyChanged(nameof(IsTextSearching));
+            }
+        }
+    }
+
+    public bool IsFiltering
+    {
+        get { return _isFiltering; }
+        set
+        {
+            if (_isFiltering != value)
+            {
+                _isFiltering = value;
+
+                this.RaisePropertyChanged(nameof(IsFiltering));
+            }
+        }
+    }
+
+    public bool EnableBackUpFolder
+    {
+        get { return _enableBackUpFolder; }
+        set
+        {
+            if (_enableBackUpFolder != value)
+            {
+                _enableBackUpFolder = value;
+                this.RaisePropertyChanged(nameof(EnableBackUpFolder));
+            }
+        }
+    }
+
+    public long CheckedItemCount
+    {
+        get { return _checkedItemCount; }
+        set
+        {
+            if (_checkedItemCount != value)
+            {
+                _checkedItemCount = value;
+                this.RaisePropertyChanged(nameof(CheckedItemCount));
+            }
+        }
+    }
+
+    public double CheckedItemSize
+    {
+        get { return _checkedItemSize; }
+        set
+        {
+            if (_checkedItemSize != value)
+            {
+                _checkedItemSize = value;
+                this.RaisePropertyChanged(nameof(CheckedItemSize));
+            }
+        }
+    }
+
+    public long SearchItemCount
+    {
+        get { return _searchItemCount; }
+        set
+        {
+            if (_searchItemCount != value)
+            {
+                _searchItemCount = value;
+                this.RaisePropertyChanged(nameof(SearchItemCount));
+            }
+        }
+    }
+
+    public double SearchItemSize
+    {
+        get { return _searchItemSize; }
+        set
+        {
+            if (_searchItemSize != value)
+            {
+                _searchItemSize = value;
+                this.RaisePropertyChanged(nameof(SearchItemSize));
+            }
+        }
+    }
+
+    /// <summary>
+    /// IsHasRecovery raises no change notification, so bindings do not see updates.
+    /// </summary>
+    public bool IsHasRecovery
+    {
+        get { return _isHasRecoveryItems; }
+        set
+        {
+            if (_isHasRecoveryItems != value)
+            {
+                _isHasRecoveryItems = value;
+            }
+        }
+    }
+
+    public DiskBase SelectedData
+    {
+        get { return _selectedData; }
+        set
+        {
+            if (_selectedData != value)
+            {
+                _selectedData = value;
+                this.RaisePropertyChanged(nameof(SelectedData));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Setting the selection also updates SelectedData. Any exception is swallowed, so the setter
+    /// never throws.
+    /// </summary>
+    public DiskBaseWrapper SelectedItem
+    {
+        get { return selectedItem; }
+        set
+        {
+            try
+            {
+                if (selectedItem != value)
+                {
+                    selectedItem = value;
+                    this.RaisePropertyChanged(nameof(SelectedItem));
+                    SelectedData = value?.DiskData;
+                }
+            }
+            catch
+            {
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The layout is stored as a long so it can be read and written with Interlocked. Only the low
+    /// byte is kept.
+    /// </summary>
+    public ListLayout ListType
+    {
+        get { return (ListLayout)(byte)Interlocked.Read(ref _listType); }
+        set
+        {
+            long val = (byte)value;
+            if (Interlocked.Read(ref _listType) != val)
+            {
+                // The change check runs with the old layout still stored, so leaving thumbnail
+                // view can clear pending thumbnails before the new layout takes effect.
+                CheckListTypeChanged((ListLayout)(byte)Interlocked.Read(ref _listType), value);
+                Interlocked.Exchange(ref _listType, val);
+                this.RaisePropertyChanged(nameof(ListType));
+            }
+        }
+    }
+
+    public ObservableCollection<DiskFolder> FolderPaths
+    {
+        get { return _folderPaths; }
+        set
+        {
+            if (_folderPaths != value)
+            {
+                _folderPaths = value;
+                this.RaisePropertyChanged(nameof(FolderPaths));
+            }
+        }
+    }
+    public ScanMode ScanType
+    {
+        get { return _scanType; }
+        set
+        {
+            if (_scanType != value)
+            {
+                _scanType = value;
+                ScanState.ScanType = value;
+                this.RaisePropertyChanged(nameof(ScanType));
+            }
+        }
+    }
+
+    public ConcurrentCollection<DiskBaseWrapper> DataSource
+    {
+        get { return _dataSource; }
+        set
+        {
+            if (_dataSource != value)
+            {
+                _dataSource = value;
+                this.RaisePropertyChanged(nameof(DataSource));
+            }
+        }
+    }
+
+    /// <summary>
+    /// IsSupportMergeScan raises a change notification on every set, even when the value is the
+    /// same.
+    /// </summary>
+    public bool IsSupportMergeScan
+    {
+        get { return Interlocked.Read(ref _isSupportMergeScan) == 1; }
+        set
+        {
+            Interlocked.Exchange(ref _isSupportMergeScan, value ? 1 : 0);
+            this.RaisePropertyChanged(nameof(IsSupportMergeScan));
+        }
+    }
+
+    public bool IsEnhancedVideoScan
+    {
+        get { return _isEnhancedVideoScan; }
+        set
+        {
+            if (_isEnhancedVideoScan != value)
+            {
+                _isEnhancedVideoScan = value;
+                this.RaisePropertyChanged(nameof(IsEnhancedVideoScan));
+            }
+
+        }
+    }
+
+    public bool IsResetSort
+    {
+        get { return _isResetSort; }
+        set
+        {
+            if (_isResetSort != value)
+            {
+                _isResetSort = value;
+                this.RaisePropertyChanged(nameof(IsResetSort));
+            }
+
+        }
+    }
+
+    public string SortMemberPath
+    {
+        get { return _sortMemberPath; }
+        set
+        {
+            if (_sortMemberPath != value)
+            {
+                _sortMemberPath = value;
+                this.RaisePropertyChanged(nameof(SortMemberPath));
+            }
+
+        }
+    }
+
+    public ListSortDirection? SortDirection
+    {
+        get { return _sortDirection; }
+        set
+        {
+            if (_sortDirection != value)
+            {
+                _sortDirection = value;
+                this.RaisePropertyChanged(nameof(SortDirection));
+            }
+
+        }
+    }
+
+
+    public bool IsCustomSort
+    {
+        get { return _isCustomSort; }
+        set
+        {
+            if (_isCustomSort != value)
+            {
+                _isCustomSort = value;
+                this.RaisePropertyChanged(nameof(IsCustomSort));
+            }
+
+        }
+    }
+
+    public DiskFolder RootFolder
+    {
+        get { return _rootFolder; }
+        set
+        {
+            if (_rootFolder != value)
+            {
+                _rootFolder = value;
+                this.RaisePropertyChanged(nameof(RootFolder));
+            }
+        }
+    }
+
+    public DiskFolder RootTypeFolder
+    {
+        get { return _rootTypeFolder; }
+        set
+        {
+            if (_rootTypeFolder != value)
+            {
+                _rootTypeFolder = value;
+                this.RaisePropertyChanged(nameof(RootTypeFolder));
+            }
+        }
+    }
+
+
+    /// <summary>
+    /// The start and count properties are read and written with Interlocked because sorting writes
+    /// them from worker threads. They mark the folder and file slices inside the flat source list.
+    /// </summary>
+    public long FolderStartIndex
+    {
+        get { return Interlocked.Read(ref _folderStartIndex); }
+        set
+        {
+            Interlocked.Exchange(ref _folderStartIndex, value);
+        }
+    }
+
+    public long FileStartIndex
+    {
+        get { return Interlocked.Read(ref _fileStartIndex); }
+        set
+        {
+            Interlocked.Exchange(ref _fileStartIndex, value);
+        }
+    }
+
+    public long FolderCount
+    {
+        get { return Interlocked.Read(ref _folderCount); }
+        set
+        {
+            Interlocked.Exchange(ref _folderCount, value);
+        }
+    }
+
+    public long FileCount
+    {
+        get { return Interlocked.Read(ref _fileCount); }
+        set
+        {
+            Interlocked.Exchange(ref _fileCount, value);
+        }
+    }
+
+    /// <summary>
+    /// ScanStatus is kept in one byte inside a long for Interlocked access, and each change is
+    /// mirrored into ScanState.
+    /// </summary>
+    public TaskState ScanStatus
+    {
+        get { return (TaskState)(byte)Interlocked.Read(ref _scanStatus); }
+        set
+        {
+            if ((byte)Interlocked.Read(ref _scanStatus) != (byte)value)
+            {
+                Interlocked.Exchange(ref _scanStatus, (byte)value);
+                ScanState.ScanStatus = value;
+                this.RaisePropertyChanged(nameof(ScanStatus));
+            }
+        }
+    }
+
+    #endregion
+
+    /// <summary>
+    /// Disables the back-up-folder action and empties the path trail. A null collection is left
+    /// alone.
+    /// </summary>
+    protected void ResetFolderPaths()
+    {
+        try
+        {
+            EnableBackUpFolder = false;
+            if (FolderPaths == null)
+            {
+                return;
+            }
+            if (FolderPaths.Count > 0)
+            {
+                FolderPaths.Clear();
+            }
+        }
+        catch
+        {
+            return;
+        }
+    }
+
+    public virtual void TextSearch()
+    {
+    }
+
+    public virtual void RunFastSearch(object o)
+    {
+    }
+
+    public virtual void ClearSearch()
+    {
+    }
+
+    private void TypeTextSearch()
+    {
+        try
+        {
+            string searchText = TypeSearchText;
+            // An empty or whitespace query restores full visibility instead of hiding everything,
+            // and clears hover state in the list.
+            if (string.IsNullOrWhiteSpace(searchText))
+            {
+                TypeSearchText = string.Empty;
+                FilterItem fi = FilterItems.FirstOrDefault(a => a.FilterType == FilterType.Type);
+                ChildFilterCondition<FileTypeFilter> condition = fi?.Condition as ChildFilterCondition<FileTypeFilter>;
+                if (condition == null)
+                {
+                    return;
+                }
+                condition.ResetVisiable();
+                ListBoxItemOverBehavior.Clear();
+                return;
+            }
+
+            ChildFilterCondition<FileTypeFilter> filterCondition = FilterItems.FirstOrDefault(a => a.FilterType == FilterType.Type)?.Condition as ChildFilterCondition<FileTypeFilter>;
+            if (filterCondition == null)
+            {
+                return;
+            }
+
+            // VisiableCount starts at the full child count and drops by one for each hidden child.
+            // Example: 10 children with 3 matches gives 7 decrements and ends at 3.
+            foreach (var FileTypeItem in filterCondition.Items)
+            {
+                FileTypeItem.VisiableCount = FileTypeItem.Children != null ? FileTypeItem.Children.Count : 0;
+                if (FileTypeItem.HasItems)
+                {
+                    // The search is case-insensitive substring matching. ToDictionary throws on
+                    // duplicate child names; the outer catch then stops the search partway
+                    // through.
+                    Dictionary<string, string> dic = FileTypeItem.Children.AsParallel().Where(a => a.Name.ToLower().Contains(searchText.ToLower())).ToDictionary(a => a.Name, a => a.Name);
+                    if (dic.Count > 0)
+                    {
+                        bool isChildVisiable = false;
+                        FileTypeItem.IsMouseOver = false;
+                        foreach (var child in FileTypeItem.Children)
+                        {
+                            if (dic.ContainsKey(child.Name))
+                            {
+                                child.IsVisiable = true;
+                                isChildVisiable = true;
+                            }
+                            else
+                            {
+                                child.IsVisiable = false;
+                                FileTypeItem.VisiableCount--;
+                            }
+                        }
+                        FileTypeItem.IsVisiable = isChildVisiable;
+                    }
+                    else
+                    {
+                        FileTypeItem.IsVisiable = false;
+                        FileTypeItem.IsMouseOver = false;
+                    }
+                }
+                else
+                {
+                    FileTypeItem.IsVisiable = false;
+                    FileTypeItem.IsMouseOver = false;
+                }
+            }
+        }
+        catch
+        {
+            return;
+        }
+    }
+
+    public void ClearTypeSearch()
+    {
+        try
+        {
+            // Nothing to undo when the text is already empty, so visibility is left as it is.
+            if (string.IsNullOrEmpty(TypeSearchText))
+            {
+                return;
+            }
+
+            TypeSearchText = string.Empty;
+            ChildFilterCondition<FileTypeFilter> filterCondition = FilterItems.FirstOrDefault(a => a.FilterType == FilterType.Type)?.Condition as ChildFilterCondition<FileTypeFilter>;
+            if (filterCondition == null)
+            {
+                return;
+            }
+
+            filterCondition.ResetVisiable();
+            ListBoxItemOverBehavior.Clear();
+        }
+        catch
+        {
+        }
+    }
+
+    private void IconClickPreview(object o)
+    {
+        AnalyticsReporter2.SendViewReport(RuntimeGuard.dpy(2051060781), ListType);
+        HandleItemSelection(o);
+    }
+
+    private void PanelClickPreview(object o)
+    {
+        AnalyticsReporter2.SendViewReport(RuntimeGuard.dpy(2051060785), ListType);
+        HandleItemSelection(o);
+    }
+
+    /// <summary>
+    /// Folders navigate and files open a preview. Any other object is ignored.
+    /// </summary>
+    public void HandleItemSelection(object o)
+    {
+        try
+        {
+            DiskFolder df = o as DiskFolder;
+            if (df != null)
+            {
+                OnFolderSelected(df);
+            }
+            else
+            {
+                DiskFile diskFile = o as DiskFile;
+                if (diskFile != null)
+                {
+                    LoadFileDataAsync(diskFile);
+                }
+            }
+        }
+        catch
+        {
+            return;
+        }
+    }
+
+    public virtual void OnFolderSelected(DiskFolder folder)
+    {
+    }
+
+    /// <summary>
+    /// Declared async void, so callers cannot await it. Any failure is swallowed here.
+    /// </summary>
+    protected async void LoadFileDataAsync(DiskFile diskFile)
+    {
+        try
+        {
+            DiskPartition dp;
+            bool isRight = true;
+            // The partition is prepared off the UI thread before the preview opens. If no scan
+            // partition matches the mount point, the preview still opens without that preparation.
+            if (DiskScanner.Instance.TryFindScanPartition(diskFile.MountPoint, out dp))
+            {
+                IsQuerying = true;
+                isRight = await Task.Factory.StartNew(() => DiskScanner.Instance.EnsurePartitionReady(dp), TaskCreationOptions.PreferFairness);
+                IsQuerying = false;
+            }
+
+            if (isRight)
+            {
+                ObservableCollection<DiskFile> ds = null;
+                // Deep and merge scans offer only type-file entries, grouped by signature so
+                // matching files sit next to each other. Other scans offer every non-folder entry.
+                if (diskFile.ScanType == FileScanType.DeepScan || diskFile.ScanType == FileScanType.MergeScan)
+                {
+                    ds = new ObservableCollection<DiskFile>(DataSource?.Source?
+                                                            .Where(a => a.DiskData.IsTypeFile)
+                                                            .GroupBy(a => a.DiskData.Signature)
+                                                            .SelectMany(a => a.Select(b => b.DiskData as DiskFile)));
+                }
+                else
+                {
+                    ds = new ObservableCollection<DiskFile>(DataSource?.Source?
+                                                            .Where(a => !a.DiskData.IsTypeFolder)
+                                                            .Select(a => a.DiskData as DiskFile));
+                }
+
+                // ds is null only when DataSource or its Source is null, and then no selector is
+                // shown.
+                if (ds != null)
+                {
+                    ScanState.ListType = ListType;
+                    DialogHelper.ShowFileSelector(ds, diskFile, SuggestionKind.None);
+                }
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    public virtual void BackUpFolder()
+    {
+    }
+
+    public virtual void OnFolderPathChanged(object o)
+    {
+    }
+
+    public virtual void OnDataCheckChanged(object o)
+    {
+    }
+
+    public virtual void OnDataDoubleClick(object o)
+    {
+    }
+
+    public virtual void SelectionCheckSync(object o)
+    {
+    }
+
+    public virtual void ClearHighlightedItems()
+    {
+    }
+
+    protected virtual void OnItemsLoaded(List<DiskBaseWrapper> items)
+    {
+    }
+
+    /// <summary>
+    /// A null list gives an empty collection, so DataSource is never null after this call.
+    /// </summary>
+    public void SetDataSource(List<DiskBaseWrapper> items)
+    {
+        DataSource = items == null ? new ConcurrentCollection<DiskBaseWrapper>(new ObservableCollection<DiskBaseWrapper>()) : new ConcurrentCollection<DiskBaseWrapper>(new ObservableCollection<DiskBaseWrapper>(items));
+    }
+
+    /// <summary>
+    /// Only the selection is reset here; the start and count values are left as they are.
+    /// </summary>
+    public void ResetDataSource()
+    {
+        DataSource?.Clear();
+        selectedItem = null;
+        SelectedData = null;
+    }
+
+    /// <summary>
+    /// Sets the backing field directly, skipping the equality check, so the change notification
+    /// fires even when the same wrapper is set again.
+    /// </summary>
+    protected void SetSelectedItem(DiskBaseWrapper wrapper)
+    {
+        selectedItem = wrapper;
+        this.RaisePropertyChanged(nameof(SelectedItem));
+        SelectedData = wrapper?.DiskData;
+    }
+
+    /// <summary>
+    /// Recycle-bin partitions default to newest first by UTC create time; other partitions sort by
+    /// Id ascending.
+    /// </summary>
+    public void ApplyDefaultSort()
+    {
+        if (ScanState.GetPartitionType() == DiskPartitionType.RecycleBin)
+        {
+            SortMemberPath = nameof(DiskFolder.UtcCreateTime);
+            SortDirection = ListSortDirection.Descending;
+        }
+        else
+        {
+            SortMemberPath = nameof(DiskPartition.Id);
+            SortDirection = ListSortDirection.Ascending;
+        }
+        IsResetSort = !IsResetSort;
+    }
+
+    /// <summary>
+    /// Null path and direction mean no sort column. The toggle tells the view to drop its current
+    /// sort.
+    /// </summary>
+    public void ResetSort()
+    {
+        SortMemberPath = null;
+        SortDirection = null;
+        IsResetSort = !IsResetSort;
+    }
+
+    public void RefreshSort()
+    {
+        IsResetSort = !IsResetSort;
+    }
+
+    private async void ColumnHeaderSort(object obj)
+    {
+        DataGridColumn column = obj as DataGridColumn;
+
+        if (column == null)
+        {
+            return;
+        }
+
+        // Any state other than Ascending, including no sort yet, flips to Ascending, so the first
+        // click on a column sorts it ascending.
+        ListSortDirection direction = (column.SortDirection != ListSortDirection.Ascending) ? ListSortDirection.Ascending : ListSortDirection.Descending;
+        string sortMemberPath = column.SortMemberPath;
+
+        SortDirection = direction;
+        SortMemberPath = sortMemberPath;
+
+        // IsResetSort is a toggle: its value has no meaning, and each flip only signals the view
+        // to reapply the sort.
+        IsResetSort = !IsResetSort;
+        IsCustomSort = false;
+
+        AnalyticsReporter2.fzg(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, sortMemberPath);
+
+        column.SortDirection = direction;
+        if (DataSource == null || DataSource.Count == 0)
+        {
+            return;
+        }
+        // Above 100000 rows the busy indicator is shown, because the sort and swap can take
+        // noticeably long.
+        if (DataSource.Count > 100000)
+        {
+            IsQuerying = true;
+        }
+
+        DataParseHelper.IsUpdateDataing = true;
+        if (ScanStatus == TaskState.None)
+        {
+            scanTimer?.Stop();
+        }
+
+        // Sorting runs off the UI thread. IsUpdateDataing is raised around it, and the scan timer
+        // is paused while ScanStatus is None, so no refresh writes to the source while it is being
+        // replaced.
+        await Task.Factory.StartNew(() => ApplySortOrder(direction, sortMemberPath), TaskCreationOptions.PreferFairness);
+
+        IsQuerying = false;
+        DataParseHelper.IsUpdateDataing = false;
+        if (ScanStatus == TaskState.None)
+        {
+            scanTimer?.Start();
+        }
+    }
+
+    protected virtual void ApplySortOrder(ListSortDirection direction, string sortMemberPath)
+    {
+        try
+        {
+            int degree = SystemInfo.GetProcessorCount(2);
+            // Only the file slice is reordered. The start and count values mark where files sit
+            // inside the flat source list, so they must be exact or rows from the folder slice get
+            // mixed in.
+            ParallelQuery<DiskBaseWrapper> files = DataSource.Source.Skip((int)FileStartIndex).Take((int)FileCount).AsParallel().WithDegreeOfParallelism(degree);
+            OrderedParallelQuery<DiskBaseWrapper> Fendo2 = null;
+            // Id and Name both sort by display name. An unknown member path leaves Fendo2 null,
+            // and the files are then dropped from the rebuilt list rather than kept in their old
+            // order.
+            switch (sortMemberPath)
+            {
+                case nameof(DiskFolder.Id):
+                case nameof(DiskFolder.Name):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.DiskName);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.DiskName);
+                    }
+                    break;
+                case nameof(DiskFile.Length):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.Length);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.Length);
+                    }
+                    break;
+                case nameof(DiskFile.Extension):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.Extension);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.Extension);
+                    }
+                    break;
+                case nameof(DiskFile.CreateTime):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.CreateTime);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.CreateTime);
+                    }
+                    break;
+                case nameof(DiskFile.ModifyTime):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.ModifyTime);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.ModifyTime);
+                    }
+                    break;
+                case nameof(DiskFolder.UtcCreateTime):
+                    if (direction != ListSortDirection.Descending)
+                    {
+                        Fendo2 = files.OrderBy(a => a.DiskData.UtcCreateTime);
+                    }
+                    else
+                    {
+                        Fendo2 = files.OrderByDescending(a => a.DiskData.UtcCreateTime);
+                    }
+                    break;
+                default:
+                    break;
+            }
+
+            // The folder slice is taken from the same source before any rewrite, so both slices
+            // must be read before the list is rebuilt. The start and count values still describe
+            // the old layout at this point.
+            ParallelQuery<DiskBaseWrapper> folders = DataSource.Source.Skip((int)FolderStartIndex).Take((int)FolderCount).AsParallel().WithDegreeOfParallelism(degree);
+            OrderedParallelQuery<DiskBaseWrapper> Fendo1 = direction == ListSortDirection.Descending
+                ? folders.OrderByDescending(a => a.DiskData.DiskName)
+                : folders.OrderBy(a => a.DiskData.DiskName);
+            var list = new List<DiskBaseWrapper>();
+
+            // Descending puts files first and folders after, ascending puts folders first. The
+            // start and count values are rewritten to match. Example: 3 files and 2 folders
+            // descending gives files 0..2 (start 0, count 3) and folders 3..4 (start 3, count 2).
+            if (direction == ListSortDirection.Descending)
+            {
+                if (Fendo2 != null)
+                {
+                    list.AddRange(Fendo2);
+                }
+                FileStartIndex = 0;
+                FileCount = list.Count;
+                list.AddRange(Fendo1);
+                FolderStartIndex = FileCount;
+                FolderCount = list.Count - FileCount;
+            }
+            else
+            {
+                list.AddRange(Fendo1);
+                FolderStartIndex = 0;
+                FolderCount = list.Count;
+                if (Fendo2 != null)
+                {
+                    list.AddRange(Fendo2);
+                }
+                FileStartIndex = FolderCount;
+                FileCount = list.Count - FolderCount;
+            }
+
+            // Swapping the list contents touches the bound collection, so it is marshalled to the
+            // UI thread; Invoke blocks this worker until the swap is done. Clearing before adding
+            // means the view never holds old and new rows together.
+            Application.Current?.Dispatcher?.Invoke(new Action(() =>
+            {
+                DataSource.Clear();
+                DataSource.Refresh();
+                DataSource.AddRange(list);
+            }), DispatcherPriority.Background);
+
+            NativeMethods2.fya(false, true);
+        }
+        catch (Exception e)
+        {
+            ProcessHelper.LogError(e);
+        }
+    }
+
+    public void RebuildItemList(DiskFolder folder, string sortMemberPath, ListSortDirection direction)
+    {
+        int degree = SystemInfo.GetProcessorCount(2);
+        ParallelQuery<DiskBase> files = DataParseHelper.ParseFiles(folder.ChildFileIds)
+            .AsParallel()
+            .WithDegreeOfParallelism(degree)
+            .Where(a => a != null)
+            .Select(a => a.DiskData);
+        OrderedParallelQuery<DiskBase> Fendo2 = null;
+        switch (sortMemberPath)
+        {
+            case nameof(DiskFolder.Id):
+            case nameof(DiskFolder.Name):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.DiskName);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.DiskName);
+                }
+                break;
+            case nameof(DiskFile.Length):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.Length);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.Length);
+                }
+                break;
+            case nameof(DiskFile.Extension):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.Extension);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.Extension);
+                }
+                break;
+            case nameof(DiskFile.CreateTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.CreateTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.CreateTime);
+                }
+                break;
+            case nameof(DiskFile.ModifyTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.ModifyTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.ModifyTime);
+                }
+                break;
+            case nameof(DiskFolder.UtcCreateTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.UtcCreateTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.UtcCreateTime);
+                }
+                break;
+            default:
+                break;
+        }
+
+        // The cancel flag is checked between the steps, so a newer update can drop this rebuild
+        // before it changes the source. Up to the id-set clear below, nothing has been changed
+        // yet.
+        if (DataParseHelper.IsCancelUpdated)
+        {
+            return;
+        }
+
+        OrderedParallelQuery<DiskFolder> Fendo1 = null;
+        // Level-1 type folders always order their child folders by size, largest first, whatever
+        // column or direction was chosen.
+        if (folder.IsTypeFolder && folder.Level == 1)
+        {
+            Fendo1 = folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderByDescending(a => a.DiskSize);
+        }
+        else
+        {
+            Fendo1 = direction == ListSortDirection.Descending
+                ? (folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderByDescending(a => a.DiskName))
+                : (folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderBy(a => a.DiskName));
+        }
+
+        if (DataParseHelper.IsCancelUpdated)
+        {
+            return;
+        }
+
+        // The id sets are emptied here so each rebuild counts from zero. The same sets drop
+        // duplicate ids, so an item listed twice appears once. FileCount and FolderCount come from
+        // the set sizes, which then match the rows actually added.
+        fileIdSet.Clear();
+        folderIdSet.Clear();
+
+        var list = new List<DiskBaseWrapper>();
+
+        if (direction == ListSortDirection.Descending)
+        {
+            if (Fendo2 != null)
+            {
+                foreach (var v in Fendo2)
+                {
+                    if (!fileIdSet.TryAdd(v.Id, string.Empty))
+                    {
+                        continue;
+                    }
+
+                    list.Add(new DiskBaseWrapper()
+                    {
+                        DiskData = v
+                    });
+
+                }
+            }
+
+            if (DataParseHelper.IsCancelUpdated)
+            {
+                return;
+            }
+
+            FileStartIndex = 0;
+            FileCount = fileIdSet.Count;
+            foreach (var v in Fendo1)
+            {
+                if (!folderIdSet.TryAdd(v.Id, string.Empty))
+                {
+                    continue;
+                }
+
+                list.Add(new DiskBaseWrapper()
+                {
+                    DiskData = v
+                });
+
+            }
+
+            FolderStartIndex = FileCount;
+            FolderCount = list.Count - FileCount;
+        }
+        else
+        {
+
+            foreach (var v in Fendo1)
+            {
+                if (!folderIdSet.TryAdd(v.Id, string.Empty))
+                {
+                    continue;
+                }
+
+                list.Add(new DiskBaseWrapper()
+                {
+                    DiskData = v
+                });
+
+            }
+
+            if (DataParseHelper.IsCancelUpdated)
+            {
+                return;
+            }
+            FolderStartIndex = 0;
+            FolderCount = folderIdSet.Count;
+            if (Fendo2 != null)
+            {
+                foreach (var v in Fendo2)
+                {
+                    if (!fileIdSet.TryAdd(v.Id, string.Empty))
+                    {
+                        continue;
+                    }
+
+                    list.Add(new DiskBaseWrapper()
+                    {
+                        DiskData = v
+                    });
+
+                }
+            }
+
+            FileStartIndex = FolderCount;
+            FileCount = list.Count - FolderCount;
+
+        }
+
+        if (DataParseHelper.IsCancelUpdated)
+        {
+            return;
+        }
+
+        Application.Current?.Dispatcher?.Invoke(new Action(() =>
+        {
+            DataSource.Clear();
+            DataSource.Refresh();
+            DataSource.AddRange(list);
+        }), DispatcherPriority.Background);
+
+        NativeMethods2.fya(false, true);
+
+    }
+
+    /// <summary>
+    /// This adds rows straight into DataSource without clearing it or the id sets. An id already
+    /// present from an earlier pass is skipped, so repeated calls only append new items. Unlike
+    /// RebuildItemList, it writes to the source on the calling thread, with no dispatcher hop.
+    /// </summary>
+    public void RebuildItemsInPlace(DiskFolder folder, string sortMemberPath, ListSortDirection direction)
+    {
+        int degree = SystemInfo.GetProcessorCount(2);
+        ParallelQuery<DiskBase> files = DataParseHelper.ParseFiles(folder.ChildFileIds)
+            .AsParallel()
+            .WithDegreeOfParallelism(degree)
+            .Where(a => a != null)
+            .Select(a => a.DiskData);
+        OrderedParallelQuery<DiskBase> Fendo2 = null;
+        switch (sortMemberPath)
+        {
+            case nameof(DiskFolder.Id):
+            case nameof(DiskFolder.Name):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.DiskName);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.DiskName);
+                }
+                break;
+            case nameof(DiskFile.Length):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.Length);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.Length);
+                }
+                break;
+            case nameof(DiskFile.Extension):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.Extension);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.Extension);
+                }
+                break;
+            case nameof(DiskFile.CreateTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.CreateTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.CreateTime);
+                }
+                break;
+            case nameof(DiskFile.ModifyTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.ModifyTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.ModifyTime);
+                }
+                break;
+            case nameof(DiskFolder.UtcCreateTime):
+                if (direction != ListSortDirection.Descending)
+                {
+                    Fendo2 = files.OrderBy(a => a.UtcCreateTime);
+                }
+                else
+                {
+                    Fendo2 = files.OrderByDescending(a => a.UtcCreateTime);
+                }
+                break;
+            default:
+                break;
+        }
+
+        OrderedParallelQuery<DiskFolder> Fendo1 = null;
+        if (folder.IsTypeFolder && folder.Level == 1)
+        {
+            Fendo1 = folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderByDescending(a => a.DiskSize);
+        }
+        else
+        {
+            // The operands here are the reverse of RebuildItemList's, but the ordering is the
+            // same: descending sorts by name descending.
+            Fendo1 = direction != ListSortDirection.Descending
+                ? (folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderBy(a => a.DiskName))
+                : (folder.ChildFolderDic.Values.AsParallel().WithDegreeOfParallelism(degree).OrderByDescending(a => a.DiskName));
+        }
+
+        if (DataParseHelper.IsCancelUpdated)
+        {
+            return;
+        }
+
+        if (direction == ListSortDirection.Descending)
+        {
+            if (Fendo2 != null)
+            {
+                foreach (var v in Fendo2)
+                {
+                    if (!fileIdSet.TryAdd(v.Id, string.Empty))
+                    {
+                        continue;
+                    }
+
+                    DataSource.Add(new DiskBaseWrapper()
+                    {
+                        DiskData = v
+                    });
+                }
+            }
+            FileStartIndex = 0;
+            FileCount = fileIdSet.Count;
+            foreach (var v in Fendo1)
+            {
+                if (!folderIdSet.TryAdd(v.Id, string.Empty))
+                {
+                    continue;
+                }
+
+                DataSource.Add(new DiskBaseWrapper()
+                {
+                    DiskData = v
+                });
+
+            }
+            FolderStartIndex = FileCount;
+            // The folder count is derived from the total source size, so the source must have held
+            // only this folder's rows before the first call, or the count includes leftovers.
+            FolderCount = DataSource.Count - FileCount;
+        }
+        else
+        {
+            foreach (var v in Fendo1)
+            {
+                if (!folderIdSet.TryAdd(v.Id, string.Empty))
+                {
+                    continue;
+                }
+
+                DataSource.Add(new DiskBaseWrapper()
+                {
+                    DiskData = v
+                });
+            }
+
+            FolderStartIndex = 0;
+            FolderCount = folderIdSet.Count;
+            if (Fendo2 != null)
+            {
+                foreach (var v in Fendo2)
+                {
+                    if (!fileIdSet.TryAdd(v.Id, string.Empty))
+                    {
+                        continue;
+                    }
+
+                    DataSource.Add(new DiskBaseWrapper()
+                    {
+                        DiskData = v
+                    });
+                }
+            }
+
+            FileStartIndex = FolderCount;
+            FileCount = DataSource.Count - FolderCount;
+        }
+    }
+
+    private void OpenFilter()
+    {
+        AnalyticsReporter2.kge();
+    }
+
+    /// <summary>
+    /// Leaving thumbnail view drops queued thumbnail work and reapplies the sort.
+    /// </summary>
+    private void CheckListTypeChanged(ListLayout oldType, ListLayout newType)
+    {
+        if (oldType == ListLayout.Thumb)
+        {
+            ThumbnailConverter2.ClearPending();
+            RefreshSort();
+        }
+    }
+
+    public virtual void ClearFilterItem(object o)
+    {
+        FilterItem item = o as FilterItem;
+        if (item == null)
+        {
+            return;
+        }
+
+        try
+        {
+            switch (item.FilterType)
+            {
+                case FilterType.Status:
+                    (item.Condition as CommonFilterCondition<FileStatusFilter>)?.ResetChecked();
+                    // Type and tags are stored as ChildFilterCondition, so these casts to
+                    // CommonFilterCondition only reset them if ChildFilterCondition derives from
+                    // it. Otherwise the null-conditional makes the reset a no-op.
+                    break;
+                case FilterType.Type:
+                    (item.Condition as CommonFilterCondition<FileTypeFilter>)?.ResetChecked();
+                    break;
+                case FilterType.ModifyTime:
+                    (item.Condition as CommonFilterCondition<DateTimeFilter>)?.ResetChecked();
+                    break;
+                case FilterType.Size:
+                    (item.Condition as CommonFilterCondition<FileSizeFilter>)?.ResetChecked();
+                    break;
+                case FilterType.Tags:
+                    (item.Condition as CommonFilterCondition<FileTagsFilter>)?.ResetChecked();
+                    break;
+            }
+            AnalyticsReporter2.kgf();
+        }
+        catch
+        {
+        }
+    }
+
+    public virtual void ResetAllFilters()
+    {
+        try
+        {
+            foreach (FilterItem item in FilterItems)
+            {
+                switch (item.FilterType)
+                {
+                    case FilterType.Status:
+                        (item.Condition as CommonFilterCondition<FileStatusFilter>)?.ResetChecked();
+                        break;
+                    case FilterType.Type:
+                        (item.Condition as CommonFilterCondition<FileTypeFilter>)?.ResetChecked();
+                        break;
+                    case FilterType.ModifyTime:
+                        (item.Condition as CommonFilterCondition<DateTimeFilter>)?.ResetChecked();
+                        break;
+                    case FilterType.Size:
+                        (item.Condition as CommonFilterCondition<FileSizeFilter>)?.ResetChecked();
+                        break;
+                    case FilterType.Tags:
+                        (item.Condition as CommonFilterCondition<FileTagsFilter>)?.ResetChecked();
+                        break;
+                }
+            }
+            HasFilterCondition = false;
+        }
+        catch
+        {
+        }
+        // IsFiltering is cleared even when the reset loop throws.
+        IsFiltering = false;
+    }
+
+    public virtual void ApplyFilter(object o)
+    {
+        if (o == null)
+        {
+            return;
+        }
+
+        try
+        {
+            string key = string.Empty;
+            string value = string.Empty;
+
+            // Each filter kind is checked against its own condition, then the key and summary
+            // value are built for the analytics report. The first-match lookups throw if a filter
+            // type is missing, and that exception is caught below so nothing is reported.
+            if (o is FileStatusFilter statusFilter)
+            {
+                CommonFilterCondition<FileStatusFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Status).Condition as CommonFilterCondition<FileStatusFilter>;
+                condition.Checked(statusFilter);
+                key = RuntimeGuard.dpy(2051033875);
+                value = !condition.HasCheckedItems || condition.Items == null
+                    ? RuntimeGuard.dpy(2051023699)
+                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+            }
+            else if (o is FileSizeFilter sizeFilter)
+            {
+                CommonFilterCondition<FileSizeFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Size).Condition as CommonFilterCondition<FileSizeFilter>;
+                condition.Checked(sizeFilter);
+                key = nameof(DiskFile.Length);
+                value = !condition.HasCheckedItems || condition.Items == null
+                    ? RuntimeGuard.dpy(2051023699)
+                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+            }
+            else if (o is DateTimeFilter dateFilter)
+            {
+                CommonFilterCondition<DateTimeFilter> condition = FilterItems.First(a => a.FilterType == FilterType.ModifyTime).Condition as CommonFilterCondition<DateTimeFilter>;
+                condition.Checked(dateFilter);
+                key = RuntimeGuard.dpy(2051061185);
+                value = !condition.HasCheckedItems || condition.Items == null
+                    ? RuntimeGuard.dpy(2051023699)
+                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+            }
+            else if (o is FileTypeFilter typeFilter)
+            {
+                ChildFilterCondition<FileTypeFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Type).Condition as ChildFilterCondition<FileTypeFilter>;
+                condition.Checked(typeFilter);
+                key = RuntimeGuard.dpy(2051023202);
+                value = !condition.HasCheckedItems || condition.Items == null
+                    ? RuntimeGuard.dpy(2051023699)
+                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+            }
+            else if (o is FileTagsFilter tagsFilter)
+            {
+                ChildFilterCondition<FileTagsFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Tags).Condition as ChildFilterCondition<FileTagsFilter>;
+                condition.Checked(tagsFilter);
+                key = RuntimeGuard.dpy(2051032941);
+                value = !condition.HasCheckedItems || condition.Items == null
+                    ? RuntimeGuard.dpy(2051023699)
+                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+            }
+            else if (o is NameFilter nameFilter)
+            {
+                // Name filters are child entries. The parent's type decides whether the type
+                // condition or the tags condition owns them.
+                if (nameFilter.Parent is FileTypeFilter)
+                {
+                    ChildFilterCondition<FileTypeFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Type).Condition as ChildFilterCondition<FileTypeFilter>;
+                    condition.Checked(nameFilter);
+                    key = RuntimeGuard.dpy(2051023202);
+                    value = !condition.HasCheckedItems || condition.Items == null
+                        ? RuntimeGuard.dpy(2051023699)
+                        : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                }
+                else if (nameFilter.Parent is FileTagsFilter)
+                {
+                    ChildFilterCondition<FileTagsFilter> condition = FilterItems.First(a => a.FilterType == FilterType.Tags).Condition as ChildFilterCondition<FileTagsFilter>;
+                    condition.Checked(nameFilter);
+                    key = RuntimeGuard.dpy(2051032941);
+                    value = !condition.HasCheckedItems || condition.Items == null
+                        ? RuntimeGuard.dpy(2051023699)
+                        : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                }
+            }
+
+            AnalyticsReporter2.fzd(key, value);
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// Builds a fresh condition from the current checkbox state on every call. Any exception is
+    /// swallowed, so the caller may get a partly filled condition rather than an error.
+    /// </summary>
+    public FilterCondition BuildFilterCondition()
+    {
+        FilterCondition filterCondition = new FilterCondition();
+        try
+        {
+            CommonFilterCondition<FileStatusFilter> statusCondition = null;
+            CommonFilterCondition<FileSizeFilter> sizeCondition = null;
+            CommonFilterCondition<DateTimeFilter> dateCondition = null;
+            ChildFilterCondition<FileTypeFilter> typeCondition = null;
+            ChildFilterCondition<FileTagsFilter> tagsCondition = null;
+
+            foreach (FilterItem item in FilterItems)
+            {
+                switch (item.FilterType)
+                {
+                    case FilterType.Status:
+                        statusCondition = item.Condition as CommonFilterCondition<FileStatusFilter>;
+                        break;
+                    case FilterType.Type:
+                        typeCondition = item.Condition as ChildFilterCondition<FileTypeFilter>;
+                        break;
+                    case FilterType.ModifyTime:
+                        dateCondition = item.Condition as CommonFilterCondition<DateTimeFilter>;
+                        break;
+                    case FilterType.Size:
+                        sizeCondition = item.Condition as CommonFilterCondition<FileSizeFilter>;
+                        break;
+                    case FilterType.Tags:
+                        tagsCondition = item.Condition as ChildFilterCondition<FileTagsFilter>;
+                        break;
+                }
+            }
+
+            // HasExplicitSelection is true if any one of the five conditions has a checked item.
+            // The tags check is written out longhand but tests the same thing.
+            filterCondition.HasExplicitSelection = statusCondition?.HasCheckedItems == true
+                || sizeCondition?.HasCheckedItems == true
+                || dateCondition?.HasCheckedItems == true
+                || typeCondition?.HasCheckedItems == true
+                || (tagsCondition != null && tagsCondition.HasCheckedItems);
+
+            if (statusCondition != null && statusCondition.HasCheckedItems)
+            {
+                filterCondition.FileStatusType = FilterConverter.GetFilterFileStatus(statusCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+            }
+
+            if (sizeCondition != null && sizeCondition.HasCheckedItems)
+            {
+                filterCondition.FileSizeType = FilterConverter.GetFilterFileSize(sizeCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+            }
+
+            if (dateCondition != null && dateCondition.HasCheckedItems)
+            {
+                filterCondition.ModifyTimeType = FilterConverter.GetFilterModifyTime(dateCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                // Only the first checked date entry supplies the start and end times, even when
+                // several are checked.
+                DateTimeFilter dateFilter = dateCondition.Items.FirstOrDefault(a => a.IsChecked == true);
+                if (dateFilter != null)
+                {
+                    filterCondition.ModifyStartTime = dateFilter.StartTime;
+                    filterCondition.ModifyEndTime = dateFilter.EndTime;
+                }
+            }
+
+            if (typeCondition != null && typeCondition.HasCheckedItems)
+            {
+                filterCondition.FileType = FilterConverter.GetFilterFileType(typeCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                foreach (FileTypeFilter typeFilter in typeCondition.Items)
+                {
+                    if (filterCondition.FileTypeDic == null)
+                    {
+                        filterCondition.FileTypeDic = new Dictionary<FolderType, Dictionary<string, string>>();
+                    }
+
+                    // A null IsChecked marks a partly checked type. Only the checked children are
+                    // recorded in that case. A fully checked type maps to null, meaning every
+                    // child matches. Unchecked types are skipped.
+                    if (typeFilter.IsChecked != false && !filterCondition.FileTypeDic.ContainsKey(typeFilter.Name))
+                    {
+                        if (!typeFilter.IsChecked.HasValue && typeFilter.Children != null)
+                        {
+                            filterCondition.FileTypeDic.Add(typeFilter.Name, new Dictionary<string, string>());
+                            foreach (NameFilter child in typeFilter.Children)
+                            {
+                                if (child.IsChecked == true && !filterCondition.FileTypeDic[typeFilter.Name].ContainsKey(child.Name))
+                                {
+                                    filterCondition.FileTypeDic[typeFilter.Name].Add(child.Name, string.Empty);
+                                }
+                            }
+                            continue;
+                        }
+                        filterCondition.FileTypeDic.Add(typeFilter.Name, null);
+                    }
+                }
+            }
+
+            if (tagsCondition != null && tagsCondition.HasCheckedItems)
+            {
+                filterCondition.TagsType = FilterConverter.GetFilterTagsType(tagsCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                foreach (FileTagsFilter tagsFilter in tagsCondition.Items)
+                {
+                    if (filterCondition.TagDic == null)
+                    {
+                        filterCondition.TagDic = new Dictionary<TagsType, Dictionary<string, string>>();
+                    }
+
+                    // Tags are keyed by the converted TagsType rather than by name. Two names that
+                    // convert to the same type therefore share one entry, and the first one wins.
+                    TagsType tagsType = FilterConverter.GetTagsType(tagsFilter.Name);
+                    if (tagsFilter.IsChecked != false && !filterCondition.TagDic.ContainsKey(tagsType))
+                    {
+                        if (!tagsFilter.IsChecked.HasValue && tagsFilter.Children != null)
+                        {
+                            filterCondition.TagDic.Add(tagsType, new Dictionary<string, string>());
+                            foreach (NameFilter child in tagsFilter.Children)
+                            {
+                                if (child.IsChecked == true && !filterCondition.TagDic[tagsType].ContainsKey(child.Name))
+                                {
+                                    filterCondition.TagDic[tagsType].Add(child.Name, string.Empty);
+                                }
+                            }
+                            continue;
+                        }
+                        filterCondition.TagDic.Add(tagsType, null);
+                    }
+                }
+            }
+        }
+        catch
+        {
+        }
+        return filterCondition;
+    }
+
+    /// <summary>
+    /// While search is open, recovery uses the last search's results. If there are none, nothing
+    /// happens.
+    /// </summary>
+    private void FileRecovery()
+    {
+        ScanState.ListType = ListType;
+        if (MainViewModel.Instance.IsOpenSearch)
+        {
+            SearchResultViewModel qr = MainViewModel.GetShellContext()?.LastScanSearch;
+            if (qr != null)
+            {
+                DiskFileOperations.ProcessSearchResults(qr.RecoverFromSearchResults);
+                return;
+            }
+        }
+        else
+        {
+            DiskFileOperations.ProcessSearchResults(RecoverFromSearchResults);
+        }
+    }
+
+    public virtual void RecoverFromSearchResults()
+    {
+    }
+
+    /// <summary>
+    /// The failure report is sent with "none" as the extension when the target is not a file.
+    /// </summary>
+    private void RightMenuRecovery(object o)
+    {
+        ScanState.ListType = ListType;
+        DiskFile df = o as DiskFile;
+        string extension = df != null ? df.Extension : "none";
+        AnalyticsReporter2.SendFailureReport("preview_menu", extension, 1);
+        DiskFileOperations.CollectFilesFromNodes(o);
+    }
+
+    private void RightMenuPreview(object o)
+    {
+        DiskFile df = o as DiskFile;
+        string extension = df != null ? df.Extension : "none";
+        AnalyticsReporter2.SendFailureReport(RuntimeGuard.dpy(2051061167), extension, 1);
+        AnalyticsReporter2.SendViewReport(RuntimeGuard.dpy(2051061167), ListType);
+        HandleItemSelection(o);
+    }
+
+    protected virtual void FindFromRightMenu(object o)
+    {
+    }
+}

@@ -1,0 +1,1490 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Timers;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Shell;
+using TS.MvvmLight.Command;
+using TS.MvvmLight.Messaging;
+using TS.MvvmLight.Threading;
+using SytaRel.Helper;
+using SytaRel.Models;
+using SytaRel.Models.Cloud;
+using ValbeRia.Behaviors;
+using App;
+
+/// <summary>
+/// View model for the scan-results screen. It drives the scan, turns its progress into UI state,
+/// and keeps the check state of the type-folder tree consistent. A background loop
+/// (DispatchChanges) loads the list of the selected folder, so a fast run of clicks only loads the
+/// last folder clicked.
+/// </summary>
+public sealed class FileScanViewModel : ScanViewModelBase
+{
+    private string _username;
+    private bool _IsRegsitered;
+    private ScanProgress2 _ProgressStatus;
+    private DiskFolder _TypeSelectedItem;
+    /// <summary>
+    /// Holds pending folder-load requests for DispatchChanges. Writers empty it before enqueueing,
+    /// and the reader drains it to the last item, so only the newest request is ever loaded.
+    /// </summary>
+    private System.Collections.Concurrent.ConcurrentQueue<DiskFolder> _targetFolders = new System.Collections.Concurrent.ConcurrentQueue<DiskFolder>();
+
+    /// <summary>
+    /// Cancelled by StopDispatching to end the DispatchChanges loop. That loop disposes it and sets
+    /// the field to null on exit, so it cannot be reused after a stop.
+    /// </summary>
+    private CancellationTokenSource _doneEvent = new CancellationTokenSource();
+    /// <summary>
+    /// Wakes DispatchChanges when the queue gets an item or when dispatching is stopped. Without a
+    /// Set the loop stays blocked in WaitOne.
+    /// </summary>
+    private AutoResetEvent _evtEvent = new AutoResetEvent(false);
+
+    #region 命令
+
+    public FileScanViewModel()
+    {
+        Initialize();
+    }
+
+    /// <summary>
+    /// 按文件分组后全选,多个分组在一起选中
+    /// </summary>
+    public DelegateCommand<object> ExecuteGroupDataChecked
+    {
+        // A new command is built on every get, so bindings that read the property more than once
+        // get different instances wrapping the same handler.
+        get
+        {
+            System.Action<object> actionMethod = OnGroupDataChecked;
+
+            DelegateCommand<object> actionCommand =
+                new DelegateCommand<object>(actionMethod);
+            return actionCommand;
+        }
+    }
+
+    /// <summary>
+    /// 双击后预览笔记
+    /// </summary>
+    public DelegateCommand<object> ExecuteNotePreview
+    {
+        get
+        {
+            System.Action<object> actionMethod = OnNotePreview;
+
+            DelegateCommand<object> actionCommand =
+                new DelegateCommand<object>(actionMethod);
+            return actionCommand;
+        }
+    }
+    #endregion
+    #region 属性
+
+    public string UserName
+    {
+        get
+        {
+            return _username;
+        }
+        set
+        {
+            if (_username != value)
+            {
+                _username = value;
+                RaisePropertyChanged("UserName");
+            }
+        }
+    }
+    public bool IsRegsitered
+    {
+        get
+        {
+            return this._IsRegsitered;
+        }
+        set
+        {
+            if (_IsRegsitered != value)
+            {
+                _IsRegsitered = value;
+                RaisePropertyChanged("IsRegsitered");
+            }
+        }
+    }
+
+    public ScanProgress2 ProgressStatus
+    {
+        get
+        {
+            return this._ProgressStatus;
+        }
+        set
+        {
+            if (_ProgressStatus != value)
+            {
+                _ProgressStatus = value;
+                RaisePropertyChanged("ProgressStatus");
+            }
+        }
+    }
+
+    public DiskFolder TypeSelectedItem
+    {
+        get
+        {
+            return this._TypeSelectedItem;
+        }
+        set
+        {
+            // Compared by reference, so reassigning the same folder does not reload it.
+            if ((object)_TypeSelectedItem != (object)value)
+            {
+                _TypeSelectedItem = value;
+                RaisePropertyChanged("TypeSelectedItem");
+                // Also queues a list load for the new folder. Folder clicks therefore go through
+                // the same latest-wins dispatch as programmatic selection.
+                this.__n18e27e8a479dddbe149975e0(value);
+            }
+        }
+    }
+    #endregion
+
+    /// <summary>
+    /// 初始化窗口信息
+    /// </summary>
+    private void Initialize()
+    {
+        try
+        {
+            ProcessHelper.LogInfo(RuntimeGuard.dpy(2051057523));
+            this.IsRegsitered = PurchaseFlow.HasEntitlement();
+            AnalyticsReporter.InvokeLoginHandlers();
+            // Removing the handler before adding it keeps it from being attached twice when this
+            // view model is built again in the same process.
+            AnalyticsReporter.RemoveLoginHandler(OnLoginStateChanged);
+            AnalyticsReporter.AddLoginHandler(OnLoginStateChanged);
+            this.CurrTreeType = NodeKind.FileType;
+            ScanState.SetScanTarget(CurrTreeType);
+            this.UserName = CloudPipeClient2.GetInstance().UserName;
+
+            DiskScanner scanner = DiskScanner.Instance;
+            // With no partition to scan, the method returns before any handlers, timer or
+            // dispatcher are set up. The finally block still registers the iCloud-expired message.
+            if (scanner == null || scanner.ScanPartitions == null || scanner.ScanPartitions.Count == 0)
+            {
+                return;
+            }
+
+            try
+            {
+                // Clears handlers left by an earlier scan screen. A failure here is ignored so it
+                // cannot stop this screen from starting.
+                DataParseHelper.RemoveAllEvent();
+                DiskScanner.Instance.DetachProgressHandlers();
+            }
+            catch { }
+
+            DataParseHelper.GCAction = NativeMethods2.fya;
+            DataParseHelper.ErrorAction = ProcessHelper.LogError;
+            DataParseHelper.ScanFileAction = UpdateScanFileList;
+
+            // Each handler is removed before it is added again, so re-entering this screen keeps
+            // exactly one subscription on each source.
+            Application.Current.MainWindow.Closing -= Window_Closing;
+            CloudPipeClient2.GetInstance().RemoveScanProgressHandler(ReportCloudProgress);
+            DiskScanner.Instance.RemoveFinishedHandler(ReportScanStatus);
+
+            Application.Current.MainWindow.Closing += Window_Closing;
+            CloudPipeClient2.GetInstance().AddScanProgressHandler(ReportCloudProgress);
+            DiskScanner.Instance.AddFinishedHandler(ReportScanStatus);
+
+            // The dispatcher loop blocks on _evtEvent, so it runs as a long-running task to avoid
+            // holding a pool thread.
+            Task.Factory.StartNew(StartDispatching, TaskCreationOptions.LongRunning);
+
+            this.IsOnlyFastScan = DiskScanner.Instance.NeedsMultiPartitionScan();
+            this.ScanType = scanner.GetRecommendedScanMode();
+            this.IsLookFastScan = this.ScanType == ScanMode.FastScan;
+            this.dfx = DateTime.UtcNow;
+            // Only the first partition is used, both to tell history from a fresh scan and to load
+            // history.
+            DiskPartition partition = scanner.ScanPartitions[0];
+
+            MainViewModel.Instance.EnableHistoryExport = false;
+            this.faf = new System.Timers.Timer();
+            // 设置定时间隔(毫秒为单位)
+            this.faf.Interval = 3000;
+            this.faf.Elapsed += new System.Timers.ElapsedEventHandler(UpdateFileList);
+            this.faf.AutoReset = true;
+
+
+            // These shared flags are reset because they are static and a previous screen may have
+            // left them set. A stale IsUpdateDataing would block every refresh.
+            DataParseHelper.IsCancelUpdated = false;
+            DataParseHelper.IsUpdateDataing = false;
+            DataParseHelper.IsRefreshDataing = false;
+            DataParseHelper.IsCheckeding = false;
+            far();
+            ScanState.SetIsDeepScan(false);
+            // A partition with saved history shows its results instead of scanning. The timer is
+            // created here but never started on this path.
+            if (partition.History != null)
+            {
+                this.ScanStatus = TaskState.Stop;
+                DiskScanner.SetGlobalSwitch(false);
+                this.OnHistoryScanComplete();
+                return;
+            }
+
+
+            this.IsTextSearching = !EnableSmallMemory;
+            ScanState.SetRetryCount(ScanState.GetRetryCount() + 1);
+            this.RootTypeFolder = scanner.InitCloudFolder(ScanHistoryStore.GetInstance().AppendEntry);
+            // The first type folder is selected before the scan starts, so the first progress
+            // refresh already has a current folder (dfz). An empty Children list throws here, and
+            // the error is logged by the outer catch.
+            this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
+            this.DiskTypeFolders[0].IsSelected = true;
+            this.SelectTypeFolder(this.DiskTypeFolders[0]);
+            scanner.StartScan(scanner.GetRecommendedScanMode());
+            // The timer starts only after StartScan, so the first tick finds a scan running and
+            // restarts itself.
+            faf.Start();
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051056185));
+        }
+        finally
+        {
+            // Runs even after an early return or an exception, so the iCloud-expired message is
+            // always hooked exactly once for this instance.
+            Messenger.Default.Unregister(this);
+            Messenger.Default.Register<bool>(this, ViewAction.iCloudExpired, this.OnICloudExpired, true);
+        }
+
+    }
+
+    /// <summary>
+    ///回到首界面
+    /// </summary>
+    void DoBackEnterPage()
+    {
+        try
+        {
+            AnalyticsReporter.RemoveLoginHandler(OnLoginStateChanged);
+            if (this.faf != null)
+            {
+                this.faf.Stop();
+                this.faf.Elapsed -= UpdateFileList;
+                this.faf.Dispose();
+                this.faf = null;
+            }
+
+            this.ClearScanningStatus();
+            TaskbarProgress.SetProgressState(TaskbarItemProgressState.None);
+            TaskbarProgress.SetProgressValue(0);
+            DataParseHelper.FileTypeFilterDic.Clear();
+            ProcessHelper.LogInfo(RuntimeGuard.dpy(2051057500));
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051057467));
+        }
+        finally
+        {
+            // Drops every Messenger registration of this instance, including the iCloud-expired
+            // one.
+            Messenger.Default.Unregister(this);
+        }
+    }
+
+    protected override void OnScanPromptRequested()
+    {
+        // The prompt text depends on whether a scan is still running. Only the running-scan text
+        // is formatted with the app title.
+        string mes;
+        if (DiskScanner.Instance.IsScaning)
+        {
+            mes = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056550)), AppInfo.Instance.Title);
+        }
+        else
+        {
+            mes = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056585));
+        }
+
+        bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
+        AnalyticsReporter2.fzi(result);
+        if (result)
+        {
+            ProcessHelper.LogInfo(RuntimeGuard.dpy(2051056865));
+            this.ReturnToHomePage();
+        }
+    }
+
+    /// <summary>
+    /// 停止扫描并返回首界面
+    /// </summary>
+    private void ReturnToHomePage()
+    {
+        // The order matters. The timer stops and IsCancelUpdated is set first, so no refresh
+        // starts while handlers and the dispatcher are being removed.
+        faf?.Stop();
+        DataParseHelper.IsCancelUpdated = true;
+        // IsExitingApp makes OnScanFinished skip its prompts and messages when the stopped scan
+        // reports back.
+        this.IsExitingApp = true;
+        this.IsTextSearching = false;
+        try
+        {
+            // The found-file count is saved before any clearing, because ClearScanningStatus later
+            // empties the dictionaries behind it.
+            ReInfo.Instance.FindFileCount = DataParseHelper.ScanTotalFileCount;
+            DiskScanner.Instance?.DetachProgressHandlers();
+            DataParseHelper.RemoveAllEvent();
+        }
+        catch { }
+        StopDispatching();
+        Messenger.Default.Send<bool>(false, ViewAction.EnableMain);
+        // ClearUpDates (leaving for home) runs only after the scan has stopped, or at once if none
+        // is running. The task is not awaited.
+        StopScanAsync(ClearUpDates);
+    }
+
+    #region SubMethod
+
+    /// <summary>
+    /// Login changes can come from any thread, so the UI-bound properties are set on the
+    /// dispatcher.
+    /// </summary>
+    private void OnLoginStateChanged(bool isEnabled)
+    {
+        DispatcherHelper.AsyncRunOnUI(() =>
+        {
+            this.IsTextSearching = false;
+            this.IsExitingApp = isEnabled;
+        });
+    }
+    /// <summary>
+    /// 窗口关闭前需要进行处理
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void Window_Closing(object sender, CancelEventArgs e)
+    {
+        try
+        {
+            // Closing is always cancelled first. The app closes only through ExitApplication,
+            // which calls Shutdown itself.
+            e.Cancel = true;//默认不关闭
+
+            // When an activity offer is active, closing shows that offer instead of the exit
+            // prompt, and passes ExitApplication as the way to really exit.
+            if (ActivityManager.Instance.IsSupport && ActivityManager.Instance.HasActivity)
+            {
+                ReInfo.Instance.FindFileCount = DataParseHelper.ScanTotalFileCount;
+                Messenger.Default.Send<object>(new MainMenuViewModel(this.ExitApplication), ViewAction.DiscountCodeExit);
+                return;
+            }
+
+            //点击了退出程序后，再次点击程序不同应答
+            if (this.IsExitingApp == true)
+            {
+                return;
+            }
+            this.IsExitingApp = true;
+
+            string Info;
+            if (DiskScanner.Instance.IsScaning)
+            {
+                Info = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056491)), AppInfo.Instance.Title);
+            }
+            else
+            {
+                Info = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053880));
+            }
+
+            bool isExit = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053857)), Info, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053840)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
+            if (ScanState.GetIsDeepScan())
+            {
+                AnalyticsReporter2.fzj(isExit);
+            }
+
+            if (!isExit)
+            {
+                this.IsExitingApp = false;
+                return;
+            }
+            //在这里处理退出程序需要的逻辑
+            ExitApplication();
+        }
+
+        catch
+        {
+            ExitApplication();
+        }
+
+    }
+
+    /// <summary>
+    /// 退出程序
+    /// </summary>
+    void ExitApplication()
+    {
+        try
+        {
+            // Unhooked first, because Shutdown closes the main window and would otherwise raise
+            // Window_Closing again and cancel it.
+            Application.Current.MainWindow.Closing -= Window_Closing;
+            //停止扫描
+            StopScanAsync(null);
+
+            DialogHelper.MarkUserResearch();
+            return;
+        }
+        catch
+        {
+            return;
+        }
+        finally
+        {
+            // Runs on both the success and the error path, so exiting always ends the process with
+            // code 0.
+            Application.Current.Shutdown(0);
+        }
+
+    }
+
+    /// <summary>
+    /// 清空扫描状态
+    /// </summary>
+    private void ClearScanningStatus()
+    {
+
+        this.IsAIScanReportAvailable = false;
+        DialogHelper.CloseScan();
+        GroupItemBehvior.Clear();
+        ThumbnailConverter2.ClearPending();
+
+        //清除所有字典内容
+        DataParseHelper.ClearAllDic();
+        this.DiskTypeFolders?.Clear();
+        fai?.Clear();
+        fah?.Clear();
+        this.ScanProgress = 0;
+        this.ScanItemSize = 0;
+        //重置统计数据
+        this.CheckedItemCount = 0;
+        this.CheckedItemSize = 0;
+        this.SearchItemCount = 0;
+        this.SearchItemSize = 0;
+
+        base.fal((DiskBaseWrapper)null);
+        this.IsTextSearching = false;
+        this.ScanProgress = 0;
+
+        this.faq();
+        NativeMethods2.fya(false, true);
+    }
+    /// <summary>
+    /// 报告进度状态
+    /// </summary>
+    /// <param name="status"></param>
+    /// <param name="count"></param>
+    private void ReportScanStatus(ScanProgress2 status, int count)
+    {
+        DispatcherHelper.SyncRunOnUI(() =>
+        {
+            this.ProgressStatus = status;
+            ScanStatus = (TaskState)count;
+        });
+
+    }
+    /// <summary>
+    /// 扫描结束后的处理
+    /// </summary>
+    /// <param name="scanStatusCode"></param>
+    private async void OnScanFinished(int scanStatusCode)
+    {
+        try
+        {
+            faf?.Stop();
+            this.IsQuerying = false;
+            this.IsTextSearching = false;
+            Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
+            this.IsSupportMergeScan = DiskScanner.Instance.IsSupportMergeScan;
+            this.IsTextSearching = false;
+            TaskbarProgress.SetProgressState(TaskbarItemProgressState.None);
+            TaskbarProgress.SetProgressValue(0);
+
+            if (this.IsExitingApp)
+            {
+                return;
+            }
+            this.IsAIScanReportAvailable = false;
+            // Only codes 0 and 7 offer the background or quit prompt. If the user picks quit, the
+            // completion message is never sent.
+            bool quit = scanStatusCode == 0 || scanStatusCode == 7;
+            if (quit)
+            {
+                quit = await DialogHelper.RunInBackgroundAsync(IsExitingApplication);
+            }
+
+            if (quit)
+            {
+                if (!IsExitingApp)
+                {
+                    this.IsAIScanReportAvailable = DialogHelper.HasActiveScan();
+                }
+                return;
+            }
+            if (IsExitingApp)
+            {
+                return;
+            }
+
+            // Code 32 is forwarded unchanged. Every other code forwards the current ScanStatus
+            // instead of the scanner's code.
+            if (scanStatusCode == 32)
+            {
+                Messenger.Default.Send<object>(scanStatusCode, ViewAction.ScanComplete);
+            }
+            else
+            {
+                Messenger.Default.Send<object>((int)ScanStatus, ViewAction.ScanComplete);
+            }
+            DialogHelper.PostToUiIfMinimized();
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051063179));
+        }
+    }
+
+    /// <summary>
+    /// 报告进度
+    /// </summary>
+    /// <param name="progress"></param>
+    private void ReportCloudProgress(double progress)
+    {
+        try
+        {
+            // Non-positive values keep the last progress, so a 0 report never resets the bar. The
+            // taskbar takes 0..1, so 45 becomes 0.45.
+            this.ScanProgress = progress > 0 ? progress : ScanProgress;
+            TaskbarProgress.SetProgressState(TaskbarItemProgressState.Normal);
+            TaskbarProgress.SetProgressValue(ScanProgress / 100.0);
+        }
+        catch
+        {
+        }
+    }
+
+    protected override void OnStopScanRequested()
+    {
+        TaskState status = DiskScanner.Instance.ScanStatus;
+        // No prompt while history is being queried or when the scan has already stopped or
+        // completed.
+        if (IsQuerying || status == TaskState.Stop || status == TaskState.Complete)
+        {
+            return;
+        }
+
+        if (DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051055638)),
+                string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056108)), AppInfo.Instance.Title),
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning))
+        {
+            AnalyticsReporter2.fzd(ScanType == ScanMode.CombineScan, TaskState.Stop);
+            StopScanAsync(null);
+        }
+    }
+
+    private void ReportScanSummary(bool isCompleted)
+    {
+        try
+        {
+            // Elapsed time since dfx was set in Initialize. For example, a 90 s scan reports 90000
+            // ms.
+            TimeSpan elapsed = DateTime.UtcNow - dfx;
+            long elapsedMilliseconds = (long)elapsed.TotalMilliseconds;
+            AnalyticsReporter2.fzd(isCompleted, DataParseHelper.ScanTotalFileCount, DataParseHelper.ScanTotalFileSize, elapsedMilliseconds, ScanProgress);
+        }
+        catch
+        {
+        }
+    }
+
+    protected override void OnRefreshRequested()
+    {
+        OnHistoryScanComplete();
+    }
+
+    private void OnHistoryScanComplete()
+    {
+        ProcessHelper.LogInfo(RuntimeGuard.dpy(2051057358));
+        // dgd is cleared once it is reported, so the last-result event is sent only once per
+        // instance.
+        if (this.dgd)
+        {
+            this.dgd = false;
+            AnalyticsReporter.ReportActionWithExit(EventCategory.DeepScan, AnalyticsEvent.DeepScan_LastScanResult, RuntimeGuard.dpy(2051019523), false);
+        }
+
+        AnalyticsReporter2.fzh(false);
+        this.EnableLoadResult = false;
+
+        //清除所有字典内容
+        ClearScanningStatus();
+
+        this.ScanType = ScanMode.FastScan;
+        // Passing null means no history entry is added while rebuilding the folders from saved
+        // history.
+        this.RootTypeFolder = DiskScanner.Instance.InitCloudFolder((Action<byte[]>)null);
+        this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
+        this.DiskTypeFolders[0].IsSelected = true;
+
+        this.SelectTypeFolder(this.DiskTypeFolders[0]);
+
+        DiskScanner.Instance.IsDeepScan = false;
+
+        // History loads on a long-running task. LoadHistoryCompleted runs on the captured UI
+        // context and enables loading only after LoadScanHistory returns.
+        Task.Factory.StartNew(LoadScanHistory, TaskCreationOptions.LongRunning)
+            .ConfigureAwait(true).GetAwaiter()
+            .OnCompleted(LoadHistoryCompleted);
+    }
+
+    /// <summary>
+    /// 异步操作
+    /// </summary>
+    /// <returns></returns>
+    private async Task StopScanAsync(System.Action action)
+    {
+        if (!DiskScanner.Instance.IsScaning)
+        {
+            action?.Invoke();
+            return;
+        }
+        // ForceStopScan blocks for up to about 5 s, so it runs off the calling thread. action runs
+        // after it on the captured context.
+        await Task.Factory.StartNew(ForceStopScan, TaskCreationOptions.PreferFairness);
+        action?.Invoke();
+    }
+
+    public override void OnFileItemSelected(object item)
+    {
+        try
+        {
+            DiskFile file = item as DiskFile;
+            if (file == null)
+            {
+                return;
+            }
+            ScanContext.GetInstance().SetVisible(false);
+            ScanContext.GetInstance().ScanStatus = ScanStatus;
+            ScanContext.GetInstance().SetEnabled(ScanType == ScanMode.FastScan);
+            this.fal(file);
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+
+    public override void OnFolderItemSelected(object item)
+    {
+        DiskFolder folder = item as DiskFolder;
+        if (folder == null)
+        {
+            return;
+        }
+        // Queues the folder's list load, then marks it selected. SelectTypeFolder may already have
+        // moved the selection to its first child.
+        __n18e27e8a479dddbe149975e0(item);
+        folder.IsSelected = true;
+    }
+
+    /// <summary>
+    /// 重写父类的点击FileType Item的判断
+    /// </summary>
+    /// <param name="typeSelectedItem"></param>
+    protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
+    {
+        DiskFolder typeFolder = typeSelectedItem as DiskFolder;
+
+        // Reselecting the folder that is already current (dfz) does nothing, to avoid reloading a
+        // list that has not changed.
+        if (typeFolder == null || typeFolder == dfz)
+        {
+            return;
+        }
+        try
+        {
+            SelectTypeFolder(typeFolder);
+            // Stale requests are dropped so the dispatcher loads only dfz, which may be a child of
+            // the clicked folder.
+            while (!_targetFolders.IsEmpty)
+            {
+                DiskFolder temp;
+                _targetFolders.TryDequeue(out temp);
+            }
+            _targetFolders.Enqueue(dfz);
+            _evtEvent.Set();
+        }
+        catch
+        {
+        }
+    }
+
+    private void SelectTypeFolder(DiskFolder typeFolder)
+    {
+        if (dfz != null)
+        {
+            dfz.IsSelected = false;
+        }
+        // A type folder with subfolders shows its first child. Otherwise it shows itself. Both
+        // checks are needed because ChildFolderDic and Children are separate collections.
+        if (typeFolder.ChildFolderDic.Count > 0 && typeFolder.Children != null && typeFolder.Children.Count > 0)
+        {
+            dfz = typeFolder.Children[0];
+        }
+        else
+        {
+            dfz = typeFolder;
+        }
+        ListSortDirection sortDirection;
+        SortMemberPath = GetDefaultSortingMethodAndReturnSortName(typeFolder, out sortDirection);
+        SortDirection = sortDirection;
+        dfz.IsSelected = true;
+    }
+
+    /// <summary>
+    /// 开始分发文件改变事件
+    /// </summary>
+    void DispatchChanges()
+    {
+        Task dispatchTask = null;
+        while (!_doneEvent.IsCancellationRequested)
+        {
+            try
+            {
+                DiskFolder targetFolder = null;
+                if (_targetFolders.IsEmpty)
+                {
+                    // Blocks until a request is queued or StopDispatching signals. The loop then
+                    // checks cancellation again.
+                    _evtEvent.WaitOne();
+                    continue;
+                }
+                //获取最后一个
+                while (!_targetFolders.IsEmpty) _targetFolders.TryDequeue(out targetFolder);
+                if (targetFolder == null) continue;
+
+                DataParseHelper.IsUpdateDataing = true;
+
+                // Asks a running load to stop. If the last load is still going, it gets 500 ms to
+                // see the flag before a new load starts.
+                DataParseHelper.IsCancelUpdated = true;
+                if (dispatchTask != null && !dispatchTask.IsCompleted)
+                    Thread.Sleep(500);
+
+                if (ScanStatus == TaskState.Scaning)
+                {
+                    // The refresh timer is paused during a scan so it does not reload the list
+                    // under this load. UpdateScanFileList or UpdateFileList starts it again.
+                    faf?.Stop();
+                }
+
+                string name = this.SortMemberPath;
+                // A null SortDirection defaults to ascending.
+                ListSortDirection sortea = this.SortDirection == null ? ListSortDirection.Ascending : (ListSortDirection)this.SortDirection;
+                dispatchTask = Task.Factory.StartNew(() => this.fal(targetFolder, name, sortea),
+                            TaskCreationOptions.PreferFairness);
+
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+        try
+        {
+            // After the loop ends both handles are disposed and set to null. Later calls to
+            // StopDispatching then hit null and are ignored by its catch.
+            _doneEvent.Dispose();
+            _evtEvent.Dispose();
+            _evtEvent = null;
+            _doneEvent = null;
+        }
+        catch
+        {
+        }
+    }
+    /// <summary>
+    /// 停止分发
+    /// </summary>
+    void StopDispatching()
+    {
+        try
+        {
+            while (!_targetFolders.IsEmpty)
+            {
+                DiskFolder temp;
+                _targetFolders.TryDequeue(out temp);
+            }
+            // Cancel alone is not enough while the loop is blocked in WaitOne. The Set wakes it so
+            // it can see the cancel and exit.
+            _doneEvent.Cancel();
+            _evtEvent.Set();
+        }
+        catch
+        {
+        }
+    }
+    //获取排序和排序名
+    string GetDefaultSortingMethodAndReturnSortName(DiskFolder typeFolder, out ListSortDirection direction)
+    {
+        direction = ListSortDirection.Ascending;
+        // Recycle, root, default and latest folders sort descending by the first sort key. All
+        // other folders sort ascending by the second.
+        if (typeFolder.PartitionType == DiskPartitionType.Recycle || typeFolder.PartitionType == DiskPartitionType.ClearRecycle
+             || typeFolder.PartitionType == DiskPartitionType.ROOT || typeFolder.PartitionType == DiskPartitionType.Default
+              || typeFolder.PartitionType == DiskPartitionType.Latest)
+        {
+            direction = ListSortDirection.Descending;
+            return RuntimeGuard.dpy(2051061221);
+        }
+        return RuntimeGuard.dpy(2051020135);
+    }
+
+    /// <summary>
+    /// 定时器执行的方法
+    /// </summary>
+    /// <param name="sender"></param>
+    /// <param name="e"></param>
+    private void UpdateFileList(object sender, ElapsedEventArgs e)
+    {
+        // Runs on a timer thread. It skips the tick unless a scan callback set NeedUpdateFile
+        // since the last refresh.
+        if (!this.NeedUpdateFile)
+        {
+            return;
+        }
+        // The timer is stopped during the refresh so ticks do not overlap. It restarts only while
+        // scanning, so refreshing ends with the scan.
+        faf?.Stop();
+        this.UpdateTreeFolder(false);
+
+        if (ScanStatus == TaskState.Scaning)
+        {
+            faf?.Start();
+        }
+    }
+
+    private void UpdateScanFileList(bool isLoadXml)
+    {
+        try
+        {
+            this.IsTextSearching = false;
+            // Normal scan reports only mark the list as dirty for the next timer tick. An XML
+            // import refreshes at once and clears the busy flags so the refresh is not blocked.
+            if (!isLoadXml)
+            {
+                this.NeedUpdateFile = true;
+                return;
+            }
+            faf?.Stop();
+            this.NeedUpdateFile = true;
+            DataParseHelper.IsUpdateDataing = false;
+            DataParseHelper.IsRefreshDataing = false;
+            this.UpdateTreeFolder(isLoadXml);
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// 刷新当前文件夹的文件列表
+    /// </summary>
+    /// <param name="isLoaedFileFromXml">导入XML扫描文件</param>
+    private void UpdateTreeFolder(bool isLoaedFileFromXml)
+    {
+        try
+        {
+            // A refresh is skipped while a dispatcher load is running, unless an XML import forces
+            // it.
+            if (NeedUpdateFile && (!DataParseHelper.IsUpdateDataing || isLoaedFileFromXml))
+            {
+                this.NeedUpdateFile = false;
+                this.ScanItemSize = DataParseHelper.ScanTotalFileSize;
+                FileTypeFolderChanged(isLoaedFileFromXml);
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    private void FileTypeFolderChanged(bool isClearLast)
+    {
+        // isClearLast (an XML load) bypasses the busy check. Normal refreshes give way to any
+        // update or refresh in progress.
+        if (!isClearLast)
+        {
+            if (DataParseHelper.IsUpdateDataing || DataParseHelper.IsRefreshDataing)
+            {
+                return;
+            }
+        }
+        var timeOut = fag;
+        lock (timeOut)
+        {
+            DataParseHelper.IsRefreshDataing = true;
+            try
+            {
+                DiskFolder currentFolder = dfz;
+                if (currentFolder == null)
+                {
+                    return;
+                }
+                var oldFiles = this.DataSource?.Source;
+                // When the shown count already equals the folder's files plus subfolders, nothing
+                // changed and the reload is skipped. For example, 10 files + 2 folders = 12 rows.
+                if (oldFiles != null && oldFiles.Count == (long)currentFolder.ChildFileCount + currentFolder.ChildFolderDic.Count)
+                {
+                    return;
+                }
+
+                // An empty list is loaded in full with fal. A non-empty list goes through fao.
+                if (oldFiles == null || this.DataSource.Count == 0)
+                {
+                    this.fal(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
+                }
+                else
+                {
+                    this.fao(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
+                }
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogInfo(ex);
+            }
+            finally
+            {
+                DataParseHelper.IsRefreshDataing = false;
+            }
+
+        }
+    }
+    public override void ExecuteAsyncItemAction(object expandedParentItemPath)
+    {
+        if (expandedParentItemPath == null)
+        {
+            return;
+        }
+        // Check propagation can touch the whole tree, so it runs off the UI thread.
+        Task.Factory.StartNew(() =>
+        {
+            ProcessPathExpanding(expandedParentItemPath);
+        });
+    }
+    /// <summary>
+    /// 处理单个节点的方法
+    /// </summary>
+    /// <param name="item"></param>
+    private void ProcessPathExpanding(object item)
+    {
+        try
+        {
+            DiskFolder targetFolder = item as DiskFolder;
+            if (targetFolder != null)
+            {
+                // Checking the root goes through every folder and file at once instead of walking
+                // the tree.
+                if (targetFolder == DataParseHelper.TypeFolderRoot)
+                {
+                    this.CheckAllFolders(targetFolder);
+                    return;
+                }
+                this.ExpandingPath(targetFolder);
+                return;
+            }
+            if (item is DiskFile diskFile)
+            {
+                ExpandingParentPath(diskFile);
+                if (diskFile.ScanType == FileScanType.GoogleCloud || diskFile.ScanType == FileScanType.OneDriveCloud)
+                {
+                    DispatcherHelper.SyncRunOnUI(()=>NoteRelativeEvents.ShowCloudPreviewButton());
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+        finally
+        {
+            // Totals are recounted after every check change, even when propagation failed.
+            UpdateCheckedTotals();
+        }
+    }
+
+    /// <summary>
+    /// 根节点勾选时设置所有文件夹和文件
+    /// </summary>
+    /// <param name="targetFolder"></param>
+    void CheckAllFolders(DiskFolder targetFolder)
+    {
+        System.Threading.Tasks.ParallelOptions options = SystemInfo.CreateParallelOptions(2);
+        // A null (partly checked) state counts as checked, so clicking a partly checked box checks
+        // everything under it.
+        bool isChecked = targetFolder.IsChecked != false;
+        Parallel.Invoke(
+            () => Parallel.ForEach(DataParseHelper.TypeFolderDic.Values, options, folder =>
+            {
+                // Only folders that are not empty take the new state, so empty type folders keep
+                // their own check box.
+                if (folder.Count > 0)
+                {
+                    folder.IsChecked = isChecked;
+                }
+            }),
+            () => Parallel.ForEach(DataParseHelper.FileDic.Values, options, file =>
+            {
+                file.IsChecked = isChecked;
+            }));
+        try
+        {
+            if (dfz != null)
+            {
+                // Whether the list is a cloud group list is judged from the first file of the
+                // current folder only.
+                List<int> childFileIds = dfz.ChildFileIds;
+                if (childFileIds != null && childFileIds.Count > 0 && DataParseHelper.FileDic.TryGetValue(childFileIds[0], out DiskFile firstFile))
+                {
+                    if (firstFile.ScanType == FileScanType.GoogleCloud || firstFile.ScanType == FileScanType.OneDriveCloud)
+                    {
+                        DispatcherHelper.SyncRunOnUI(() => GroupItemBehvior.SetAllSelected(isChecked, firstFile.ScanType));
+                    }
+                }
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// 将文件夹的勾选状态应用到子节点，并更新父节点
+    /// </summary>
+    /// <param name="targetFolder"></param>
+    void ExpandingPath(DiskFolder targetFolder)
+    {
+        // Children are set downward while ancestors are recomputed in parallel. The ancestor pass
+        // reads child states that may still be changing.
+        bool isChecked = targetFolder.IsChecked != false;
+        Parallel.Invoke(
+            () =>
+            {
+                List<DiskFile> changedFiles = new List<DiskFile>();
+                Queue<DiskFolder> pathQueue = new Queue<DiskFolder>();
+                pathQueue.Enqueue(targetFolder);
+                while (pathQueue.Count > 0)
+                {
+                    DiskFolder current = pathQueue.Dequeue();
+                    //处理子节点文件夹
+                    if (current.ChildFolderDic.Count > 0)
+                    {
+                        foreach (DiskFolder child in current.ChildFolderDic.Values)
+                        {
+                            child.IsChecked = isChecked;
+                            pathQueue.Enqueue(child);
+                        }
+                    }
+                    //处理孩子文件
+                    if (current.ChildFileCount > 0)
+                    {
+                        current.ChildFileIds.ForEach(id =>
+                        {
+                            // The indexer throws for an id missing from FileDic. The outer
+                            // Parallel.Invoke then raises the exception to ProcessPathExpanding.
+                            DiskFile file = DataParseHelper.FileDic[id];
+                            file.IsChecked = isChecked;
+                            changedFiles.Add(file);
+                        });
+                    }
+                }
+                // Recomputes the folders that hold changed files, and their ancestors, bottom-up.
+                ExpandingChangedFilesAll(changedFiles);
+                if (changedFiles.Count > 0)
+                {
+                    if (changedFiles[0].ScanType == FileScanType.GoogleCloud || changedFiles[0].ScanType == FileScanType.OneDriveCloud)
+                    {
+                        DispatcherHelper.SyncRunOnUI(() => GroupItemBehvior.SetAllSelected(isChecked, changedFiles[0].ScanType));
+                    }
+                }
+            },
+            () => ExpandingTreeFolderParent(DataParseHelper.TypeFolderDic, targetFolder));
+    }
+
+    /// <summary>
+    /// 文件勾选后更新其所在文件夹及父节点
+    /// </summary>
+    /// <param name="item"></param>
+    void ExpandingParentPath(DiskFile item)
+    {
+        SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
+        if (!rootPathFolderDic.TryGetValue(item.ParentTypeId, out DiskFolder parentFolder))
+        {
+            return;
+        }
+        this.ExpandingFolderItemParent(parentFolder);
+        this.ExpandingTreeFolderParent(rootPathFolderDic, parentFolder);
+    }
+
+    /// <summary>
+    /// 从最深的父节点开始更新所有父节点的状态
+    /// </summary>
+    /// <param name="folders"></param>
+    /// <param name="targetFolder"></param>
+    void ExpandingTreeFolderParent(SafeDictionary<int, DiskFolder> folders, DiskFolder targetFolder)
+    {
+        Queue<DiskFolder> pathQueue;
+        Dictionary<int, DiskFolder> folderDic = new Dictionary<int, DiskFolder>();
+        pathQueue = new Queue<DiskFolder>();
+        pathQueue.Enqueue(targetFolder);
+        while (pathQueue.Count > 0)
+        {
+            DiskFolder preFolder = pathQueue.Dequeue();
+            // Follows ParentId upward until a parent is not in the dictionary. The upward chain
+            // must not loop, because a repeated Id makes folderDic.Add throw.
+            if (folders.TryGetValue(preFolder.ParentId, out DiskFolder item))
+            {
+                folderDic.Add(item.Id, item);
+                pathQueue.Enqueue(item);
+            }
+        }
+        // Deepest first, so each parent is recomputed from children that are already up to date.
+        foreach (DiskFolder folder in folderDic.Values.OrderByDescending(d => d.DeepCount))
+        {
+            this.ExpandingFolderItemParent(folder);
+        }
+    }
+
+    /// <summary>
+    ///更新父节点状态，仅用于一个节点的状态显示正确
+    /// </summary>
+    void ExpandingFolderItemParent(DiskFolder targetFolder)
+    {
+
+        int folderCount;
+
+        try
+        {
+            folderCount = targetFolder.ChildFolderDic.Count;
+            if (folderCount > 0)
+            {
+                IEnumerable<DiskFolder> folders = targetFolder.ChildFolderDic.Values;
+                if (folders.All(f => f.IsChecked == true))
+                {
+                    targetFolder.IsChecked = true;
+                }
+                else if (folders.Any(f => (f.IsChecked == true || f.IsChecked == null)))
+                {
+                    targetFolder.IsChecked = null;
+                }
+                else
+                {
+                    targetFolder.IsChecked = false;
+                }
+            }
+            //孩子里面再操作
+            if (targetFolder.ChildFileCount > 0)
+            {
+                List<int> childFileIds = targetFolder.ChildFileIds;
+                if (childFileIds.All(c => DataParseHelper.FileDic.TryGetValue(c, out var d) && d.IsChecked == true))
+                {
+                    // All files are checked. With no subfolders the folder is true. With
+                    // subfolders, false (no subfolder checked) becomes null and any other result
+                    // is kept.
+                    targetFolder.IsChecked = folderCount <= 0 ? true : (targetFolder.IsChecked == false ? null : targetFolder.IsChecked);
+                }
+                else if (childFileIds.Any(c => DataParseHelper.FileDic.TryGetValue(c, out var d) && (d.IsChecked == true || d.IsChecked == null)))
+                {
+                    targetFolder.IsChecked = null;
+                }
+                else
+                {
+                    // No file is checked or partly checked. With no subfolders the folder is
+                    // false. With subfolders a false result stays false and true becomes null.
+                    targetFolder.IsChecked = folderCount <= 0 ? false : (targetFolder.IsChecked == false ? targetFolder.IsChecked : null);
+                }
+            }
+
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+    /// <summary>
+    /// 更新为全部文件
+    /// </summary>
+    /// <param name="targetIds"></param>
+    void ExpandingChangedFilesAll(IEnumerable<DiskFile> targetIds)
+    {
+        try
+        {
+            SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
+            var tempIds = targetIds
+                     .GroupBy(c => c.ParentTypeId)
+                     .Where((c) => rootPathFolderDic.ContainsKey(c.Key))
+                     .Select(c => rootPathFolderDic[c.Key])
+                     .ToList();
+            SafeDictionary<int, DiskFolder> tempStatusSource = new SafeDictionary<int, DiskFolder>();
+            Parallel.ForEach(tempIds, SystemInfo.CreateParallelOptions(2), (folder) =>
+            {
+                Queue<DiskFolder> branch = new Queue<DiskFolder>();
+                branch.Enqueue(folder);
+                while (branch.Count > 0)
+                {
+                    DiskFolder current = branch.Dequeue();
+                    // TryAdd lets only the first thread to reach a folder walk on past it, so
+                    // shared ancestors are visited once across all branches.
+                    if (tempStatusSource.TryAdd(current.Id, current))
+                    {
+                        if (rootPathFolderDic.TryGetValue(current.ParentId, out DiskFolder parent))
+                        {
+                            branch.Enqueue(parent);
+                        }
+                    }
+                }
+            });
+            foreach (DiskFolder item in tempStatusSource.Values.OrderByDescending(c => c.DeepCount))
+            {
+                this.ExpandingFolderItemParent(item);
+            }
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+
+    /// <summary>
+    /// 分组后全选半选时后刷新对应状态
+    /// </summary>
+    /// <param name="sender"></param>
+    void OnGroupDataChecked(object sender)
+    {
+        try
+        {
+            string groupName = sender as string;
+            if (groupName == null)
+            {
+                return;
+            }
+            GroupItem groupItem = GroupItemBehvior.GetGroupItem(groupName);
+            if (groupItem == null)
+            {
+                return;
+            }
+            CollectionViewGroup group = groupItem.Tag as CollectionViewGroup;
+            if (group == null || group.ItemCount <= 0)
+            {
+                return;
+            }
+            bool? isChecked = GroupItemBehvior.GetIsGroupChecked(groupItem);
+            // Sets every item in the group to the group's state, which may be null, then
+            // recomputes ancestors from the first item only.
+            foreach (DiskBaseWrapper item in group.Items)
+            {
+                item.DiskData.IsChecked = isChecked;
+            }
+            //点击后父目录的灰或者全选
+            ProcessPathExpanding((group.Items[0] as DiskBaseWrapper).DiskData as DiskFile);
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// 统计已勾选的文件数量和大小
+    /// </summary>
+    private void UpdateCheckedTotals()
+    {
+        try
+        {
+            long checkedCount = 0;
+            long checkedSize = 0;
+            Parallel.ForEach(DataParseHelper.FileDic.Values, SystemInfo.CreateParallelOptions(2), file =>
+            {
+                if (file.IsChecked == true)
+                {
+                    Interlocked.Increment(ref checkedCount);
+                    // Counts checked files of any size, but adds only positive sizes. A null or
+                    // zero size counts toward the number and not the total.
+                    if (file.Size.HasValue && file.Size.Value > 0)
+                    {
+                        Interlocked.Add(ref checkedSize, (long)file.Size.Value);
+                    }
+                }
+            });
+            this.CheckedItemCount = checkedCount;
+            this.CheckedItemSize = checkedSize;
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// 双击之后预览该笔记文件
+    /// </summary>
+    /// <param name="x"></param>
+    private void OnNotePreview(object x)
+    {
+        NoteLabelField noteLabelField = x as NoteLabelField;
+        if (noteLabelField == null)
+        {
+            return;
+        }
+        try
+        {
+            DiskFile noteFile = noteLabelField != null && noteLabelField.AttachmentId != null && DataParseHelper.NoteFileDic.ContainsKey(noteLabelField.AttachmentId) ? DataParseHelper.NoteFileDic[noteLabelField.AttachmentId] : null;//文件查找字典来查找附件文件（虚拟文件）
+            if (noteFile == null)
+            {
+                return;
+            }
+            ObservableCollection<DiskFile> folderFiles = new ObservableCollection<DiskFile>();
+            folderFiles.Add(noteFile);
+            DiskFile selectedFile = noteFile;
+            DialogHelper.ShowFileSelector(folderFiles, selectedFile, default(SuggestionKind));
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    private void StartDispatching()
+    {
+        try
+        {
+            this.DispatchChanges();
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// Expired iCloud access stops the scan and goes back home, the same as a confirmed return.
+    /// </summary>
+    private void OnICloudExpired(bool param)
+    {
+        this.ReturnToHomePage();
+    }
+    /// <summary>
+    /// 进入首界面，清除原先信息
+    /// </summary>
+    private void ClearUpDates()
+    {
+        DoBackEnterPage();
+        try
+        {
+            DataParseHelper.RemoveAllEvent();
+            CloudPipeClient2.GetInstance().RemoveScanProgressHandler(ReportCloudProgress);
+            DiskScanner.Instance.RemoveFinishedHandler(ReportScanStatus);
+            Application.Current.MainWindow.Closing -= Window_Closing;
+        }
+        catch { }
+        DiskScanner.SetFileFilter(null);
+        DiskScanner.Instance.ResetScanPartitions();
+        DiskScanner.Instance.ClearSearchSuggestions();
+        Messenger.Default.Send<bool>(true, ViewAction.EnableMain);
+        Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
+        MainViewModel.Instance.ResetSession(true);
+    }
+
+    private bool IsExitingApplication()
+    {
+        return this.IsExitingApp;
+    }
+    /// <summary>
+    /// 加载扫描历史
+    /// </summary>
+    private void LoadScanHistory()
+    {
+        try
+        {
+            // Assumes ScanPartitions still has at least one entry. An empty list throws, and the
+            // error is ignored by the catch.
+            StoragePaths.ClearAllFolders();
+            ScanHistory history = DiskScanner.Instance.ScanPartitions[0].History;
+            if (history != null)
+            {
+                DispatcherHelper.SyncRunOnUI(() => RaisePropertyChanged(nameof(QueryAISetting)));
+                ScanHistoryStore.GetInstance().LoadArchive(history.SaveFilePath, true, ReturnDiskFolders, () => { });
+            }
+            else
+            {
+                DispatcherHelper.SyncRunOnUI(ChangeScanStatus);
+            }
+        }
+        catch
+        {
+        }
+    }
+    void ReturnDiskFolders(bool result)
+    {
+        this.UpdateTreeFolder(result);
+    }
+
+
+    void ChangeScanStatus()
+    {
+        this.IsHasDeepScan = false;
+        this.ProgressStatus = ScanProgress2.QuickStop;
+        this.ScanStatus = TaskState.Stop;
+    }
+    void LoadHistoryCompleted()
+    {
+        this.EnableLoadResult = true;
+    }
+    /// <summary>
+    /// 强制停止扫描并等待结束
+    /// </summary>
+    void ForceStopScan()
+    {
+        try
+        {
+            string str = string.Format(RuntimeGuard.dpy(2051056049), ScanProgress, ScanType, DataParseHelper.ScanTotalFileCount, DataParseHelper.ScanTotalFileSize);
+            ProcessHelper.LogInfo(str);
+            DiskScanner.Instance.StopScan();
+
+            DataParseHelper.PauseParseJson(false);
+            DataParseHelper.ClearJsonQueue();
+            var count = 5;
+            // Waits at most 5 polls of 1 s for the scanner to stop, then returns whether or not it
+            // has stopped.
+            while (DiskScanner.Instance.IsScaning && count > 0)
+            {
+                count--;
+                Thread.Sleep(1000);
+            }
+        }
+        catch { }
+    }
+    #endregion
+}

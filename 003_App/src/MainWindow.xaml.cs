@@ -1,0 +1,389 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Shell;
+using App;
+using TS.MvvmLight.Command;
+using TS.MvvmLight.Messaging;
+using TS.MvvmLight.Threading;
+using SytaRel;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
+
+public sealed partial class DiskScanViewModel2 : ScanViewModelBase
+{
+    #region fields
+
+    /// <summary>
+    /// 注册窗口是否注册成功
+    /// </summary>
+    private bool _isRegsitered;
+
+    private ScanProgress2 _progressStatus;
+    private bool displayAIScan;
+    private List<int> _folderIndexs;
+    private List<int> _typeFolderIndexs;
+    private Task _aiReportGenerateTask;
+    private ConcurrentQueue<FilterCondition> _filterConditionQueue;
+    private AutoResetEvent _filterAutoEvent;
+    private CancellationTokenSource _filterTokenSource;
+    private ContextMenuKind _contextMenuMode;
+    private readonly List<DiskBaseWrapper> _highligtedChecks = new List<DiskBaseWrapper>();
+    private bool _displayPro = true;
+    private ConcurrentQueue<DiskFolder> _folderQueue = new ConcurrentQueue<DiskFolder>();
+    private CancellationTokenSource _folderTokenSource = new CancellationTokenSource();
+    private AutoResetEvent _folderAutoEvent = new AutoResetEvent(false);
+    #endregion
+
+    #region constructor
+    public DiskScanViewModel2()
+    {
+        // Sets up the filter worker state before any filter change can reach
+        // OnFilterConditionChanged.
+        FilterIns();
+    }
+    #endregion
+
+    #region property
+    /// <summary>
+    /// 命令：付款中窗体
+    /// </summary>
+    public DelegateCommand ExecuteClosePro => new DelegateCommand(CloseProAction);
+    /// <summary>
+    /// Each access to these command properties builds a new command, so a binding keeps whichever
+    /// instance it read first.
+    /// </summary>
+    public DelegateCommand ExecuteBuy => new DelegateCommand(async () => await BuyActionAsync());
+    public DelegateCommand ExecuteOpenAIScan => new DelegateCommand(ExecuteOpenAIScanAction);
+    public DelegateCommand ExecuteRecoverHighlightedItems => new DelegateCommand(RecoverHighlightedItems);
+    public DelegateCommand ExecuteToggleHighlightedChecked => new DelegateCommand(ToggleHighlightedChecked);
+    public DelegateCommand ExecuteCheckUnrecoveredItems => new DelegateCommand(CheckUnrecoveredItems);
+    public DelegateCommand ExecuteToggleAllItems => new DelegateCommand(ToggleAllItems);
+
+    /// <summary>
+    /// 获得/设置 是否是注册软件
+    /// </summary>
+    public bool IsRegsitered
+    {
+        get => _isRegsitered;
+        set
+        {
+            if (_isRegsitered != value)
+            {
+                _isRegsitered = value;
+                RaisePropertyChanged(nameof(IsRegsitered));
+            }
+        }
+    }
+
+    public bool DisplayPro
+    {
+        get => _displayPro;
+        set
+        {
+            if (_displayPro != value)
+            {
+                _displayPro = value;
+                RaisePropertyChanged(nameof(DisplayPro));
+            }
+        }
+    }
+
+    public ScanProgress2 ProgressStatus
+    {
+        get => _progressStatus;
+        set
+        {
+            if (_progressStatus != value)
+            {
+                _progressStatus = value;
+                RaisePropertyChanged(nameof(ProgressStatus));
+            }
+        }
+    }
+
+    /// <summary>
+    /// 是否展示上方快速捞回丢失视频条
+    /// </summary>
+    public bool DisplayAIScan
+    {
+        get => displayAIScan;
+        set
+        {
+            if (displayAIScan != value)
+            {
+                displayAIScan = value;
+                RaisePropertyChanged(nameof(DisplayAIScan));
+            }
+        }
+    }
+
+    public List<int> FolderIndexs
+    {
+        get => _folderIndexs;
+        set
+        {
+            if (_folderIndexs != value)
+            {
+                _folderIndexs = value;
+                RaisePropertyChanged(nameof(FolderIndexs));
+            }
+        }
+    }
+
+    public List<int> TypeFolderIndexs
+    {
+        get => _typeFolderIndexs;
+        set
+        {
+            if (_typeFolderIndexs != value)
+            {
+                _typeFolderIndexs = value;
+                RaisePropertyChanged(nameof(TypeFolderIndexs));
+            }
+        }
+    }
+
+    public ContextMenuKind ContextMenuMode
+    {
+        get => _contextMenuMode;
+        set
+        {
+            // A change of mode re-raises every derived menu flag, because those flags have no
+            // backing fields of their own.
+            if (_contextMenuMode != value)
+            {
+                _contextMenuMode = value;
+                RaisePropertyChanged(nameof(ContextMenuMode));
+                RaisePropertyChanged(nameof(IsSingleFolderMenu));
+                RaisePropertyChanged(nameof(IsMultiMenu));
+                RaisePropertyChanged(nameof(IsSingleFileMenu));
+                RaisePropertyChanged(nameof(IsBlankMenu));
+            }
+        }
+    }
+
+    public bool IsSingleFileMenu => ContextMenuMode == ContextMenuKind.File;
+
+    public bool IsSingleFolderMenu => ContextMenuMode == ContextMenuKind.Folder;
+
+    public bool IsMultiMenu => ContextMenuMode == ContextMenuKind.Multi;
+
+    public bool IsBlankMenu => ContextMenuMode == ContextMenuKind.Blank;
+
+    public bool EnableAdvancedContextMenu => true;
+
+    public string RecoverHighlightedHeader => string.Format(LanguageSettings.GetLocalizedString(GlobalConst.Text.RecoverHighlightedHeader), _highligtedChecks.Count);
+
+    public string ToggleHighlightedCheckedHeader
+    {
+        get
+        {
+            // With nothing highlighted, the header offers "check". It offers "uncheck" only when
+            // every highlighted item is checked; a null IsChecked counts as unchecked.
+            if (_highligtedChecks.Count == 0)
+            {
+                return LanguageSettings.GetLocalizedString(GlobalConst.Text.HighlightCheck);
+            }
+            if (_highligtedChecks.All(node => node.IsChecked.GetValueOrDefault()))
+            {
+                return LanguageSettings.GetLocalizedString(GlobalConst.Text.HighlightUnCheck);
+            }
+            return LanguageSettings.GetLocalizedString(GlobalConst.Text.HighlightCheck);
+        }
+    }
+
+    public string ToggleAllItemsHeader
+    {
+        get
+        {
+            if (IsSelectedAll())
+            {
+                return LanguageSettings.GetLocalizedString(GlobalConst.Text.SelectAllCheck);
+            }
+            return LanguageSettings.GetLocalizedString(GlobalConst.Text.SelectUncheckAll);
+        }
+    }
+    #endregion
+
+    #region method
+    /// <summary>
+    /// Applies a scan-phase change to the bound state. Runs inline on the UI thread, otherwise
+    /// marshals there, so property-changed events always fire on the dispatcher thread.
+    /// </summary>
+    private void SetProgressBar(ScanProgress2 progressStatus, int scanCode)
+    {
+        // Any exception thrown while applying a phase is swallowed, so a failing scanner query
+        // leaves earlier assignments in place and skips the rest of that case.
+        void task()
+        {
+            try
+            {
+                ProgressStatus = progressStatus;
+
+                switch (progressStatus)
+                {
+                    case ScanProgress2.QuickScaning:
+                        // The quick phase asks the scanner for its recommended mode;
+                        // IsLookFastScan follows from that, not from the phase name.
+                        IsOnlyCombineScan = DiskScanner.Instance.CanUseCombineScan();
+                        ScanType = DiskScanner.Instance.GetRecommendedScanMode();
+                        IsLookFastScan = ScanType == ScanMode.FastScan;
+                        break;
+                    case ScanProgress2.DeepScaning:
+                        // A deep phase always forces the combined mode, whatever was recommended
+                        // during the quick phase.
+                        ScanType = ScanMode.CombineScan;
+                        IsOnlyCombineScan = DiskScanner.Instance.CanUseCombineScan();
+                        IsSupportMergeScan = DiskScanner.Instance.IsSupportMergeScan;
+                        // Only when merge scanning is supported and no deep scan has run yet does
+                        // the bar jump to a starting value of 10.
+                        if (IsSupportMergeScan && !IsHasDeepScan)
+                        {
+                            this.SetProgressBarValue(10);
+                        }
+                        break;
+                    // Stop and completion differ only in the ScanStatus they record; scanCode is
+                    // passed straight to the progress bar in each case.
+                    case ScanProgress2.QuickStop:
+                        ScanStatus = TaskState.Stop;
+                        SetProgressBarValue(scanCode);
+                        SetProgressBarStatusByIsHide(DiskScanner.Instance.IsDeepScan);
+                        break;
+                    case ScanProgress2.DeepStop:
+                        ScanStatus = TaskState.Stop;
+                        SetProgressBarValue(scanCode);
+                        SetProgressBarStatusByIsHide(DiskScanner.Instance.IsDeepScan);
+                        break;
+                    case ScanProgress2.QuickCompleted:
+                    case ScanProgress2.DeepCompleted:
+                        ScanStatus = TaskState.Complete;
+                        SetProgressBarValue(scanCode);
+                        SetProgressBarStatusByIsHide(DiskScanner.Instance.IsDeepScan);
+                        break;
+                }
+            }
+            catch
+            {
+            }
+        }
+
+        if (Dispatcher.CheckAccess())
+        {
+            task();
+        }
+        else
+        {
+            Dispatcher.UIThread(task);
+        }
+    }
+    #endregion
+
+    #region 扫描结束处理
+    /// <summary>
+    /// Runs once a scan ends. Shared UI state is reset before any early return, so exiting the app,
+    /// leaving small-memory mode or an interrupted deep scan still leave the search and taskbar
+    /// idle.
+    /// </summary>
+    private async void RealTimeUserActivateValidCallback(int scanStatusCode)
+    {
+        try
+        {
+            _gifLoadTimer?.Stop();
+            IsQuerying = false;
+            IsTextSearching = false;
+            Messenger.Default.Send(true, ViewAction.EnableHistory);
+            IsSupportMergeScan = DiskScanner.Instance.IsSupportMergeScan;
+            IsTextSearching = false;
+            // The taskbar indicator is cleared here, so a scan that ends on any path never leaves
+            // it showing progress.
+            TaskbarProgress.SetProgressState(TaskbarItemProgressState.None);
+            TaskbarProgress.SetProgressValue(0);
+            DisplayAIScan = false;
+            // While the app is exiting, nothing further is shown or sent.
+            if (IsExitingApp)
+            {
+                return;
+            }
+
+            // Leaving small-memory mode replaces the normal completion flow: no ScanComplete
+            // message is sent and the quick-scan button is not reset here.
+            if (EnableSmallMemory)
+            {
+                EnableSmallMemory = false;
+                ExitSmallMemoryMode();
+                return;
+            }
+            IsAIScanReportAvailable = false;
+            // Only status codes 0 and 7 check for an interrupted deep scan. If one is found, this
+            // path returns without sending ScanComplete.
+            if (scanStatusCode == 0 || scanStatusCode == 7)
+            {
+                // The check runs in the background. The exit flag is tested again afterwards
+                // because the app may begin closing during the await.
+                var result = await DialogHelper.RunInBackgroundAsync(HasDeepScanInterrupted);
+                if (result)
+                {
+                    if (!IsExitingApp)
+                    {
+                        IsAIScanReportAvailable = DialogHelper.HasActiveScan();
+                        ResetQuickScanBtnStatus();
+                    }
+
+                    return;
+                }
+            }
+            if (IsExitingApp)
+            {
+                return;
+            }
+
+            // Code 32 is forwarded as-is. Every other code is replaced by the current ScanStatus
+            // set by SetProgressBar.
+            if (scanStatusCode == 32)
+            {
+                Messenger.Default.Send<object>(scanStatusCode, ViewAction.ScanComplete);
+            }
+            else
+            {
+                Messenger.Default.Send<object>((int)ScanStatus, ViewAction.ScanComplete);
+            }
+
+            DialogHelper.PostToUiIfMinimized();
+
+            ResetQuickScanBtnStatus();
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, LogMessage.RegisterError);
+        }
+        finally
+        {
+            // Runs on every path, including early returns and logged exceptions. Being async void,
+            // the method's errors would otherwise go unobserved, so they are caught and logged.
+            MainViewModel.Instance.RequestUserSupport();
+        }
+    }
+    #endregion
+
+    #region 过滤器
+    /// <summary>
+    /// When no scan is running, the continuation runs at once. Otherwise it runs only after
+    /// WaitFilterThreadExit returns on a pool thread, so the caller's UI thread is not blocked
+    /// while the filter worker stops.
+    /// </summary>
+    private async Task OnFilterConditionChanged(Action continuation)
+    {
+        if (!DiskScanner.Instance.IsScaning)
+        {
+            continuation?.Invoke();
+            return;
+        }
+        await Task.Factory.StartNew(WaitFilterThreadExit, TaskCreationOptions.PreferFairness);
+        continuation?.Invoke();
+    }
+    #endregion
+}

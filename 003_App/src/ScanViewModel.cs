@@ -1,0 +1,173 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using TS.Common.Helper;
+using TS.MvvmLight;
+using TS.MvvmLight.Command;
+using TS.MvvmLight.Messaging;
+using UpdateCom.Model;
+
+/// <summary>
+/// 扫描视图绑定类
+/// </summary>
+public sealed class ScanViewModel : ViewModelBase
+{
+    #region Properties & Indexers : 属性与索引
+    private List<IconListItem> _fhConfigs;
+    /// <summary>
+    /// 列表项属性
+    /// </summary>
+    public List<IconListItem> FhConfigs
+    {
+        get { return _fhConfigs; }
+        set
+        {
+            // Reference comparison: assigning the same list instance again raises no change
+            // notification, even if its items have changed.
+            if (_fhConfigs == value)
+                return;
+
+            _fhConfigs = value;
+
+            this.RaisePropertyChanged("FhConfigs");
+        }
+    }
+
+    private bool _isRefreshing;
+    /// <summary>
+    /// 刷新标志属性
+    /// </summary>
+    public bool IsRefreshing
+    {
+        get { return _isRefreshing; }
+        set
+        {
+            if (_isRefreshing == value)
+                return;
+
+            _isRefreshing = value;
+
+            this.RaisePropertyChanged("IsRefreshing");
+        }
+    }
+    #endregion
+
+    #region Methods : 函数
+
+    #region ExecuteRefresh : 刷新命令函数
+    /// <summary>
+    /// ExecuteRefresh : 刷新命令函数
+    /// </summary>
+    public DelegateCommand ExecuteRefresh
+    {
+        // Each read of this property builds a new command instance.
+        get
+        {
+            return new DelegateCommand(() =>
+            {
+                // Prevents overlapping refreshes while a fetch is already in flight.
+                if(IsRefreshing == true)
+                {
+                    return ;
+                }
+
+                IsRefreshing = true;
+
+                // LongRunning gives the config fetch its own thread, so the UI thread stays
+                // responsive.
+                var taskscan = Task.Factory.StartNew(() =>
+                {
+                    return FhConfigMgr.Instance.GetFhConfigList();
+                }, TaskCreationOptions.LongRunning);
+
+                // ConfigureAwait(true) runs the continuation on the captured context, so FhConfigs
+                // and the updater call happen on the UI thread.
+                taskscan.ConfigureAwait(true).GetAwaiter().OnCompleted(() =>
+                {
+                    //FhConfigs集合重新赋值，相应刷新的界面自动刷新
+                    this.FhConfigs = taskscan.Result;
+
+                    // Takes the first entry whose Name matches Defines.NAME_SOFTWARE and passes
+                    // its download URLs and size to the updater.
+                    var list = taskscan.Result.FirstOrDefault(fh => fh.Name == Defines.NAME_SOFTWARE);
+
+                    LifecycleHost.Instance.AppMgr_Updater_Execute(list.DownloadUrls, list.Size);
+                });
+            });
+        }
+    }
+    #endregion
+
+    #region ExecuteCancel : 取消命令函数
+    /// <summary>
+    /// ExecuteCancel : 取消命令函数
+    /// </summary>
+    public DelegateCommand ExecuteCancel
+    {
+        get
+        {
+            return new DelegateCommand(() =>
+            {
+                // The message and its token are the same value, so only recipients registered with
+                // that token receive it.
+                Messenger.Default.Send(ViewAction.CancelTipsType, ViewAction.CancelTipsType);
+                // Disposes the shared scanner instance returned by GetInstance().
+                DriveScanner.GetInstance().Dispose();
+            });
+        }
+    }
+    #endregion
+
+    #region ExecuteOpenSetting : 打开设置命令函数
+    /// <summary>
+    /// ExecuteOpenSetting : 打开设置命令函数
+    /// </summary>
+    public DelegateCommand ExecuteOpenSetting
+    {
+        get
+        {
+            return new DelegateCommand(() =>
+            {
+                try
+                {
+                    // XP, Vista and 7 take the process-start branch, and every later platform
+                    // opens a web page instead.
+                    var platform = SystemInfo.GetPlatform();
+                    if (platform == PlatformVersion.WinXP || platform == PlatformVersion.WinVista || platform == PlatformVersion.Win7)
+                    {
+                        using (System.Diagnostics.Process.Start("", ""))
+                        {
+                        }
+                    }
+                    else
+                    {
+                        WebSiteHelper.OpenWebSite("");
+                    }
+                }
+                catch
+                {
+                }
+            });
+        }
+    }
+    #endregion
+
+    #region ExecuteStartScan : 开始扫描命令函数
+    /// <summary>
+    /// ExecuteStartScan : 开始扫描命令函数
+    /// </summary>
+    public DelegateCommand ExecuteStartScan
+    {
+        get
+        {
+            return new DelegateCommand(() =>
+            {
+                // Starts a scan of every partition through the shared scanner instance.
+                DriveScanner.GetInstance().ScanAllPartitions(false);
+            });
+        }
+    }
+    #endregion
+
+    #endregion
+}

@@ -1,0 +1,22 @@
+using SytaRel;
+using SytaRel.Models;
+
+public sealed class SelectedOptionBind : SelectedBindBase
+{
+	/// <summary>
+	/// Holds the product option chosen for this selection.
+	/// </summary>
+	private AppServices.ProductHint option;
+
+	public AppServices.ProductHint Option
+	{
+		get
+		{
+		    return option;
+		}
+		set
+		{
+		    option = value;
+		}
+	}
+}

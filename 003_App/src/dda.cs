@@ -1,0 +1,1123 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.MemoryMappedFiles;
+using System.IO.Pipes;
+using System.Runtime.ExceptionServices;
+using System.Security;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using SytaRel;
+using SytaRel.Helper;
+using SytaRel.Models;
+using SytaRel.Models.PipeMsg;
+
+public sealed partial class ScanPipeClient : PipeClientBase2
+{
+    private static ScanPipeClient instance;
+
+    private static readonly object instanceLock = new object();
+
+    private Action<double> progressHandlers;
+
+    private Action<ulong, ulong> scanResultHandlers;
+
+    public Action<int> ScanCompleted;
+
+    private bool enableSmallMemory;
+
+    private int completedSteps;
+
+    private double totalSteps;
+
+    private bool twoPhase;
+
+    private double lastProgress;
+
+    private long busyFlag;
+
+    private bool running;
+
+    private MemoryMappedFile mappedFile;
+
+    private MemoryMappedViewStream mappedView;
+
+    private CancellationTokenSource loopCancellation;
+
+    private readonly object loopLock = new object();
+
+    private GAHighCluster pendingCluster;
+
+    private volatile IntPtr dataReadyEvent = IntPtr.Zero;
+
+    private volatile IntPtr ackEvent = IntPtr.Zero;
+
+    private DateTime lastReportTime = DateTime.UtcNow;
+
+    private ScanPipeClient()
+    {
+    }
+
+    public override string Name
+    {
+        get
+        {
+            return PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051072262));
+        }
+    }
+
+    public override string InPipeName()
+    {
+        return string.Concat(PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051072283)), RuntimeGuard.dpy(2051021783), NativeMethods2.InstanceId);
+    }
+
+    public override string OutPipeName()
+    {
+        return PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051073740)) + RuntimeGuard.dpy(2051021783) + NativeMethods2.InstanceId;
+    }
+
+    public override string ProcessArguments()
+    {
+        return NativeMethods2.InstanceId ?? string.Empty;
+    }
+
+    /// <summary>
+    /// 1 MiB. This is the largest reply SendRequest can read in one call.
+    /// </summary>
+    public override uint ReadBufferSize()
+    {
+        return 1048576u;
+    }
+
+    /// <summary>
+    /// Double-checked locking: the second check inside the lock stops two threads that both saw
+    /// null from creating two instances.
+    /// </summary>
+    public static ScanPipeClient GetInstance()
+    {
+        if (ScanPipeClient.instance == null)
+        {
+            lock (ScanPipeClient.instanceLock)
+            {
+                bool flag = ScanPipeClient.instance == null;
+                if (flag)
+                {
+                    ScanPipeClient.instance = new ScanPipeClient();
+                }
+            }
+        }
+        return ScanPipeClient.instance;
+    }
+
+    /// <summary>
+    /// Lock-free add: the delegate is rebuilt and swapped with CompareExchange, and this retries
+    /// until no other thread has swapped in between.
+    /// </summary>
+    public void AddProgressHandler(Action<double> handler)
+    {
+        Action<double> action = this.progressHandlers;
+        while (true)
+        {
+            Action<double> action2 = action;
+            Action<double> value = (Action<double>)Delegate.Combine(action2, handler);
+            action = Interlocked.CompareExchange<Action<double>>(ref this.progressHandlers, value, action2);
+            if ((object)action == (object)action2)
+            {
+                break;
+            }
+        }
+    }
+
+    public void RemoveProgressHandler(Action<double> handler)
+    {
+        Action<double> action = this.progressHandlers;
+        while (true)
+        {
+            Action<double> action2 = action;
+            Action<double> value = (Action<double>)Delegate.Remove(action2, handler);
+            action = Interlocked.CompareExchange<Action<double>>(ref this.progressHandlers, value, action2);
+            if ((object)action == (object)action2)
+            {
+                break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Same lock-free pattern for the scan-result handlers. Only the parameter types distinguish
+    /// these overloads from the progress ones.
+    /// </summary>
+    public void AddProgressHandler(Action<ulong, ulong> handler)
+    {
+        Action<ulong, ulong> action = this.scanResultHandlers;
+        while (true)
+        {
+            Action<ulong, ulong> action2 = action;
+            Action<ulong, ulong> value = (Action<ulong, ulong>)Delegate.Combine(action2, handler);
+            action = Interlocked.CompareExchange<Action<ulong, ulong>>(ref this.scanResultHandlers, value, action2);
+            if ((object)action == (object)action2)
+            {
+                break;
+            }
+        }
+    }
+
+    public void RemoveProgressHandler(Action<ulong, ulong> handler)
+    {
+        Action<ulong, ulong> action = this.scanResultHandlers;
+        while (true)
+        {
+            Action<ulong, ulong> action2 = action;
+            Action<ulong, ulong> value = (Action<ulong, ulong>)Delegate.Remove(action2, handler);
+            action = Interlocked.CompareExchange<Action<ulong, ulong>>(ref this.scanResultHandlers, value, action2);
+            if ((object)action == (object)action2)
+            {
+                break;
+            }
+        }
+    }
+
+    public bool EnableSmallMemory
+    {
+        get
+        {
+            return this.enableSmallMemory;
+        }
+
+        set
+        {
+            this.enableSmallMemory = value;
+        }
+    }
+
+    public int GetCompletedSteps()
+    {
+        return this.completedSteps;
+    }
+
+    public void SetCompletedSteps(int value)
+    {
+        this.completedSteps = value;
+    }
+
+    public double GetTotalSteps()
+    {
+        return this.totalSteps;
+    }
+
+    public void SetTotalSteps(double value)
+    {
+        this.totalSteps = value;
+    }
+
+    public bool IsTwoPhase()
+    {
+        return this.twoPhase;
+    }
+
+    public void SetTwoPhase(bool value)
+    {
+        this.twoPhase = value;
+    }
+
+    public double GetLastProgress()
+    {
+        return this.lastProgress;
+    }
+
+    public void SetLastProgress(double value)
+    {
+        this.lastProgress = value;
+    }
+
+    /// <summary>
+    /// Busy is stored as a long so Interlocked can read and write it atomically. 1 means busy.
+    /// </summary>
+    public bool IsBusy()
+    {
+        return Interlocked.Read(ref this.busyFlag) == 1L;
+    }
+
+    private void SetBusy(bool value)
+    {
+        Interlocked.Exchange(ref this.busyFlag, value ? 1L : 0L);
+    }
+
+    public bool IsRunning()
+    {
+        return this.running;
+    }
+
+    private void SetRunning(bool value)
+    {
+        this.running = value;
+    }
+
+    /// <summary>
+    /// Removes handlers one by one from a snapshot of each invocation list. Any exception is
+    /// swallowed, so clearing never throws.
+    /// </summary>
+    public void ClearHandlers()
+    {
+        try
+        {
+            bool flag = this.progressHandlers != null;
+            if (flag)
+            {
+                Delegate[] invocationList = this.progressHandlers.GetInvocationList();
+                for (int i = 0; i < invocationList.Length; i++)
+                {
+                    Action<double> action = invocationList[i] as Action<double>;
+                    bool flag2 = action != null;
+                    if (flag2)
+                    {
+                        this.RemoveProgressHandler(action);
+                    }
+                }
+            }
+            bool flag3 = this.ScanCompleted != null;
+            if (flag3)
+            {
+                IEnumerator enumerator = this.ScanCompleted.GetInvocationList().GetEnumerator();
+                while (enumerator.MoveNext())
+                {
+                    object obj = enumerator.Current;
+                    Action<int> action2 = obj as Action<int>;
+                    bool flag4 = action2 != null;
+                    if (flag4)
+                    {
+                        this.ScanCompleted -= action2;
+                    }
+                }
+            }
+            bool flag5 = this.scanResultHandlers != null;
+            if (flag5)
+            {
+                IEnumerator enumerator = this.scanResultHandlers.GetInvocationList().GetEnumerator();
+                while (enumerator.MoveNext())
+                {
+                    object obj2 = enumerator.Current;
+                    Action<ulong, ulong> action3 = obj2 as Action<ulong, ulong>;
+                    bool flag6 = action3 != null;
+                    if (flag6)
+                    {
+                        this.RemoveProgressHandler(action3);
+                    }
+                }
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public void SendFrame(byte[] payload, FrameKind kind)
+    {
+        try
+        {
+            // If the connection fails, everything is torn down so the next call starts again from
+            // scratch instead of reusing half-opened pipes or mappings.
+            bool flag = !this.EnsureConnected();
+            if (flag)
+            {
+                this.Dispose();
+                return;
+            }
+            // Frame layout in the shared view: a 4-byte kind at offset 0, a 4-byte payload length
+            // at offset 4, then the payload from offset 8. The message loop reads the same layout
+            // back, so both sides must keep this order.
+            this.mappedView.Seek(0L, SeekOrigin.Begin);
+            byte[] buffer = BitConverter.GetBytes((int)kind);
+            this.mappedView.Write(buffer, 0, buffer.Length);
+            byte[] bytes = BitConverter.GetBytes(payload.Length);
+            this.mappedView.Write(bytes, 0, bytes.Length);
+            this.mappedView.Write(payload, 0, payload.Length);
+            // The payload already sits in shared memory. Command 1 only tells the other process
+            // that a frame is ready.
+            string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+            {
+                Cmd = 1
+            });
+            this.SendRequest<string>(json, out PipeMsg<string> _);
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051073717));
+        }
+    }
+
+    /// <summary>
+    /// Opens resources in a fixed order: pipes, then the shared mapping, then the two named events.
+    /// Each stage runs only while its field is still unset, so repeated calls reuse what already
+    /// exists. Any false return leaves the earlier stages open for Dispose to release.
+    /// </summary>
+    private bool EnsureConnected()
+    {
+        bool flag = !this.Connect();
+        bool result;
+        if (flag)
+        {
+            result = false;
+        }
+        else
+        {
+            bool flag2 = this.inPipe == null;
+            if (flag2)
+            {
+                this.inPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), this.InPipeName(), PipeDirection.InOut);
+                this.outPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), this.OutPipeName(), PipeDirection.InOut);
+                // Both pipes must connect within the timeout. If either one fails, the attempt
+                // fails, even though the pipe objects have already been assigned.
+                bool flag3 = !base.WaitForConnection(this.inPipe, this.GetTimeout()) || !base.WaitForConnection(this.outPipe, this.GetTimeout());
+                if (flag3)
+                {
+                    return false;
+                }
+            }
+            bool flag4 = this.mappedFile == null;
+            if (flag4)
+            {
+                this.mappedFile = MemoryMappedFile.OpenExisting(string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId), MemoryMappedFileRights.ReadWrite);
+                // The view spans 94372352 bytes, that is 90 MiB (94371840) plus 512 bytes. Every
+                // frame header and payload written here or read by the message loop must fit
+                // inside it.
+                this.mappedView = this.mappedFile.CreateViewStream(0L, 94372352L, MemoryMappedFileAccess.ReadWrite);
+                bool flag5 = this.mappedFile == null || this.mappedView == null;
+                if (flag5)
+                {
+                    return false;
+                }
+            }
+            bool flag6 = this.dataReadyEvent == IntPtr.Zero;
+            if (flag6)
+            {
+                this.dataReadyEvent = NativeMethods2.fya(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072667)));
+                this.ackEvent = NativeMethods2.fya(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072616)));
+                bool flag7 = this.dataReadyEvent == IntPtr.Zero || this.ackEvent == IntPtr.Zero;
+                if (flag7)
+                {
+                    return false;
+                }
+                // The message loop starts only when the events are first opened. Since Dispose
+                // clears the event handles, each fresh connection starts exactly one new loop.
+                this.loopCancellation = new CancellationTokenSource();
+                Task.Factory.StartNew(new Action(this.RunMessageLoop), this.loopCancellation.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }
+            result = true;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Dispose always runs, whatever the outcome. The result is true only when the process existed
+    /// and the fya check on its brv value returned false. When that check returns true, a crash
+    /// report is sent instead.
+    /// </summary>
+    public bool TryCompleteScan()
+    {
+        bool result = false;
+        try
+        {
+            bool flag = this.process != null;
+            if (flag)
+            {
+                this.process.jso();
+                bool flag2 = this.process != null;
+                if (flag2)
+                {
+                    string message = string.Format(RuntimeGuard.dpy(2051072545), this.process.brv());
+                    ProcessHelper.LogInfo(message);
+                    bool flag3 = NativeMethods2.fya(this.process.brv());
+                    if (flag3)
+                    {
+                        AnalyticsReporter2.ReportCrashScan();
+                    }
+                    else
+                    {
+                        result = true;
+                    }
+                }
+            }
+        }
+        catch (Exception)
+        {
+        }
+        this.Dispose();
+        return result;
+    }
+
+    /// <summary>
+    /// Does nothing unless the process is active. Command 2 is fire-and-forget, and its reply is
+    /// ignored.
+    /// </summary>
+    public void SendStopRequest()
+    {
+        if (!this.IsProcessActive())
+        {
+            return;
+        }
+        string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+        {
+            Cmd = 2
+        });
+        this.SendRequest<string>(json, out PipeMsg<string> _);
+        ProcessHelper.LogInfo(RuntimeGuard.dpy(2051073643));
+    }
+
+    /// <summary>
+    /// Command 3 is fire-and-forget, like the stop request.
+    /// </summary>
+    public void SendRestartRequest()
+    {
+        bool flag = !this.IsProcessActive();
+        if (!flag)
+        {
+            string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+            {
+                Cmd = 3
+            });
+            this.SendRequest<string>(json, out PipeMsg<string> _);
+            ProcessHelper.LogInfo(RuntimeGuard.dpy(2051073658));
+        }
+    }
+
+    /// <summary>
+    /// Each close is wrapped in its own try block, so one failure cannot stop the remaining
+    /// cleanup.
+    /// </summary>
+    public void CloseConnections()
+    {
+        try
+        {
+            this.inPipe?.Close();
+        }
+        catch (Exception)
+        {
+        }
+        try
+        {
+            this.outPipe?.Close();
+        }
+        catch (Exception)
+        {
+        }
+        try
+        {
+            this.process?.jsn();
+        }
+        catch (Exception)
+        {
+        }
+        ProcessHelper.LogInfo(RuntimeGuard.dpy(2051073620));
+    }
+
+    /// <summary>
+    /// QueryScanResult gets 15 seconds. After that, the connections are closed and -99 is returned,
+    /// while the task itself keeps running.
+    /// </summary>
+    public int RunScanWithTimeout()
+    {
+        Task<int> task = Task.Factory.StartNew<int>(new Func<int>(this.QueryScanResult), TaskCreationOptions.LongRunning);
+        bool flag = task.Wait(TimeSpan.FromSeconds(15.0));
+        int result;
+        if (flag)
+        {
+            result = task.Result;
+        }
+        else
+        {
+            this.CloseConnections();
+            result = -99;
+        }
+        return result;
+    }
+
+    public int SendBufferRequest(byte[] buffer)
+    {
+        try
+        {
+            // Each buffer request starts from a fresh connection. The buffer goes into shared
+            // memory as frame kind 9 and is announced with command 6.
+            this.Dispose();
+            bool flag = !this.EnsureConnected();
+            if (flag)
+            {
+                this.Dispose();
+                return -99;
+            }
+            this.mappedView.Seek(0L, SeekOrigin.Begin);
+            byte[] bytes = BitConverter.GetBytes(9);
+            this.mappedView.Write(bytes, 0, bytes.Length);
+            byte[] bytes2 = BitConverter.GetBytes(buffer.Length);
+            this.mappedView.Write(bytes2, 0, bytes2.Length);
+            this.mappedView.Write(buffer, 0, buffer.Length);
+            string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+            {
+                Cmd = 6
+            });
+            this.SendRequest<string>(json, out PipeMsg<string> response);
+            // -99 is the shared failure code for no reply, no connection, or an exception.
+            bool flag2 = response == null;
+            int result;
+            if (flag2)
+            {
+                result = -99;
+            }
+            else
+            {
+                result = response.Code;
+            }
+            return result;
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051073717));
+        }
+        return -99;
+    }
+
+    /// <summary>
+    /// Running mirrors the overwrite flag. A missing file shows a warning and completes
+    /// immediately. If a previous operation is still busy, nothing starts and the callback is not
+    /// called.
+    /// </summary>
+    public void StartFileOperation(string filePath, bool overwrite, Action onComplete)
+    {
+        FileOperation operation = new FileOperation();
+        operation.Owner = this;
+        operation.FilePath = filePath;
+        operation.Overwrite = overwrite;
+        operation.CompletionCallback = onComplete;
+        this.SetRunning(operation.Overwrite);
+        bool flag = !File.Exists(operation.FilePath);
+        if (flag)
+        {
+            DialogHelper.ShowRepairPrompt(AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+            operation.CompletionCallback?.Invoke();
+        }
+        else
+        {
+            bool flag2 = this.IsBusy();
+            if (!flag2)
+            {
+                // Busy is set before the task starts, so a second call in between sees it and
+                // returns.
+                this.SetBusy(true);
+                operation.Task = Task.Factory.StartNew<Tuple<int, FileSystemType>>(new Func<Tuple<int, FileSystemType>>(operation.bls), TaskCreationOptions.LongRunning);
+                // ConfigureAwait(true) runs the completion on the captured context, so jrc can
+                // touch UI-bound state.
+                operation.Task.ConfigureAwait(true).GetAwaiter().OnCompleted(new Action(operation.jrc));
+            }
+        }
+    }
+
+    private Tuple<int, FileSystemType> RequestFileSystem(string path)
+    {
+        try
+        {
+            // Also starts from a fresh connection. The path travels in the Data field of command
+            // 7, not through shared memory.
+            this.Dispose();
+            bool flag = !this.EnsureConnected();
+            if (flag)
+            {
+                this.Dispose();
+                return Tuple.Create<int, FileSystemType>(-99, default(FileSystemType));
+            }
+            string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+            {
+                Cmd = 7,
+                Data = path
+            });
+            this.SendRequest<FileSystemType>(json, out PipeMsg<FileSystemType> pipeMsg);
+            bool flag2 = pipeMsg == null;
+            Tuple<int, FileSystemType> result;
+            if (flag2)
+            {
+                result = Tuple.Create<int, FileSystemType>(-99, default(FileSystemType));
+            }
+            else
+            {
+                result = Tuple.Create<int, FileSystemType>(pipeMsg.Code, pipeMsg.Data);
+            }
+            return result;
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051073717));
+        }
+        return Tuple.Create<int, FileSystemType>(-99, default(FileSystemType));
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    private void MessageLoop()
+    {
+        try
+        {
+            while (!this.loopCancellation.IsCancellationRequested)
+            {
+                try
+                {
+                    // uint.MaxValue is passed as the timeout, so the wait only returns when the
+                    // event fires or the wait fails. Any nonzero result ends the loop.
+                    bool flag = NativeMethods2.fya(this.dataReadyEvent, uint.MaxValue) != 0u;
+                    if (flag)
+                    {
+                        break;
+                    }
+                    bool flag2 = this.mappedFile == null || this.mappedView == null || this.dataReadyEvent == IntPtr.Zero;
+                    if (flag2)
+                    {
+                        break;
+                    }
+                    // Reads the header in the same layout SendFrame writes: kind, then length,
+                    // then payload.
+                    this.mappedView.Seek(0L, SeekOrigin.Begin);
+                    byte[] buffer = new byte[4];
+                    this.mappedView.Read(buffer, 0, buffer.Length);
+                    int num = BitConverter.ToInt32(buffer, 0);
+                    this.mappedView.Read(buffer, 0, buffer.Length);
+                    int num2 = BitConverter.ToInt32(buffer, 0);
+                    byte[] array = new byte[num2];
+                    int num3 = 0;
+                    // Read may return fewer bytes than requested, so it keeps reading until the
+                    // whole declared length has arrived.
+                    while (num3 < num2)
+                    {
+                        int num4 = this.mappedView.Read(array, num3, num2 - num3);
+                        num3 += num4;
+                    }
+                    switch (num)
+                    {
+                        case 3:
+                        {
+                            try
+                            {
+                                ProgressInfo progressInfo = DataParser.ParseProgress(array);
+                                double num6;
+                                // A zero Total counts as no progress within the current step,
+                                // which avoids dividing by zero.
+                                if (progressInfo.Total == 0)
+                                {
+                                    num6 = 0.0;
+                                }
+                                else
+                                {
+                                    num6 = (double)progressInfo.Progress / (double)progressInfo.Total;
+                                }
+                                double num7 = num6;
+                                bool flag3 = progressInfo.Sub_type == ProgressSubType.NeedFullPackAndRefillEmptyDirs;
+                                double percent;
+                                if (flag3)
+                                {
+                                    // Overall percent comes from the finished steps plus the
+                                    // fraction of the current step. For example, 1 step done, 4
+                                    // steps in total, and a fraction of 0.5 gives (1 + 0.5) / 4 *
+                                    // 100 = 37.5.
+                                    percent = (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 100.0;
+                                }
+                                else
+                                {
+                                    bool isTwoPhase = this.IsTwoPhase();
+                                    if (isTwoPhase)
+                                    {
+                                        // In two-phase mode the first 10 percent is reserved and
+                                        // the steps fill the remaining 90. The same inputs give 10
+                                        // + 1.5 / 4 * 90 = 43.75.
+                                        percent = 10.0 + (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 90.0;
+                                    }
+                                    else
+                                    {
+                                        percent = (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 100.0;
+                                    }
+                                }
+                                double num8 = percent;
+                                // Unchanged values are never re-reported, so handlers only see
+                                // changes.
+                                bool flag4 = this.GetLastProgress() != num8;
+                                if (flag4)
+                                {
+                                    this.SetLastProgress(num8);
+                                    // A size update during the first step is always reported at
+                                    // once and restarts the throttle clock.
+                                    bool flag5 = progressInfo.Type == ProgressType.Size && this.GetCompletedSteps() == 0;
+                                    if (flag5)
+                                    {
+                                        this.lastReportTime = DateTime.UtcNow;
+                                        this.ReportProgress(num8);
+                                    }
+                                    else
+                                    {
+                                        // A program update in the last step bypasses the throttle,
+                                        // so the final values are not held back.
+                                        bool flag6 = progressInfo.Type == ProgressType.Program && (double)this.GetCompletedSteps() == this.GetTotalSteps() - 1.0;
+                                        if (flag6)
+                                        {
+                                            this.ReportProgress(num8);
+                                        }
+                                        else
+                                        {
+                                            // All other updates are limited to one report per 300
+                                            // ms.
+                                            bool flag7 = (DateTime.UtcNow - this.lastReportTime).TotalMilliseconds >= 300.0;
+                                            if (flag7)
+                                            {
+                                                this.lastReportTime = DateTime.UtcNow;
+                                                this.ReportProgress(num8);
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ProcessHelper.LogError(ex, RuntimeGuard.dpy(2051073556));
+                            }
+                            break;
+                        }
+                        case 2:
+                        {
+                            // Frame kind 2 is the final result. After notifying listeners and
+                            // calling jsn on the process, the loop returns for good.
+                            int code = DataParser.ParseScanResult(array).Code;
+                            this.ScanCompleted?.Invoke(code);
+                            this.process?.jsn();
+                            return;
+                        }
+                        case 4:
+                            DataParser.ParseBufferAsync(array);
+                            break;
+                        case 6:
+                        {
+                            // Frame kind 6 is only decoded while small-memory mode is on.
+                            // Otherwise it is read and dropped.
+                            bool enableSmallMemory = this.EnableSmallMemory;
+                            if (enableSmallMemory)
+                            {
+                                SmallMemoryInfo smallMemoryInfo = DataParser.ParseSmallMemoryInfo(array);
+                                this.scanResultHandlers?.Invoke(smallMemoryInfo.FileCount, smallMemoryInfo.TotalFileSize);
+                            }
+                            break;
+                        }
+                        case 5:
+                            AnalyticsReporter2.fzf(EventCategory.Scan, AnalyticsEvent.Scan_BSectorsCheck, RuntimeGuard.dpy(2051019523));
+                            break;
+                        case 7:
+                        {
+                            GAHighCluster cluster = SerializableHelper.JsonDerialize<GAHighCluster>(Encoding.UTF8.GetString(array));
+                            bool flag8 = cluster != null;
+                            if (flag8)
+                            {
+                                // Status 0 clusters are held until a later cluster arrives. That
+                                // later cluster is then reported with the held entries merged in.
+                                bool flag9 = cluster.Status == 0;
+                                if (flag9)
+                                {
+                                    this.pendingCluster = cluster;
+                                }
+                                else
+                                {
+                                    bool flag10 = this.pendingCluster != null && this.pendingCluster.Dict != null && cluster.Dict != null;
+                                    if (flag10)
+                                    {
+                                        IEnumerator<string> enumerator = this.pendingCluster.Dict.Keys.GetEnumerator();
+                                        while (enumerator.MoveNext())
+                                        {
+                                            string key = enumerator.Current;
+                                            // Keys already present in the newer cluster keep their
+                                            // newer values. Only missing keys are copied from the
+                                            // held cluster.
+                                            bool flag11 = !cluster.Dict.ContainsKey(key);
+                                            if (flag11)
+                                            {
+                                                cluster.Dict.Add(key, this.pendingCluster.Dict[key]);
+                                            }
+                                        }
+                                    }
+                                    AnalyticsReporter2.ReportDictionaryEvent(cluster.Dict);
+                                    // The held cluster is cleared after every non-zero status,
+                                    // even when no merge happened.
+                                    this.pendingCluster = null;
+                                }
+                            }
+                            break;
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    // Runs after every frame, including failed ones, so the other process is
+                    // always released. Skipping this step could leave it waiting for an
+                    // acknowledgement that never comes.
+                    try
+                    {
+                        bool flag12 = this.dataReadyEvent != IntPtr.Zero;
+                        if (flag12)
+                        {
+                            NativeMethods2.fyg(this.dataReadyEvent);
+                        }
+                        bool flag13 = this.ackEvent != IntPtr.Zero;
+                        if (flag13)
+                        {
+                            NativeMethods2.fyf(this.ackEvent);
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+            }
+        }
+        finally
+        {
+            // The loop owns the cancellation source and disposes it on exit. This happens under
+            // loopLock, so it does not race with Dispose cancelling the same source.
+            try
+            {
+                lock (this.loopLock)
+                {
+                    bool flag14 = this.loopCancellation != null;
+                    if (flag14)
+                    {
+                        this.loopCancellation.Dispose();
+                        this.loopCancellation = null;
+                    }
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// requestLock allows only one request/response exchange on the pipe pair at a time, so replies
+    /// cannot be matched to the wrong request.
+    /// </summary>
+    private void SendRequest<T>(string json, out PipeMsg<T> response)
+    {
+        response = null;
+        lock (this.requestLock)
+        {
+            try
+            {
+                bool flag = this.inPipe != null && this.inPipe.IsConnected && this.outPipe != null && this.outPipe.IsConnected;
+                if (flag)
+                {
+                    // On the wire, the JSON is UTF-8 encoded, then Base64 encoded, then UTF-8
+                    // encoded again.
+                    byte[] buffer = Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
+                    this.inPipe.Write(buffer, 0, buffer.Length);
+                    this.inPipe.Flush();
+                    // Waits until the other side has drained the request before reading, so the
+                    // reply read belongs to this request.
+                    this.inPipe.WaitForPipeDrain();
+                    buffer = new byte[(int)this.ReadBufferSize()];
+                    // The reply is taken from a single Read into a buffer of ReadBufferSize (1
+                    // MiB). The response stays null when the pipes are not connected or an
+                    // exception is logged.
+                    int count = this.outPipe.Read(buffer, 0, buffer.Length);
+                    string text = Encoding.UTF8.GetString(buffer, 0, count);
+                    response = text != null ? SerializableHelper.JsonDerialize<PipeMsg<T>>(text) : null;
+                }
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex, string.Concat(this.Name, RuntimeGuard.dpy(2051072967)));
+            }
+        }
+    }
+
+    public void ReportProgress(double value)
+    {
+        this.progressHandlers?.Invoke(value);
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    [SecurityCritical]
+    [SuppressUnmanagedCodeSecurity]
+    public override void Dispose()
+    {
+        try
+        {
+            lock (this.loopLock)
+            {
+                bool flag = this.loopCancellation != null;
+                if (flag)
+                {
+                    bool flag2 = !this.loopCancellation.IsCancellationRequested;
+                    if (flag2)
+                    {
+                        this.loopCancellation.Cancel();
+                    }
+                }
+            }
+        }
+        catch
+        {
+        }
+        try
+        {
+            base.Dispose();
+            lock (this.disposeLock)
+            {
+                this.mappedView?.Dispose();
+                this.mappedFile?.Dispose();
+                bool flag3 = this.ackEvent != IntPtr.Zero;
+                if (flag3)
+                {
+                    NativeMethods2.fya(this.ackEvent);
+                }
+                bool flag4 = this.dataReadyEvent != IntPtr.Zero;
+                if (flag4)
+                {
+                    // The data event is signalled before its handle is closed. This wakes the loop
+                    // if it is blocked in its infinite wait, so it can observe the cancellation.
+                    NativeMethods2.fyf(this.dataReadyEvent);
+                    NativeMethods2.fya(this.dataReadyEvent);
+                }
+            }
+        }
+        catch
+        {
+        }
+        // These fields are cleared even if disposal threw, so the next EnsureConnected call
+        // rebuilds every stage.
+        this.ackEvent = IntPtr.Zero;
+        this.dataReadyEvent = IntPtr.Zero;
+        this.mappedFile = null;
+        this.mappedView = null;
+    }
+
+    private void RunMessageLoop()
+    {
+        this.MessageLoop();
+    }
+
+    private int QueryScanResult()
+    {
+        try
+        {
+            string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+            {
+                Cmd = 5
+            });
+            this.SendRequest<string>(json, out PipeMsg<string> response);
+            bool flag = response == null;
+            int result;
+            if (flag)
+            {
+                result = -99;
+            }
+            else
+            {
+                result = response.Code;
+            }
+            return result;
+        }
+        catch
+        {
+        }
+        return -99;
+    }
+
+    private sealed partial class FileOperation
+    {
+        public ScanPipeClient Owner;
+
+        public string FilePath;
+
+        public Task<Tuple<int, FileSystemType>> Task;
+
+        public bool Overwrite;
+
+        public Action CompletionCallback;
+
+        public Func<DiskPartition, bool> PartitionFilter;
+    }
+}
+
+public sealed class SelectionItem : SelectedBindBase
+{
+    private string name;
+
+    public string Name
+    {
+        get
+        {
+            return this.name;
+        }
+
+        set
+        {
+            this.name = value;
+        }
+    }
+
+    /// <summary>
+    /// The default list must contain at least two names, because the first two are always
+    /// preselected.
+    /// </summary>
+    public static List<SelectionItem> CreateDefaultItems()
+    {
+        string[] array = RuntimeGuard.dpy(2051051933).Split(new char[]
+        {
+            ','
+        });
+        List<SelectionItem> result = new List<SelectionItem>();
+        string[] array2 = array;
+        for (int i = 0; i < array2.Length; i++)
+        {
+            string itemName = array2[i];
+            result.Add(new SelectionItem
+            {
+                Name = itemName
+            });
+        }
+        result[0].IsSelected = true;
+        result[1].IsSelected = true;
+        return result;
+    }
+
+    /// <summary>
+    /// Returns an empty string for null or empty input.
+    /// </summary>
+    public static string JoinNames(IEnumerable<SelectionItem> items)
+    {
+        bool flag = items == null;
+        string result;
+        if (flag)
+        {
+            result = string.Empty;
+        }
+        else
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            foreach (SelectionItem current in items)
+            {
+                stringBuilder.Append(current.Name + RuntimeGuard.dpy(2051027607));
+            }
+            bool flag2 = stringBuilder.Length <= 0;
+            if (flag2)
+            {
+                result = string.Empty;
+            }
+            else
+            {
+                // Removes one character, the end of the separator appended after the last name.
+                result = stringBuilder.Remove(stringBuilder.Length - 1, 1).ToString();
+            }
+        }
+        return result;
+    }
+}
