@@ -1,6 +1,6 @@
-using DataRecoveryParser.Helper.Filter;
-using DataRecoveryParser.Models;
-using DataRecoveryParser.Models.Filter;
+using SytaRel.Helper.Filter;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace DataRecoveryParser.Helper
+namespace SytaRel.Helper
 {
     public static class DataParseHelper
     {
@@ -304,11 +304,12 @@ namespace DataRecoveryParser.Helper
             // The previous consumer is stopped before a new token is made. Otherwise two loops
             // could read the same queue.
             AbortThread();
-            _cancelToken = new CancellationTokenSource();
+            var cancelToken = new CancellationTokenSource();
+            _cancelToken = cancelToken;
             Task.Factory.StartNew(() =>
             {
-                OnFileParse();
-            }, _cancelToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                OnFileParse(cancelToken);
+            }, cancelToken.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
         public static void AbortThread()
         {
@@ -375,10 +376,7 @@ namespace DataRecoveryParser.Helper
             }
 
             fileName = PathHelper.GetFileName(fullPath);
-            // The id is read back from the shared field after the increment. When calls run in
-            // parallel, two files can read the same value.
-            Interlocked.Increment(ref _no);
-            file.Id = _no;
+            file.Id = Interlocked.Increment(ref _no);
             file.ParentId = AddPathToDic(dir);
             // The mount point is everything up to and including the first ':'. Without a colon,
             // IndexOf gives -1 and the result is empty.
@@ -421,8 +419,8 @@ namespace DataRecoveryParser.Helper
                 return string.Empty;
             }
 
-            // A directory ending in ";" gets a trailing backslash before it is returned.
-            if (dir.EndsWith(";"))
+            // A drive root ("C:", its trailing backslash trimmed when stored) gets it back.
+            if (dir.EndsWith(":"))
             {
                 return dir + "\\";
             }
@@ -504,11 +502,9 @@ namespace DataRecoveryParser.Helper
             path = path.TrimEnd(new char[] { '\\' });
             if (!_typePathDic.TryGetValue(path, out int dirId))
             {
-                // The returned id comes from the increment, but the stored value is read from the
-                // field again. With no lock here, concurrent callers can store a different id than
-                // the one they return.
-                dirId = Interlocked.Increment(ref _typePathIndex);
-                _typePathDic.TryAdd(path, _typePathIndex);
+                // With no lock here, a concurrent caller may have stored the path first; its id
+                // is the one returned.
+                dirId = _typePathDic.GetOrAdd(path, Interlocked.Increment(ref _typePathIndex));
             }
 
             return dirId;
@@ -743,7 +739,7 @@ namespace DataRecoveryParser.Helper
                     _partKeys = null;
                     if (condition.ModifyStartTime != null && condition.ModifyEndTime != null)
                     {
-                        _partKeys = FilterHelper.GetFilterKeys(condition.FileStatusType, condition.FileType, condition.FileSizeType, FilterModifyTimeType.AllTime, condition.TagsType);
+                        _partKeys = FilterHelper.GetFilterKeys(condition.FileStatusType, condition.FileType, condition.FileSizeType, FilterModifyTimeType.All, condition.TagsType);
                     }
 
                     _filterFolderDic.TryAdd(_filterRootFolder.Id, _filterRootFolder);
@@ -895,13 +891,14 @@ namespace DataRecoveryParser.Helper
             }
         }
 
-        private static void OnFileParse()
+        private static void OnFileParse(CancellationTokenSource cancelToken)
         {
             try
             {
                 // A single long-running consumer handles buffers in order. AbortThread cancels the
-                // token and sets the event, so a blocked WaitOne returns and the loop exits.
-                while (!_cancelToken.IsCancellationRequested)
+                // token and sets the event, so a blocked WaitOne returns and the loop exits. Each
+                // loop reads its own token, not the field that a new scan replaces.
+                while (!cancelToken.IsCancellationRequested)
                 {
                     if (_jsonQueue.IsEmpty)
                     {
@@ -950,8 +947,8 @@ namespace DataRecoveryParser.Helper
                     }
                 }
 
-                _cancelToken.Dispose();
-                _cancelToken = null;
+                Interlocked.CompareExchange(ref _cancelToken, null, cancelToken);
+                cancelToken.Dispose();
             }
             catch
             { }
@@ -1150,8 +1147,7 @@ namespace DataRecoveryParser.Helper
                 {
                     // Ids come from the same _no counter as disk files, so they stay unique within
                     // _fileDic.
-                    Interlocked.Increment(ref _no);
-                    file.Id = _no;
+                    file.Id = Interlocked.Increment(ref _no);
                     file.FileName = file.TempFullPath;
                     // The mount point holds the numeric scan type followed by ":". It is kept
                     // where a drive prefix would sit for a disk file.
@@ -2006,9 +2002,11 @@ namespace DataRecoveryParser.Helper
                     }
 
                     // _filterFileDic is keyed by id, so a file reached twice through overlapping
-                    // keys is added only once.
-                    _filterFileDic.TryAdd(item.Id, item);
-                    tempFiles.Add(item);
+                    // keys is listed only once.
+                    if (_filterFileDic.TryAdd(item.Id, item))
+                    {
+                        tempFiles.Add(item);
+                    }
                 });
             }
             catch

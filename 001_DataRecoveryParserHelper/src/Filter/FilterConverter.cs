@@ -2,10 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using DataRecoveryParser.Models;
-using DataRecoveryParser.Models.Filter;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
 
-namespace DataRecoveryParser.Helper.Filter
+namespace SytaRel.Helper.Filter
 {
     /// <summary>
     /// 过滤转换服务
@@ -44,16 +44,16 @@ namespace DataRecoveryParser.Helper.Filter
         /// </summary>
         private static readonly Dictionary<FolderType, FilterFileType> _dictFileFormatType = new Dictionary<FolderType, FilterFileType>()
         {
-            { FolderType.All, FilterFileType.All },
+            { FolderType.AllType, FilterFileType.All },
             { FolderType.BPhoto, FilterFileType.Photo },
-            { FolderType.CDocument, FilterFileType.Document },
-            { FolderType.DDocumentEx, FilterFileType.DocumentEx },
-            { FolderType.BVideo, FilterFileType.Video },
-            { FolderType.FAudio, FilterFileType.Audio },
-            { FolderType.GArchive, FilterFileType.Archive },
-            { FolderType.HEmail, FilterFileType.Email },
-            { FolderType.IWebFile, FilterFileType.WebFile },
-            { FolderType.AOther, FilterFileType.Others },
+            { FolderType.Document, FilterFileType.Document },
+            { FolderType.DocumentEx, FilterFileType.DocumentEx },
+            { FolderType.CVideo, FilterFileType.Video },
+            { FolderType.EAudio, FilterFileType.Audio },
+            { FolderType.FArchive, FilterFileType.Archive },
+            { FolderType.GEmail, FilterFileType.Email },
+            { FolderType.HWeb, FilterFileType.WebFile },
+            { FolderType.IOther, FilterFileType.Others },
             { FolderType.JNoExtension, FilterFileType.NoExt }
         };
         /// <summary>
@@ -171,7 +171,7 @@ namespace DataRecoveryParser.Helper.Filter
             int groupId = GetGroupId();
             List<FileTypeFilter> result = new List<FileTypeFilter>();
             // Relies on FolderType values from BPhoto to JNoExtension being contiguous;
-            // FolderType.All is outside the range and gets no entry.
+            // FolderType.AllType is outside the range and gets no entry.
             for (FolderType i = FolderType.BPhoto; i <= FolderType.JNoExtension; i++)
             {
                 FileTypeFilter filterType = new FileTypeFilter() { Name = i, GroupId = groupId };
