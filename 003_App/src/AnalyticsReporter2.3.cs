@@ -178,8 +178,8 @@ public static partial class AnalyticsReporter2 {
             // space use six decimals in GB.
             var total = SizeFormatter.FormatPlain(totalSize, 0);
             var needSpaceString = SizeFormatter.FormatPlain(needSpace, 0);
-            var freeSpace = SizeFormatter.FormatSize(freeSize, 6, SizeUnit.GB, false);
-            var recoverySpace = SizeFormatter.FormatSize(recoverySize, 6, SizeUnit.GB, false);
+            var freeSpace = SizeFormatter.FormatSize(freeSize, 6, SizeUnit.GIGA, false);
+            var recoverySpace = SizeFormatter.FormatSize(recoverySize, 6, SizeUnit.GIGA, false);
             var scanType = PathManager.IsPathTruncated() ? RuntimeGuard.dpy(2051026456) : RuntimeGuard.dpy(2051026446);
             var scanTime = PathManager.IsFileNameTruncated() ? RuntimeGuard.dpy(2051026881) : RuntimeGuard.dpy(2051026935);
             var isWin7or10or11 = ScanState.GetIsPaused() ? RuntimeGuard.dpy(2051026908)
@@ -321,11 +321,11 @@ public static partial class AnalyticsReporter2 {
                     string ut = RuntimeGuard.dpy(2051023922),
                            ft = RuntimeGuard.dpy(2051023922);
                     if (!double.IsInfinity(totalSize) && !double.IsNaN(totalSize) && totalSize >= 0) {
-                        ut = SizeFormatter.FormatSize(totalSize, 2, SizeUnit.MB, false);
+                        ut = SizeFormatter.FormatSize(totalSize, 2, SizeUnit.MEGA, false);
                         if (!isLostLocation && !double.IsInfinity(freeSize) && !double.IsNaN(freeSize) && freeSize >= 0) {
                             // Used space is the total minus the free space. For example, 500 MB
                             // total with 120 MB free reports 380 MB.
-                            ft = SizeFormatter.FormatSize(totalSize - freeSize, 2, SizeUnit.MB, false);
+                            ft = SizeFormatter.FormatSize(totalSize - freeSize, 2, SizeUnit.MEGA, false);
                         }
                     }
                     var usedLog = driveType + RuntimeGuard.dpy(2051021783) + ut + RuntimeGuard.dpy(2051021783) + ft;
@@ -337,7 +337,7 @@ public static partial class AnalyticsReporter2 {
                     // This test rejects a total of zero, while the used-space check above accepts
                     // zero. A 0-byte partition therefore gets a formatted size in the used-space
                     // event but the placeholder here.
-                    var totalLog = double.IsInfinity(partition.TotalSize) || double.IsNaN(partition.TotalSize) || partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MB, false);
+                    var totalLog = double.IsInfinity(partition.TotalSize) || double.IsNaN(partition.TotalSize) || partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MEGA, false);
                     AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_FileSysPartition, driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fs + RuntimeGuard.dpy(2051021783) + totalLog, false);
                     var programPath = SytaRel.Helper.PathHelper.GetPathRoot(AppDomain.CurrentDomain.SetupInformation.ApplicationBase);
                     // Keeps the drive letter and its colon, so "C:\" becomes "C:". If the root has
@@ -370,9 +370,9 @@ public static partial class AnalyticsReporter2 {
             var diskType = DiskTypeName(disk.DiskType);
             // Unlike the partition report, this check does not guard against NaN or infinity in
             // the total size.
-            var totalLog = partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MB, false);
+            var totalLog = partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MEGA, false);
             var crashLog = driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fs + RuntimeGuard.dpy(2051021783) + totalLog + RuntimeGuard.dpy(2051021783) + SizeFormatter.FormatPlain(SytaRel.Helper.DataParseHelper.ScanTotalFileCount, 0) + RuntimeGuard.dpy(2051021783)
-                + SizeFormatter.FormatSize(NativeMethods2.kfh(), 2, SizeUnit.GB, false);
+                + SizeFormatter.FormatSize(NativeMethods2.kfh(), 2, SizeUnit.GIGA, false);
             AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_ScanCrash, crashLog, false);
         }
         catch { }

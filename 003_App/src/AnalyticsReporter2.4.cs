@@ -438,7 +438,7 @@ public static partial class AnalyticsReporter2
             Dictionary<string, string> data = new Dictionary<string, string>();
             // Count and formatted size are joined into one field with a separator string. The size
             // is formatted with two decimals and an automatically chosen unit.
-            data.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatPlain(count, 0) + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(size, 2, SizeUnit.Auto, true));
+            data.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatPlain(count, 0) + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(size, 2, SizeUnit.AUTO, true));
             AnalyticsEvent sizeEvent = success ? AnalyticsEvent.Recover_SizeYes : AnalyticsEvent.Recover_SizeNo;
             AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.RecoverSize, sizeEvent, data);
         }
@@ -460,14 +460,14 @@ public static partial class AnalyticsReporter2
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026016));
                 data.Add(RuntimeGuard.GetString(2051020861), disk.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), RuntimeGuard.GetString(2051025450));
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             else
             {
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026062));
                 data.Add(RuntimeGuard.GetString(2051020861), partition.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), partition.PartitionFileType);
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Disk, AnalyticsEvent.Disk_Select, data);
         }
@@ -490,14 +490,14 @@ public static partial class AnalyticsReporter2
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026016));
                 data.Add(RuntimeGuard.GetString(2051020861), disk.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), RuntimeGuard.GetString(2051025450));
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             else
             {
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026062));
                 data.Add(RuntimeGuard.GetString(2051020861), partition.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), partition.PartitionFileType);
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             data.Add(RuntimeGuard.GetString(2051023509), detail);
             data.Add(RuntimeGuard.GetString(2051023471), extra);
@@ -521,14 +521,14 @@ public static partial class AnalyticsReporter2
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026016));
                 data.Add(RuntimeGuard.GetString(2051020861), disk.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), RuntimeGuard.GetString(2051025450));
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             else
             {
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026062));
                 data.Add(RuntimeGuard.GetString(2051020861), partition.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), partition.PartitionFileType);
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             // Only the disk-scan type counts as a DiskScan operation. Whole-disk and every other
             // type are reported as PartitionScan.
@@ -551,14 +551,14 @@ public static partial class AnalyticsReporter2
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026016));
                 data.Add(RuntimeGuard.GetString(2051020861), disk.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), RuntimeGuard.GetString(2051025450));
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             else
             {
                 data.Add(RuntimeGuard.GetString(2051041992), RuntimeGuard.GetString(2051026062));
                 data.Add(RuntimeGuard.GetString(2051020861), partition.IsExternal ? RuntimeGuard.GetString(2051024106) : RuntimeGuard.GetString(2051024249));
                 data.Add(RuntimeGuard.GetString(2051020800), partition.PartitionFileType);
-                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.Auto, true) ?? string.Empty);
+                data.Add(RuntimeGuard.GetString(2051023494), SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.AUTO, true) ?? string.Empty);
             }
             // A zero count picks a separate label, while the raw count is still formatted into the
             // next field.

@@ -105,7 +105,7 @@ public static partial class AnalyticsReporter2
         ++num3;
       }
     }
-    return str + RuntimeGuard.ResString(2051021783) + SizeFormatter.FormatSize((object) num, (byte) 2, SizeUnit.MB, false);
+    return str + RuntimeGuard.ResString(2051021783) + SizeFormatter.FormatSize((object) num, (byte) 2, SizeUnit.MEGA, false);
   }
 
   /// <summary>
@@ -159,7 +159,7 @@ public static partial class AnalyticsReporter2
       maxLevel = (byte) 3;
     else if (totalSize >= 1024.0)
       maxLevel = (byte) 6;
-    return SizeFormatter.FormatSize((object) totalSize, maxLevel, SizeUnit.MB, toBits);
+    return SizeFormatter.FormatSize((object) totalSize, maxLevel, SizeUnit.MEGA, toBits);
   }
 
   /// <summary>
@@ -619,7 +619,7 @@ public static partial class AnalyticsReporter2
         },
         {
           RuntimeGuard.ResString(2051020800),
-          SizeFormatter.FormatSize((object) file.Size, (byte) 2, SizeUnit.Byte, true)
+          SizeFormatter.FormatSize((object) file.Size, (byte) 2, SizeUnit.BYTE, true)
         },
         {
           RuntimeGuard.ResString(2051023494),
@@ -689,7 +689,7 @@ public static partial class AnalyticsReporter2
         },
         {
           RuntimeGuard.ResString(2051023509),
-          SizeFormatter.FormatSize((object) foryouState.FileSize, (byte) 2, SizeUnit.Byte, true)
+          SizeFormatter.FormatSize((object) foryouState.FileSize, (byte) 2, SizeUnit.BYTE, true)
         }
       });
     }

@@ -315,7 +315,7 @@ public static partial class AnalyticsReporter2
         try
         {
             Dictionary<string, string> labels = new Dictionary<string, string>();
-            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.Auto, false));
+            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.AUTO, false));
             // Extensions are lower-cased so that differently cased forms of the same extension are
             // counted as one value. A null Extension throws here, and the event is skipped.
             labels.Add(RuntimeGuard.GetString(2051020861), file.Extension.ToLowerInvariant());
@@ -331,7 +331,7 @@ public static partial class AnalyticsReporter2
         try
         {
             Dictionary<string, string> labels = new Dictionary<string, string>();
-            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.Auto, false));
+            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.AUTO, false));
             labels.Add(RuntimeGuard.GetString(2051020861), file.Extension.ToLowerInvariant());
             // Elapsed time is formatted with no decimals; its unit is whatever the caller measured
             // in.
@@ -353,7 +353,7 @@ public static partial class AnalyticsReporter2
         try
         {
             Dictionary<string, string> labels = new Dictionary<string, string>();
-            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.Auto, false));
+            labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatSize(file.FileSize, 2, SizeUnit.AUTO, false));
             labels.Add(RuntimeGuard.GetString(2051020861), file.Extension.ToLowerInvariant());
             labels.Add(RuntimeGuard.GetString(2051020800), source);
             ReportFileRepairEvent(GetScanCategory(), EventCategory.FileRepair, AnalyticsEvent.FileRepair_Click_Remove, labels);

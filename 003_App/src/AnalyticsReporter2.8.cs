@@ -52,7 +52,7 @@ public static partial class AnalyticsReporter2
 				},
 				{
 					"Size",
-					SizeFormatter.FormatSize(diskFile.Size.GetValueOrDefault(), 2, SizeUnit.B, true)
+					SizeFormatter.FormatSize(diskFile.Size.GetValueOrDefault(), 2, SizeUnit.BYTE, true)
 				},
 				{
 					"HasCoverImage",
@@ -365,8 +365,8 @@ public static partial class AnalyticsReporter2
 					foreach (DiskPartition current in locals.PartitionGroup)
 					{
 						dictionary = new Dictionary<string, string>();
-						dictionary.Add("PartitionSize", SizeFormatter.FormatSize(current.TotalSize, 2, SizeUnit.GB, false));
-						dictionary.Add("DiskSize", (disk != null) ? SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.GB, false) : RuntimeGuard.dpy(2051019523));
+						dictionary.Add("PartitionSize", SizeFormatter.FormatSize(current.TotalSize, 2, SizeUnit.GIGA, false));
+						dictionary.Add("DiskSize", (disk != null) ? SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.GIGA, false) : RuntimeGuard.dpy(2051019523));
 						dictionary.Add("Count", num2.ToString());
 						// One synced event is sent for each lost partition, each carrying the same
 						// disk-wide count.

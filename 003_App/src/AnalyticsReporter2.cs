@@ -166,7 +166,7 @@ public static partial class AnalyticsReporter2
     // Sum of the sizes of the partitions that match this disk, reported beside the disk's own
     // total size so the two can be compared.
     long sum = DiskScanner.Instance.AllPartitons.Where(matcher.IsOnTargetDisk).Sum(DelegateCache.PartitionSizeSelector ?? (DelegateCache.PartitionSizeSelector = DelegateCache.Shared.SelectPartitionSize));
-    AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_DiskSize, totalSizeDescription + RuntimeGuard.GetString(2051021783) + matcher.TargetDisk.DiskType.DiskTypeName() + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(matcher.TargetDisk.TotalSize, 2, SizeUnit.PointOne, false) + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(sum, 2, SizeUnit.PointOne, false), false);
+    AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_DiskSize, totalSizeDescription + RuntimeGuard.GetString(2051021783) + matcher.TargetDisk.DiskType.DiskTypeName() + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(matcher.TargetDisk.TotalSize, 2, SizeUnit.GIGA, false) + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(sum, 2, SizeUnit.GIGA, false), false);
    }
   }
   catch
@@ -341,7 +341,7 @@ public static partial class AnalyticsReporter2
   }
   foreach (var diskPartition in DiskScanner.Instance.AllDisks)
   {
-   string description = diskPartition.DiskType.DiskTypeName() + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(diskPartition.TotalSize, 2, SizeUnit.PointTwo, false);
+   string description = diskPartition.DiskType.DiskTypeName() + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(diskPartition.TotalSize, 2, SizeUnit.GIGA, false);
    if (diskPartition.IsExternal)
    {
     AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_PartitionExternalSize, description, false);
@@ -394,7 +394,7 @@ public static partial class AnalyticsReporter2
       description = RuntimeGuard.GetString(2051024345);
       break;
      }
-     description = description + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(size, 2, SizeUnit.PointTwo, false);
+     description = description + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(size, 2, SizeUnit.GIGA, false);
      var num = Convert.ToUInt16(managementObject[RuntimeGuard.GetString(2051024299)]);
      // Only code 7 is reported as external; every other value counts as an internal hard disk.
      if (num == 7)

@@ -808,7 +808,7 @@ public static partial class DiskFileOperations
             {
                 // The amount reported is the shortfall, size minus the compared value. Example: 5
                 // GB requested against 3 GB gives 2 GB.
-                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.Auto, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
                 return false;
             }
         }

@@ -1063,13 +1063,13 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             }
             ScanHistoryStore.NormalizeFileSystemType(history);
             ScanState.SetFileSystem(history.Partition.SystemType);
-            AnalyticsReporter.ReportActionWithExit(EventCategory.ChurnRate, AnalyticsEvent.ChurnRate_ScanHistoryStart, string.Format(RuntimeGuard.GetString(2051020397), history.FileCount, SizeFormatter.FormatSize(history.FileSize, 2, SizeUnit.GB, false)), false);
+            AnalyticsReporter.ReportActionWithExit(EventCategory.ChurnRate, AnalyticsEvent.ChurnRate_ScanHistoryStart, string.Format(RuntimeGuard.GetString(2051020397), history.FileCount, SizeFormatter.FormatSize(history.FileSize, 2, SizeUnit.GIGA, false)), false);
             AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.History, AnalyticsEvent.History_Trigger_Import,
                 new Dictionary<string, string>
                 {
                     {"Style", "67"},
                     {"nSource", history.Source.ToString() ?? string.Empty},
-                    {"FileSize", SizeFormatter.FormatSize(history.FileSize, 2, SizeUnit.Byte, true) ?? string.Empty},
+                    {"FileSize", SizeFormatter.FormatSize(history.FileSize, 2, SizeUnit.BYTE, true) ?? string.Empty},
                     {"FileCount", SizeFormatter.FormatInt(history.FileCount) ?? string.Empty}
                 });
             ProcessHelper.LogInfo(RuntimeGuard.GetString(2051063296));

@@ -482,7 +482,7 @@ public enum FailureReason
 /// MAX_SCAN_TYPE counts the modes before it (4 here), so new modes go above it to keep that count
 /// correct.
 /// </summary>
-public enum ScanMode
+public enum EngineScanMode
 {
     FAST_SCAN = 0,
     FORMAT_SCAN,

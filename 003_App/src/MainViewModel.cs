@@ -9,7 +9,7 @@ using TSCommon;
 /// <summary>
 /// 死机电脑页面的vm
 /// </summary>
-public sealed class MainViewModel : ViewModelBase
+public sealed class MenuGuideViewModel : ViewModelBase
 {
     /// <summary>
     /// Backs DisplayEnVideo; the setter raises a change notification only when the value actually
@@ -23,7 +23,7 @@ public sealed class MainViewModel : ViewModelBase
     /// </summary>
     private readonly UpdateViewModel _fileRepairLauncher = new UpdateViewModel();
 
-    public MainViewModel()
+    public MenuGuideViewModel()
     {
     }
 

@@ -1933,7 +1933,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			{
 				RuntimeGuard.dpy(2051041992),
-				SizeFormatter.FormatSize(scanHistory.FileSize, 2, SizeUnit.Auto, true) ?? string.Empty
+				SizeFormatter.FormatSize(scanHistory.FileSize, 2, SizeUnit.AUTO, true) ?? string.Empty
 			},
 			{
 				RuntimeGuard.dpy(2051020861),

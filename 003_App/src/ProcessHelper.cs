@@ -408,11 +408,11 @@ public static partial class ProcessHelper
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			ProcessStats val = NativeMethods2.GetProcessStats();
-			stringBuilder.Append("基本信息：v" + SizeFormatter.FormatSize(SystemInfo.GetWorkingSetBytes(), 0, SizeUnit.Auto, true));
-			stringBuilder.Append("\t模式：" + SizeFormatter.FormatSize(val.ReadBytes, 0, SizeUnit.Auto, true));
-			stringBuilder.Append("\t阶段：" + SizeFormatter.FormatSize(val.WriteBytes, 0, SizeUnit.Auto, true));
-			stringBuilder.Append("\tstatus=" + SizeFormatter.FormatSize(val.OtherBytes, 0, SizeUnit.Auto, true));
-			stringBuilder.Append("\tresult=" + SizeFormatter.FormatSize(val.ReadOps, 0, SizeUnit.Auto, true));
+			stringBuilder.Append("基本信息：v" + SizeFormatter.FormatSize(SystemInfo.GetWorkingSetBytes(), 0, SizeUnit.AUTO, true));
+			stringBuilder.Append("\t模式：" + SizeFormatter.FormatSize(val.ReadBytes, 0, SizeUnit.AUTO, true));
+			stringBuilder.Append("\t阶段：" + SizeFormatter.FormatSize(val.WriteBytes, 0, SizeUnit.AUTO, true));
+			stringBuilder.Append("\tstatus=" + SizeFormatter.FormatSize(val.OtherBytes, 0, SizeUnit.AUTO, true));
+			stringBuilder.Append("\tresult=" + SizeFormatter.FormatSize(val.ReadOps, 0, SizeUnit.AUTO, true));
 			logger.Info(stringBuilder.ToString());
 		}
 		catch

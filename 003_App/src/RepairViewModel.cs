@@ -295,7 +295,7 @@ public sealed class RepairViewModel : ViewModelBase
         CompleteTitle = LanguageSettings.GetLocalizedString($"30005");
         CompleteText = string.Format(
 LanguageSettings.GetLocalizedString(ExportCount > 1 ? $"30001" : $"30002"), ExportCount,
-SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.Auto, true));
+SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
 
         ViewText = LanguageSettings.GetLocalizedString($"30000");
         IsCompleted = true;

@@ -29,9 +29,9 @@ namespace App
                     // pair.
                     if (!values.Any(predicate))
                     {
-                        return SizeFormatter.FormatSize(values[0], 1, SizeUnit.Auto, true)
+                        return SizeFormatter.FormatSize(values[0], 1, SizeUnit.AUTO, true)
                             + StringTable.dpy(2051047184)
-                            + SizeFormatter.FormatSize(values[1], 1, SizeUnit.Auto, true);
+                            + SizeFormatter.FormatSize(values[1], 1, SizeUnit.AUTO, true);
                     }
                 }
                 // Reached when the count is not two or a value is missing; the target keeps its

@@ -9,7 +9,7 @@ namespace App
 
 		private DiskScanViewModel _scanDrive;
 
-		private global::MainViewModel _menuGuide;
+		private global::MenuGuideViewModel _menuGuide;
 
 		private DiskScanViewModel2 _scan;
 
@@ -60,7 +60,7 @@ namespace App
 
 		public DiskScanViewModel ScanDirve => _scanDrive ?? (_scanDrive = new DiskScanViewModel());
 
-		public global::MainViewModel MenuGuide => _menuGuide ?? (_menuGuide = new global::MainViewModel());
+		public global::MenuGuideViewModel MenuGuide => _menuGuide ?? (_menuGuide = new global::MenuGuideViewModel());
 
 		/// <summary>
 		/// Every read builds a new instance and overwrites the field, so each binding gets a fresh

@@ -486,7 +486,7 @@ namespace App
 				{
 					// The message shows the shortfall. With FileSize 10 GB and FreeSpace 3 GB, it
 					// shows 7 GB. This branch runs only when HasEnoughSpace is false.
-					DialogService.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042354)), SizeFormatter.FormatSize(this.FileSize - this.LocalPathSelectedItem.FreeSpace, 2, SizeUnit.Auto, true)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
+					DialogService.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042354)), SizeFormatter.FormatSize(this.FileSize - this.LocalPathSelectedItem.FreeSpace, 2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
 				}
 				else if (!this.LocalPathSelectedItem.CanReadWrite)
 				{

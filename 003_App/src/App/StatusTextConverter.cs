@@ -27,7 +27,7 @@ namespace App
       {
         if (value == null)
           return string.Empty;
-        string str = SizeFormatter.FormatSize(value, Format, SizeUnit.Byte, true);
+        string str = SizeFormatter.FormatSize(value, Format, SizeUnit.BYTE, true);
         return !string.IsNullOrEmpty(str) ? str : (object) string.Empty;
       }
       catch

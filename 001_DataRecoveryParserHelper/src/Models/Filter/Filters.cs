@@ -5,11 +5,10 @@ namespace SytaRel.Models.Filter
     /// <summary>
     /// One choice of a filter list, with the number of files it matches.
     /// </summary>
-    public abstract class FilterBase<T> : BindBase
+    public abstract class FilterBase : BindBase
     {
         private bool? _isChecked = false;
 
-        public T Name { get; set; }
         public int Count { get; set; }
 
         public bool? IsChecked
@@ -24,6 +23,11 @@ namespace SytaRel.Models.Filter
                 }
             }
         }
+    }
+
+    public abstract class FilterBase<T> : FilterBase
+    {
+        public T Name { get; set; }
     }
 
     public class NameFilter : FilterBase<string>
@@ -43,20 +47,24 @@ namespace SytaRel.Models.Filter
     }
 
     /// <summary>
-    /// A choice with named sub-choices (extensions of a type, names of a tag).
+    /// A choice with named sub-choices (extensions of a type, names of a tag), of which
+    /// VisiableCount are shown.
     /// </summary>
-    public abstract class ChildFilterBase<T> : FilterBase<T>
+    public abstract class ChildFilterBase : FilterBase
     {
         public int GroupId { get; set; }
         public List<NameFilter> Children { get; set; }
         public bool HasItems { get; set; }
+        public int VisiableCount { get; set; }
     }
 
-    public class FileTypeFilter : ChildFilterBase<FolderType>
+    public class FileTypeFilter : ChildFilterBase
     {
+        public FolderType Name { get; set; }
     }
 
-    public class FileTagsFilter : ChildFilterBase<FileTagsType>
+    public class FileTagsFilter : ChildFilterBase
     {
+        public FileTagsType Name { get; set; }
     }
 }

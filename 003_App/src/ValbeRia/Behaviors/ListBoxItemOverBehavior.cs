@@ -7,6 +7,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
 using SytaRel.Models;
+using SytaRel.Models.Filter;
 
 namespace ValbeRia.Behaviors
 {
@@ -267,9 +268,9 @@ namespace ValbeRia.Behaviors
 				content.Arrange(new Rect(new Size(content.Width, content.Height)));
 				double num2 = item.TranslatePoint(new Point(0.0, 0.0), listBox).Y;
                 FileTypeFilter fileTypeFilter = filter as FileTypeFilter;
-                if (fileTypeFilter != null && fileTypeFilter.Name == FolderType.Files)
+                if (fileTypeFilter != null && fileTypeFilter.Name == FolderType.IOther)
 				{
-					// The Files folder entry is shifted up 60 units; the result is then clamped so
+					// The IOther entry is shifted up 60 units; the result is then clamped so
 					// the popup never starts above the list box.
 					num2 -= 60.0;
 				}
