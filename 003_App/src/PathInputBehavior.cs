@@ -90,5 +90,9 @@ public sealed partial class PathInputBehavior : Behavior<TextBox>
         public static Func<string, char, string> stripInvalidCharsFunc;
         public static Func<string, char, string> pasteStripFunc;
         public static readonly PathInputBehavior.DelegateCache Instance = new PathInputBehavior.DelegateCache();
+
+        internal string bcc(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
+
+        internal string bcd(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
     }
 }

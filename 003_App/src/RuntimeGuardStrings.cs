@@ -62,3 +62,11 @@ internal static class DependencyNames
 	public static string Get(int id) => RuntimeGuard.dpy(id);
 	public static string dpy(int id) => RuntimeGuard.dpy(id);
 }
+
+/// <summary>
+/// The same accessor as RuntimeGuard.dpy(int).
+/// </summary>
+internal static class pw
+{
+	public static string eai(int id) => RuntimeGuard.dpy(id);
+}

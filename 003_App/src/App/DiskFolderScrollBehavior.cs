@@ -39,6 +39,25 @@ namespace App
 			base.AssociatedObject.Loaded -= new RoutedEventHandler(this.hxx);
 		}
 
+		/// <summary>
+		/// Takes the window, the list's scroll viewer and its folder collection once the list is
+		/// in the tree.
+		/// </summary>
+		private void hxx(object sender, RoutedEventArgs e)
+		{
+			this.window = Window.GetWindow(base.AssociatedObject);
+			if (this.window != null)
+			{
+				this.window.StateChanged += new EventHandler(this.OnWindowStateChanged);
+			}
+			this.scrollViewer = base.AssociatedObject.FindVisualDescendant<ScrollViewer>();
+			this.folders = base.AssociatedObject.ItemsSource as ObservableCollection<DiskFolder>;
+			if (this.folders != null)
+			{
+				this.folders.CollectionChanged += new NotifyCollectionChangedEventHandler(this.OnCollectionChanged);
+			}
+		}
+
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			this.OnDetaching();

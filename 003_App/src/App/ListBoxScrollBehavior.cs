@@ -25,6 +25,11 @@ public sealed partial class ListBoxScrollBehavior : Behavior<ListBox>
 		base.OnDetaching();
 	}
 
+	private void iez(object sender, RoutedEventArgs e)
+	{
+		scrollViewer = base.AssociatedObject.FindVisualDescendant<ScrollViewer>();
+	}
+
 	private void OnUnloaded(object sender, RoutedEventArgs e)
 	{
 		// Detaches on unload, so handlers do not keep the list alive after it leaves the tree.

@@ -17,5 +17,16 @@ namespace App
 		{
 			base.AssociatedObject.MouseMove -= new MouseEventHandler(this.hxt);
 		}
+
+		/// <summary>
+		/// Dragging the element with the left button held moves its window.
+		/// </summary>
+		private void hxt(object sender, MouseEventArgs e)
+		{
+			if (e.LeftButton == MouseButtonState.Pressed)
+			{
+				Window.GetWindow(base.AssociatedObject)?.DragMove();
+			}
+		}
 	}
 }

@@ -175,12 +175,12 @@ namespace ValbeRia.Behaviors
                 }
 
                 var adorners = myAdornerLayer.GetAdorners(element);
-                var adorner = adorners == null ? null : adorners.Where(l => l is ContentAdorner).FirstOrDefault();
+                var adorner = adorners == null ? null : adorners.Where(l => l is ContentAdorner2).FirstOrDefault();
                 // Checking first keeps one tip per element when the mouse re-enters before the
                 // last tip is removed.
                 if (adorner == null)
                 {
-                    myAdornerLayer.Add(new ContentAdorner(element, new ContentControl()
+                    myAdornerLayer.Add(new ContentAdorner2(element, new ContentControl()
                     {
                         Style = GetTipContentStyle(element),
                         ToolTip = GetToolTipText(element)
@@ -214,7 +214,7 @@ namespace ValbeRia.Behaviors
                 }
 
                 var adorners = myAdornerLayer.GetAdorners(element);
-                var adorner = adorners == null ? null : adorners.Where(l => l is ContentAdorner).FirstOrDefault();
+                var adorner = adorners == null ? null : adorners.Where(l => l is ContentAdorner2).FirstOrDefault();
                 // The tip stays while the pointer is over it, so moving from the element onto the
                 // tip does not close it; in that case it stays until a later leave of the element
                 // finds the pointer off the tip.

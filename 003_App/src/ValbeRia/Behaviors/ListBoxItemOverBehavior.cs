@@ -186,7 +186,7 @@ namespace ValbeRia.Behaviors
 			{
 				_flyoutShow.Stop();
 				FrameworkElement element = sender as FrameworkElement;
-				ShowFlyout(element);
+				ShowFlyout(element, element?.DataContext as ChildFilterBase, element.FindVisualAncestor<ListBox>());
 			}
 			catch
 			{
@@ -225,7 +225,7 @@ namespace ValbeRia.Behaviors
                 // Stopped first so the popup is shown once per hover rather than every 350 ms.
                 _flyoutShow.Stop();
 				FrameworkElement element = _flyoutShow.Tag as FrameworkElement;
-				ShowFlyout(element);
+				ShowFlyout(element, element?.DataContext as ChildFilterBase, element.FindVisualAncestor<ListBox>());
 			}
 			catch
 			{

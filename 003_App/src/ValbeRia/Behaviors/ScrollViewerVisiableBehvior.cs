@@ -45,6 +45,23 @@ namespace ValbeRia.Behaviors
 			obj.SetValue(EnableVisiableProperty, value);
 		}
 
+		/// <summary>
+		/// Gives the element's scroll viewer the bar visibilities set on the element: Visible
+		/// shows a bar when the content overflows, anything else hides it.
+		/// </summary>
+		private static void OnSizeChanged(object sender, SizeChangedEventArgs e)
+		{
+			if (sender is FrameworkElement element && GetEnableVisiable(element))
+			{
+				ScrollViewer viewer = element as ScrollViewer ?? element.FindVisualDescendant<ScrollViewer>();
+				if (viewer != null)
+				{
+					viewer.HorizontalScrollBarVisibility = GetHorizontalScrollBarVisibility(element) == Visibility.Visible ? ScrollBarVisibility.Auto : ScrollBarVisibility.Hidden;
+					viewer.VerticalScrollBarVisibility = GetVerticalScrollBarVisibility(element) == Visibility.Visible ? ScrollBarVisibility.Auto : ScrollBarVisibility.Hidden;
+				}
+			}
+		}
+
 		private static void OnEnableVisiableChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
 		{
 			// Design mode is skipped. The handler is removed before it is added so it stays single

@@ -81,6 +81,44 @@ namespace ValbeRia.Behaviors
         }
 
         /// <summary>
+        /// Takes the item at indexs[level] under items: the last level is selected and shown;
+        /// any other is expanded first (or waited for until loaded), then the walk goes on below
+        /// it.
+        /// </summary>
+        static void BringIntoView(List<int> indexs, int level, ItemsControl items)
+        {
+            if (level >= indexs.Count || indexs[level] < 0 || indexs[level] >= items.Items.Count) return;
+
+            items.UpdateLayout();
+            var item = items.ItemContainerGenerator.ContainerFromIndex(indexs[level]) as TreeViewItem;
+            if (item == null) return;
+
+            item.BringIntoView();
+            if (level == indexs.Count - 1)
+            {
+                item.IsSelected = true;
+                item.Focus();
+                return;
+            }
+
+            SetTempIndexs(item, indexs);
+            SetCurrentIndex(item, level + 1);
+            if (!item.IsExpanded)
+            {
+                item.Expanded += BringIntoView;
+                item.IsExpanded = true;
+            }
+            else if (!item.IsLoaded)
+            {
+                item.Loaded += BringIntoView_Load;
+            }
+            else
+            {
+                BringIntoView(indexs, level + 1, item);
+            }
+        }
+
+        /// <summary>
         /// Handler runs once: it unsubscribes first and then continues the walk at the stored level
         /// once the item has expanded.
         /// </summary>
