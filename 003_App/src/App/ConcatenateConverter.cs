@@ -54,6 +54,11 @@ namespace App
         {
             public static Func<object, bool> cachedPredicate;
             public static readonly PredicateCache Instance = new PredicateCache();
+
+            /// <summary>
+            /// A binding value that is not there yet.
+            /// </summary>
+            internal bool IsMissingValue(object value) => value == null || value == DependencyProperty.UnsetValue;
         }
     }
 }

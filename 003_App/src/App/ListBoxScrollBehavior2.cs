@@ -257,6 +257,15 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// The list's own viewer is dragged; the viewer around the list takes the wheel.
+        /// </summary>
+        private void ResolveScrollViewers()
+        {
+            _horizontalScrollViewer = AssociatedObject.FindVisualDescendant<ScrollViewer>();
+            _wheelScrollViewer = AssociatedObject.FindVisualAncestor<ScrollViewer>();
+        }
+
         private void EndDrag()
         {
             ResetDragState();
@@ -279,7 +288,7 @@ namespace App
         /// </summary>
         private void HandleError(Exception ex, string context, bool recover)
         {
-            ErrorReporter.LogError(ex, StringTable.dpy(2051034042) + context);
+            ProcessHelper.LogError(ex, StringTable.dpy(2051034042) + context);
             if (recover)
             {
                 Recover(context);
@@ -301,7 +310,7 @@ namespace App
             }
             catch (Exception ex)
             {
-                ErrorReporter.LogError(ex, StringTable.dpy(2051034042) + context + StringTable.dpy(2051033959));
+                ProcessHelper.LogError(ex, StringTable.dpy(2051034042) + context + StringTable.dpy(2051033959));
             }
         }
 

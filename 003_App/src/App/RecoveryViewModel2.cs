@@ -467,7 +467,7 @@ namespace App
 			}
 			catch (Exception ex)
 			{
-				ErrorReporter.LogError(ex);
+				ProcessHelper.LogError(ex);
 			}
 		}
 
@@ -533,7 +533,7 @@ namespace App
 			}
 			catch (Exception ex)
 			{
-				ErrorReporter.LogError(ex, StringTable.dpy(2051042624));
+				ProcessHelper.LogError(ex, StringTable.dpy(2051042624));
 				DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042790)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
 			}
 		}
