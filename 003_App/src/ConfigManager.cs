@@ -339,6 +339,34 @@ public sealed partial class ConfigManager
     {
         public static readonly LazyTaskHolder Instance = new LazyTaskHolder();
         public static Action UpdateAction;
+
+        /// <summary>
+        /// Loads the settings file beside the program, then downloads the server's copy (the
+        /// configured address + ConfigKey); OnDownloadCompleted applies it when newer.
+        /// </summary>
+        public void RunUpdateCheck()
+        {
+            try
+            {
+                var localPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, RuntimeGuard.DecodeString(2051063985));
+                if (File.Exists(localPath))
+                {
+                    var localInfo = SerializableHelper.JsonFileDerialize<ConfigInfo>(localPath);
+                    if (localInfo != null)
+                        GetInstance().SetConfig(localInfo);
+                }
+                var baseUrl = App.AppConfig.Instance.DownloadConfigUrl;
+                if (string.IsNullOrWhiteSpace(baseUrl))
+                    return;
+                var client = new MultiDownloadClient();
+                client.DownloadFileCompleted += OnDownloadCompleted;
+                client.DownloadFileAsync(baseUrl + ConfigKey, StoragePaths.GetWorkingDirectory(), null);
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
     }
 
 }

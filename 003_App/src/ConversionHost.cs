@@ -94,9 +94,9 @@ public sealed class ConversionHost : IDisposable
     private static readonly string HelperPath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), RuntimeGuard.GetString(2051028030));
     private static readonly object SyncRoot = new object();
     private static ConversionHost instance;
-    private ProcessRunner activeRunner;
-    private static ProcessRunner primaryRunner;
-    private static ProcessRunner probeRunner;
+    private ManagedProcess activeRunner;
+    private static ManagedProcess primaryRunner;
+    private static ManagedProcess probeRunner;
 
     /// <summary>
     /// 扩展名是否属于第三类
@@ -296,17 +296,17 @@ public sealed class ConversionHost : IDisposable
             // A runner left over from an earlier call is terminated before a new one starts, so at
             // most one conversion per instance runs at a time.
             ReleaseActiveHost();
-            activeRunner = new ProcessRunner();
+            activeRunner = new ManagedProcess();
             var runner = activeRunner;
             // Each argument is UTF-8 then Base64 encoded, so spaces and quotes in paths cannot
             // split the command line; mode 3 selects conversion.
             var startInfo = CreateStartInfo(ToBase64(source), ToBase64(target), ToBase64(extra), 3);
-            if (!runner.Start(startInfo))
+            if (!runner.Start(startInfo, CreationFlags.NormalPriorityClass))
             {
                 return -99;
             }
 
-            if (!activeRunner.WaitWithTimeout(timeout))
+            if (!activeRunner.WaitForExit(timeout))
             {
                 // A timeout returns 0, the same as a helper that exits with code 0, so callers
                 // cannot tell the two apart.
@@ -339,7 +339,7 @@ public sealed class ConversionHost : IDisposable
             {
                 if (primaryRunner != null)
                 {
-                    primaryRunner.Terminate();
+                    primaryRunner.Kill();
                     primaryRunner.Dispose();
                     primaryRunner = null;
                 }
@@ -348,16 +348,16 @@ public sealed class ConversionHost : IDisposable
             {
             }
 
-            primaryRunner = new ProcessRunner();
+            primaryRunner = new ManagedProcess();
             var runner = primaryRunner;
             // Mode 2 sends the path and its extension; only exit code 2 counts as success.
             var startInfo = CreateStartInfo(ToBase64(path), ToBase64(PathHelper.GetExtension(path)), ToBase64(RuntimeGuard.GetString(2051036260)), 2);
-            if (!runner.Start(startInfo))
+            if (!runner.Start(startInfo, CreationFlags.NormalPriorityClass))
             {
                 return false;
             }
 
-            if (!primaryRunner.WaitWithTimeout(timeout))
+            if (!primaryRunner.WaitForExit(timeout))
             {
                 return false;
             }
@@ -374,7 +374,7 @@ public sealed class ConversionHost : IDisposable
         {
             if (primaryRunner != null)
             {
-                primaryRunner.Terminate();
+                primaryRunner.Kill();
                 primaryRunner.Dispose();
                 primaryRunner = null;
             }
@@ -389,7 +389,7 @@ public sealed class ConversionHost : IDisposable
             {
                 if (probeRunner != null)
                 {
-                    probeRunner.Terminate();
+                    probeRunner.Kill();
                     probeRunner.Dispose();
                     probeRunner = null;
                 }
@@ -398,26 +398,26 @@ public sealed class ConversionHost : IDisposable
             {
             }
 
-            probeRunner = new ProcessRunner();
+            probeRunner = new ManagedProcess();
             var runner = probeRunner;
             var empty = ToBase64(RuntimeGuard.GetString(2051036260));
             // Mode 1 is the availability probe; only exit code 1 counts as available.
             var startInfo = CreateStartInfo(empty, ToBase64(RuntimeGuard.GetString(2051036260)), ToBase64(RuntimeGuard.GetString(2051036260)), 1);
-            if (!runner.Start(startInfo))
+            if (!runner.Start(startInfo, CreationFlags.NormalPriorityClass))
             {
                 return false;
             }
 
             // This wait has no timeout, so a helper that hangs blocks the caller, and
             // CheckAvailability with it.
-            probeRunner.WaitForExit();
+            probeRunner.WaitForever();
             return probeRunner.GetExitCode() == 1;
         }
         finally
         {
             if (probeRunner != null)
             {
-                probeRunner.Terminate();
+                probeRunner.Kill();
                 probeRunner.Dispose();
                 probeRunner = null;
             }
@@ -457,7 +457,7 @@ public sealed class ConversionHost : IDisposable
         {
             if (activeRunner != null)
             {
-                activeRunner.Terminate();
+                activeRunner.Kill();
                 activeRunner.Dispose();
                 activeRunner = null;
             }

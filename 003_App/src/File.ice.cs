@@ -10,7 +10,7 @@ using TS.Common;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Dynamic;
-using TSCharDetector;
+using UtfUnknown;
 using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
@@ -23,6 +23,15 @@ public static class NativeMethods
     /// </summary>
     [DllImport("kernel32.dll")]
     private static extern uint SetThreadExecutionState(uint flags);
+
+    /// <summary>
+    /// Hands sleep back to the system when the program closes (ES_CONTINUOUS alone clears what
+    /// NativeMethods2 asked for).
+    /// </summary>
+    public static void eho()
+    {
+        SetThreadExecutionState(0x80000000u);
+    }
 }
 
 /// <summary>

@@ -551,5 +551,28 @@ public static partial class ProcessHelper
 		public ScanOutcome Context;
 
 		public string Key;
+
+		/// <summary>
+		/// Hands the outcome to the log-report helper (started if needed) as one JSON line on its
+		/// standard input.
+		/// </summary>
+		public void Run()
+		{
+			try
+			{
+				lock (syncRoot)
+				{
+					if (EnsureHelperRunning())
+					{
+						reportProcess.StandardInput.WriteLine(SerializableHelper.JsonSerialize(this));
+						reportProcess.StandardInput.Flush();
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				LogError(ex);
+			}
+		}
 	}
 }

@@ -6,6 +6,7 @@ using System.Security;
 using System.Security.Principal;
 using ValbeRia.Models;
 using SytaRel.Models;
+using SytaRel.Utils;
 
 public static class StoragePaths
 {
@@ -198,12 +199,12 @@ public static class StoragePaths
                 return string.Empty;
             }
 
-            var folder = EnsureDirectory(logFolder);
+            var folder = EnsureDirectory(backupFolder);
             return folder;
         }
         catch (Exception ex)
         {
-            string message = "An error occured when backing up log files, The log folder will be" + logFolder;
+            string message = "An error occured when getting the backup folder " + backupFolder;
             ProcessHelper.LogError(ex, message);
         }
         return string.Empty;

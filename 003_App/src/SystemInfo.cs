@@ -404,6 +404,18 @@ public static partial class SystemInfo
 	#endregion
 
 	#region 后台执行
+	/// <summary>
+	/// Runs the command line through a hidden cmd.exe and waits for it.
+	/// </summary>
+	private static void RunCommand(string command, out int exitCode)
+	{
+		using (var process = Process.Start(new ProcessStartInfo("cmd.exe", "/C " + command) { CreateNoWindow = true, UseShellExecute = false }))
+		{
+			process.WaitForExit();
+			exitCode = process.ExitCode;
+		}
+	}
+
 	public static void RunInBackground(string command)
 	{
 		if (string.IsNullOrWhiteSpace(command))

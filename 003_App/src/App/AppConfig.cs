@@ -43,6 +43,34 @@ namespace App
 		#endregion
 
 		/// <summary>
+		/// Opens the program's .config file and reads the settings kept on the instance.
+		/// </summary>
+		private AppConfig()
+		{
+			try
+			{
+				_configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+			}
+			catch
+			{
+				// ignored: every setting keeps its default
+			}
+			DeviceTimeOut = GetSetting("DeviceTimeOut", 0d);
+			ABTestUrl = GetSetting("ABTestUrl", string.Empty);
+			DownloadConfigUrl = GetSetting("DownloadConfigUrl", string.Empty);
+			DownloadServiceUrl = GetSetting("DownloadServiceUrl", string.Empty);
+			WordProgID = GetSetting("WordProgID", string.Empty);
+			WpsProgID = GetSetting("WpsProgID", string.Empty);
+			AIAppId = GetSetting("AIAppId", string.Empty);
+			AIServiceUrl = GetSetting("AIServiceUrl", string.Empty);
+			HasUserResearch = GetSetting("HasUserResearch", false);
+			AutoRefreshDisk = GetSetting("AutoRefreshDisk", false);
+			OnlyScanExistData = GetSetting("OnlyScanExistData", false);
+			EnableSmallMemory = GetSetting("EnableSmallMemory", false);
+			DisplaySmallMemory = GetSetting("DisplaySmallMemory", false);
+		}
+
+		/// <summary>
 		/// Every read and write goes through this one configuration object; GetSetting and
 		/// SetSetting both dereference it.
 		/// </summary>
@@ -82,6 +110,7 @@ namespace App
 		/// </summary>
 		public int UserSupportDay
 		{
+			get { return GetSetting("UserSupportDay", 0); }
 			set { SetSetting("UserSupportDay", string.Format("{0}", value)); }
 		}
 
@@ -90,6 +119,7 @@ namespace App
 		/// </summary>
 		public byte HasABTest
 		{
+			get { return GetSetting<byte>("HasABTest", 0); }
 			set { SetSetting("HasABTest", value.ToString()); }
 		}
 
@@ -98,6 +128,7 @@ namespace App
 		/// </summary>
 		public byte EnableABTest
 		{
+			get { return GetSetting<byte>("EnableABTest", 0); }
 			set { SetSetting("EnableABTest", value.ToString()); }
 		}
 

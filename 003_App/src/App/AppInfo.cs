@@ -378,6 +378,36 @@ namespace App
         }
 
         /// <summary>
+        /// Free-edition quota: takes the stored used size and share reward from the registry (the
+        /// larger used size wins), stores them back when not loading, and sets the total the free
+        /// edition may recover from the settings.
+        /// </summary>
+        private void RunDeferredWork(bool bLoad, Action callback)
+        {
+            try
+            {
+                long usedSize;
+                bool shared;
+                if (RegistryStore.LoadStoredState(out usedSize, out shared))
+                {
+                    FreeUsedSize = Math.Max(FreeUsedSize, usedSize);
+                    IsFreeShared = IsFreeShared || shared;
+                }
+                if (!bLoad)
+                {
+                    RegistryStore.SaveStoredState(FreeUsedSize, IsFreeShared);
+                }
+                FreeShareSize = ConfigManager.GetInstance().GetFreeShareSize();
+                FreeRecoveryedTotalSize = ConfigManager.GetInstance().GetFreeDefaultSize() + (IsFreeShared ? FreeShareSize : 0L);
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+            callback?.Invoke();
+        }
+
+        /// <summary>
         /// Reads the file version of a file next to the executable, not of the executable itself.
         /// It returns an empty string on any failure. A file without a version resource may yield
         /// null instead.
