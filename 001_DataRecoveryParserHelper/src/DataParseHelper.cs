@@ -129,6 +129,15 @@ namespace SytaRel.Helper
         /// </summary>
         private static DiskFolder _rootFolder = null;
         public static DiskFolder FolderRoot { get { return _rootFolder; } }
+        public static int FolderRootId { get { return _rootFolder == null ? -1 : _rootFolder.Id; } }
+        /// <summary>
+        /// The roots the path tree shows: the scan's root folder, or null before a scan.
+        /// </summary>
+        public static List<DiskFolder> FolderRoots { get { return _rootFolder == null ? null : new List<DiskFolder> { _rootFolder }; } }
+        /// <summary>
+        /// iCloud note attachments by their key, which a note's label field names.
+        /// </summary>
+        public static SafeDictionary<string, DiskFile> NoteFileDic { get; } = new SafeDictionary<string, DiskFile>();
         /// <summary>
         /// 右侧根路径
         /// </summary>
@@ -1158,6 +1167,10 @@ namespace SytaRel.Helper
                         file.Size = 0;
                     }
                     _fileDic.TryAdd(file.Id, file);
+                    if (part.PartitionType == DiskPartitionType.ICloudNoteAttach && !string.IsNullOrEmpty(file.Key))
+                    {
+                        NoteFileDic[file.Key] = file;
+                    }
                 }
 
                 // The disk and attachment partitions are split by extension into the subfolders
@@ -2224,6 +2237,36 @@ namespace SytaRel.Helper
             return string.Format("{0}\\{1}", FolderType.AllType, type);
         }
 
+        /// <summary>
+        /// The files of these ids that are still known, for sorting in parallel.
+        /// </summary>
+        public static ParallelQuery<DiskBase> ParseFiles(IEnumerable<int> ids)
+        {
+            return ids.ToList().AsParallel().Select(id => _fileDic.TryGetValue(id, out var file) ? file : null).Where(file => file != null).Select(file => (DiskBase)file);
+        }
+
+        /// <summary>
+        /// The subfolder a recovered document is put in: the way the engine found it.
+        /// </summary>
+        public static string GetDocType(FileScanType scanType)
+        {
+            return scanType.ToString();
+        }
+
+        /// <summary>
+        /// A NAS scan buffer: its file batch is queued for parsing like a disk scan's; the status
+        /// and progress are returned.
+        /// </summary>
+        public static NASCommon ParseNASBuffer(byte[] data)
+        {
+            var common = SerializableHelper.ProtoBufDerialize<NASCommon>(data);
+            if (common?.Buffer != null && common.Buffer.Length > 0)
+            {
+                AddBufferToQueue(common.Buffer);
+            }
+            return common;
+        }
+
         public static FolderType GetFolderType(string extension)
         {
             var type = FolderType.JNoExtension;
@@ -2278,6 +2321,7 @@ namespace SytaRel.Helper
             Interlocked.Exchange(ref _typePathIndex, 0);
             Interlocked.Exchange(ref _sourcePathIndex, 0);
             Interlocked.Exchange(ref _no, 0);
+            NoteFileDic.Clear();
             ScanTotalFileSize = 0;
             EnhancedVideoCount = 0;
             _GCCount = 1;

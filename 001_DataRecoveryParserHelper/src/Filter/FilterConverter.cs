@@ -452,6 +452,25 @@ namespace SytaRel.Helper.Filter
         }
 
         /// <summary>
+        /// The file category a help chat intent asks about; no intent is all categories.
+        /// </summary>
+        public static FolderType GetFolderType(IntentType intentType)
+        {
+            switch (intentType)
+            {
+                case IntentType.Photo: return FolderType.BPhoto;
+                case IntentType.Video: return FolderType.CVideo;
+                case IntentType.Document: return FolderType.Document;
+                case IntentType.Audio: return FolderType.EAudio;
+                case IntentType.Archive: return FolderType.FArchive;
+                case IntentType.Email: return FolderType.GEmail;
+                case IntentType.Web: return FolderType.HWeb;
+                case IntentType.Other: return FolderType.IOther;
+                default: return FolderType.AllType;
+            }
+        }
+
+        /// <summary>
         /// 获取文件类型
         /// </summary>
         public static FilterFileType GetFilterFileType(this FolderType folderType)

@@ -51,7 +51,7 @@ namespace SytaRel.Helper
             File.WriteAllText(path, JsonSerializeCaseName(value));
         }
 
-        public static T JsonDerialize<T>(string json)
+        public static T JsonDerialize<T>(this string json)
         {
             return string.IsNullOrWhiteSpace(json) ? default(T) : JsonConvert.DeserializeObject<T>(json);
         }

@@ -1,3 +1,5 @@
+using System;
+
 namespace SytaRel.Models
 {
     /// <summary>
@@ -13,6 +15,20 @@ namespace SytaRel.Models
         public virtual string FileName { get; set; }
         public string MountPoint { get; set; }
         public FolderType FolderType { get; set; }
+        public string Extension { get; set; }
+        public bool IsTypeFolder { get; set; }
+        public FileDecode FileDecode { get; set; }
+        public abstract ulong? Size { get; set; }
+        public virtual string FullPath { get; set; }
+        public virtual DateTime? CreateTime { get { return null; } }
+        public virtual DateTime? ModifyTime { get { return null; } }
+
+        /// <summary>
+        /// The name the lists show and sort by.
+        /// </summary>
+        public string DiskName { get { return FileName; } }
+        public long Length { get { return (long)(Size ?? 0); } }
+        public DateTime? UtcCreateTime { get { return CreateTime?.ToUniversalTime(); } }
 
         public bool? IsChecked
         {

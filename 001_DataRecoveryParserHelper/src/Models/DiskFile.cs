@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using ProtoBuf;
 using SytaRel.Helper;
 
@@ -17,12 +20,11 @@ namespace SytaRel.Models
 
         public int ParentTypeId { get; set; }
         public int FilterKey { get; set; }
-        public string Extension { get; set; }
 
         [ProtoMember(1)]
         public string TempFullPath { get; set; }
         [ProtoMember(2)]
-        public ulong? Size { get; set; }
+        public override ulong? Size { get; set; }
         [ProtoMember(3)]
         public long? Modify_time { get; set; }
         [ProtoMember(4)]
@@ -37,6 +39,40 @@ namespace SytaRel.Models
         public TagsType TagType { get; set; }
         [ProtoMember(9)]
         public string TagName { get; set; }
+        /// <summary>
+        /// A cloud item's own data (a calendar entry's JSON, a note attachment's id).
+        /// </summary>
+        [ProtoMember(11)]
+        public string Key { get; set; }
+        [ProtoMember(12)]
+        public string ThumbnailUrl { get; set; }
+        [ProtoMember(13)]
+        public string FileStoragesData { get; set; }
+        [ProtoMember(14)]
+        public DeviceDiscSearchViewResultType FileScreenResult { get; set; }
+
+        public bool IsRecovered { get; set; }
+        public bool IsRepairSuccessed { get; set; }
+        public bool IsPreviewChecked { get; set; }
+        public bool IsPreviewSelected { get; set; }
+        public ulong FileSize { get { return Size ?? 0; } }
+        public bool IsDeletedState { get { return !IsExist; } }
+        public bool IsGenuineFile { get { return !IsLostLocation; } }
+        public override DateTime? CreateTime { get { return Create_time.TimestampToDataTime(); } }
+        public override DateTime? ModifyTime { get { return Modify_time.TimestampToDataTime(); } }
+
+        /// <summary>
+        /// Where the file stands on a disk already, else its path in the scan.
+        /// </summary>
+        public string AbsolutePath { get { return SourcePath ?? FullPath; } }
+
+        /// <summary>
+        /// The stretches of a NAS file's data; null when the engine sent none.
+        /// </summary>
+        public List<StorageInfo> Storage
+        {
+            get { return FileStoragesData == null ? null : StorageInfo.ParseStoragesData(FileStoragesData).Select(a => new StorageInfo { Storages = a }).ToList(); }
+        }
 
         /// <summary>
         /// Where the file already stands on a disk, for scans that find existing copies.
@@ -60,7 +96,7 @@ namespace SytaRel.Models
         /// <summary>
         /// Setting it gives the file its id, its folder id and mount point, and its name.
         /// </summary>
-        public string FullPath
+        public override string FullPath
         {
             get { return DataParseHelper.UnCompressPath(this, FileName, ParentId); }
             set

@@ -16,8 +16,27 @@ namespace SytaRel.Models
         public ushort Level { get; set; }
         public uint Count { get; set; }
         public DiskPartitionType PartitionType { get; set; }
-        public bool IsTypeFolder { get; set; }
         public bool IsHasChildItems { get; set; }
+
+        /// <summary>
+        /// The folder's depth in its tree, by which parents are updated after their children.
+        /// </summary>
+        public int DeepCount { get { return Level; } }
+
+        /// <summary>
+        /// The size of the files right in this folder.
+        /// </summary>
+        public ulong DiskSize
+        {
+            get { return (ulong)ChildFileIds.ToList().Sum(id => DataParseHelper.FileDic.TryGetValue(id, out var file) ? (long)(file.Size ?? 0) : 0); }
+        }
+
+        public override ulong? Size { get { return DiskSize; } set { } }
+
+        /// <summary>
+        /// A path folder's path; a type folder has none.
+        /// </summary>
+        public override string FullPath { get { return IsTypeFolder ? string.Empty : DataParseHelper.UnCompressPath(Id); } }
 
         public bool IsExpanded
         {
