@@ -387,7 +387,7 @@ public static partial class AnalyticsReporter2 {
             if (ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.DiskGroup) {
                 return RuntimeGuard.dpy(2051019523);
             }
-            if (ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.RecycleBin || ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.RawDisk || ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.SD) {
+            if (ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.ReycleBin || ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.RawDisk || ScanState.GetPartitionType() == SytaRel.Models.DiskPartitionType.SDCard) {
                 return RuntimeGuard.dpy(2051026694);
             }
             if (ScanState.IsLostPartition) {
@@ -439,7 +439,7 @@ public static partial class AnalyticsReporter2 {
         if (ScanState.IsEnhancedVideoScan)
             return OperationKind.ScanVideo;
         switch (ScanState.GetPartitionType()) {
-        case SytaRel.Models.DiskPartitionType.DeskTop:
+        case SytaRel.Models.DiskPartitionType.Desktop:
             scanType = OperationKind.ScanDesktop;
             break;
         case SytaRel.Models.DiskPartitionType.WinBackup:
@@ -448,7 +448,7 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.Folders:
             scanType = OperationKind.ScanFolder;
             break;
-        case SytaRel.Models.DiskPartitionType.RecycleBin:
+        case SytaRel.Models.DiskPartitionType.ReycleBin:
             scanType = OperationKind.ScanTrash;
             break;
         case SytaRel.Models.DiskPartitionType.LocalPartition:
@@ -465,7 +465,7 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.RawDisk:
             scanType = OperationKind.ScanDisk;
             break;
-        case SytaRel.Models.DiskPartitionType.SD:
+        case SytaRel.Models.DiskPartitionType.SDCard:
             scanType = OperationKind.ScanSD;
             break;
         case SytaRel.Models.DiskPartitionType.CloudDrive:
@@ -512,7 +512,7 @@ public static partial class AnalyticsReporter2 {
             return OperationKind.ScanVideo;
         var scanType = OperationKind.Other;
         switch (ScanState.GetPartitionType()) {
-        case SytaRel.Models.DiskPartitionType.DeskTop:
+        case SytaRel.Models.DiskPartitionType.Desktop:
             scanType = OperationKind.ScanDesktop;
             break;
         case SytaRel.Models.DiskPartitionType.WinBackup:
@@ -521,7 +521,7 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.Folders:
             scanType = OperationKind.ScanFolder;
             break;
-        case SytaRel.Models.DiskPartitionType.RecycleBin:
+        case SytaRel.Models.DiskPartitionType.ReycleBin:
             scanType = OperationKind.ScanTrash;
             break;
         case SytaRel.Models.DiskPartitionType.LocalPartition:
@@ -538,7 +538,7 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.RawDisk:
             scanType = OperationKind.ScanDisk;
             break;
-        case SytaRel.Models.DiskPartitionType.SD:
+        case SytaRel.Models.DiskPartitionType.SDCard:
             scanType = OperationKind.ScanSD;
             break;
         case SytaRel.Models.DiskPartitionType.CloudDrive:

@@ -131,9 +131,9 @@ public static partial class AnalyticsReporter2
       return RuntimeGuard.ResString(2051026376);
     switch (partition.SystemType)
     {
-      case FileSystemType.NTFS_Or_HPFS:
+      case FileSystemType.NTFS:
         return RuntimeGuard.ResString(2051036268);
-      case FileSystemType.ExFat:
+      case FileSystemType.FAT64:
         return RuntimeGuard.ResString(2051016815);
       case FileSystemType.HFS_VHFS:
         return RuntimeGuard.ResString(2051026336);

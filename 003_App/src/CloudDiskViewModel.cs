@@ -968,10 +968,10 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       ScanState.SetIsDiskLoaded(false);
       ScanState.IsEnhancedVideoScan = false;
       ScanState.SetIsCancelled(false);
-      ScanState.SetPartitionType(DiskPartitionType.iCloud);
+      ScanState.SetPartitionType(DiskPartitionType.Cloud);
       ScanState.SetPartitions(iCloudPartitions);
       //清除强制扫描文件夹的结效
-      ScanState.SetFileSystem(FileSystemType.UnKown);
+      ScanState.SetFileSystem(FileSystemType.Unknown);
       ScanState.IsLostPartition = false;
       // The file-type filter is shared with earlier scans, so it is emptied before this one.
       DataParseHelper.FileTypeFilterDic.Clear();
@@ -1018,11 +1018,11 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
          // 5 gives "ST5" and "5".
          partitions.Add(new DiskPartition()
          {
-            Name = string.Format("{0}", DiskPartitionType.iCloud),
+            Name = string.Format("{0}", DiskPartitionType.Cloud),
             MountPoint = string.Format("ST{0}", (int)type),
             Uuid = string.Format("{0}", (int)type),
             HisUuid = string.Format("{0}", (int)type),
-            ScanPartitionType = DiskPartitionType.iCloud,
+            ScanPartitionType = DiskPartitionType.Cloud,
             PartitionType = this.GetICloudPartitionType(type),
             EnableSmallMemory = false,
             IsEnhancedVideoScan = false,
@@ -1039,17 +1039,17 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
    private DiskPartitionType GetICloudPartitionType(FileScanType type)
    {
       // Any scan type not listed below stays iCloud, the same value used for ICloudDisk.
-      DiskPartitionType icloudType = DiskPartitionType.iCloud;
+      DiskPartitionType icloudType = DiskPartitionType.Cloud;
       switch (type)
       {
          case FileScanType.ICloudDisk:
-            icloudType = DiskPartitionType.iCloud;
+            icloudType = DiskPartitionType.Cloud;
             break;
          case FileScanType.ICloudPhoto:
-            icloudType = DiskPartitionType.iCloudPhoto;
+            icloudType = DiskPartitionType.ICloudPhoto;
             break;
          case FileScanType.ICloudVideo:
-            icloudType = DiskPartitionType.iCloudVideo;
+            icloudType = DiskPartitionType.ICloudVideo;
             break;
          case FileScanType.ICloudContact:
             icloudType = DiskPartitionType.iCloudContact;
@@ -1141,10 +1141,10 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       ScanState.IsEnhancedVideoScan = false;
       // Unlike a new scan, the cancelled flag is set to true when a history entry is reopened.
       ScanState.SetIsCancelled(true);
-      ScanState.SetPartitionType(DiskPartitionType.iCloud);
+      ScanState.SetPartitionType(DiskPartitionType.Cloud);
       ScanState.SetPartitions(iCloudPartitions);
       //清除强制扫描文件夹的结效
-      ScanState.SetFileSystem(FileSystemType.UnKown);
+      ScanState.SetFileSystem(FileSystemType.Unknown);
       ScanState.IsLostPartition = false;
       DataParseHelper.FileTypeFilterDic.Clear();
       DiskScanner.Instance.SetScanPartitions(iCloudPartitions);

@@ -247,11 +247,11 @@ public static partial class DiskFileOperations
     {
         if (isOneSave)
         {
-            if ((file.FolderType == FolderType.Videos || file.FolderType == FolderType.Audios) && (ConversionHost.IsTertiaryExtension(path) || ConversionHost.IsBinaryExtension(path)))
+            if ((file.FolderType == FolderType.CVideo || file.FolderType == FolderType.EAudio) && (ConversionHost.IsTertiaryExtension(path) || ConversionHost.IsBinaryExtension(path)))
             {
                 file.TempFullPath = path;
             }
-            else if (file.FolderType == FolderType.Documents && (file.Size >= 1024 && file.Size <= 100 * 1024 * 1024) && FileTypeRegistry.IsScriptFile(path))
+            else if (file.FolderType == FolderType.Document && (file.Size >= 1024 && file.Size <= 100 * 1024 * 1024) && FileTypeRegistry.IsScriptFile(path))
             {
                 file.TempFullPath = path;
             }
@@ -330,7 +330,7 @@ public static partial class DiskFileOperations
     /// </summary>
     private static void CopySimilarPhotoFile(DiskFile file, string outDir, ExportMode saveType)
     {
-        if (file.FolderType != FolderType.Photos || !file.IsRepairSuccessed || DiskFileRecovery.IsCancelRequested())
+        if (file.FolderType != FolderType.BPhoto || !file.IsRepairSuccessed || DiskFileRecovery.IsCancelRequested())
         {
             return;
         }

@@ -634,9 +634,9 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
     {
         List<DiskPartition> commonDrives = new List<DiskPartition>()
         {
-            new DiskPartition() { PartitionType = DiskPartitionType.Recyle },
+            new DiskPartition() { PartitionType = DiskPartitionType.ReycleBin },
             new DiskPartition() { PartitionType = DiskPartitionType.OtherFolder },
-            new DiskPartition() { PartitionType = DiskPartitionType.DeskTop },
+            new DiskPartition() { PartitionType = DiskPartitionType.Desktop },
             new DiskPartition() { PartitionType = DiskPartitionType.Mirror }
         };
         // Platform value 0 gets no backup entry. On any other platform it is put at index 2, ahead
@@ -1022,7 +1022,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                 // selection.
                 _selDiskPar = DiskScanner.Instance.FindDiskByIndex(history.Partition.DiskIndex).Children.ToList();
             }
-            else if (history.ScanPartitionType == DiskPartitionType.Recyle)
+            else if (history.ScanPartitionType == DiskPartitionType.ReycleBin)
             {
                 _selDiskPar = DiskScanner.Instance.LocalPartitons.Where(IsLocalPartition).ToList();
             }
@@ -1091,7 +1091,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             if (history != null)
             {
                 this._selDiskPar = new List<DiskPartition>();
-                if (history.ScanPartitionType == DiskPartitionType.LostFiles || history.ScanPartitionType == DiskPartitionType.Recyle
+                if (history.ScanPartitionType == DiskPartitionType.LostFiles || history.ScanPartitionType == DiskPartitionType.ReycleBin
                     || history.ScanPartitionType == DiskPartitionType.PhysicalDisk || history.ScanPartitionType == DiskPartitionType.SDCard)
                 {
                     _selDiskPar.AddRange(DiskScanner.Instance.FindDiskByIndex(history.Partition.DiskIndex).Children);
@@ -1117,20 +1117,20 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             {
                 // Enhanced-video rescans filter to video and photo only. Every other rescan
                 // includes all nine categories, each with value 0.
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Video, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Photo, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.CVideo, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.BPhoto, 0);
             }
             else
             {
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Photo, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Video, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Audio, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.BPhoto, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.CVideo, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.EAudio, 0);
                 DataParseHelper.FileTypeFilterDic.Add(FolderType.Document, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Archive, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Email, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Web, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.FArchive, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.GEmail, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.HWeb, 0);
                 DataParseHelper.FileTypeFilterDic.Add(FolderType.Exe, 0);
-                DataParseHelper.FileTypeFilterDic.Add(FolderType.Other, 0);
+                DataParseHelper.FileTypeFilterDic.Add(FolderType.IOther, 0);
             }
             // History is cleared so StartScan treats this as a new scan with the cancelled flag
             // cleared, stamped with the current time.
@@ -1292,7 +1292,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             partition.ScanFolder = null;
             switch (partition.PartitionType)
             {
-                case DiskPartitionType.DeskTop://桌面
+                case DiskPartitionType.Desktop://桌面
                     partition.ScanFolder = SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop);
                     ProcessHelper.LogInfo(RuntimeGuard.GetString(2051063748) + partition.ScanFolder);
 
@@ -1334,7 +1334,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     }
                     partitons.Add(partition1);
                     break;
-                case DiskPartitionType.Recyle: //回收站
+                case DiskPartitionType.ReycleBin: //回收站
                 // Recycle-bin and lost-files scans cover every local partition that passes
                 // IsLocalScanPartition, not just the one that was clicked.
                 case DiskPartitionType.LostFiles:
@@ -1351,7 +1351,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                 // folder scan.
                 if (partition.ScanFolder.Equals(SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop), StringComparison.OrdinalIgnoreCase))
                 {
-                    scanPartitionType = DiskPartitionType.DeskTop;
+                    scanPartitionType = DiskPartitionType.Desktop;
                 }
                 else
                 {
@@ -1401,7 +1401,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         {
             switch (partition.ScanPartitionType)
             {
-                case DiskPartitionType.Recyle:
+                case DiskPartitionType.ReycleBin:
                 case DiskPartitionType.LostFiles:
                     partitons.AddRange(DiskScanner.Instance.LocalPartitons.Where(IsLocalRescanPartition));
                     break;

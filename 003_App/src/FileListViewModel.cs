@@ -999,7 +999,7 @@ public class FileListViewModel : ViewModelBase2
     /// </summary>
     public void ApplyDefaultSort()
     {
-        if (ScanState.GetPartitionType() == DiskPartitionType.RecycleBin)
+        if (ScanState.GetPartitionType() == DiskPartitionType.ReycleBin)
         {
             SortMemberPath = nameof(DiskFolder.UtcCreateTime);
             SortDirection = ListSortDirection.Descending;

@@ -2300,16 +2300,16 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			PromoPlacement buy_kind = PromoPlacement.Package_Default;
 			switch (toolType)
 			{
-			case ToolType.iOS:
+			case ToolType.UltDataiOS:
 				buy_kind = PromoPlacement.Package_UltDataiOS;
 				break;
-			case ToolType.Android:
+			case ToolType.UltDataAndroid:
 				buy_kind = PromoPlacement.Package_UltDataAndroid;
 				break;
-			case ToolType.WhatsApp:
+			case ToolType.UltDataWhatsApp:
 				buy_kind = PromoPlacement.Package_UltDataWhatsApp;
 				break;
-			case ToolType.Line:
+			case ToolType.UltDataLine:
 				buy_kind = PromoPlacement.Package_UltDataLine;
 				break;
 			}
@@ -2334,27 +2334,27 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			string linkKey = string.Empty;
 			switch (toolType)
 			{
-			case ToolType.Mac:
+			case ToolType.WorMac:
 				linkKey = RuntimeGuard.dpy(2051049863);
 				clickEvent = AnalyticsEvent.Discover_Click_Mac;
 				break;
-			case ToolType.Partition:
+			case ToolType.WorPartition:
 				linkKey = RuntimeGuard.dpy(2051049873);
 				clickEvent = AnalyticsEvent.Discover_Click_Partition;
 				break;
-			case ToolType.iOS:
+			case ToolType.UltDataiOS:
 				linkKey = RuntimeGuard.dpy(2051049826);
 				clickEvent = AnalyticsEvent.Discover_Click_UltDataiOS;
 				break;
-			case ToolType.Android:
+			case ToolType.UltDataAndroid:
 				linkKey = RuntimeGuard.dpy(2051049853);
 				clickEvent = AnalyticsEvent.Discover_Click_UltDataAndriod;
 				break;
-			case ToolType.WhatsApp:
+			case ToolType.UltDataWhatsApp:
 				linkKey = RuntimeGuard.dpy(2051049800);
 				clickEvent = AnalyticsEvent.Discover_Click_WhatsApp;
 				break;
-			case ToolType.Line:
+			case ToolType.UltDataLine:
 				linkKey = RuntimeGuard.dpy(2051049766);
 				clickEvent = AnalyticsEvent.Discover_Click_Line;
 				break;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using SytaRel.Models;
-using SytaRel.Helpers;
+using SytaRel.Helper;
 using TSEmbeddedPurchase.Services;
 using TSEmbeddedPurchase.Helpers;
 using System.Runtime.ExceptionServices;

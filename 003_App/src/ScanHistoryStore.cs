@@ -14,7 +14,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using SytaRel.Helper;
-using SytaRel.Kit;
+using SytaRel.Utils;
 using SytaRel.Models;
 
 public sealed partial class ScanHistoryStore
@@ -453,7 +453,7 @@ public sealed partial class ScanHistoryStore
 		{
 			uniqueForm = DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex)?.Uuid;
 		}
-		else if (partitionID == DiskPartitionType.ICloud)
+		else if (partitionID == DiskPartitionType.Cloud)
 		{
 			uniqueForm = CloudPipeClient2.GetInstance().UserName;
 		}
@@ -496,7 +496,7 @@ public sealed partial class ScanHistoryStore
 		{
 			string uuid = SystemInfo.HashStringMd5(CloudPipeClient2.GetInstance().UserName);
 			// Cloud records for the signed-in user, newest first.
-			List<ScanHistory> list = LoadHistoriesByKey(string.Format("/{0}/{1}", (byte)DiskPartitionType.ICloud, uuid));
+			List<ScanHistory> list = LoadHistoriesByKey(string.Format("/{0}/{1}", (byte)DiskPartitionType.Cloud, uuid));
 			if (list == null)
 			{
 				return null;

@@ -11,7 +11,7 @@ using System.Windows.Media.Imaging;
 using ValbeRia.Models;
 using SytaRel;
 using SytaRel.Models;
-using SytaRel.Tools;
+using SytaRel.Models.Filter;
 using Rect = System.Windows.Rect;
 using Thickness = System.Windows.Thickness;
 
@@ -216,16 +216,16 @@ namespace App
 
                     switch (item.Name)
                     {
-                        case FolderType.Audio:
+                        case FolderType.EAudio:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibAudio));
                             break;
-                        case FolderType.Email:
+                        case FolderType.GEmail:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibEmail));
                             break;
                         case FolderType.Document:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibDocument));
                             break;
-                        case FolderType.Archive:
+                        case FolderType.FArchive:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibArchive));
                             break;
                         case FolderType.Executable:
@@ -237,13 +237,13 @@ namespace App
                         case FolderType.Disk:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibDisk));
                             break;
-                        case FolderType.Picture:
+                        case FolderType.BPhoto:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibPicture));
                             break;
                         case FolderType.Font:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibFont));
                             break;
-                        case FolderType.Video:
+                        case FolderType.CVideo:
                             sb.Append(LanguageSettings.GetLocalizedString(StringResources.LibVideo));
                             break;
                     }

@@ -1284,13 +1284,13 @@ namespace App
                 // Video and audio have no size limit here. Each other category needs a size within
                 // its configured maximum; photos use the image limit and the rest share the
                 // document limit. A category outside this list always fails with SizeLimit.
-                if (file.FolderType != FolderType.Video && file.FolderType != FolderType.Audio)
+                if (file.FolderType != FolderType.CVideo && file.FolderType != FolderType.EAudio)
                 {
-                    if ((file.FolderType == FolderType.Photo && file.Size <= ConfigManager.GetInstance().GetImagePreviewMaxSize())
+                    if ((file.FolderType == FolderType.BPhoto && file.Size <= ConfigManager.GetInstance().GetImagePreviewMaxSize())
                         || (file.FolderType == FolderType.Document && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
-                        || (file.FolderType == FolderType.EMai && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
-                        || (file.FolderType == FolderType.Database && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
-                        || (file.FolderType == FolderType.Archive && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
+                        || (file.FolderType == FolderType.GEmail && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
+                        || (file.FolderType == FolderType.DDatabase && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
+                        || (file.FolderType == FolderType.FArchive && file.Size <= ConfigManager.GetInstance().GetDocPreviewMaxSize())
                         )
                     {
                     }
@@ -1459,17 +1459,17 @@ namespace App
             var previewFormat = PreviewFormat.None;
             switch (diskFile.FolderType)
             {
-                case FolderType.Photo:
+                case FolderType.BPhoto:
                     previewFormat = FileTypeRegistry.IsTextOrDocumentFile(diskFile.FileName) ? PreviewFormat.Image : PreviewFormat.None;
                     break;
-                case FolderType.Video:
+                case FolderType.CVideo:
                     previewFormat = PreviewFormat.Video;
                     break;
-                case FolderType.Audio:
+                case FolderType.EAudio:
                     previewFormat = PreviewFormat.Audio;
                     break;
                 case FolderType.Document:
-                case FolderType.EMai:
+                case FolderType.GEmail:
                     if (ConversionHost.IsBinaryExtension(diskFile.FileName))//PDF文件类型
                     {
                         previewFormat = PreviewFormat.Pdf;
@@ -1495,13 +1495,13 @@ namespace App
                         previewFormat = PreviewFormat.None;
                     }
                     break;
-                case FolderType.Database:
+                case FolderType.DDatabase:
                     previewFormat = ConversionHost.IsPrimaryExtension(diskFile.FileName) ? PreviewFormat.Text : PreviewFormat.None;
                     break;
-                case FolderType.Archive:
+                case FolderType.FArchive:
                     previewFormat = ConversionHost.IsIncludedExtension(diskFile.FileName) ? PreviewFormat.Archive : PreviewFormat.None;
                     break;
-                case FolderType.Other:
+                case FolderType.IOther:
                 default:
                     break;
             }
@@ -1528,7 +1528,7 @@ namespace App
                 {
                     switch (diskFile.TagType)
                     {
-                        case TagsType.Artist:
+                        case TagsType.Artists:
                             result = SuggestReason.TagArtist;
                             break;
 
@@ -1536,7 +1536,7 @@ namespace App
                             result = SuggestReason.TagCamera;
                             break;
 
-                        case TagsType.Editor:
+                        case TagsType.LastEditor:
                             result = SuggestReason.TagEditor;
                             break;
                     }

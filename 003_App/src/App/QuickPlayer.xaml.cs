@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using SytaRel.Helpers;
+using SytaRel.Helper;
 
 namespace App
 {

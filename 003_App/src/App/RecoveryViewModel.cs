@@ -677,7 +677,7 @@ namespace App
 			string tempPath = file.TempFullPath;
 			try
 			{
-				if (file.FolderType == FolderType.Photo)
+				if (file.FolderType == FolderType.BPhoto)
 				{
 					if (!FileTypeRegistry.IsEditableFile(tempPath))
 					{
@@ -690,7 +690,7 @@ namespace App
 						ComponentBase.CopyFilesNumbered(repairFolder, directory, name);
 					}
 				}
-				else if (file.FolderType == FolderType.Video || file.FolderType == FolderType.Document)
+				else if (file.FolderType == FolderType.CVideo || file.FolderType == FolderType.Document)
 				{
 					if (!ConversionHost.RunPrimaryCheck(tempPath, 20000u))
 					{
