@@ -4,11 +4,11 @@ using SytaRel.Models;
 
 public sealed class AccountBind : BindBase
 {
-	private AppServices.StorageProvider type;
+	private App.StorageProvider type;
 
 	private string account;
 
-	public AppServices.StorageProvider Type
+	public App.StorageProvider Type
 	{
 		get
 		{

@@ -6,9 +6,9 @@ public sealed class SelectedOptionBind : SelectedBindBase
 	/// <summary>
 	/// Holds the product option chosen for this selection.
 	/// </summary>
-	private AppServices.ProductHint option;
+	private App.ProductHint option;
 
-	public AppServices.ProductHint Option
+	public App.ProductHint Option
 	{
 		get
 		{

@@ -597,7 +597,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         bool flag = !File.Exists(operation.FilePath);
         if (flag)
         {
-            DialogHelper.ShowRepairPrompt(AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), AppServices.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+            DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
             operation.CompletionCallback?.Invoke();
         }
         else
