@@ -976,7 +976,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       // The file-type filter is shared with earlier scans, so it is emptied before this one.
       DataParseHelper.FileTypeFilterDic.Clear();
       DiskScanner.Instance.SetScanPartitions(iCloudPartitions);
-      MainViewModel.Instance.NavigateTo(ScanTask.CloudScan);
+      MainViewModel.Instance.NavigateTo(ScanTask.ScaniCloud);
       this.DisplayiCloud = false;
       AnalyticsReporter2.ReportDiskSummary("yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功");
       AnalyticsReporter2.ReportAutoScan();   
@@ -1148,7 +1148,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       ScanState.IsLostPartition = false;
       DataParseHelper.FileTypeFilterDic.Clear();
       DiskScanner.Instance.SetScanPartitions(iCloudPartitions);
-      MainViewModel.Instance.NavigateTo(ScanTask.CloudScan);
+      MainViewModel.Instance.NavigateTo(ScanTask.ScaniCloud);
       this.DisplayHistory = false;
       this.DisplayiCloud = false;
       AnalyticsReporter2.ReportHistoryImport(history.FileCount);

@@ -1262,7 +1262,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                             Messenger.Default.Send<bool>(true, ViewAction.iCloudExpired);
                         }
                         DiskScanner.Instance.SetScanPartitions(partitions);
-                        MainViewModel.Instance.NavigateTo(ScanTask.Scanning);
+                        MainViewModel.Instance.NavigateTo(ScanTask.Scan);
                     }
                 }
                 catch

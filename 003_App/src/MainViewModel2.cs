@@ -847,7 +847,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			{
 				text = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/ultdata_pc_xunzhang.png";
 			}
-			else if (AppInfo.Instance.IsGaltaNix)
+			else if (AppInfo.Instance.IsUltFone)
 			{
 				text = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/galtanix_pc_en.png";
 			}
@@ -1104,7 +1104,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		Messenger.Default.Register<object>(this, ViewAction.FreeBuy, context.dmm, true);
 		Messenger.Default.Register<object>(this, ViewAction.ScanComplete, context.dmn, true);
 		Messenger.Default.Register<bool>(this, ViewAction.iCloudExpired, context.dme, true);
-		Messenger.Default.Register<ix>(this, ViewAction.DeviceChanged, context.dma, true);
+		Messenger.Default.Register<DeviceEvent>(this, ViewAction.DeviceChanged, context.dma, true);
 		IsFreeShared = AppInfo.Instance.IsFreeShared;
 		ProcessHelper.LogInfo(string.Format(RuntimeGuard.dpy(2051050042), context.isEnabled));
 		try
@@ -1141,7 +1141,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		DispatcherHelper.AsyncRunOnUI(context.dmw);
 	}
 
-	private void OnDeviceChanged(ix eventKind)
+	private void OnDeviceChanged(DeviceEvent eventKind)
 	{
 		try
 		{
@@ -1161,21 +1161,21 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		}
 	}
 
-	private void HandleHomeDeviceChange(ix eventKind)
+	private void HandleHomeDeviceChange(DeviceEvent eventKind)
 	{
 		switch (eventKind)
 		{
-		case ix.ExtDiskInsert:
-		case ix.DBT_DEVICEARRIVAL:
+		case DeviceEvent.ExtDiskInsert:
+		case DeviceEvent.DBT_DEVICEARRIVAL:
 			ShowGuide(isArrival: true, reportDisk: true);
 			break;
-		case ix.DBT_DEVICEREMOVECOMPLETE:
+		case DeviceEvent.DBT_DEVICEREMOVECOMPLETE:
 			ShowGuide(isArrival: false, reportDisk: true);
 			break;
 		}
 	}
 
-	private void HandleScanDeviceChange(ix eventKind)
+	private void HandleScanDeviceChange(DeviceEvent eventKind)
 	{
 		DiskPartition currentScanPartition = DiskScanner.Instance.CurrentScanPartition;
 		// Device events during a scan only matter when the partition being scanned is external.
@@ -1186,14 +1186,14 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		}
 		switch (eventKind)
 		{
-		case ix.ExtDiskInsert:
-		case ix.DBT_DEVICEARRIVAL:
+		case DeviceEvent.ExtDiskInsert:
+		case DeviceEvent.DBT_DEVICEARRIVAL:
 			// The isConnected argument is the inverse of the event kind: an arrival passes false
 			// and a removal passes true. Keep this mapping in step with the tracker's dlt and dlu
 			// handlers.
 			CheckConnection(isConnected: false);
 			break;
-		case ix.DBT_DEVICEREMOVECOMPLETE:
+		case DeviceEvent.DBT_DEVICEREMOVECOMPLETE:
 			CheckConnection(isConnected: true);
 			break;
 		}
@@ -2201,7 +2201,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		restorer.userEmail = email;
 		try
 		{
-			if (AppInfo.Instance.IsNXZ || AppInfo.Instance.IsGaltaNix)
+			if (AppInfo.Instance.IsNXZ || AppInfo.Instance.IsUltFone)
 			{
 				return;
 			}

@@ -440,7 +440,7 @@ public sealed partial class NasViewModel : ViewModelBase2
         ScanState.SetPartitionType(DiskPartitionType.NAS);
         ScanState.IsEnhancedVideoScan = false;
         AnalyticsReporter2.ReportDiskSummary(volume.PartitionFileType, "NAS", "SendSourceType");
-        MainViewModel.Instance.NavigateTo(ScanTask.NasScan);
+        MainViewModel.Instance.NavigateTo(ScanTask.ScanNAS);
         DisplayConnect = false;
         DisplayNAS = false;
         // This resets the connection state after leaving, so reopening the form starts clean.

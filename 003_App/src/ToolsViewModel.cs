@@ -24,11 +24,11 @@ public sealed partial class ToolsViewModel : ViewModelBase
     {
         new ToolDetail()
         {
-            Name = ToolType.UltDataiOS, IsNew = true, ProductName = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051065715) : RuntimeGuard.dpy(2051050260), ProductProcess = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051056691) : RuntimeGuard.dpy(2051056673), ProductUrl = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051057068) : RuntimeGuard.dpy(2051056671)
+            Name = ToolType.UltDataiOS, IsNew = true, ProductName = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051065715) : RuntimeGuard.dpy(2051050260), ProductProcess = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051056691) : RuntimeGuard.dpy(2051056673), ProductUrl = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051057068) : RuntimeGuard.dpy(2051056671)
         },
         new ToolDetail()
         {
-            Name = ToolType.UltDataAndroid, IsNew = true, ProductName = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051056970) : RuntimeGuard.dpy(2051057008), ProductProcess = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051056908) : RuntimeGuard.dpy(2051056942), ProductUrl = AppInfo.Instance.IsGaltaNix ? RuntimeGuard.dpy(2051058355) : RuntimeGuard.dpy(2051058412)
+            Name = ToolType.UltDataAndroid, IsNew = true, ProductName = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051056970) : RuntimeGuard.dpy(2051057008), ProductProcess = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051056908) : RuntimeGuard.dpy(2051056942), ProductUrl = AppInfo.Instance.IsUltFone ? RuntimeGuard.dpy(2051058355) : RuntimeGuard.dpy(2051058412)
         },
         new ToolDetail()
         {

@@ -36,6 +36,10 @@ namespace App
         ScaniCloud,
         RepairFile,
         CreateMirror,
+        Menu,
+        FileList,
+        Home,
+        History,
     }
 
     public enum ScanMode : byte

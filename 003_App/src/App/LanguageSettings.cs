@@ -111,7 +111,7 @@ namespace App
 
 		/// <summary>
 		/// Picks the language resource path by app variant; IsUltdataAC3 is checked before
-		/// IsGaltaNix.
+		/// IsUltFone.
 		/// </summary>
 		public void InitLanguage()
 		{
@@ -123,8 +123,8 @@ namespace App
 			}
 			else
 			{
-				bool isGaltaNix = AppInfo.Instance.IsGaltaNix;
-				if (isGaltaNix)
+				bool isUltFone = AppInfo.Instance.IsUltFone;
+				if (isUltFone)
 				{
 					langHelperPath = StringTable.dpy(2051021210);
 				}
@@ -133,6 +133,8 @@ namespace App
 					langHelperPath = StringTable.dpy(2051021186);
 				}
 			}
+			LanguageService.Instance.LanguageChanged -= this.OnLanguageChanged;
+			LanguageService.Instance.LanguageChanged += this.OnLanguageChanged;
 			LanguageService.Instance.Init(langHelperPath, null);
 		}
 

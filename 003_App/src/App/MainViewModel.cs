@@ -79,6 +79,42 @@ namespace App
             }
         }
 
+        private ScanTask[] _pageTokens;
+
+        /// <summary>
+        /// The pages whose entries the shell shows.
+        /// </summary>
+        public ScanTask[] PageTokens
+        {
+            get => _pageTokens;
+            set
+            {
+                _pageTokens = value;
+                RaisePropertyChanged("PageTokens");
+            }
+        }
+
+        private static void ApplyPageTokens(MainViewModel viewModel, ScanTask[] tokens)
+        {
+            viewModel.PageTokens = tokens;
+        }
+
+        /// <summary>
+        /// Drops the finished session's scan results, which can be large.
+        /// </summary>
+        private static void ClearRecoverHistory()
+        {
+            try
+            {
+                SytaRel.Helper.DataParseHelper.ClearAllDic();
+                SytaRel.Helper.Filter.FilterConverter.ResetSearchFileIds();
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+
         /// <summary>
         /// 是否展示扫描页面的搜索和搜索按钮。
         /// </summary>

@@ -44,11 +44,11 @@ namespace App
 
 		private static void RegisterRoutes()
 		{
-			MainViewModel.Instance.ConfigureRoute(ScanTask.dut1aThemeDark, new Uri(StringTable.Get(2051051815)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.dut2aThemeWhite, new Uri(StringTable.Get(2051051798)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.dut3aThemeDarkBlue, new Uri(StringTable.Get(2051053250)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.dut4aThem4Num, new Uri(StringTable.Get(2051053243)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.dut5aThem5Num, new Uri(StringTable.Get(2051053168)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.Scan, new Uri(StringTable.Get(2051051815)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.ScanNAS, new Uri(StringTable.Get(2051051798)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.ScaniCloud, new Uri(StringTable.Get(2051053250)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.RepairFile, new Uri(StringTable.Get(2051053243)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.CreateMirror, new Uri(StringTable.Get(2051053168)));
 		}
 
 		public global::MainViewModel2 Main => _main ?? (_main = new global::MainViewModel2());

@@ -42,7 +42,7 @@ namespace App
 			// The Loaded command can fire more than once. Unregistering first keeps the
 			// DeviceChanged handler from being registered twice.
 			Messenger.Default.Unregister(this);
-			Messenger.Default.Register<DeviceEvent>(this, DeviceEventNames.DeviceChanged, new Action<DeviceEvent>(delegate(DeviceEvent action)
+			Messenger.Default.Register<DeviceEvent>(this, ViewAction.DeviceChanged, new Action<DeviceEvent>(delegate(DeviceEvent action)
 			{
 				// The lambda reads the captured loadTask variable when a message arrives, not when
 				// it is registered. A device message that arrives before the task is assigned
@@ -159,14 +159,14 @@ namespace App
 			{
 			}
 			// This forces an initial local-path load as if a device had just arrived.
-			this.OnDeviceChanged(DeviceEvent.DeviceArrival);
+			this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 		}
 
 		private void OnDeviceChanged(DeviceEvent action)
 		{
 			// Only arrival and removal change the set of usable drives. All other device events
 			// are ignored.
-			if (action != DeviceEvent.DeviceArrival && action != DeviceEvent.DeviceRemoveComplete)
+			if (action != DeviceEvent.DBT_DEVICEARRIVAL && action != DeviceEvent.DBT_DEVICEREMOVECOMPLETE)
 			{
 				return;
 			}

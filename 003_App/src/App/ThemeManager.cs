@@ -64,7 +64,7 @@ namespace App
     }
 
     /// <summary>
-    /// Stored mode defaults to 0 when no value is saved; Default follows the system setting and
+    /// Stored mode defaults to 0 when no value is saved; FollowSystem follows the system setting and
     /// watches for changes, other modes fix Light or Dark.
     /// </summary>
     public void LoadTheme()
@@ -76,7 +76,7 @@ namespace App
         int num = value == null ? 0 : int.Parse(value.ToString());
         CurrentMode = (ThemeMode) num;
         ThemeType themeType;
-        if (CurrentMode == ThemeMode.Default)
+        if (CurrentMode == ThemeMode.FollowSystem)
         {
           StartWatchingTheme();
           themeType = ReadSystemTheme();
@@ -98,7 +98,7 @@ namespace App
         CurrentMode = mode;
         RegistryStore.WriteDwordValue<string>(StringTable.dpy(2051079816), (int) mode);
         ThemeType themeType;
-        if (mode == ThemeMode.Default)
+        if (mode == ThemeMode.FollowSystem)
         {
           StartWatchingTheme();
           themeType = ReadSystemTheme();
@@ -246,6 +246,14 @@ namespace App
     {
       public static Func<ResourceDictionary, bool> cachedPredicate;
       public static readonly ThemeCache Instance = new ThemeCache();
+
+      /// <summary>
+      /// A theme dictionary is one loaded from the themes' folder, as ApplyTheme loads them.
+      /// </summary>
+      internal bool hif(ResourceDictionary dictionary)
+      {
+        return dictionary.Source != null && dictionary.Source.OriginalString.StartsWith(StringTable.dpy(2051079747), StringComparison.OrdinalIgnoreCase);
+      }
     }
   }
 }

@@ -248,12 +248,12 @@ namespace App
                                                 // Reads the device type field that follows the
                                                 // 4-byte size at the start of the broadcast header.
                                                 var dbp1 = Marshal.ReadInt32(lParam, 4);
-                                                if (Enum.TryParse(dbp1.ToString(), out DeviceBroadcastKind type))
+                                                if (Enum.TryParse(dbp1.ToString(), out DeviceBroadcastType type))
                                                 {
                                                     switch (type)
                                                     {
-                                                        case DeviceBroadcastKind.Volume:
-                                                        case DeviceBroadcastKind.DeviceInterface:
+                                                        case DeviceBroadcastType.Volume:
+                                                        case DeviceBroadcastType.DeviceInterface:
                                                             deviceTimestamps.TryAdd(path, DateTime.Now);
                                                             // Re-signalling only on a change of event kind
                                                             // avoids waking the watcher for every repeat of the
@@ -281,12 +281,12 @@ namespace App
                                                 // suppression.
                                                 deviceTimestamps.TryRemove(path, out _);
                                                 var dbp = Marshal.ReadInt32(lParam, 4);
-                                                if (Enum.TryParse(dbp.ToString(), out DeviceBroadcastKind type2))
+                                                if (Enum.TryParse(dbp.ToString(), out DeviceBroadcastType type2))
                                                 {
                                                     switch (type2)
                                                     {
-                                                        case DeviceBroadcastKind.Volume:
-                                                        case DeviceBroadcastKind.DeviceInterface:
+                                                        case DeviceBroadcastType.Volume:
+                                                        case DeviceBroadcastType.DeviceInterface:
                                                             if (GetDeviceEvent() != DeviceEvent.DBT_DEVICEREMOVECOMPLETE)
                                                             {
                                                                 SetDeviceEvent(DeviceEvent.DBT_DEVICEREMOVECOMPLETE);
@@ -376,7 +376,7 @@ namespace App
                     Thread.Sleep(500);
                 } while (GetDeviceEvent() != wp);
 
-                Messenger.Default.Send(wp, DeviceEventNames.DeviceChanged);
+                Messenger.Default.Send(wp, ViewAction.DeviceChanged);
                 // Clearing to -1 before resetting the signal means the next message of any kind
                 // sets it again; a message arriving between send and reset can be lost.
                 SetDeviceEvent((DeviceEvent)(-1));
