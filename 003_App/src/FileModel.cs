@@ -764,6 +764,23 @@ internal sealed class RecoveryState
 internal static class ThreadHelpers
 {
     /// <summary>
+    /// Whether this process is the running instance: App2's static constructor asks for the
+    /// named instance mutex, which only the first instance gets; one left by an instance that
+    /// ended without releasing it is taken over.
+    /// </summary>
+    internal static bool jxx()
+    {
+        try
+        {
+            return App.App2.instanceMutex == null || App.App2.instanceMutex.WaitOne(0);
+        }
+        catch (System.Threading.AbandonedMutexException)
+        {
+            return true;
+        }
+    }
+
+    /// <summary>
     /// Reference wrapper so a value set inside a delegate or another thread is seen by the caller;
     /// null means no value has been set yet.
     /// </summary>

@@ -57,7 +57,7 @@ public static class TaskbarProgress
 					// The main window and its grid may only be touched on the UI thread.
 					Application.Current.Dispatcher.Invoke(() =>
 					{
-						var grid = (Application.Current.MainWindow as MainWindow)?.Grid_Main;
+						var grid = (Application.Current.MainWindow as MainWindow)?.LayoutGrid;
 						if (grid != null)
 						{
 							ShowPanel(grid);

@@ -308,9 +308,7 @@ namespace App {
     /// </summary>
     public sealed partial class App2 : System.Windows.Application {
         
-        private static readonly System.Threading.Mutex instanceMutex;
-        
-        private bool contentLoaded;
+        internal static readonly System.Threading.Mutex instanceMutex;
         
         static App2() {
             try {
@@ -325,10 +323,18 @@ namespace App {
             this.RunEntry(e.Args);
         }
         
+        /// <summary>
+        /// Sets up logging and crash handling, the embedded-assembly resolver, ends instances
+        /// left behind, then the UI dispatcher, language and theme before the main window shows.
+        /// </summary>
         private void RunEntry(string[] args) {
-            Resources2.gjz().cfa(Resources2.gjx(), "1,q?V4ZkqO", new object[] {
-                        this,
-                        args});
+            ScanState.StartTime = System.DateTime.UtcNow;
+            this.RegisterExceptionHandlers();
+            System.AppDomain.CurrentDomain.AssemblyResolve += this.ResolveEmbeddedAssembly;
+            this.KillOtherInstances();
+            TS.MvvmLight.Threading.DispatcherHelper.Initialize();
+            LanguageSettings.Instance.InitLanguage();
+            ThemeManager.Instance.LoadTheme();
         }
         
         private System.Reflection.Assembly ResolveEmbeddedAssembly(object sender, System.ResolveEventArgs e) {
@@ -396,7 +402,7 @@ namespace App {
                 MainViewModel.DisposeCoreServices();
                 MainViewModel.DisposeDeviceServices(false);
                 TaskbarProgress.InvokeUpdate();
-                FileSystemTools.SetEnabled(true);
+                SytaRel.Utils.FileSystemTools.SetEnabled(true);
             }
             catch (System.Exception ex) {
                 ProcessHelper.LogError(ex, "退出程序异常:");
@@ -551,23 +557,6 @@ namespace App {
             }
         }
         
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void StartMainWindow() {
-            if (this.contentLoaded) {
-                return;
-            }
-            this.contentLoaded = true;
-            this.StartupUri = new System.Uri(RuntimeGuard.dpy(2051032645), System.UriKind.Relative);
-            
-            #line 1 "..\..\App.xaml"
-            System.Uri resourceLocater = new System.Uri(RuntimeGuard.dpy(2051032665), System.UriKind.Relative);
-            
-            #line default
-            #line hidden
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
         /// <summary>
         /// Application Entry Point.
         /// </summary>
@@ -580,7 +569,7 @@ namespace App {
                 return;
             }
             App.App2 app = new App.App2();
-            app.StartMainWindow();
+            app.InitializeComponent();
             int result = app.Run();
         }
 
@@ -588,16 +577,34 @@ namespace App {
         private sealed partial class DelegateCache {
             public static System.Func<string, bool> cachedFilter;
             public static readonly App.App2.DelegateCache Instance = new App.App2.DelegateCache();
+
+            /// <summary>
+            /// The crash report takes the files written during this run.
+            /// </summary>
+            internal bool ioc(string path) {
+                return System.IO.File.GetLastWriteTimeUtc(path) >= ScanState.StartTime;
+            }
         }
 
         private sealed partial class DispatcherErrorContext {
             public object sender;
             public System.Windows.Threading.DispatcherUnhandledExceptionEventArgs args;
+
+            internal void inz() {
+                ProcessHelper.LogError(this.args.Exception);
+                App.App2.LogException(this.args.Exception);
+            }
         }
 
         private sealed partial class DomainErrorContext {
             public object sender;
             public System.UnhandledExceptionEventArgs args;
+
+            internal void iof() {
+                System.Exception ex = this.args.ExceptionObject as System.Exception;
+                ProcessHelper.LogFatal(ex);
+                App.App2.LogException(ex);
+            }
         }
     }
 }
