@@ -133,45 +133,10 @@ namespace App {
     /// <summary>
     /// ConfirmationDialog
     /// </summary>
-    public sealed class MessageDialog2 : System.Windows.Window, System.Windows.Markup.IComponentConnector {
+    public sealed partial class MessageDialog2 : System.Windows.Window {
         
         private bool result;
         
-        #line 90 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-        internal System.Windows.Controls.Image iconImage;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 102 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-        internal System.Windows.Controls.TextBlock messageText;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 104 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-        internal System.Windows.Controls.TextBlock titleText;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 114 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-        internal System.Windows.Controls.Button okButton;
-        
-        #line default
-        #line hidden
-        
-        
-        #line 116 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-        internal System.Windows.Controls.Button cancelButton;
-        
-        #line default
-        #line hidden
-        
-        private bool contentLoaded;
         
         public MessageDialog2() {
             this.InitializeComponent();
@@ -234,68 +199,6 @@ namespace App {
         private void OnOkClick(object obj, System.Windows.RoutedEventArgs sender) {
             this.result = true;
             this.Close();
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (this.contentLoaded) {
-                return;
-            }
-            this.contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/TheBookOfSecretsV4;component/subpage/confirmationdialog.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate CreateHandler(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-
-        /// <summary>
-        /// Connect
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId)
-            {
-            case 1:
-            this.iconImage = ((System.Windows.Controls.Image)(target));
-            return;
-            case 2:
-            this.messageText = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            case 3:
-            this.titleText = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            case 4:
-            this.okButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 114 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-            this.okButton.Click += new System.Windows.RoutedEventHandler(this.OnOkClick);
-            
-            #line default
-            #line hidden
-            return;
-            case 5:
-            this.cancelButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 116 "..\..\TheBookOfSecretsV4\SubPage\ConfirmationDialog.xaml"
-            this.cancelButton.Click += new System.Windows.RoutedEventHandler(this.OnCancelClick);
-            
-            #line default
-            #line hidden
-            return;
-            }
-            this.contentLoaded = true;
         }
     }
 }
