@@ -281,7 +281,7 @@ public static partial class AnalyticsReporter2
 					case FolderType.Music:
 						text2 = RuntimeGuard.dpy(2051025031);
 						break;
-					case FolderType.Documents:
+					case FolderType.Document:
 						text2 = RuntimeGuard.dpy(2051025040);
 						break;
 					case FolderType.Videos:
@@ -510,7 +510,7 @@ public static partial class AnalyticsReporter2
 		case FolderType.Music:
 			result = RuntimeGuard.dpy(2051025180);
 			break;
-		case FolderType.Documents:
+		case FolderType.Document:
 			result = RuntimeGuard.dpy(2051026666);
 			break;
 		case FolderType.Videos:

@@ -18,7 +18,7 @@ public static partial class AnalyticsReporter2 {
             var eventName = App.DiskScanner.Instance.IsScaning || NasScanClient.GetInstance().IsIdleOrPaused() ? System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026545))) : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026588)));
             var flag = familyData.Status.IsEnabled();
             if (flag) {
-                eventId = AnalyticsEvent.Scan_RecoveryStart;
+                eventId = AnalyticsEvent.Scan_StartRecovery;
                 nodeType = 4;
             } else if (App.DiskScanner.Instance.IsSupportMergeScan) {
                 eventId = AnalyticsEvent.Scan_AutoDeepRecoveryStart;
@@ -127,7 +127,7 @@ public static partial class AnalyticsReporter2 {
             var eventName = App.DiskScanner.Instance.IsScaning || NasScanClient.GetInstance().IsIdleOrPaused() ? System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026545))) : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026588)));
             var flag = familyData.Status.IsEnabled();
             if (flag) {
-                eventId = AnalyticsEvent.Scan_RecoveryFinish;
+                eventId = AnalyticsEvent.Scan_FinishRecover;
                 nodeType = 5;
             } else if (App.DiskScanner.Instance.IsSupportMergeScan) {
                 eventId = AnalyticsEvent.Scan_AutoDeepRecoverFinish;
@@ -442,10 +442,10 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.Desktop:
             scanType = OperationKind.ScanDesktop;
             break;
-        case SytaRel.Models.DiskPartitionType.WinBackup:
+        case SytaRel.Models.DiskPartitionType.Backup:
             scanType = OperationKind.ScanWinBackup;
             break;
-        case SytaRel.Models.DiskPartitionType.Folders:
+        case SytaRel.Models.DiskPartitionType.Folder:
             scanType = OperationKind.ScanFolder;
             break;
         case SytaRel.Models.DiskPartitionType.ReycleBin:
@@ -515,10 +515,10 @@ public static partial class AnalyticsReporter2 {
         case SytaRel.Models.DiskPartitionType.Desktop:
             scanType = OperationKind.ScanDesktop;
             break;
-        case SytaRel.Models.DiskPartitionType.WinBackup:
+        case SytaRel.Models.DiskPartitionType.Backup:
             scanType = OperationKind.ScanWinBackup;
             break;
-        case SytaRel.Models.DiskPartitionType.Folders:
+        case SytaRel.Models.DiskPartitionType.Folder:
             scanType = OperationKind.ScanFolder;
             break;
         case SytaRel.Models.DiskPartitionType.ReycleBin:

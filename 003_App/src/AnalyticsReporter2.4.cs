@@ -328,14 +328,14 @@ public static partial class AnalyticsReporter2
         {
             // HardDrive is preset, so any SourceKind not listed below is reported as a hard-drive
             // click rather than being dropped.
-            AnalyticsEvent functionEvent = AnalyticsEvent.Function_ClickHardDrive;
+            AnalyticsEvent functionEvent = AnalyticsEvent.Function_ClickDrive;
             switch (source)
             {
                 case SourceKind.HardDrive:
-                    functionEvent = AnalyticsEvent.Function_ClickHardDrive;
+                    functionEvent = AnalyticsEvent.Function_ClickDrive;
                     break;
                 case SourceKind.SDCard:
-                    functionEvent = AnalyticsEvent.Function_ClickSDCard;
+                    functionEvent = AnalyticsEvent.Function_ClickSD;
                     break;
                 case SourceKind.EnhancedVideo:
                     functionEvent = AnalyticsEvent.Function_ClickEnhanced;
@@ -532,7 +532,7 @@ public static partial class AnalyticsReporter2
             }
             // Only the disk-scan type counts as a DiskScan operation. Whole-disk and every other
             // type are reported as PartitionScan.
-            OperationKind operation = partition.ScanPartitionType == PartitionTypeDiskScan ? OperationKind.DiskScan : OperationKind.PartitionScan;
+            OperationKind operation = partition.ScanPartitionType == PartitionTypeDiskScan ? OperationKind.DiskScan : OperationKind.ScanPartition;
             AnalyticsReporter.ReportCoreEvent(operation, EventLevel.Event, 0, EventCategory.Disk, AnalyticsEvent.Disk_Scan, data);
         }
         catch
@@ -567,7 +567,7 @@ public static partial class AnalyticsReporter2
             data.Add(RuntimeGuard.GetString(2051023367), SizeFormatter.FormatPlain(value, 0) ?? string.Empty);
             // This reads a shared static counter rather than anything tied to this partition.
             data.Add(RuntimeGuard.GetString(2051023370), SizeFormatter.FormatPlain(DataParseHelper.EnhancedVideoCount, 0) ?? string.Empty);
-            OperationKind operation = partition.ScanPartitionType == PartitionTypeDiskScan ? OperationKind.DiskScan : OperationKind.PartitionScan;
+            OperationKind operation = partition.ScanPartitionType == PartitionTypeDiskScan ? OperationKind.DiskScan : OperationKind.ScanPartition;
             AnalyticsReporter.ReportCoreEvent(operation, EventLevel.Event, 0, EventCategory.Disk, AnalyticsEvent.Disk_ScanResult, data);
         }
         catch

@@ -180,7 +180,7 @@ public static partial class AnalyticsReporter2
   }
 
   /// <summary>
-  /// TaskState.None is reported as a stop and Pause as a pause. Any other state keeps the continue
+  /// TaskState.Stop is reported as a stop and Pause as a pause. Any other state keeps the continue
   /// event and the base key with no counter.
   /// </summary>
   public static void PauseScanCount(bool canUpgrade, App.TaskState pauseScanKey)
@@ -188,10 +188,10 @@ public static partial class AnalyticsReporter2
     try
     {
       string key = DiskScanner.Instance.IsSupportMergeScan ? RuntimeGuard.ResString(2051026313) : (canUpgrade ? RuntimeGuard.ResString(2051026308) : RuntimeGuard.ResString(2051026352));
-      AnalyticsEvent fileEvent = AnalyticsEvent.UserOperation_ContinueScan;
-      if (pauseScanKey == App.TaskState.None)
+      AnalyticsEvent fileEvent = AnalyticsEvent.UserOperation_ResumeScan;
+      if (pauseScanKey == App.TaskState.Stop)
       {
-        fileEvent = AnalyticsEvent.UserOperation_StopScan;
+        fileEvent = AnalyticsEvent.UserOperation_StopScanClick;
         // The counter is increased before the key is formatted, so the first stop is reported with
         // 1, not 0.
         ScanState.SetChangeCount(ScanState.GetChangeCount() + 1);
@@ -489,7 +489,7 @@ public static partial class AnalyticsReporter2
       string str2;
       switch (folderType)
       {
-        case FolderType.All:
+        case FolderType.AllType:
           str2 = RuntimeGuard.ResString(2051068655);
           break;
         case FolderType.Picture:
@@ -507,7 +507,7 @@ public static partial class AnalyticsReporter2
         case FolderType.OtherMedia:
           str2 = RuntimeGuard.ResString(2051068658);
           break;
-        case FolderType.Documents:
+        case FolderType.Document:
           str2 = RuntimeGuard.ResString(2051026598);
           break;
         case FolderType.Doc:

@@ -74,7 +74,7 @@ public static partial class AnalyticsReporter2
 			// The detail keys are reused by position across methods: the first key holds the
 			// primary value and the following keys hold secondary ones. Their meaning depends on
 			// the event id, not on the key.
-			dictionary.Add(RuntimeGuard.dpy(2051041992), kfy(scanResult));
+			dictionary.Add(RuntimeGuard.dpy(2051041992), GetExplanationText(scanResult));
 			dictionary.Add(RuntimeGuard.dpy(2051020861), GetFileSystemName());
 			dictionary.Add(RuntimeGuard.dpy(2051020800), GetDiskTypeText());
 			dictionary.Add(RuntimeGuard.dpy(2051023494), GetPartitionKindText());
@@ -95,7 +95,7 @@ public static partial class AnalyticsReporter2
 		try
 		{
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add(RuntimeGuard.dpy(2051041992), kfy(scanResult));
+			dictionary.Add(RuntimeGuard.dpy(2051041992), GetExplanationText(scanResult));
 			// For cloud targets the volume label below is still sent as is and may be empty.
 			dictionary.Add(RuntimeGuard.dpy(2051020861), (drive.PathType == LocationKind.Cloud) ? RuntimeGuard.dpy(2051068518) : RuntimeGuard.dpy(2051024102));
 			dictionary.Add(RuntimeGuard.dpy(2051020800), drive.VolumeLabel);
@@ -216,7 +216,7 @@ public static partial class AnalyticsReporter2
 		}
 	}
 
-	public static void ReportBurnResult(fc result, bool flag)
+	public static void ReportBurnResult(BurnResult result, bool flag)
 	{
 		try
 		{
@@ -228,14 +228,14 @@ public static partial class AnalyticsReporter2
 			FailureReason reason = FailureReason.Succeed;
 			switch (result)
 			{
-			case fc.Succeed:
+			case BurnResult.Succeed:
 				text = RuntimeGuard.dpy(2051068906);
 				break;
-			case fc.Fail:
+			case BurnResult.Fail:
 				text = RuntimeGuard.dpy(2051068868);
 				reason = FailureReason.FormatError;
 				break;
-			case fc.Cancel:
+			case BurnResult.Cancel:
 				text = RuntimeGuard.dpy(2051068887);
 				reason = FailureReason.UnzipError;
 				break;
@@ -609,9 +609,9 @@ public static partial class AnalyticsReporter2
 	{
 		try
 		{
-			// The operation kind comes from kgj for the provider, so cloud action and result
+			// The operation kind comes from GetCloudOperationKind for the provider, so cloud action and result
 			// events are grouped by that mapping, not by scan category.
-			OperationKind kind = kgj(provider);
+			OperationKind kind = GetCloudOperationKind(provider);
 			AnalyticsReporter.ReportCoreEvent(kind, EventLevel.Event, 0, EventCategory.CloudDrive, AnalyticsEvent.CloudDrive_Croller_VideoOnly, null);
 		}
 		catch
@@ -626,7 +626,7 @@ public static partial class AnalyticsReporter2
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
 			// Only the failed flag chooses the value; no error detail is sent.
 			dictionary.Add(RuntimeGuard.dpy(2051041992), failed ? RuntimeGuard.dpy(2051024191) : RuntimeGuard.dpy(2051024168));
-			AnalyticsReporter.ReportCoreEvent(kgj(provider), EventLevel.Event, 0, EventCategory.CloudDrive, AnalyticsEvent.CloudDrive_Result, dictionary);
+			AnalyticsReporter.ReportCoreEvent(GetCloudOperationKind(provider), EventLevel.Event, 0, EventCategory.CloudDrive, AnalyticsEvent.CloudDrive_Result, dictionary);
 		}
 		catch
 		{

@@ -223,6 +223,70 @@ public static partial class AnalyticsReporter2
         }
     }
 
+    public static void ReportUserSelected()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_Account, null);
+    }
+
+    public static void ReportForgotPassword()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_Forget, null);
+    }
+
+    public static void ReportLogout()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_LogOut, null);
+    }
+
+    public static void ReportRefreshAll()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_Refresh, null);
+    }
+
+    public static void ReportHistoryShown()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_History, null);
+    }
+
+    public static void ReportHistoryImport(long fileCount)
+    {
+        Dictionary<string, string> labels = new Dictionary<string, string>();
+        labels.Add(RuntimeGuard.GetString(2051041992), SizeFormatter.FormatPlain(fileCount, 0));
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_Import, labels);
+    }
+
+    public static void ReportHistoryDeleted()
+    {
+        ReportICloudClick(AnalyticsEvent.iCloud_Click_Delete, null);
+    }
+
+    private static void ReportICloudClick(AnalyticsEvent analyticsEvent, Dictionary<string, string> labels)
+    {
+        try
+        {
+            AnalyticsReporter.ReportCoreEvent(OperationKind.SCloudiCloud, EventLevel.Event, 0, EventCategory.iCloud, analyticsEvent, labels);
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// Reports whether mounting a Windows backup for scanning succeeded.
+    /// </summary>
+    public static void ReportBackupMount(bool mounted)
+    {
+        try
+        {
+            Dictionary<string, string> labels = new Dictionary<string, string>();
+            labels.Add(RuntimeGuard.GetString(2051041992), mounted ? RuntimeGuard.GetString(2051024191) : RuntimeGuard.GetString(2051024168));
+            AnalyticsReporter.ReportCoreEvent(OperationKind.ScanWinBackup, EventLevel.Event, 0, EventCategory.WinBackup, AnalyticsEvent.WinBackup_Info_WinBackup, labels);
+        }
+        catch
+        {
+        }
+    }
+
     public static void ReportAIScanShow(bool enabled)
     {
         try
@@ -231,7 +295,7 @@ public static partial class AnalyticsReporter2
             // nothing is sent.
             if (enabled && App.MainViewModel.Instance.EnableAIScan)
             {
-                AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.AIScan, AnalyticsEvent.AIScan_Show, null);
+                AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.AIScan, AnalyticsEvent.AIScan_Show_AIScan, null);
             }
         }
         catch
@@ -522,9 +586,10 @@ public static partial class AnalyticsReporter2
             labels.Add(RuntimeGuard.GetString(2051041992), first);
             labels.Add(RuntimeGuard.GetString(2051020861), second);
             labels.Add(RuntimeGuard.GetString(2051020800), flag ? RuntimeGuard.GetString(2051030186) : RuntimeGuard.GetString(2051032361));
-            // Unlike the partition and iCloud events, recovery events carry the current scan
-            // category as their operation kind.
-            AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.Recover, analyticsEvent, labels);
+            // Its callers send the preview page's steps (previous, next, zoom, rotate), so the
+            // category is Preview, the prefix of those event names; unlike the partition and iCloud
+            // events they carry the current scan category as their operation kind.
+            AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.Preview, analyticsEvent, labels);
         }
         catch (Exception)
         {

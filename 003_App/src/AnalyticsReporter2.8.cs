@@ -497,6 +497,58 @@ public static partial class AnalyticsReporter2
 		public static Func<FileRepair, string> FileRepairNameSelector;
 
 		public static readonly DelegateCache Shared = new DelegateCache();
+
+		internal bool FilterPartition11(DiskPartition partition) => !partition.IsLostPartition;
+
+		internal long SelectPartitionSize(DiskPartition partition) => (long)partition.TotalSize;
+
+		internal bool FilterDisk4(SytaRel.Models.Disk disk) => !disk.IsExternal;
+
+		internal DiskType SelectDiskType(SytaRel.Models.Disk disk) => disk.DiskType;
+
+		internal DiskType SelectKey(IGrouping<DiskType, SytaRel.Models.Disk> group) => group.Key;
+
+		internal string SelectKey(CodeTextPair item) => item.GetText();
+
+		internal bool FilterPartition12(DiskPartition partition) => partition != null;
+
+		internal bool MatchDisk(SytaRel.Models.Disk disk) => DiskScanner.Instance.ScanPartitions.Exists(p => p.DiskIndex == disk.Index);
+
+		internal bool MatchPartition(DiskPartition partition) => partition.IsLostPartition;
+
+		internal bool gds(DiskPartition partition) => partition.IsWorldProDrive;
+
+		internal bool gdt(DiskPartition partition) => partition.IsTsRaid;
+
+		internal bool gdu(DiskPartition partition) => partition.IsWorldProDrive;
+
+		internal bool gdv(DiskPartition partition) => partition.IsTsRaid;
+
+		internal bool gdw(DiskPartition partition) => partition.IsWorldProDrive;
+
+		internal bool gdx(DiskPartition partition) => partition.IsTsRaid;
+
+		internal string kgn(DiskPartition partition) => partition.PartitionFileType;
+
+		internal string gde(IGrouping<string, DiskPartition> group) => group.Key;
+
+		internal bool gdg(DiskPartition partition) => !partition.IsExternal;
+
+		internal bool gdh(DiskPartition partition) => partition.IsExternal;
+
+		internal bool gdi(DiskPartition partition) => partition.IsLostPartition;
+
+		internal bool gdj(DiskPartition partition) => partition.IsSystemPartition;
+
+		internal bool gdk(DiskPartition partition) => !partition.IsLostPartition;
+
+		internal bool gdl(DiskPartition partition) => partition.IsLostPartition && !partition.IsExternal;
+
+		internal bool gdm(DiskPartition partition) => partition.IsLostPartition && partition.IsExternal;
+
+		internal bool gdn(DiskPartition partition) => partition.IsLostPartition;
+
+		internal int kgo(DiskPartition partition) => partition.DiskIndex;
 	}
 
 	
@@ -623,12 +675,38 @@ public static partial class AnalyticsReporter2
 	private sealed class EnabledFlagContext
 	{
 		public bool IsEnabled;
+
+		/// <summary>
+		/// With the disk list loaded the sizes come from it; otherwise they are read through WMI.
+		/// </summary>
+		internal void Run()
+		{
+			if (IsEnabled)
+			{
+				LogHardDiskSizes();
+			}
+			else
+			{
+				LogWmiDiskSizes();
+			}
+		}
 	}
 
 	
 	private sealed class DataScanWorker
 	{
 		public bool IsPending;
+
+		internal void Run()
+		{
+			try
+			{
+				AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.CoreFuncEvent, 0, EventCategory.DataScan, IsPending ? AnalyticsEvent.DataScan_Trigger_ScanBegin : AnalyticsEvent.DataScan_Trigger_ScanEnd, null);
+			}
+			catch
+			{
+			}
+		}
 	}
 
 	
@@ -639,6 +717,30 @@ public static partial class AnalyticsReporter2
 		public DiskScanResult Record;
 
 		public bool IsRepaired;
+
+		/// <summary>
+		/// Reports the files sent to recovery (count, size, kinds, whether they were recovered
+		/// before), then where they were chosen from.
+		/// </summary>
+		internal void gap()
+		{
+			try
+			{
+				Dictionary<string, string> dictionary = new Dictionary<string, string>
+				{
+					{ RuntimeGuard.dpy(2051041992), TargetName ?? string.Empty },
+					{ RuntimeGuard.dpy(2051020861), SizeFormatter.FormatPlain(Record.FileCount, 0) },
+					{ RuntimeGuard.dpy(2051020800), SizeFormatter.FormatSize(Record.FileSize, 2, SizeUnit.AUTO, true) },
+					{ RuntimeGuard.dpy(2051023494), BuildFileFlags(Record) },
+					{ RuntimeGuard.dpy(2051023509), IsRepaired ? RuntimeGuard.dpy(2051030186) : RuntimeGuard.dpy(2051032361) }
+				};
+				AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.CoreFuncEvent, 0, EventCategory.Recover, AnalyticsEvent.Recover_Info_Recover, dictionary);
+			}
+			catch
+			{
+			}
+			SendFolderTypeReport();
+		}
 	}
 
 	
@@ -647,12 +749,37 @@ public static partial class AnalyticsReporter2
 		public List<FileTypeFilterEx> FileTypeFilters;
 
 		public bool IncludeAll;
+
+		/// <summary>
+		/// Reports the file types chosen for the scan; IncludeAll marks the report sent when the
+		/// start was called off.
+		/// </summary>
+		internal void Run()
+		{
+			try
+			{
+				string types = string.Join(RuntimeGuard.dpy(2051023308), FileTypeFilters.Where(f => f.IsSelected).Select(f => f.Name.ToString()));
+				AnalyticsReporter.ReportCoreEvent(GetScanCategory(), EventLevel.Event, 0, EventCategory.Scan, AnalyticsEvent.Scan_ScanFilter, new Dictionary<string, string>
+				{
+					{ RuntimeGuard.dpy(2051041992), types },
+					{ RuntimeGuard.dpy(2051020861), IncludeAll ? RuntimeGuard.dpy(2051023413) : RuntimeGuard.dpy(2051023448) }
+				});
+			}
+			catch
+			{
+			}
+		}
 	}
 
 	
 	private sealed class ExtensionJoiner
 	{
 		public string LabelText;
+
+		internal string Join(string text, FileExtensionCount item)
+		{
+			return text + item.GetTrimmedPath() + LabelText;
+		}
 	}
 
 	
@@ -661,5 +788,24 @@ public static partial class AnalyticsReporter2
 		public List<DiskFile> DiskFiles;
 
 		public bool IsScanComplete;
+
+		/// <summary>
+		/// Reports the most common extensions among the given files.
+		/// </summary>
+		internal void Run()
+		{
+			try
+			{
+				if (DiskFiles == null || DiskFiles.Count == 0)
+				{
+					return;
+				}
+				string extensions = BuildTopExtensions(DiskFiles.Select(f => f.FileName).ToList(), 10, RuntimeGuard.dpy(2051030963));
+				AnalyticsReporter.ReportActionWithExit(EventCategory.FilesType, IsScanComplete ? AnalyticsEvent.FilesType_ViewMatchCheck : AnalyticsEvent.FilesType_RecoveryFlies, extensions, false);
+			}
+			catch
+			{
+			}
+		}
 	}
 }

@@ -710,3 +710,22 @@ public static partial class AnalyticsReporter2
   }
  }
 }
+
+/// <summary>
+/// Turns the items of a finished AI model run into code/text findings for the report.
+/// </summary>
+internal static class DiskHealthProbe
+{
+ public static List<CodeTextPair> GetFindings(ModelInfo info)
+ {
+  var list = new List<CodeTextPair>();
+  foreach (var item in info.Items())
+  {
+   var pair = new CodeTextPair();
+   pair.SetCode(item.GetLevel());
+   pair.SetText(item.Name);
+   list.Add(pair);
+  }
+  return list;
+ }
+}

@@ -19,3 +19,11 @@ internal sealed class CategoryAttribute : Attribute {
       Category = category;
    }
 }
+
+/// <summary>
+/// Marks the attribute types above as the program's own metadata; it carries no data.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+internal sealed class MetadataAttribute : Attribute
+{
+}

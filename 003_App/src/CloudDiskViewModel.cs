@@ -979,7 +979,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       MainViewModel.Instance.NavigateTo(ScanTask.CloudScan);
       this.DisplayiCloud = false;
       AnalyticsReporter2.ReportDiskSummary("yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功");
-      AnalyticsReporter2.ReportAutoScan();   
+      AnalyticsReporter2.ReportICloudScanBegin();   
    }
    /// <summary>
    /// 获取云盘分区

@@ -281,7 +281,7 @@ public static partial class DialogHelper
                     string label = ActivityManager.Instance.ActivitySeconds < 86400L
                         ? RuntimeGuard.dpy(2051016815)
                         : RuntimeGuard.dpy(2051036268);
-                    AnalyticsReporter2.ReportEvent(EventCategory.Activity, AnalyticsEvent.ActivityPurchase, label);
+                    AnalyticsReporter2.ThresholdEvent(EventCategory.Activity, AnalyticsEvent.ActivityPurchase, label);
                 }
                 catch { }
             });

@@ -605,11 +605,11 @@ public static partial class DiskFileOperations
 
             if (files == null || files.Count == 0)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return;
             }
 
-            AnalyticsReporter2.ReportPartitions(files, false);
+            AnalyticsReporter2.GetFileStatusExplanation(files, false);
             ScanState.SetIsScanning(true);
             // Only this right-click path opens the window with false; the other recover entries
             // pass true.
@@ -645,9 +645,9 @@ public static partial class DiskFileOperations
             }
 
             DiskScanResult result = BackupScanBaseResult(files, PromoCategory.Upgrade, placement);
-            AnalyticsReporter2.ReportSuggestionRecover(kind, index, file, result);
+            AnalyticsReporter2.ClickRecoverOnForYouRecover(kind, index, file, result);
             AnalyticsReporter2.RunInBackground(result, source, isSelected);
-            AnalyticsReporter2.ReportPartitions(files, false);
+            AnalyticsReporter2.GetFileStatusExplanation(files, false);
             OpenRecoverWindow(result, true);
         }
         catch (Exception e)
@@ -713,11 +713,11 @@ public static partial class DiskFileOperations
 
             if (files == null || files.Count == 0)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return;
             }
 
-            AnalyticsReporter2.ReportPartitions(files, false);
+            AnalyticsReporter2.GetFileStatusExplanation(files, false);
             ScanState.SetIsScanning(true);
             DiskScanResult result = BackupScanBaseResult(files, PromoCategory.Upgrade, placement);
             AnalyticsReporter2.RunInBackground(result, source, AnalyticsReporter2.AnyFileProcessed(result.GetFiles()));
@@ -782,7 +782,7 @@ public static partial class DiskFileOperations
         catch (Exception e)
         {
             ProcessHelper.LogError(e);
-            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF400018"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF400018"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
             return false;
         }
         return result;
@@ -801,14 +801,14 @@ public static partial class DiskFileOperations
             bool result = NativeMethods2.GetDiskSpace(path, out usedSize, out totalSize, out freeSpace);
             if (result == false)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
             if (size > usedSize)
             {
                 // The amount reported is the shortfall, size minus the compared value. Example: 5
                 // GB requested against 3 GB gives 2 GB.
-                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
         }

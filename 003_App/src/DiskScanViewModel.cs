@@ -1034,7 +1034,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             // still matches one of them, and a warning is shown.
             if (history.Bitlockers != null && history.Bitlockers.Count > 0 && _selDiskPar.Where(p => IsHistoryBitLocker(history, p)).ToList().Count != 0)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051049720)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051049720)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                 return;
             }
             ScanHistoryStore.SetCacheEnabled(true);
@@ -1221,7 +1221,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     ScanState.IsEnhancedVideoScan = false;
                     isScanSucceeded = false;
                     ProcessHelper.LogInfo(RuntimeGuard.GetString(2051062641));
-                    DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051062609)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                    DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051062609)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                     return;
                 }
             }
@@ -1298,7 +1298,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
 
                     if (string.IsNullOrWhiteSpace(partition.ScanFolder))
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
                     // The partition is found by comparing the first character of the folder path,
@@ -1307,7 +1307,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     var diskPartition = DiskScanner.Instance.AllPartitons?.FirstOrDefault(p => p.MountPoint != null && p.MountPoint.StartsWith(partition.ScanFolder.Substring(0, 1), StringComparison.OrdinalIgnoreCase));
                     if (diskPartition == null)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
                     partitons.Add(diskPartition);
@@ -1323,13 +1323,13 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
 
                     if (string.IsNullOrWhiteSpace(partition.ScanFolder))
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
                     var partition1 = DiskScanner.Instance.AllPartitons?.FirstOrDefault(p => p.MountPoint != null && p.MountPoint.StartsWith(partition.ScanFolder.Substring(0, 1), StringComparison.OrdinalIgnoreCase));
                     if (partition1 == null)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
                     partitons.Add(partition1);

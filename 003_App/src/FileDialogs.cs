@@ -314,7 +314,7 @@ public static class FileDialogs
                             // can still catch long paths.
                             if (MainViewModel.Instance.NavigateToken == ScanTask.Scan && PathManager.IsPathTooLong(commonOpenFileDialog.FileName))
                             {
-                                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                             }
                             else
                             {
@@ -336,16 +336,16 @@ public static class FileDialogs
                         }
                         else
                         {
-                            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                         }
                     }
                     catch (System.IO.PathTooLongException)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                     }
                     catch (Exception)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                     }
                 }
             }

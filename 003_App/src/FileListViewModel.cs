@@ -1050,7 +1050,7 @@ public class FileListViewModel : ViewModelBase2
         IsResetSort = !IsResetSort;
         IsCustomSort = false;
 
-        AnalyticsReporter2.fzg(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, sortMemberPath);
+        AnalyticsReporter2.AddGPUUsageEventWithOnce(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, sortMemberPath);
 
         column.SortDirection = direction;
         if (DataSource == null || DataSource.Count == 0)
@@ -1610,7 +1610,7 @@ public class FileListViewModel : ViewModelBase2
 
     private void OpenFilter()
     {
-        AnalyticsReporter2.kge();
+        AnalyticsReporter2.FilterEventOnScan();
     }
 
     /// <summary>
@@ -1656,7 +1656,7 @@ public class FileListViewModel : ViewModelBase2
                     (item.Condition as CommonFilterCondition<FileTagsFilter>)?.ResetChecked();
                     break;
             }
-            AnalyticsReporter2.kgf();
+            AnalyticsReporter2.FilterResetEvent();
         }
         catch
         {
@@ -1781,7 +1781,7 @@ public class FileListViewModel : ViewModelBase2
                 }
             }
 
-            AnalyticsReporter2.fzd(key, value);
+            AnalyticsReporter2.FilterConfirmEvent(key, value);
         }
         catch
         {

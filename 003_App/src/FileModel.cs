@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 
 /// <summary>
-/// Numeric codes of the usage-tracking events. Values are explicit and run from 0 to 364 with no
+/// Numeric codes of the usage-tracking events. Values are explicit and run from 0 to 464 with no
 /// gaps, so a new member takes the next free number and existing ones keep theirs even when a name
 /// looks misspelt, since the number is what identifies an event.
 /// </summary>
@@ -462,6 +462,106 @@ public enum AnalyticsEvent
     AIAssisted_Click_AIReportRecover = 362,
     Preview_Click_AIRepair = 363,
     FileRepair_Click_FlieRepair = 364,
+    Recover_InfoCurrentScanDataPage_Scan = 365,
+    Preview_Result_MT_Preview = 366,
+    Preview_Result_MT_SimilarFile = 367,
+    ScanStart_DeepScanFromAutoOpen = 368,
+    ScanStart_QuickScanFromAutoOpen = 369,
+    ItemClick_DeepScanFromAutoOpen = 370,
+    ItemClick_QuickScanFromAutoOpen = 371,
+    ScanFinish_DeepScanFromAutoOpen = 372,
+    ScanFinish_QuickScanFromAutoOpen = 373,
+    ScanSuccess = 374,
+    ScanFail = 375,
+    Scan_Complete = 376,
+    Scan_UsedTime = 377,
+    Feature_Switch = 378,
+    Upgrade_ClickYes = 379,
+    Upgrade_ClickNo = 380,
+    Upgrade_ClickNone = 381,
+    Upgrade_ResultYes = 382,
+    Upgrade_ResultNo = 383,
+    Upgrade_ResultNone = 384,
+    Recover_SizeYes = 385,
+    Recover_SizeNo = 386,
+    Disk_Select = 387,
+    Disk_SelectDetail = 388,
+    Disk_Scan = 389,
+    Disk_ScanResult = 390,
+    Mode_Switch = 391,
+    DataFromScanCompleted = 392,
+    DataFromScanCrashCompleted = 393,
+    DataFromScanMergeCrashCompleted = 394,
+    Scan_Option = 395,
+    Scan_FileTypeFilter = 396,
+    Scan_KeySearch = 397,
+    Filter_Click_Result = 398,
+    Result_Click_SearchClose = 399,
+    ForYou_Click_Pro = 400,
+    PECreate_Croller_DragFile = 401,
+    PECreate_Croller_DragFolder = 402,
+    PECreate_QuickBurn_DiskType = 403,
+    PECreate_Target_DiskCurrentPath = 404,
+    PECreate_Target_UserClick_SaveType = 405,
+    PECreate_Target_RealityCount = 406,
+    Creation_UserClick_NextButton = 407,
+    Creation_Result_Fail = 408,
+    Creation_Result_Message = 409,
+    Result_ShowRecoveryFile_UserClick = 410,
+    CorePublicModule_Recover = 411,
+    CorePublicModule_ScanCutOff_UserCutOff = 412,
+    RFFileFilter_FilterByExtensionName = 413,
+    RFFileFilter_FilterByContionKey = 414,
+    RFBPcFile_UserClick_RecoverButton = 415,
+    RFFileFilter_FilterByCloudType = 416,
+    RFFileFilter_FilterByCloudTypeForMS = 417,
+    RFFileFilter_FilterByFileSize = 418,
+    Retention_ListPrice_Bubble = 419,
+    Retention_OriginalPrice_Bubble = 420,
+    FeedBack_OpenMode = 421,
+    FeedBack_SwitchOnOff = 422,
+    FeedBack_OpenMode_Switch = 423,
+    CloudDrive_Croller_VideoOnly = 424,
+    CloudDrive_Result = 425,
+    iCloud_Show_Login = 426,
+    iCloud_Result_Verify = 427,
+    iCloud_Show_Scan = 428,
+    iCloud_Click_StopScan = 429,
+    iCloud_Show_ScanComplete = 430,
+    iCloud_Result_ScanCount = 431,
+    iCloud_Click_Recover = 432,
+    iCloud_Result_Recover = 433,
+    iCloud_Click_Cancel = 434,
+    Scan_Click_Mode = 435,
+    FileRepair_Show = 436,
+    FileRepair_Click_Preview = 437,
+    FileRepair_Click_Remove = 438,
+    FileRepair_Click_Add = 439,
+    FileRepair_Click_Back = 440,
+    FileRepair_Click_Exit = 441,
+    FileRepair_Click_Upgrade = 442,
+    FileRepairPreview_Result_Added = 443,
+    FileRepairPreview_Result_Repaired = 444,
+    Partition_Click_Select = 445,
+    Partition_Result_Detail = 446,
+    Count_Disk = 447,
+    PC_ExternalDriveCount = 448,
+    GlobalOp_ScanTarget = 449,
+    StatusBar_Show_Status = 450,
+    AICustomer_Close_Duration = 451,
+    ActivityPurchase = 452,
+    ApplicationClose1 = 453,
+    BuyNow = 454,
+    Discover_Click_Unknown = 455,
+    FileRepair_Click = 456,
+    HistoryDetail_Show = 457,
+    History_Click_Export = 458,
+    History_Click_Import = 459,
+    OpenMirrorFolder = 460,
+    PCUpgrade_Trigger_Fail = 461,
+    Preview_Trigger_PreviousSource = 462,
+    Preview_Trigger_NextSource = 463,
+    ResearchSubmit = 464,
 }
 
 /// <summary>
@@ -475,7 +575,8 @@ public enum FailureReason
     NetWorkError,
     FirmwareError,
     UnzipError,
-    FormatError
+    FormatError,
+    Succeed
 }
 
 /// <summary>
@@ -574,7 +675,35 @@ public enum EventCategory
     SubApp,
     NASandRAID,
     RAID,            /* RAID */
-    AIAssisted
+    AIAssisted,
+    ScanResult,
+    ScanTime,
+    Feature,
+    UpgradeClick,
+    RecoverSize,
+    Disk,
+    Mode,
+    Result,
+    ForYouUpgrade,
+    PECroller,
+    Creation,
+    RFFileFilter,
+    RFBPcFile,
+    RFFileFilterCondition,
+    RFFileFilterMS,
+    Retention,
+    Mini_Home,
+    FileRepairPreview,
+    Partition,
+    Count,
+    GlobalOp,
+    StatusBar,
+    Activity,
+    Application,
+    HistoryDetail,
+    MirrorScan,
+    PCUpgrade,
+    Purchase
 }
 
 /// <summary>
@@ -653,6 +782,14 @@ public enum OperationKind
     FlieRepair,       /*Repair*/
     EnhancementVideo,    /*Scan*/
     EnhancementImage,    /*Scan*/
+    Creation,
+    RecoveryFile,
+    CloudTypeFilter,
+    CloudTypeFilterMS,
+    FileSizeFilter,
+    Win64,
+    Click,
+    Default
 }
 
 /// <summary>
@@ -668,7 +805,13 @@ public enum NoticeType : byte
     OneDrive,
     Google,
     Dropbox,
-    PEWarn
+    PEWarn,
+    OkCancel,
+    CancelOK,
+    RetryCancel,
+    YesNo,
+    Scan,
+    Normal
 }
 
 public enum PopupAction
@@ -683,7 +826,13 @@ public enum EventLevel
 {
     Keypoint = 0,
     CoreFuncEvent,
-    Event
+    Event,
+    StatisticsEvent,
+    Exposure,
+    Count,
+    Error,
+    Info,
+    Normal
 }
 
 public enum ScanOutcome

@@ -270,7 +270,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 
 	private void OnMediaOpened(object sender)
 	{
-		AnalyticsReporter2.fzd(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
+		AnalyticsReporter2.ReportPreviewRepairFile(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
 	}
 
 	private void OnAllCheckChanged()
@@ -362,7 +362,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 			{
 				PreviewFile.IsSupport = false;
 				PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
-				AnalyticsReporter2.fzd(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
+				AnalyticsReporter2.ReportPreviewRepairFile(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
 				return;
 			}
 			// Successful repairs are previewed from the repaired copy; all others from the source
@@ -371,7 +371,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 			if (!File.Exists(filePath))
 			{
 				PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
-				AnalyticsReporter2.fzd(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
+				AnalyticsReporter2.ReportPreviewRepairFile(RepairAction, PreviewFile, fileExtension, FileRepairs.Count);
 			}
 			else
 			{
@@ -477,7 +477,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 		}
 		else if (SelectedItem != null)
 		{
-			AnalyticsReporter2.fzk(RuntimeGuard.dpy("㦆㦼㦄㦨㦔㦆㦊㦕"));
+			AnalyticsReporter2.ReportFileRepairUpgrade(RuntimeGuard.dpy("㦆㦼㦄㦨㦔㦆㦊㦕"));
 			TS.MvvmLight.Messaging.Messenger.Default.Send<object>(SelectedItem.RepairType, ViewAction.AdvancedRepair);
 		}
 	}

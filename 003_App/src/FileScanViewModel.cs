@@ -322,8 +322,8 @@ public sealed class FileScanViewModel : ScanViewModelBase
         }
 
         bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
-                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
-        AnalyticsReporter2.fzi(result);
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
+        AnalyticsReporter2.FileTypeFilterCount(result);
         if (result)
         {
             ProcessHelper.LogInfo(RuntimeGuard.dpy(2051056865));
@@ -413,10 +413,10 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 Info = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053880));
             }
 
-            bool isExit = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053857)), Info, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053840)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
+            bool isExit = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053857)), Info, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053840)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
             if (ScanState.GetIsDeepScan())
             {
-                AnalyticsReporter2.fzj(isExit);
+                AnalyticsReporter2.KeySearch(isExit);
             }
 
             if (!isExit)
@@ -601,9 +601,9 @@ public sealed class FileScanViewModel : ScanViewModelBase
 
         if (DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051055638)),
                 string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056108)), AppInfo.Instance.Title),
-                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning))
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn))
         {
-            AnalyticsReporter2.fzd(ScanType == ScanMode.CombineScan, TaskState.Stop);
+            AnalyticsReporter2.PauseScanCount(ScanType == ScanMode.CombineScan, TaskState.Stop);
             StopScanAsync(null);
         }
     }
@@ -616,7 +616,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             // ms.
             TimeSpan elapsed = DateTime.UtcNow - dfx;
             long elapsedMilliseconds = (long)elapsed.TotalMilliseconds;
-            AnalyticsReporter2.fzd(isCompleted, DataParseHelper.ScanTotalFileCount, DataParseHelper.ScanTotalFileSize, elapsedMilliseconds, ScanProgress);
+            AnalyticsReporter2.ScanDataOnCompleted(isCompleted, DataParseHelper.ScanTotalFileCount, DataParseHelper.ScanTotalFileSize, elapsedMilliseconds, ScanProgress);
         }
         catch
         {
@@ -639,7 +639,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             AnalyticsReporter.ReportActionWithExit(EventCategory.DeepScan, AnalyticsEvent.DeepScan_LastScanResult, RuntimeGuard.dpy(2051019523), false);
         }
 
-        AnalyticsReporter2.fzh(false);
+        AnalyticsReporter2.ReportScanOption(false);
         this.EnableLoadResult = false;
 
         //清除所有字典内容

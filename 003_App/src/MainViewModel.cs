@@ -171,7 +171,7 @@ public sealed class MenuGuideViewModel : ViewModelBase
             RepairViewModel2.SetState(RepairOptionKind.None);
             RepairViewModel2.Type = repairType;
             App.MainViewModel.Instance.NavigateTo(ScanTask.FileRepair);
-            AnalyticsReporter2.gae();
+            AnalyticsReporter2.ReportFileRepairShow();
         }
     }
 
@@ -209,7 +209,7 @@ public sealed class MenuGuideViewModel : ViewModelBase
             // This call runs even when url is still empty, unlike the guarded call in
             // ShowMoreSpecFileRepair.
             PurchaseFlow.OpenProductLink(ProductLinkType.FAQ, url);
-            AnalyticsReporter2.fzd(OperationKind.Null, EventCategory.FileRepair, clickEvent, null);
+            AnalyticsReporter2.ReportFileRepairEvent(OperationKind.Null, EventCategory.FileRepair, clickEvent, null);
         }
         catch
         {

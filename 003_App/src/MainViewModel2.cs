@@ -1260,7 +1260,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			{
 				if (isArrival)
 				{
-					AnalyticsReporter2.fze();
+					AnalyticsReporter2.LogExternalDisks();
 				}
 				AnalyticsReporter2.LogDiskSizes(reportDisk ? RuntimeGuard.dpy(2051047641) : RuntimeGuard.dpy(2051047627));
 			}
@@ -1493,7 +1493,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 				SystemCommands.RestoreWindow(Application.Current.MainWindow);
 			}
 			Application.Current.MainWindow.Activate();
-			AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Tray, AnalyticsEvent.Tray_Click_Open, null);
+			AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Tray, AnalyticsEvent.Tray_Click_Main, null);
 		}
 		catch
 		{
@@ -1510,7 +1510,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			}
 			Application.Current.MainWindow.Activate();
 			SystemCommands.CloseWindow(Application.Current.MainWindow);
-			AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Tray, AnalyticsEvent.Tray_Click_Exit, null);
+			AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Tray, AnalyticsEvent.Tray_ClickExit, null);
 		}
 		catch
 		{
@@ -1882,7 +1882,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 				// here, so the user is warned and the open is aborted.
 				if (source.Exists((DiskPartition p) => p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_LIMITEDACCESS || p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_HWENCRYPTED))
 				{
-					DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("LiteracyPowerAll5"), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+					DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("LiteracyPowerAll5"), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 					return;
 				}
 				list = source;
@@ -2119,7 +2119,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			}
 			if (IsOpenAiGuide)
 			{
-				AnalyticsReporter2.kgg();
+				AnalyticsReporter2.ScanBtnEventOnHome();
 			}
 		}
 		catch (Exception)
@@ -2133,7 +2133,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			if (param is TypeTreeNode guideInfo && guideInfo.IsExpanded)
 			{
-				AnalyticsReporter2.fzd(guideInfo.Type);
+				AnalyticsReporter2.ClickBackgroundOnScanningQuestion(guideInfo.Type);
 			}
 		}
 		catch (Exception)

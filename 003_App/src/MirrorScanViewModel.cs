@@ -169,7 +169,7 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
   /// </summary>
   private void BackHome()
   {
-    if (CreateStatus == TaskState.Start && !DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054667)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054627)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning) || CreateStatus != TaskState.Start && CreateStatus != TaskState.Stop && !DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054667)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054649)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning))
+    if (CreateStatus == TaskState.Start && !DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054667)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054627)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn) || CreateStatus != TaskState.Start && CreateStatus != TaskState.Stop && !DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054667)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054649)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn))
       return;
     MainViewModel.Instance.ResetSession(false);
   }
@@ -237,7 +237,7 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
 
   private void StopMirror()
   {
-    if (!DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054609)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051055081)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning))
+    if (!DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051054609)), string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051055081)), AppInfo.Instance.Title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn))
       return;
     CancelMirror();
   }

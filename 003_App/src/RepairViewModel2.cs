@@ -399,7 +399,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	/// </summary>
 	private void GoBackHome()
 	{
-		AnalyticsReporter2.fzq(true);
+		AnalyticsReporter2.ReportFileRepairLeave(true);
 		if (FileRepairs != null && FileRepairs.Count > 0)
 		{
 			if (RepairAction == ItemAction.Added)
@@ -570,7 +570,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				// Going over the limit rejects the whole batch and adds nothing.
 				if (array.Length + FileRepairs.Count > num)
 				{
-					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 				}
 				else
 					AddFiles(array, RuntimeGuard.dpy(2051050551));
@@ -621,7 +621,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			{
 				if (array.Length + FileRepairs.Count > num)
 				{
-					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 				}
 				else
 					AddFiles(array, param?.ToString());
@@ -839,9 +839,9 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			}
 			// Clears only when the user confirms. On any error the list is cleared anyway, so the
 			// page does not stay half-populated.
-			if (DialogHelper.ConfirmRepairWithPath(RepairType, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051060411)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051060382)) + string.Format(LanguageSettings.GetLocalizedString(message), FileTotalCount), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051031181)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042697)), NoticeType.Warning))
+			if (DialogHelper.ConfirmRepairWithPath(RepairType, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051060411)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051060382)) + string.Format(LanguageSettings.GetLocalizedString(message), FileTotalCount), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051031181)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042697)), NoticeType.Warn))
 			{
-				AnalyticsReporter2.fzd(FileTotalCount, RuntimeGuard.dpy(2051023699));
+				AnalyticsReporter2.ReportFileRepairAdd(FileTotalCount, RuntimeGuard.dpy(2051023699));
 				FileRepairs.Clear();
 				filePaths.Clear();
 				UpdateFileState();
@@ -850,7 +850,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 		catch (Exception ex)
 		{
 			ProcessHelper.LogError(ex);
-			AnalyticsReporter2.fzd(FileTotalCount, RuntimeGuard.dpy(2051023699));
+			AnalyticsReporter2.ReportFileRepairAdd(FileTotalCount, RuntimeGuard.dpy(2051023699));
 			FileRepairs.Clear();
 			filePaths.Clear();
 			UpdateFileState();
@@ -869,7 +869,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			byte value;
 			filePaths.TryRemove(fileRepair.FilePath, out value);
 			UpdateFileState();
-			AnalyticsReporter2.fzd(1, RuntimeGuard.dpy(2051060349));
+			AnalyticsReporter2.ReportFileRepairAdd(1, RuntimeGuard.dpy(2051060349));
 		}
 		catch
 		{
@@ -1123,7 +1123,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			title = RuntimeGuard.dpy(2051060483);
 			break;
 		}
-		AnalyticsReporter2.fzq(false);
+		AnalyticsReporter2.ReportFileRepairLeave(false);
 		// The list is cleared when the dialog returns false.
 		if (!DialogHelper.ConfirmRepairWithPath(RepairType, LanguageSettings.GetLocalizedString(title), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051059943)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051059962)), NoticeType.Question))
 		{
@@ -1154,7 +1154,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			text = RuntimeGuard.dpy(2051059935);
 			placement = PromoPlacement.Upgrade_Repair_BottomButton;
 		}
-		AnalyticsReporter2.fzd(list, text);
+		AnalyticsReporter2.ReportFileRepairSave(list, text);
 		ProcessRepairs(list, placement);
 	}
 
@@ -1162,7 +1162,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	{
 		if (param is FileRepair fileRepair)
 		{
-			AnalyticsReporter2.fzk(RuntimeGuard.dpy(2051059880));
+			AnalyticsReporter2.ReportFileRepairUpgrade(RuntimeGuard.dpy(2051059880));
 			Messenger.Default.Send<object>((object)fileRepair.RepairType, ViewAction.AdvancedRepair);
 		}
 	}
@@ -1230,7 +1230,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 		try
 		{
 			int fileTotalCount = FileTotalCount;
-			AnalyticsReporter2.fzf(fileTotalCount);
+			AnalyticsReporter2.ReportFileRepairClick(fileTotalCount);
 			string text = StoragePaths.GetRootFolder();
 			foreach (FileRepair itemRepair in FileRepairs.ToList())
 			{
@@ -1257,7 +1257,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				});
 				try
 				{
-					AnalyticsReporter2.fzd(itemRepair);
+					AnalyticsReporter2.ReportFileRepairPreview(itemRepair);
 					string text2 = StoragePaths.EnsureDirectory(Path.Combine(text, string.Format(RuntimeGuard.dpy(2051039829), itemRepair.Id)));
 					string text3 = itemRepair.Extension.ToLowerInvariant();
 					string text4 = Path.Combine(text2, RuntimeGuard.dpy(2051059903) + text3);
@@ -1334,7 +1334,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 						break;
 					}
 					}
-					AnalyticsReporter2.fzd(itemRepair, count, status, (DateTime.Now - dateTime).TotalSeconds, result);
+					AnalyticsReporter2.ReportFileRepairResult(itemRepair, count, status, (DateTime.Now - dateTime).TotalSeconds, result);
 				}
 				catch (Exception ex)
 				{

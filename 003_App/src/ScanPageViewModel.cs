@@ -48,7 +48,7 @@ public sealed class ScanPageViewModel : ViewModelBase
                 // The filter is rebuilt from scratch on every start, so choices from an earlier
                 // scan never carry over.
                 DataParseHelper.FileTypeFilterDic.Clear();
-                AnalyticsReporter2.ReportPartitions(ScanTypes, false);
+                AnalyticsReporter2.GetFileFilterExplanation(ScanTypes, false);
                 // With all six types checked, the dictionary stays empty after the Clear above.
                 if (!ScanTypes.All(m => m.IsSelected))
                 {
@@ -86,7 +86,7 @@ public sealed class ScanPageViewModel : ViewModelBase
             ScanState.SetIsCancelled(false);
             ScanState.SetPartitionType(DiskPartitionType.None);
             ScanState.IsEnhancedVideoScan = false;
-            AnalyticsReporter2.ReportPartitions(ScanTypes, true);
+            AnalyticsReporter2.GetFileFilterExplanation(ScanTypes, true);
             Messenger.Default.Send(ViewAction.CancelTipsType, ViewAction.CancelTipsType);
         });
 
@@ -95,7 +95,7 @@ public sealed class ScanPageViewModel : ViewModelBase
 
     /// <summary> 小内存指南 </summary>
     public DelegateCommand ExecuteSmallMemoryGuide =>
-        new DelegateCommand(() => AnalyticsReporter2.SendFeedbackLog(EventCategory.UserOperation, AnalyticsEvent.UserOperation_LowMemGuide, "LowMemoryGuideDocument.html"));
+        new DelegateCommand(() => AnalyticsReporter2.GPUUsageEvent(EventCategory.UserOperation, AnalyticsEvent.UserOperation_LowMemGuide, "LowMemoryGuideDocument.html"));
 
     /// <summary>所有文件类型</summary>
     public List<FileTypeFilterEx> ScanTypes => scanTypes;

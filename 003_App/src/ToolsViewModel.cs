@@ -226,7 +226,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
                 return;
             }
             toolResult.SetAttemptTime(DateTime.Now);
-            AnalyticsReporter.ReportCoreEvent(toolResult.GetProductType(), EventLevel.CoreFuncEvent, 0, EventCategory.SubApp, AnalyticsEvent.SubApp_Download, null);
+            AnalyticsReporter.ReportCoreEvent(toolResult.GetProductType(), EventLevel.CoreFuncEvent, 0, EventCategory.SubApp, AnalyticsEvent.SubApp_Trigger_Download, null);
             // Locks the item for the duration of the download. The early return at the start of
             // BuyTool then rejects repeat clicks.
             toolDetail.Status = ToolStatus.Locked;
@@ -486,7 +486,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
             try
             {
                 toolResult.StartTime = DateTime.Now;
-                AnalyticsReporter.ReportCoreEvent(toolResult.GetProductType(), EventLevel.CoreFuncEvent, 0, EventCategory.SubApp, AnalyticsEvent.SubApp_Start, null);
+                AnalyticsReporter.ReportCoreEvent(toolResult.GetProductType(), EventLevel.CoreFuncEvent, 0, EventCategory.SubApp, AnalyticsEvent.SubApp_Trigger_Start, null);
                 string toolFolder = Path.GetDirectoryName(localFile);
                 // Before launch, the sub-product settings are read for this product's key from the
                 // file next to the entry assembly and applied to the file of the same name in the

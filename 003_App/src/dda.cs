@@ -597,7 +597,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         bool flag = !File.Exists(operation.FilePath);
         if (flag)
         {
-            DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+            DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
             operation.CompletionCallback?.Invoke();
         }
         else
@@ -807,7 +807,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                             break;
                         }
                         case 5:
-                            AnalyticsReporter2.fzf(EventCategory.Scan, AnalyticsEvent.Scan_BSectorsCheck, RuntimeGuard.dpy(2051019523));
+                            AnalyticsReporter2.AddEventWithOnce(EventCategory.Scan, AnalyticsEvent.Scan_BSectorsCheck, RuntimeGuard.dpy(2051019523));
                             break;
                         case 7:
                         {

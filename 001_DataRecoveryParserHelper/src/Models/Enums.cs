@@ -17,7 +17,26 @@ namespace SytaRel.Models
         HWeb,
         IOther,
         JNoExtension,
-        DDatabase
+        DDatabase,
+        History,
+        Desktop,
+        Downloads,
+        Photos,
+        Music,
+        Videos,
+        Checklist,
+        Mail,
+        Archive,
+        VoiceMessage,
+        Picture,
+        Mp4,
+        Movie,
+        Mp3,
+        OtherMedia,
+        Doc,
+        Xls,
+        Ppt,
+        Txt
     }
 
     public enum DiskPartitionType
@@ -37,7 +56,45 @@ namespace SytaRel.Models
         ICloudPhoto,
         ICloudVideo,
         ICloudNoteAttach,
-        ICloudCalendarAttach
+        ICloudCalendarAttach,
+        UNKNOWN,
+        LostFoundPartition,
+        EXFAT,
+        HFS,
+        NTFS,
+        NTFS_BAK,
+        LostPartition,
+        CDVD,
+        FAT,
+        HFS_BAK,
+        ReFS,
+        SystemPartition,
+        GPTReserved,
+        LFS,
+        XFS,
+        FSOther,
+        UnFormat,
+        RAW,
+        General,
+        DynamicLogic,
+        DiskGroup,
+        CloudDrive,
+        iCloud,
+        NAS,
+        RawDisk,
+        Folder,
+        LocalPartition,
+        ExternalDeviceOneKeyRecoveryVHD,
+        BHDPartition,
+        KnownPartition,
+        WPartition,
+        RecoveryPartition,
+        EFISystemPartition,
+        CvSPartition,
+        Custom,
+        FolderEachFile,
+        FileDataBase,
+        UnknownLostPartition
     }
 
     /// <summary>
@@ -59,6 +116,9 @@ namespace SytaRel.Models
         None,
         LastEditor,
         Camera,
-        Artists
+        Artists,
+        Picture,
+        Video,
+        Music
     }
 }

@@ -1007,7 +1007,7 @@ namespace App
 
                 // Called directly, bypassing the debounce, so keyboard stepping responds at once.
                 this.SelectedItem_Changed(null, null);
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_Previous, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_Previous, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -1050,7 +1050,7 @@ namespace App
                 }
 
                 this.SelectedItem_Changed(null, null);
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_Next, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_Next, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -1075,7 +1075,7 @@ namespace App
                 this.ScrollItem = file;
                 this.previewTimer.Tag = file;
                 this.SelectedItem_Changed(null, null);
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_PreviousSource, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_PreviousSource, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -1100,7 +1100,7 @@ namespace App
                 file.IsPreviewSelected = true;
                 this.previewTimer.Tag = file;
                 this.SelectedItem_Changed(null, null);
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_NextSource, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_NextSource, parameter?.ToString(), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -1115,7 +1115,7 @@ namespace App
             try
             {
                 this.IsZoomIn = !this.IsZoomIn;
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_ZoomIn, RuntimeGuard.dpy(2051020455),
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_ZoomIn, RuntimeGuard.dpy(2051020455),
                                        this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
@@ -1131,7 +1131,7 @@ namespace App
             try
             {
                 this.IsZoomOut = !this.IsZoomOut;
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_ZoomOut, RuntimeGuard.dpy(2051020455),
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_ZoomOut, RuntimeGuard.dpy(2051020455),
                                        this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
@@ -1147,7 +1147,7 @@ namespace App
             try
             {
                 this.IsLeftRotate = !this.IsLeftRotate;
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_LeftRotate, RuntimeGuard.dpy(2051020455), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_RotateLeft, RuntimeGuard.dpy(2051020455), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -1162,7 +1162,7 @@ namespace App
             try
             {
                 this.IsRightRotate = !this.IsRightRotate;
-                AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_RightRotate, RuntimeGuard.dpy(2051020455), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
+                AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_RotateRight, RuntimeGuard.dpy(2051020455), this.PreviewFile.DiskFile?.Extension, this.PreviewFile.IsSimilar);
             }
             catch
             {
@@ -2162,7 +2162,7 @@ namespace App
                 PurchaseFlow.UpdateEntitlementsPolling();
                 if (this.FileSource != SuggestionKind.None && this.SelectedItem != null)
                 {
-                    AnalyticsReporter2.fzd(this.FileSource, this.SelectedItem, this.PreviewFile.SuggestReason);
+                    AnalyticsReporter2.ClickFilterBtnOnForYouRecover(this.FileSource, this.SelectedItem, this.PreviewFile.SuggestReason);
                 }
 
                 AnalyticsReporter2.ReportBuyClick(PromoCategory.Preview, PromoPlacement.Preview_Buy);
@@ -2612,7 +2612,7 @@ namespace App
 
                 if (this.FileSource != SuggestionKind.None)
                 {
-                    AnalyticsReporter2.fzd(this.FileSource);
+                    AnalyticsReporter2.ClickProBtnOnForyou(this.FileSource);
                 }
             }
             finally

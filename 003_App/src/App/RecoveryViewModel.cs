@@ -499,7 +499,7 @@ namespace App
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051021477)),
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051031181)),
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051042697)),
-				NoticeType.Warning))
+				NoticeType.Warn))
 			{
 				DiskFileRecovery.StartRecovery();
 				return;

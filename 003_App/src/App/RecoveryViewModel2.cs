@@ -98,7 +98,7 @@ namespace App
 						}
 					}
 				}
-				BackupService.ReportDeviceDetails(this.Infos);
+				AnalyticsReporter2.ReportDeviceDetails(this.Infos);
 			}
 			catch
 			{
@@ -421,7 +421,7 @@ namespace App
 					{
 						return;
 					}
-					BackupService.ReportVolumeDetails(this.Infos, this.LocalPathSelectedItem, this.PathSaveType);
+					AnalyticsReporter2.ReportVolumeDetails(this.Infos, this.LocalPathSelectedItem, this.PathSaveType);
 				}
 				else
 				{
@@ -429,7 +429,7 @@ namespace App
 					{
 						return;
 					}
-					BackupService.ReportVolumeDetails(this.Infos, this.CloudPathSelectedItem, this.PathSaveType);
+					AnalyticsReporter2.ReportVolumeDetails(this.Infos, this.CloudPathSelectedItem, this.PathSaveType);
 				}
 				// Volume details are reported before the disk-space check. They are reported even
 				// when recovery stops here.

@@ -363,24 +363,24 @@ namespace ValbeRia.Behaviors
                 if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.L)
                 {
                     ApplyRotateAngle(RotateAngle);
-                    AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_Left, DependencyNames.dpy(2051034769), Extension, IsSimilar);
+                    AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_RotateLeft, DependencyNames.dpy(2051034769), Extension, IsSimilar);
                 }
                 else if (Keyboard.Modifiers == ModifierKeys.Control && e.Key == Key.R)
                 {
                     ApplyRotateAngle(-1 * RotateAngle);
-                    AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_Right, DependencyNames.dpy(2051034769), Extension, IsSimilar);
+                    AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_RotateRight, DependencyNames.dpy(2051034769), Extension, IsSimilar);
                 }
                 else if (Keyboard.Modifiers == ModifierKeys.Control &&
                     (e.Key == Key.Add || e.Key == Key.OemPlus))
                 {
                     ApplyZoomFactor(ZoomInFactor);
-                    AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_ZoomIn, DependencyNames.dpy(2051034769), Extension, IsSimilar);
+                    AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_ZoomIn, DependencyNames.dpy(2051034769), Extension, IsSimilar);
                 }
                 else if (Keyboard.Modifiers == ModifierKeys.Control &&
                     (e.Key == Key.Subtract || e.Key == Key.OemMinus))
                 {
                     ApplyZoomFactor(ZoomOutFactor);
-                    AnalyticsReporter2.fzd(AnalyticsEvent.Preview_Trigger_ZoomOut, DependencyNames.dpy(2051034769), Extension, IsSimilar);
+                    AnalyticsReporter2.ReportRecoverEvent(AnalyticsEvent.Preview_Trigger_ZoomOut, DependencyNames.dpy(2051034769), Extension, IsSimilar);
                 }
                 else if (Keyboard.Modifiers == ModifierKeys.Control &&
                     e.Key == Key.D0)
