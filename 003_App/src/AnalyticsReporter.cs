@@ -232,8 +232,8 @@ public static class AnalyticsReporter
             commonFieldsDictionary[RuntimeGuard.dpy(2051023592)] = LanguageService.Instance.RegLanName;
             commonFieldsDictionary[RuntimeGuard.dpy(2051023602)] = AppInfo.GetFileVersion();
             commonFieldsDictionary[RuntimeGuard.dpy(2051023556)] = AppConfig.Instance.EnableABTest == 0 ? RuntimeGuard.dpy(2051069942) : RuntimeGuard.dpy(2051069471);
-            // In FollowSystem mode, the effective dark or light theme decides the value. Any mode other
-            // than FollowSystem or Dark takes the default branch.
+            // In FollowSystem mode, the effective dark or light theme decides the value. Any mode
+            // other than FollowSystem or Dark takes the default branch.
             commonFieldsDictionary[RuntimeGuard.dpy(2051032361)] = ThemeManager.Instance.CurrentMode switch
             {
                 ThemeMode.FollowSystem => ThemeManager.Instance.CurThemeType == ThemeType.Dark ? RuntimeGuard.dpy(2051069876) : RuntimeGuard.dpy(2051069915),

@@ -1065,19 +1065,19 @@ public class FileListViewModel : ViewModelBase2
         }
 
         DataParseHelper.IsUpdateDataing = true;
-        if (ScanStatus == TaskState.None)
+        if (ScanStatus == TaskState.Start)
         {
             scanTimer?.Stop();
         }
 
         // Sorting runs off the UI thread. IsUpdateDataing is raised around it, and the scan timer
-        // is paused while ScanStatus is None, so no refresh writes to the source while it is being
-        // replaced.
+        // is paused while a scan runs (ScanStatus Start), so no refresh writes to the source while
+        // it is being replaced.
         await Task.Factory.StartNew(() => ApplySortOrder(direction, sortMemberPath), TaskCreationOptions.PreferFairness);
 
         IsQuerying = false;
         DataParseHelper.IsUpdateDataing = false;
-        if (ScanStatus == TaskState.None)
+        if (ScanStatus == TaskState.Start)
         {
             scanTimer?.Start();
         }

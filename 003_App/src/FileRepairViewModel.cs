@@ -446,8 +446,8 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 	{
 		try
 		{
-			AnalyticsReporter2.ReportBuyClick(PromoCategory.Repair, PromoPlacement.RepairPreview);
-			PurchaseFlow.OpenPurchaseLink(PromoPlacement.RepairPreview, NavigationAction.None);
+			AnalyticsReporter2.ReportBuyClick(PromoCategory.Repair, PromoPlacement.Upgrade_Repair_Preview);
+			PurchaseFlow.OpenPurchaseLink(PromoPlacement.Upgrade_Repair_Preview, NavigationAction.None);
 		}
 		catch
 		{

@@ -797,7 +797,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 if (dispatchTask != null && !dispatchTask.IsCompleted)
                     Thread.Sleep(500);
 
-                if (ScanStatus == TaskState.Scaning)
+                if (ScanStatus == TaskState.Start)
                 {
                     // The refresh timer is paused during a scan so it does not reload the list
                     // under this load. UpdateScanFileList or UpdateFileList starts it again.
@@ -884,7 +884,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         faf?.Stop();
         this.UpdateTreeFolder(false);
 
-        if (ScanStatus == TaskState.Scaning)
+        if (ScanStatus == TaskState.Start)
         {
             faf?.Start();
         }

@@ -191,6 +191,11 @@ namespace App
         Package_UltDataLine,
         Direct_BenefitCard,
         Upgrade_Recover_AIReport,
+        FileAnalysis,
+        Upgrade_Recover_Button,
+        Upgrade_PC,
+        Upgrade_PCMenu,
+        Package_Default,
     }
 
     /// <summary>
@@ -548,6 +553,9 @@ namespace App
         Retention,
         Direct,
         Package,
+        Repair,
+        Activity,
+        Preview,
     }
 
     public enum DiskHealth

@@ -2165,7 +2165,7 @@ namespace App
                     AnalyticsReporter2.ClickFilterBtnOnForYouRecover(this.FileSource, this.SelectedItem, this.PreviewFile.SuggestReason);
                 }
 
-                AnalyticsReporter2.ReportBuyClick(PromoCategory.Preview, PromoPlacement.Preview_Buy);
+                AnalyticsReporter2.ReportBuyClick(PromoCategory.Preview, PromoPlacement.Direct_Preview);
                 PurchaseFlow.OpenPurchaseLink(PromoPlacement.Direct_Preview, NavigationAction.None);
             }
             catch

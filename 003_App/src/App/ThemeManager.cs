@@ -76,7 +76,7 @@ namespace App
         int num = value == null ? 0 : int.Parse(value.ToString());
         CurrentMode = (ThemeMode) num;
         ThemeType themeType;
-        if (CurrentMode == ThemeMode.Default)
+        if (CurrentMode == ThemeMode.FollowSystem)
         {
           StartWatchingTheme();
           themeType = ReadSystemTheme();
@@ -98,7 +98,7 @@ namespace App
         CurrentMode = mode;
         RegistryStore.WriteDwordValue<string>(StringTable.dpy(2051079816), (int) mode);
         ThemeType themeType;
-        if (mode == ThemeMode.Default)
+        if (mode == ThemeMode.FollowSystem)
         {
           StartWatchingTheme();
           themeType = ReadSystemTheme();
