@@ -195,6 +195,11 @@ namespace App
         Package_UltDataLine,
         Direct_BenefitCard,
         Upgrade_Recover_AIReport,
+        FileAnalysis,
+        Upgrade_Recover_Button,
+        Upgrade_PC,
+        Upgrade_PCMenu,
+        Package_Default,
     }
 
     /// <summary>
@@ -552,6 +557,9 @@ namespace App
         Retention,
         Direct,
         Package,
+        Repair,
+        Activity,
+        Preview,
     }
 
     public enum DiskHealth
