@@ -289,7 +289,7 @@ public sealed class ConversionHost : IDisposable
     /// 启动辅助进程执行转换
     /// </summary>
     /// <returns>进程退出码；超时返回 0，启动失败返回 -99</returns>
-    public int RunConversion(string source, string target, string extra, uint timeout)
+    public int RunConversion(string source, string extension, string target, uint timeout)
     {
         try
         {
@@ -299,8 +299,9 @@ public sealed class ConversionHost : IDisposable
             activeRunner = new ManagedProcess();
             var runner = activeRunner;
             // Each argument is UTF-8 then Base64 encoded, so spaces and quotes in paths cannot
-            // split the command line; mode 3 selects conversion.
-            var startInfo = CreateStartInfo(ToBase64(source), ToBase64(target), ToBase64(extra), 3);
+            // split the command line; mode 3 selects conversion. The helper takes the file and its
+            // extension first, as in RunPrimaryCheck, then the output file.
+            var startInfo = CreateStartInfo(ToBase64(source), ToBase64(extension), ToBase64(target), 3);
             if (!runner.Start(startInfo, CreationFlags.NormalPriorityClass))
             {
                 return -99;

@@ -366,22 +366,52 @@ public sealed partial class DownloadManager : StaDispatcher
         public static Action cachedStartHandler;
         public static Action cachedCompletedHandler;
         public static readonly CallbackCache Instance = new CallbackCache();
+
+        /// <summary>Starts playback in the media engine.</summary>
+        internal void HandleStart()
+        {
+            MediaPlayerClient.GetInstance().SendControl(SytaRel.Models.PipeMsg.ControlCommand.Play);
+        }
+
+        internal void HandleCompleted()
+        {
+            MediaPlayerClient.GetInstance().SendControl(SytaRel.Models.PipeMsg.ControlCommand.Stop);
+        }
     }
 
     private sealed partial class UintBox
     {
         public uint Value;
+
+        /// <summary>Sets the engine's volume.</summary>
+        internal void Apply()
+        {
+            MediaPlayerClient.GetInstance().SetVolume(Value);
+        }
     }
 
     private sealed partial class BoolBox
     {
         public bool Value;
+
+        /// <summary>True pauses, false plays on.</summary>
+        internal void Apply()
+        {
+            MediaPlayerClient.GetInstance().SendControl(Value ? SytaRel.Models.PipeMsg.ControlCommand.Pause : SytaRel.Models.PipeMsg.ControlCommand.Play);
+        }
     }
 
     private sealed partial class ProgressBox
     {
         public ulong Value;
         public Action Callback;
+
+        /// <summary>Seeks the engine, then tells the caller.</summary>
+        internal void Apply()
+        {
+            MediaPlayerClient.GetInstance().SendSeek(Value);
+            Callback?.Invoke();
+        }
     }
 
     private sealed partial class DownloadRequest
@@ -391,6 +421,19 @@ public sealed partial class DownloadManager : StaDispatcher
         public string Token;
         public MediaType MediaKind;
         public DownloadManager Owner;
+
+        /// <summary>
+        /// Opens the file in the media engine, keeps the length (ms) and the frame width and height
+        /// it reports, then tells the status listeners whether it opened.
+        /// </summary>
+        internal void Execute()
+        {
+            bool opened = MediaPlayerClient.GetInstance().TryOpenMedia(Location, Storages, Token, MediaKind, out ulong total, out int width, out int height);
+            Owner.SetTotalBytes((long)total);
+            Owner.SetFailureCount(width);
+            Owner.SetRetryCount(height);
+            Owner._step2?.Invoke(opened);
+        }
     }
     #endregion
 }

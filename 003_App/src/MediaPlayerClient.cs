@@ -194,7 +194,7 @@ public sealed class MediaPlayerClient : PipeClientBase2
       {
         try
         {
-          if (!IsPipeConnected())
+          if (!ConnectPipes())
           {
             Dispose();
           }

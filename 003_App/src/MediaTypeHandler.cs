@@ -181,4 +181,34 @@ public sealed class MediaTypeHandler : PipeClientBase2
         Dispose();
         return -99;
     }
+
+    /// <summary>
+    /// Asks the engine to write a frame (video) or cover (audio) of the found file, read from the
+    /// device through its storage runs, to newpath. Returns the engine's code; 255 means written.
+    /// </summary>
+    private int GetLiveTime(string newpath, DiskFile disk)
+    {
+        return SendFrameRequest(new FrameRequest { File_fullpath = disk.AbsolutePath, Storage = disk.Storage, Out_path = newpath });
+    }
+
+    private int GetLiveTime(string newpath, SourceInfo info)
+    {
+        return SendFrameRequest(new FrameRequest { Out_path = newpath, Source = info });
+    }
+
+    /// <summary>No reply (engine not started, pipe down) counts as code -2.</summary>
+    private int SendFrameRequest(FrameRequest request)
+    {
+        var reply = SendRequest<SytaRel.Models.PipeMsg.PipeMsg<object>>(SerializableHelper.JsonSerializeCaseName(request));
+        return reply?.Code ?? -2;
+    }
+
+    private sealed class FrameRequest
+    {
+        public int Cmd { get; set; }
+        public string File_fullpath { get; set; }
+        public System.Collections.Generic.List<StorageInfo> Storage { get; set; }
+        public string Out_path { get; set; }
+        public SourceInfo Source { get; set; }
+    }
 }

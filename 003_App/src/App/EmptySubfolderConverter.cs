@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using TS.Language;
-using TS.Media.Windows;
 using SytaRel.Helper;
 using SytaRel.Models;
 

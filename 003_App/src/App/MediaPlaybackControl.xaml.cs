@@ -4,7 +4,7 @@ using TS.Media;
 
 namespace App
 {
-  public sealed partial class MediaPlayerControl
+  public sealed partial class MediaPlayerControl : System.Windows.Controls.UserControl
   {
     /// <summary>
     /// All behaviour is wired up through the handlers named in the XAML.

@@ -257,12 +257,12 @@ namespace App
         /// <summary>
         /// 暂停/继续
         /// </summary>
-        public void ChangePlayState(bool play)
+        public void ChangePlayState(bool pause)
         {
-            PlayState = play ? ValbeRia.Controls.PlayState.Running : ValbeRia.Controls.PlayState.Paused;
+            PlayState = pause ? ValbeRia.Controls.PlayState.Paused : ValbeRia.Controls.PlayState.Running;
 
-            // True resumes, false pauses; PlayState is updated even when no reader exists.
-            downloadManager?.PostFlag(play);
+            // True pauses, false resumes; PlayState is updated even when no reader exists.
+            downloadManager?.PostFlag(pause);
         }
 
         /// <summary>
@@ -301,7 +301,15 @@ namespace App
             {
                 this.Dispatcher?.Invoke(() =>
                 {
+                    // The frames are drawn into a bitmap of the size the engine reported, and
+                    // the length it reported is the duration.
+                    int width = downloadManager?.GetFailureCount() ?? 0;
+                    int height = downloadManager?.GetRetryCount() ?? 0;
+                    if (width > 0 && height > 0)
+                        frameBitmap = new WriteableBitmap(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null);
+                    NaturalDuration = downloadManager?.GetTotalBytes() ?? 0;
                     RaiseMediaOpened(true);
+                    Play();
                 }, System.Windows.Threading.DispatcherPriority.Background);
             }
         }
@@ -310,6 +318,9 @@ namespace App
         {
             this.Dispatcher?.InvokeAsync(() =>
             {
+                // While the user drags the slider, the engine's position does not overwrite it.
+                if (!IsPosDraging)
+                    Position = position;
                 RaiseMediaPosition(position);
             });
         }

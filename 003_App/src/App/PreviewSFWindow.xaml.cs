@@ -8,7 +8,7 @@ namespace App
   /// PreviewSFWindow.xaml 的交互逻辑
   /// </summary>
   // ReSharper disable RedundantCheckBeforeAssignment
-  public sealed partial class PurchaseWindow
+  public sealed partial class PurchaseWindow : Window
   {
     private Action confirmAction;
 

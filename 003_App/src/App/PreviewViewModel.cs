@@ -14,7 +14,7 @@ using System.Windows.Threading;
 using TS.MvvmLight;
 using TS.MvvmLight.Command;
 using TS.MvvmLight.Threading;
-using TSCharDetector;
+using UtfUnknown;
 using SytaRel.Helper;
 using SytaRel.Models;
 
@@ -1604,7 +1604,7 @@ namespace App
                             errorCode = 0;
                             repairedPath = file.SourcePath;
                         }
-                        else if (!this.TryGetRepairedFile(file, out repairedPath, out errorCode, preview.jjh()))
+                        else if (!this.TryGetRepairedFile(file, out repairedPath, out errorCode, preview.IsRepairing))
                         {
                             AnalyticsReporter2.SendPreviewResult(preview, RuntimeGuard.dpy(2051020759));
                             // errorCode 12 comes from TryGetRepairedFile when the scan channel
@@ -1628,18 +1628,18 @@ namespace App
                         continue;
                     }
 
-                    // When jjh() is true, earlier output for this file is cleared before
+                    // When IsRepairing is set, earlier output for this file is cleared before
                     // rendering. If the cleanup refuses a path outside the shared or root folder,
                     // the preview fails rather than render over stale content. The flag and repair
                     // state are then reset so the next pass does a normal preview.
-                    if (preview.jjh())
+                    if (preview.IsRepairing)
                     {
                         if (!ClearOldContents(preview, repairedPath))
                         {
                             preview.PreviewStatus = PreviewStatus.PreviewFailed;
                             continue;
                         }
-                        preview.jjh(false);
+                        preview.IsRepairing = false;
                         preview.HasRepaired = false;
                         preview.RepairPath = string.Empty;
                     }
@@ -2648,11 +2648,21 @@ namespace App
         private sealed partial class PreviewContext
         {
             public PreviewDiskFile preview;
+
+            internal void OnRepairStarting()
+            {
+                this.preview.PreviewStatus = PreviewStatus.Repairing;
+            }
         }
 
         private sealed partial class ImageLoadContext
         {
             public PreviewDiskFile preview;
+
+            internal void OnRepairStarting()
+            {
+                this.preview.PreviewStatus = PreviewStatus.Repairing;
+            }
         }
     }
 }

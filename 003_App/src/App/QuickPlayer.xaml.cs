@@ -1,11 +1,4 @@
 using ValbeRia.Controls;
-using ValbeRia.Diginverse.Entities;
-using ValbeRia.Lite.Convert;
-using ValbeRia.Manages;
-using ValbeRia.Models;
-using ValbeRia.Model;
-using ValbeRia.Tools;
-using ValbeRia.Utils;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
