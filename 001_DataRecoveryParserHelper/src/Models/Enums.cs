@@ -17,7 +17,11 @@ namespace SytaRel.Models
         HWeb,
         IOther,
         JNoExtension,
-        DDatabase
+        DDatabase,
+        Shooting,
+        NotePhone,
+        VxNote,
+        QQNote
     }
 
     public enum DiskPartitionType
@@ -51,7 +55,28 @@ namespace SytaRel.Models
         FILE_INFO_BACKUP_SCAN,
         FILE_INFO_MP4_SCAN,
         ICLOUD_PHOTO_SCAN,
-        ICLOUD_VIDEO_SCAN
+        ICLOUD_VIDEO_SCAN,
+        DiskFile,
+        SpecificFile,
+        MultiScan,
+        Deep_FileType,
+        Raw_Mp3,
+        Raw_M4A,
+        Raw_WAV,
+        Thumbnail,
+        ThumbnailVideo,
+        ThumbnailAudio,
+        ImageThumbnail,
+        MusicFileTag,
+        ImageFeature,
+        ImageFeatureFloat,
+        AttributeInference,
+        Nima,
+        EnhancedVideo,
+        ScanType_0x21 = 0x21,
+        ScanType_0x24 = 0x24,
+        ScanType_0x27 = 0x27,
+        ScanType_0x6E = 0x6E
     }
 
     public enum TagsType

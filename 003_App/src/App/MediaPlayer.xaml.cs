@@ -119,6 +119,40 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// An opened file shows and plays from the start with the trial timer running; a file that
+        /// fails to open marks the preview failed. Either way MediaOpened tells the listeners.
+        /// </summary>
+        private void PreviewElementMedia_MediaOpened(object sender, TS.Media.MediaOpenedEventArgs e)
+        {
+            try
+            {
+                if (e.IsSucceed)
+                {
+                    Visibility = System.Windows.Visibility.Visible;
+                    MediaPlayer.IsPosDraging = true;
+                    MediaPlayer.Position = 0;
+                    MediaPlayer.IsPosDraging = false;
+                    PlayPauseToggle.IsChecked = false;
+                    elapsedSecond = 0;
+                    MediaPlayer.Play();
+                    InitPlayerTimer();
+                }
+                else
+                {
+                    PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
+                }
+            }
+            catch
+            {
+                PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
+            }
+            finally
+            {
+                OnPreviewOpened();
+            }
+        }
+
         private void InitPlayerTimer()
         {
             tamer?.Stop();

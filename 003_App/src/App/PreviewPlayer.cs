@@ -118,6 +118,39 @@ public sealed partial class PreviewPlayer : UserControl
 			}
 		}
 
+		/// <summary>
+		/// An opened file shows and plays from the start with the trial timer running; a file that
+		/// fails to open marks the preview failed. Either way MediaOpened tells the listeners.
+		/// </summary>
+		private void OnPlayerMediaOpened(object sender, MediaOpenedEventArgs e)
+		{
+			try
+			{
+				if (e.IsSucceed)
+				{
+					Visibility = Visibility.Visible;
+					player.IsPosDraging = true;
+					player.Position = 0.0;
+					player.IsPosDraging = false;
+					playToggle.IsChecked = false;
+					player.Play();
+					StartTrialTimer();
+				}
+				else
+				{
+					PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
+				}
+			}
+			catch
+			{
+				PreviewFile.PreviewStatus = PreviewStatus.PreviewFailed;
+			}
+			finally
+			{
+				RaiseMediaOpened();
+			}
+		}
+
 		private void StartTrialTimer()
 		{
 			trialTimer?.Stop();

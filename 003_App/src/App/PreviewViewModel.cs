@@ -17,6 +17,7 @@ using TS.MvvmLight.Threading;
 using UtfUnknown;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel.Utils;
 
 namespace App
 {

@@ -16,6 +16,7 @@ namespace App
     using System.Windows.Media.Imaging;
     using System.Windows.Threading;
     using ValbeRia.Manages;
+    using ValbeRia.Models;
     using SytaRel.Helper;
     using SytaRel.Models;
     using SytaRel.Models.Cloud;
@@ -70,11 +71,11 @@ namespace App
             folderIconKeys = new Dictionary<FolderType, string>
             {
                 {
-                    FolderType.Image,
+                    FolderType.BPhoto,
                     "HomeStatisticsImageTypeListItem"
                 },
                 {
-                    FolderType.Video,
+                    FolderType.CVideo,
                     "HomeStatisticsShootingTypeListItem"
                 },
                 {
@@ -86,11 +87,11 @@ namespace App
                     "HomeStatisticsAudioTypeListItem"
                 },
                 {
-                    FolderType.Audio,
+                    FolderType.EAudio,
                     "HomeStatisticsDocumentTypeListItem"
                 },
                 {
-                    FolderType.Other,
+                    FolderType.IOther,
                     "HomeStatisticsOtherTypeListItem"
                 },
                 {
@@ -106,7 +107,7 @@ namespace App
                     "HomeStatisticsQQNotesTypeListItem"
                 },
                 {
-                    FolderType.Others,
+                    FolderType.JNoExtension,
                     "HomeStatisticsFilesTypeListItem"
                 }
             };
@@ -260,7 +261,7 @@ namespace App
 
                 // Default and BigThumb views show only the type icon and never queue a real
                 // thumbnail.
-                if (Mode == ViewContext.Default || Mode == ViewContext.BigThumb)
+                if (Mode == ViewContext.None || Mode == ViewContext.BigThumb)
                 {
                     ApplyPlaceholder(diskFile, image);
                     return null;
@@ -272,7 +273,7 @@ namespace App
                     diskFile.ScanType == FileScanType.ThumbnailVideo ||
                     diskFile.ScanType == FileScanType.ThumbnailAudio)
                 {
-                    if (diskFile.FolderType != FolderType.Image)
+                    if (diskFile.FolderType != FolderType.BPhoto)
                     {
                         ApplyPlaceholder(diskFile, image);
                         return null;
@@ -319,7 +320,7 @@ namespace App
                 lastImageId++;
                 image.Uid = string.Format("{0}", lastImageId);
                 ApplyPlaceholder(diskFile, image);
-                if (diskFile.FolderType == FolderType.Audio || diskFile.FolderType == FolderType.Video)
+                if (diskFile.FolderType == FolderType.EAudio || diskFile.FolderType == FolderType.CVideo)
                 {
                     EnqueueImage(diskFile, lastImageId, image);
                     // Single view waits one second with no new requests before it refreshes, using
@@ -334,7 +335,7 @@ namespace App
                         SignalIfNotDragging(image, Mode);
                     }
                 }
-                else if (diskFile.FolderType == FolderType.Image || diskFile.FolderType == FolderType.Shooting)
+                else if (diskFile.FolderType == FolderType.BPhoto || diskFile.FolderType == FolderType.Shooting)
                 {
                     // Images are queued only when the extension passes HasSupportedExtension and
                     // the size is above zero and below the configured preview limit. A null or
@@ -370,7 +371,7 @@ namespace App
         {
             if (string.IsNullOrWhiteSpace(diskFile.Extension))
             {
-                SetIconResource(image, folderIconKeys[FolderType.Others]);
+                SetIconResource(image, folderIconKeys[FolderType.JNoExtension]);
                 return;
             }
 
@@ -384,9 +385,9 @@ namespace App
             {
                 if (diskFile.FolderType == FolderType.Shooting
                     && DataParseHelper.GetFolderType(diskFile.FileName) ==
-                    FolderType.Image)
+                    FolderType.BPhoto)
                 {
-                    SetIconResource(image, folderIconKeys[FolderType.Image]);
+                    SetIconResource(image, folderIconKeys[FolderType.BPhoto]);
                 }
                 else
                 {
@@ -395,7 +396,7 @@ namespace App
             }
             else
             {
-                SetIconResource(image, folderIconKeys[FolderType.Others]);
+                SetIconResource(image, folderIconKeys[FolderType.JNoExtension]);
             }
         }
 
@@ -511,6 +512,34 @@ namespace App
         /// comes back when the template has not created its Track or Thumb yet, and the lookup is
         /// then tried again on the next call.
         /// </summary>
+        private static System.Windows.Controls.Primitives.ScrollBar FindScrollBar(Image image)
+        {
+            return FindScrollBar(image, out _);
+        }
+
+        /// <summary>
+        /// The vertical scrollbar of the nearest ScrollViewer above the image, hooked so the cache
+        /// is cleared when it unloads; null when the image is in no scroll viewer.
+        /// </summary>
+        private static System.Windows.Controls.Primitives.ScrollBar FindScrollBar(Image image, out ScrollViewer scrollViewer)
+        {
+            scrollViewer = null;
+            System.Windows.DependencyObject node = image;
+            while (node != null && (scrollViewer = node as ScrollViewer) == null)
+            {
+                node = System.Windows.Media.VisualTreeHelper.GetParent(node);
+            }
+
+            var scrollBar = scrollViewer?.Template?.FindName("PART_VerticalScrollBar", scrollViewer) as System.Windows.Controls.Primitives.ScrollBar;
+            if (scrollBar != null)
+            {
+                scrollBar.Unloaded -= new RoutedEventHandler(OnScrollBarUnloaded);
+                scrollBar.Unloaded += new RoutedEventHandler(OnScrollBarUnloaded);
+            }
+
+            return scrollBar;
+        }
+
         private static Thumb AttachThumb(System.Windows.Controls.Primitives.ScrollBar scrollBar)
         {
             if (scrollBar != null && scrollBar.Track != null && scrollBar.Track.Thumb != null)
@@ -751,7 +780,7 @@ namespace App
                         // through with nothing loaded.
                         if (scanType == FileScanType.MusicFileTag)
                         {
-                            if (((DiskBase)item).FolderType == FolderType.Image)
+                            if (((DiskBase)item).FolderType == FolderType.BPhoto)
                             {
                                 LoadDiskPreview(tuple.Item2, key, item);
                             }
@@ -759,37 +788,37 @@ namespace App
                         else if (scanType == FileScanType.ImageFeature || scanType == FileScanType.ImageFeatureFloat ||
                                  scanType == FileScanType.AttributeInference || scanType == FileScanType.Nima)
                         {
-                            if (((DiskBase)item).FolderType == FolderType.Image)
+                            if (((DiskBase)item).FolderType == FolderType.BPhoto)
                             {
                                 LoadSourceImageThumbnail(tuple.Item2, key, item);
                             }
-                            else if (((DiskBase)item).FolderType == FolderType.Video)
+                            else if (((DiskBase)item).FolderType == FolderType.CVideo)
                             {
                                 LoadSourceMediaThumbnail(tuple.Item2, key, item, SourceInfo.OriginalCode, MediaType.Video);
                             }
-                            else if (((DiskBase)item).FolderType == FolderType.Audio)
+                            else if (((DiskBase)item).FolderType == FolderType.EAudio)
                             {
                                 LoadSourceMediaThumbnail(tuple.Item2, key, item, SourceInfo.ScanPartitions, MediaType.Audio);
                             }
                         }
                         else if (scanType == FileScanType.ImageThumbnail)
                         {
-                            if (((DiskBase)item).FolderType == FolderType.Image)
+                            if (((DiskBase)item).FolderType == FolderType.BPhoto)
                             {
                                 LoadImageThumbnail(tuple.Item2, key, item);
                             }
                         }
-                        else if (((DiskBase)item).FolderType == FolderType.Image
+                        else if (((DiskBase)item).FolderType == FolderType.BPhoto
                                  || ((DiskBase)item).FolderType == FolderType.Shooting)
                         {
                             LoadImageThumbnail(tuple.Item2, key, item);
                         }
-                        else if (((DiskBase)item).FolderType == FolderType.Video)
+                        else if (((DiskBase)item).FolderType == FolderType.CVideo)
                         {
                             LoadMediaThumbnail(tuple.Item2, key, item, SourceInfo.OriginalCode,
                                 item.ScanType == FileScanType.EnhancedVideo ? MediaType.EnhancedVideo : MediaType.Video);
                         }
-                        else if (((DiskBase)item).FolderType == FolderType.Audio)
+                        else if (((DiskBase)item).FolderType == FolderType.EAudio)
                         {
                             LoadMediaThumbnail(tuple.Item2, key, item, SourceInfo.ScanPartitions, MediaType.Audio);
                         }
@@ -1102,7 +1131,7 @@ namespace App
                 if (DiskScanner.Instance.ScanPartitions != null
                     && DiskScanner.Instance.ScanPartitions.Count > 0
                     && DiskScanner.Instance.ScanPartitions[0].ScanPartitionType ==
-                    DiskPartitionType.MobileCloudForDevice)
+                    DiskPartitionType.Cloud)
                 {
                     CloudSharedMemoryChannel.GetInstance().Dispose();
                 }
