@@ -6,28 +6,24 @@ namespace SytaRel.Models
     public enum ToolStatus
     {
         /// <summary>
-        /// none
+        /// idle: ready to download or start
         /// </summary>
-        None,
+        Normal,
         /// <summary>
-        /// downloading
+        /// downloading: further clicks are ignored
         /// </summary>
-        Downloading,
+        Locked,
         /// <summary>
-        /// starting
+        /// unpacking or starting
         /// </summary>
-        Starting,
+        Installing,
         /// <summary>
-        /// fail network
+        /// the tool did not start
         /// </summary>
-        Fail_Network,
+        InstallFailed,
         /// <summary>
-        /// fail diskspace
+        /// the package could not be downloaded (network, disk space, other)
         /// </summary>
-        Fail_Diskspace,
-        /// <summary>
-        /// fail other
-        /// </summary>
-        Fail_Other
+        DownloadFailed
     }
 }

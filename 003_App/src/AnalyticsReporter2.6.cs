@@ -216,7 +216,7 @@ public static partial class AnalyticsReporter2
 		}
 	}
 
-	public static void ReportBurnResult(fc result, bool flag)
+	public static void ReportBurnResult(BurnResult result, bool flag)
 	{
 		try
 		{
@@ -228,14 +228,14 @@ public static partial class AnalyticsReporter2
 			FailureReason reason = FailureReason.Succeed;
 			switch (result)
 			{
-			case fc.Succeed:
+			case BurnResult.Succeed:
 				text = RuntimeGuard.dpy(2051068906);
 				break;
-			case fc.Fail:
+			case BurnResult.Fail:
 				text = RuntimeGuard.dpy(2051068868);
 				reason = FailureReason.FormatError;
 				break;
-			case fc.Cancel:
+			case BurnResult.Cancel:
 				text = RuntimeGuard.dpy(2051068887);
 				reason = FailureReason.UnzipError;
 				break;

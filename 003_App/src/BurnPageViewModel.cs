@@ -14,6 +14,7 @@ using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
 using TS.MvvmLight.Threading;
 using TSCommon;
+using SytaRel.Utils;
 
 public sealed partial class BurnPageViewModel : ViewModelBase2
 {
@@ -329,7 +330,7 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
                 // Unregister comes before Register so a second visibility event cannot leave two
                 // device-change handlers on this instance.
                 Messenger.Default.Unregister(this);
-                Messenger.Default.Register<DeviceChangedMessage>(this, ViewAction.DeviceChanged, new System.Action<DeviceChangedMessage>(this.OnDeviceChanged), true);
+                Messenger.Default.Register<DeviceEvent>(this, ViewAction.DeviceChanged, new System.Action<DeviceEvent>(this.OnDeviceChanged), true);
             }
         }
         catch
@@ -779,7 +780,7 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
         PurchaseFlow.OpenProductLink(GuideLinkType, RuntimeGuard.GetString(2051055406));
     }
 
-    private void OnDeviceChanged(DeviceChangedMessage message)
+    private void OnDeviceChanged(DeviceEvent message)
     {
         this.RefreshDevices();
     }
@@ -819,6 +820,22 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
         public int index;
 
         public BurnPageViewModel.BurnContext burnContext;
+
+        /// <summary>
+        /// Shows the outcome on the UI thread: the burn is ended, step three marked and the
+        /// result reported; index holds the helper's exit code.
+        /// </summary>
+        public void Apply()
+        {
+            BurnPageViewModel owner = this.burnContext.owner;
+            this.burnContext.onComplete();
+            if (this.source == BurnResult.Succeed)
+            {
+                owner.BurnProgress = 100;
+            }
+            owner.StepThreeStatus = this.source == BurnResult.Succeed;
+            AnalyticsReporter2.ReportBurnResult(this.source, true);
+        }
     }
 
     private sealed partial class BurnContext
@@ -832,6 +849,68 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
         public System.Func<SytaRel.Models.DiskPartition, bool> secondFilter;
 
         public System.Action onComplete;
+
+        /// <summary>
+        /// Runs on a worker thread. The helper program (mode 4) writes the image archive onto the
+        /// chosen device's disk; its exit code is the BurnResult (StopBurn killing it gives -1, a
+        /// failure). On success the rescue-system config is left on this PC's system partition
+        /// (else its first local one), which the rescue system matches this PC's disk by.
+        /// </summary>
+        public void Run()
+        {
+            this.onComplete = this.EndBurn;
+            DispatcherHelper.SyncRunOnUI(new System.Action(this.MarkBurning));
+            RefreshContext result = new RefreshContext { burnContext = this, source = BurnResult.Fail, index = -1 };
+            try
+            {
+                AnalyticsReporter.ReportCoreEvent(OperationKind.PEBurn, EventLevel.Event, 0, EventCategory.PECreate, AnalyticsEvent.PECreate_StartBurn, null);
+                result.index = TaskbarProgress.RunCommandWithId(this.owner.burnDevice.Index, this.filePath);
+                result.source = System.Enum.IsDefined(typeof(BurnResult), result.index) ? (BurnResult)result.index : BurnResult.Fail;
+                if (result.source == BurnResult.Succeed)
+                {
+                    List<SytaRel.Models.DiskPartition> partitions = DiskScanner.Instance.LocalPartitons;
+                    PartitionContext target = new PartitionContext
+                    {
+                        partition = partitions.FirstOrDefault(this.firstFilter ?? (this.firstFilter = this.IsSystemPartition)) ?? partitions.FirstOrDefault(this.secondFilter ?? (this.secondFilter = this.IsLocalMounted))
+                    };
+                    if (target.partition != null)
+                    {
+                        DiskConfigStore.WriteConfig(target.partition.MountPoint);
+                    }
+                }
+            }
+            catch (System.Exception exception)
+            {
+                ProcessHelper.LogError(exception);
+            }
+            DispatcherHelper.SyncRunOnUI(new System.Action(result.Apply));
+        }
+
+        private void MarkBurning()
+        {
+            this.owner.StepTwoStatus = true;
+            this.owner.PEStep = App.WizardStep.StepThree;
+        }
+
+        /// <summary>
+        /// Whatever the result: the timer and helper are stopped and the menu uncovered.
+        /// </summary>
+        private void EndBurn()
+        {
+            this.owner.StopBurn();
+            this.owner.BurnStatus = App.DownloadAction.None;
+            Messenger.Default.Send<bool>(false, ViewAction.CoverMenu);
+        }
+
+        private bool IsSystemPartition(SytaRel.Models.DiskPartition partition)
+        {
+            return partition.IsSystemPartition && !string.IsNullOrWhiteSpace(partition.MountPoint);
+        }
+
+        private bool IsLocalMounted(SytaRel.Models.DiskPartition partition)
+        {
+            return !partition.IsExternal && !string.IsNullOrWhiteSpace(partition.MountPoint);
+        }
     }
 
     private sealed class PartitionContext
@@ -844,10 +923,41 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
         public System.Collections.Generic.List<SytaRel.Models.DeviceInfo> devices;
 
         public BurnPageViewModel owner;
+
+        /// <summary>
+        /// Hands a fresh device list to the page, keeping the selected device when it is still
+        /// plugged in; the guide shows while no device can take the media.
+        /// </summary>
+        public void Apply()
+        {
+            string selected = this.owner.SelectedDevice?.Name;
+            this.owner.Devices = this.devices;
+            this.owner.SelectedDevice = this.devices?.FirstOrDefault(d => d.Name == selected) ?? this.devices?.FirstOrDefault();
+            this.owner.DisplayGuide = this.devices == null || this.devices.Count == 0;
+        }
     }
 
     private sealed partial class DownloadNameContext
     {
         public string archiveName;
+
+        /// <summary>
+        /// Every archive of the image but the one about to be written is an older version.
+        /// </summary>
+        public bool IsOutdated(string file)
+        {
+            return !string.Equals(System.IO.Path.GetFileName(file), this.archiveName, System.StringComparison.OrdinalIgnoreCase);
+        }
     }
+}
+
+/// <summary>
+/// The rescue-media helper's exit code for a write: the archive written, the device not formatted,
+/// or the archive not unpacked onto it.
+/// </summary>
+public enum BurnResult
+{
+    Succeed,
+    Fail,
+    Cancel
 }

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
+using SytaRel.Helper;
+using SytaRel.Models.PipeMsg;
 
 public abstract partial class ComponentBase : PipeClientBase2
 {
@@ -11,6 +13,13 @@ public abstract partial class ComponentBase : PipeClientBase2
     /// </summary>
     private int priority = 180;
     private readonly object syncRoot = new object();
+
+    /// <summary>
+    /// The engine's commands: repair a file, check a file, capture a video frame.
+    /// </summary>
+    private const int RepairCommand = 1;
+    private const int CheckCommand = 2;
+    private const int ThumbnailCommand = 3;
 
     /// <summary>
     /// Both directories sit next to the entry executable, so they need a managed entry assembly.
@@ -23,9 +32,17 @@ public abstract partial class ComponentBase : PipeClientBase2
         get { return PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051073259)); }
     }
 
+    /// <summary>
+    /// The repair function the engine runs for this component; it names the engine's pipes.
+    /// </summary>
+    public virtual string FunctionName
+    {
+        get { return componentName; }
+    }
+
     public virtual string ComponentName()
     {
-        return componentName;
+        return FunctionName;
     }
 
     private void SetComponentName(string value)
@@ -33,9 +50,9 @@ public abstract partial class ComponentBase : PipeClientBase2
         componentName = value;
     }
 
-    public virtual int Priority()
+    public virtual int Priority
     {
-        return priority;
+        get { return priority; }
     }
 
     private void SetPriority(int value)
@@ -70,12 +87,40 @@ public abstract partial class ComponentBase : PipeClientBase2
         context.sourcePath = sourcePath;
         context.targetPath = targetPath;
         Task<int> task = Task.Factory.StartNew<int>(new Func<int>(context.asg), TaskCreationOptions.PreferFairness);
-        if (task.Wait(TimeSpan.FromSeconds(Priority())))
+        if (task.Wait(TimeSpan.FromSeconds(Priority)))
         {
             return task.Result;
         }
         Dispose();
         return -100;
+    }
+
+    /// <summary>
+    /// Asks the engine to check a file without repairing it; 1 means it is damaged.
+    /// </summary>
+    public int CheckFile(string filePath)
+    {
+        return SendCommand(CheckCommand, filePath);
+    }
+
+    /// <summary>
+    /// Asks the engine for the frame of a video at the given second, written as an image to
+    /// thumbnailPath.
+    /// </summary>
+    public int CaptureThumbnail(string videoPath, string thumbnailPath, int second)
+    {
+        return SendCommand(ThumbnailCommand, videoPath, thumbnailPath, second.ToString());
+    }
+
+    /// <summary>
+    /// Sends the engine a command with its arguments and returns the code of its reply; -1 when
+    /// the engine could not be started or did not answer.
+    /// </summary>
+    private int SendCommand(int command, params string[] arguments)
+    {
+        string request = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string[]> { Cmd = command, Data = arguments });
+        PipeMsg<string> reply = SendRequest<PipeMsg<string>>(request);
+        return reply == null ? -1 : reply.Code;
     }
 
     /// <summary>
@@ -170,5 +215,14 @@ public abstract partial class ComponentBase : PipeClientBase2
         public ComponentBase owner;
         public string sourcePath;
         public string targetPath;
+
+        /// <summary>
+        /// Sends the engine the file to repair and where to write the result, and returns the
+        /// code of its reply; -1 when the engine could not be started or did not answer.
+        /// </summary>
+        public int asg()
+        {
+            return owner.SendCommand(RepairCommand, sourcePath, targetPath);
+        }
     }
 }

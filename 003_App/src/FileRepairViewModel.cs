@@ -284,7 +284,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 		if (flag)
 		{
 			CheckedItemCount = FileRepairs.Count;
-			CheckedItemSize = FileRepairs.Sum((FileRepair i) => i.Size);
+			CheckedItemSize = FileRepairs.Sum((FileRepair i) => i.FileSize);
 		}
 		else
 		{
@@ -316,7 +316,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 			// Lazy query that is enumerated twice, once for the count and once for the size.
 			var enumerable = FileRepairs.Where((FileRepair item) => item.IsChecked);
 			CheckedItemCount = enumerable.Count();
-			CheckedItemSize = enumerable.Sum((FileRepair i) => i.Size);
+			CheckedItemSize = enumerable.Sum((FileRepair i) => i.FileSize);
 		}
 		catch
 		{
@@ -394,6 +394,92 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 		}, TaskCreationOptions.PreferFairness);
 	}
 
+	/// <summary>
+	/// Renders the preview off the UI thread and posts its status there. Images, audio and video are
+	/// shown from the path itself (the image is decoded once to prove it loads); PDF and Office files
+	/// are converted beside the repair work files; text shows its head in the detected charset;
+	/// archives list their entries.
+	/// </summary>
+	private void LoadPreview(PreviewRepairFile item, string filePath)
+	{
+		PreviewStatus status = PreviewStatus.PreviewFailed;
+		try
+		{
+			switch (item.PreviewFormat)
+			{
+			case PreviewFormat.Audio:
+			case PreviewFormat.Video:
+				item.PreviewContent = filePath;
+				status = PreviewStatus.PreviewCompleted;
+				break;
+			case PreviewFormat.Image:
+			{
+				System.Windows.Media.Imaging.BitmapSource bitmapSource = ImageExtensions.LoadThumbnailAsync(filePath, 100);
+				if (bitmapSource != null)
+				{
+					ImageExtensions.ReleaseImageStream(bitmapSource);
+					item.PreviewContent = filePath;
+					status = PreviewStatus.PreviewCompleted;
+				}
+				break;
+			}
+			case PreviewFormat.Pdf:
+			case PreviewFormat.Office:
+			{
+				string output = Path.Combine(StoragePaths.EnsureDirectory(Path.Combine(StoragePaths.GetTempFolder(), item.File.Id.ToString())), Path.GetFileNameWithoutExtension(filePath) + (ConversionHost.IsLegacyExtension(item.File.FileName) ? RuntimeGuard.dpy(2051020620) : RuntimeGuard.dpy(2051035783)));
+				lock (syncRoot)
+				{
+					if (ConversionHost.GetInstance().RunConversion(filePath, SytaRel.Helper.PathHelper.GetExtension(item.File.FileName), output, ConfigManager.GetInstance().GetDocPreviewTimeout() * 1000u) == 1)
+					{
+						status = PreviewStatus.None;
+						break;
+					}
+				}
+				System.Windows.Media.Imaging.BitmapSource bitmapSource = ImageExtensions.LoadThumbnailFromPath(output, 100);
+				if (bitmapSource != null)
+				{
+					ImageExtensions.ReleaseImageStream(bitmapSource);
+					item.PreviewContent = output;
+					status = PreviewStatus.PreviewCompleted;
+				}
+				break;
+			}
+			case PreviewFormat.Text:
+			{
+				byte[] buffer;
+				using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+				{
+					buffer = new byte[Math.Min(stream.Length, 3 * 1024)];
+					buffer = buffer.Take(stream.Read(buffer, 0, buffer.Length)).ToArray();
+				}
+				System.Text.Encoding encoding = UtfUnknown.CharsetDetector.DetectFromBytes(buffer)?.Detected?.Encoding ?? System.Text.Encoding.UTF8;
+				item.PreviewContent = encoding.GetString(buffer);
+				status = PreviewStatus.PreviewCompleted;
+				break;
+			}
+			case PreviewFormat.Archive:
+				if (SytaRel.Utils.FileSystemTools.ListFolderWithTimeout(filePath, out List<SytaRel.Models.DiskBase> entries) && entries != null && entries.Count > 0)
+				{
+					item.ArchiveInfo = new ArchiveInfo { Count = entries.Count, ArchiveDatas = entries };
+					status = PreviewStatus.PreviewCompleted;
+				}
+				break;
+			}
+		}
+		catch (Exception ex)
+		{
+			ProcessHelper.LogError(ex);
+		}
+		DispatcherHelper.AsyncRunOnUI(delegate
+		{
+			// A preview replaced meanwhile was reset to None by OnFileSelectChanged: it stays so.
+			if (item.PreviewStatus == PreviewStatus.Previewing)
+			{
+				item.PreviewStatus = status;
+			}
+		});
+	}
+
 	private PreviewFormat GetPreviewFormat(FileRepair item)
 	{
 		PreviewFormat result = PreviewFormat.None;
@@ -446,8 +532,8 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 	{
 		try
 		{
-			AnalyticsReporter2.ReportBuyClick(PromoCategory.Repair, PromoPlacement.RepairPreview);
-			PurchaseFlow.OpenPurchaseLink(PromoPlacement.RepairPreview, NavigationAction.None);
+			AnalyticsReporter2.ReportBuyClick(PromoCategory.Upgrade, PromoPlacement.Upgrade_Repair_Preview);
+			PurchaseFlow.OpenPurchaseLink(PromoPlacement.Upgrade_Repair_Preview, NavigationAction.None);
 		}
 		catch
 		{
@@ -511,4 +597,58 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 		{
 		}
 	}
+}
+
+namespace ValbeRia.Models
+{
+    /// <summary>
+    /// What the repair preview shows for one FileRepair: how it is rendered, how far that got, and
+    /// the rendered content (a path or text) or archive listing.
+    /// </summary>
+    public class PreviewRepairFile : TS.MvvmLight.BindBase
+    {
+        private PreviewStatus previewStatus;
+
+        private string previewContent;
+
+        private ArchiveInfo archiveInfo;
+
+        private bool isSupport = true;
+
+        private bool displayBuy;
+
+        public FileRepair File { get; set; }
+
+        public PreviewFormat PreviewFormat { get; set; }
+
+        public PreviewStatus PreviewStatus
+        {
+            get => previewStatus;
+            set { previewStatus = value; RaisePropertyChanged(nameof(PreviewStatus)); }
+        }
+
+        public string PreviewContent
+        {
+            get => previewContent;
+            set { previewContent = value; RaisePropertyChanged(nameof(PreviewContent)); }
+        }
+
+        public ArchiveInfo ArchiveInfo
+        {
+            get => archiveInfo;
+            set { archiveInfo = value; RaisePropertyChanged(nameof(ArchiveInfo)); }
+        }
+
+        public bool IsSupport
+        {
+            get => isSupport;
+            set { isSupport = value; RaisePropertyChanged(nameof(IsSupport)); }
+        }
+
+        public bool DisplayBuy
+        {
+            get => displayBuy;
+            set { displayBuy = value; RaisePropertyChanged(nameof(DisplayBuy)); }
+        }
+    }
 }

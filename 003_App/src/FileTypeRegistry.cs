@@ -277,9 +277,9 @@ public static class FileTypeRegistry
         bool canOpen = false;
         try
         {
-            // A file with the pair extension is only accepted when jqq does not return 1. After
+            // A file with the pair extension is only accepted when CheckFile does not return 1. After
             // that, the image check must also pass, and any exception means false.
-            canOpen = (!IsPairExtension(filePath) || NasModule.GetInstance().jqq(filePath) != 1) && ImageExtensions.IsValidImageFile(filePath);
+            canOpen = (!IsPairExtension(filePath) || NasModule.GetInstance().CheckFile(filePath) != 1) && ImageExtensions.IsValidImageFile(filePath);
         }
         catch { }
         return canOpen;

@@ -187,3 +187,14 @@ public interface IDiscInfo
         set;
     }
 }
+
+/// <summary>
+/// Disc-recording COM types that IDiscInfo passes along but whose members nothing calls.
+/// </summary>
+public interface IFolder { }
+
+public interface IItemStream { }
+
+public interface IApplicationInfo { }
+
+public interface IProgressSink { }

@@ -170,7 +170,7 @@ public sealed class MenuGuideViewModel : ViewModelBase
             // chosen type.
             RepairViewModel2.SetState(RepairOptionKind.None);
             RepairViewModel2.Type = repairType;
-            App.MainViewModel.Instance.NavigateTo(ScanTask.FileRepair);
+            App.MainViewModel.Instance.NavigateTo(ScanTask.RepairFile);
             AnalyticsReporter2.gae();
         }
     }

@@ -9,6 +9,7 @@ using App;
 using ValbeRia.Common;
 using ValbeRia.Models;
 using TS.Common;
+using SytaRel.Utils;
 
 using TS.MvvmLight;
 using TS.MvvmLight.Command;

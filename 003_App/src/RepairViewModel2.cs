@@ -550,19 +550,19 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				// limit covers files already listed plus new ones, so 95 videos listed plus 6
 				// dropped (101) are all refused.
 				num = 3000;
-				array = fileDragger.DropFilePaths.Where((string p) => p.DetectFileType() == u.IMAGE).ToArray();
+				array = fileDragger.DropFilePaths.Where((string p) => p.IsImageFile()).ToArray();
 				break;
 			case RepairType.Video:
 				num = 100;
-				array = fileDragger.DropFilePaths.Where((string p) => p.DetectFileType() == u.VIDEO).ToArray();
+				array = fileDragger.DropFilePaths.Where((string p) => p.IsVideoFile()).ToArray();
 				break;
 			case RepairType.Document:
 				num = 3000;
-				array = fileDragger.DropFilePaths.Where((string p) => p.DetectFileType() == u.DOC).ToArray();
+				array = fileDragger.DropFilePaths.Where((string p) => p.IsArchiveFile()).ToArray();
 				break;
 			case RepairType.Audio:
 				num = 100;
-				array = fileDragger.DropFilePaths.Where((string p) => p.DetectFileType() == u.AUDIO).ToArray();
+				array = fileDragger.DropFilePaths.Where((string p) => p.IsAudioFile()).ToArray();
 				break;
 			}
 			if (array != null && array.Length != 0)
@@ -648,9 +648,9 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			Task<List<FileRepair>> loadTask = Task.Factory.StartNew<List<FileRepair>>(() =>
 			{
 				List<FileRepair> list = new List<FileRepair>();
-				if (!Directory.Exists(Path.Combine(u.l11lIl1lIIlIi(), RuntimeGuard.dpy(2051050931))))
+				if (!Directory.Exists(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931))))
 				{
-					Directory.CreateDirectory(Path.Combine(u.l11lIl1lIIlIi(), RuntimeGuard.dpy(2051050931)));
+					Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931)));
 				}
 				foreach (string text in files)
 				{
@@ -661,7 +661,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					FileRepair newRepair = new FileRepair(text, RepairType);
 					// The Id is the UTC creation time of a freshly created per-file work folder,
 					// formatted and parsed as a long.
-					newRepair.Id = long.Parse(Directory.CreateDirectory(Path.Combine(u.l11lIl1lIIlIi(), RuntimeGuard.dpy(2051050931), yr.gun().ToString())).CreationTimeUtc.ToString(RuntimeGuard.dpy(2051050930)));
+					newRepair.Id = long.Parse(Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931), Guid.NewGuid().ToString())).CreationTimeUtc.ToString(RuntimeGuard.dpy(2051050930)));
 					switch (RepairType)
 					{
 					case RepairType.Photo:
@@ -705,7 +705,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 							newRepair.IsRepaired = dataCache.IsRepaired;
 							if (!newRepair.IsRepaired)
 							{
-								LanguageSettings.iIii111III1l(RuntimeGuard.dpy(2051050585));
+								ProcessHelper.LogInfo(RuntimeGuard.dpy(2051050585));
 							}
 						}
 						break;
@@ -719,7 +719,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 							newRepair.IsRepaired = dataCache2.IsRepaired;
 							if (!newRepair.IsRepaired)
 							{
-								LanguageSettings.iIii111III1l(RuntimeGuard.dpy(2051050589));
+								ProcessHelper.LogInfo(RuntimeGuard.dpy(2051050589));
 							}
 						}
 						break;
@@ -757,11 +757,11 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 						if (fileRepair.FileId == 0L)
 						{
 							fileRepair.RandomId();
-							if (!yr.aaf(fileRepair.FileName, invalidChars))
+							if (fileRepair.FileName.IndexOfAny(invalidChars) >= 0)
 							{
 								fileRepair.FileName = Regex.Replace(fileRepair.FileName, RuntimeGuard.dpy(2051050855), string.Empty).Trim();
 							}
-							fileRepair.FileName = yr.gue(fileRepair.FileName);
+							fileRepair.FileName = PathHelper.RemoveSpacePath(fileRepair.FileName);
 						}
 						// Files missing from disk are dropped here even though they passed
 						// inspection.
@@ -786,6 +786,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 							{
 								fileRepair.extraParams = DialogHelper.Release;
 							}
+							filePaths.TryAdd(fileRepair.FilePath, 0);
 							FileRepairs.Add(fileRepair);
 						}
 					}
@@ -1182,7 +1183,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 		{
 			if (!PurchaseFlow.HasEntitlement())
 			{
-				DialogHelper.ShowCoupon(PromoCategory.Repair, action, 0uL, 0uL, null);
+				DialogHelper.ShowCoupon(PromoCategory.Upgrade, action, 0uL, 0uL, null);
 				if (!PurchaseFlow.HasEntitlement())
 				{
 					return;

@@ -14,6 +14,7 @@ using System.Windows.Shell;
 using App;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel.Utils;
 
 /// <summary>
 /// 进度条

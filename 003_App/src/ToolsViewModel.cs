@@ -526,6 +526,25 @@ public sealed partial class ToolsViewModel : ViewModelBase
             }
         }, TaskCreationOptions.PreferFairness);
     }
+    /// <summary>
+    /// Unpacks the downloaded package into the tool's folder under the product folder, then
+    /// deletes the package. 0 means unpacked; the exit code of the launch step follows the same
+    /// rule.
+    /// </summary>
+    private static int ExtractPackage(DownloadJob toolResult, string packageFile, string productRootPath)
+    {
+        string toolFolder = SystemHelper.GetSubFolder(productRootPath, toolResult.GetTool().ProductName);
+        bool extracted = ArchiveUtilities.ExtractArchive(packageFile, toolFolder);
+        try
+        {
+            File.Delete(packageFile);
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+        return extracted ? 0 : -1;
+    }
     private sealed partial class DownloadJob
     {
         private ToolDetail toolDetail;
@@ -535,6 +554,13 @@ public sealed partial class ToolsViewModel : ViewModelBase
         private DateTime attemptTime;
         private DateTime startTime;
         private bool reported;
+        public DownloadJob(ToolDetail toolDetail, string productKey, OperationKind productType)
+        {
+            this.SetTool(toolDetail);
+            this.SetProductKey(productKey);
+            this.SetProductType(productType);
+            this.SetDisplayName(toolDetail.ProductName);
+        }
         public ToolDetail GetTool() { return this.toolDetail; }
         private void SetTool(ToolDetail value) { this.toolDetail = value; }
         public string GetProductKey() { return this.productKey; }
@@ -570,5 +596,44 @@ public sealed partial class ToolsViewModel : ViewModelBase
         var seconds = (int)(DateTime.Now - toolResult.StartTime).TotalSeconds;
         var dic = new Dictionary<string, string> { { RuntimeGuard.dpy(2051041992), isSuccess ? RuntimeGuard.dpy(2051024191) : RuntimeGuard.dpy(2051024168) }, { RuntimeGuard.dpy(2051020861), resultInfo }, { RuntimeGuard.dpy(2051020800), seconds.ToString() } };
         AnalyticsReporter.ReportCoreEvent(toolResult.GetProductType(), EventLevel.CoreFuncEvent, 0, EventCategory.SubApp, AnalyticsEvent.SubApp_Result_Start, dic);
+    }
+}
+
+/// <summary>
+/// One tile of the tools page: the companion tool, where its package comes from, what its
+/// executable is called once unpacked, and the state of its download and start.
+/// </summary>
+public sealed class ToolDetail : TS.MvvmLight.BindBase
+{
+    private ToolStatus status;
+    private double progress;
+    private bool isShowNew;
+
+    public ToolType Name { get; set; }
+
+    public bool IsNew { get; set; }
+
+    public string ProductName { get; set; }
+
+    public string ProductProcess { get; set; }
+
+    public string ProductUrl { get; set; }
+
+    public ToolStatus Status
+    {
+        get => status;
+        set { status = value; RaisePropertyChanged(nameof(Status)); }
+    }
+
+    public double Progress
+    {
+        get => progress;
+        set { progress = value; RaisePropertyChanged(nameof(Progress)); }
+    }
+
+    public bool IsShowNew
+    {
+        get => isShowNew;
+        set { isShowNew = value; RaisePropertyChanged(nameof(IsShowNew)); }
     }
 }

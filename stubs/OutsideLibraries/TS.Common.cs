@@ -1,5 +1,7 @@
-// Stand-in for the maker's TS.Common library (disk-device helpers). Written from the app's
-// callers only: opens a volume or disk device and asks Windows about it with DeviceIoControl.
+// Stand-in for the maker's TS.Common library (disk-device helpers, file drop on a window, the
+// sub-product settings handed to a companion tool). Written from the app's callers only: opens a
+// volume or disk device and asks Windows about it with DeviceIoControl; takes WM_DROPFILES on a
+// window (also from a non-elevated Explorer); copies a product's settings between JSON files.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -67,5 +69,111 @@ namespace TS.Common.Helper.DiskDrive
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool DeviceIoControl(SafeFileHandle device, uint ioControlCode, byte[] inBuffer, uint inBufferSize, byte[] outBuffer, uint outBufferSize, out uint bytesReturned, IntPtr overlapped);
+    }
+}
+
+namespace TS.Common.WPFFileDrag
+{
+    /// <summary>
+    /// Takes files dropped from Explorer on a window: the window accepts drops (DragAcceptFiles),
+    /// lets WM_DROPFILES through to an elevated process, and raises DragDrop with DropFilePaths.
+    /// </summary>
+    public sealed class WpfFileDragger
+    {
+        private const int WmDropFiles = 0x0233;
+        private const int WmCopyData = 0x004A;
+        private const int WmCopyGlobalData = 0x0049;
+        private const uint MsgfltAllow = 1;
+
+        private System.Windows.Interop.HwndSource source;
+
+        public IntPtr Hwnd { get; set; }
+
+        public System.Collections.Generic.List<string> DropFilePaths { get; } = new System.Collections.Generic.List<string>();
+
+        public event EventHandler DragDrop;
+
+        public void AddHook()
+        {
+            source = System.Windows.Interop.HwndSource.FromHwnd(Hwnd);
+            source?.AddHook(WndProc);
+            foreach (uint message in new uint[] { WmDropFiles, WmCopyData, WmCopyGlobalData })
+            {
+                ChangeWindowMessageFilterEx(Hwnd, message, MsgfltAllow, IntPtr.Zero);
+            }
+            DragAcceptFiles(Hwnd, true);
+        }
+
+        public void RemoveHook()
+        {
+            if (Hwnd != IntPtr.Zero)
+            {
+                DragAcceptFiles(Hwnd, false);
+            }
+            source?.RemoveHook(WndProc);
+            source = null;
+        }
+
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WmDropFiles)
+            {
+                DropFilePaths.Clear();
+                uint count = DragQueryFile(wParam, uint.MaxValue, null, 0);
+                for (uint i = 0; i < count; i++)
+                {
+                    var name = new System.Text.StringBuilder((int)DragQueryFile(wParam, i, null, 0) + 1);
+                    DragQueryFile(wParam, i, name, (uint)name.Capacity);
+                    DropFilePaths.Add(name.ToString());
+                }
+                DragFinish(wParam);
+                handled = true;
+                DragDrop?.Invoke(this, EventArgs.Empty);
+            }
+            return IntPtr.Zero;
+        }
+
+        [DllImport("shell32.dll")]
+        private static extern void DragAcceptFiles(IntPtr hwnd, bool accept);
+
+        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+        private static extern uint DragQueryFile(IntPtr hDrop, uint index, System.Text.StringBuilder file, uint size);
+
+        [DllImport("shell32.dll")]
+        private static extern void DragFinish(IntPtr hDrop);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool ChangeWindowMessageFilterEx(IntPtr hwnd, uint message, uint action, IntPtr changeFilterStruct);
+    }
+}
+
+namespace TS.Common.Helper.TSConfig
+{
+    using System.Text.Json.Nodes;
+
+    /// <summary>
+    /// The settings file beside the program holds one JSON object per sub-product key; a companion
+    /// tool reads the same file name in its own folder.
+    /// </summary>
+    public sealed class TsConfigSubProductService
+    {
+        /// <summary>The object stored under productKey, or null when the file or key is missing.</summary>
+        public JsonObject ReadSubProductConfigByKey(string configFile, string productKey)
+        {
+            if (!File.Exists(configFile))
+                return null;
+            return (JsonNode.Parse(File.ReadAllText(configFile)) as JsonObject)?[productKey]?.DeepClone() as JsonObject;
+        }
+
+        /// <summary>Writes each setting of config into the target file, keeping its other settings.</summary>
+        public void ApplyToAgentSupport(string targetFile, JsonObject config)
+        {
+            if (config == null)
+                return;
+            JsonObject target = (File.Exists(targetFile) ? JsonNode.Parse(File.ReadAllText(targetFile)) as JsonObject : null) ?? new JsonObject();
+            foreach (var setting in config)
+                target[setting.Key] = setting.Value?.DeepClone();
+            File.WriteAllText(targetFile, target.ToJsonString());
+        }
     }
 }

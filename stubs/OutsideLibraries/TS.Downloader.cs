@@ -32,6 +32,8 @@ namespace TS.Downloader
         /// <summary>Retries after a dropped connection; negative retries without end.</summary>
         public int AutoReconnectTimes { get; set; }
 
+        public string Url { get; private set; }
+
         public string Folder { get; private set; }
 
         public string FileName { get; private set; }
@@ -44,6 +46,7 @@ namespace TS.Downloader
         /// </summary>
         public void DownloadFileAsync(string url, string folder, string fileName)
         {
+            Url = url;
             Folder = folder;
             FileName = string.IsNullOrEmpty(fileName) ? Path.GetFileName(new Uri(url).LocalPath) : fileName;
             FilePath = Path.Combine(folder, FileName);
@@ -101,5 +104,14 @@ namespace TS.Downloader
         {
             cancellation?.Cancel();
         }
+    }
+
+    /// <summary>
+    /// The one downloader a page shares between its steps (the rescue image's config, then the
+    /// image): a page unhooks and disposes it before it reuses it.
+    /// </summary>
+    public sealed class SingleDownloadClient : MultiDownloadClient
+    {
+        public static SingleDownloadClient Instance { get; } = new SingleDownloadClient();
     }
 }

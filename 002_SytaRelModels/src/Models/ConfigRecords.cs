@@ -7,6 +7,11 @@ namespace SytaRel.Models
     {
         public string Name { get; set; }
         public string DisplayName { get; set; }
+
+        /// <summary>
+        /// The disk number the rescue-media helper writes to.
+        /// </summary>
+        public int Index { get; set; }
     }
 
     /// <summary>

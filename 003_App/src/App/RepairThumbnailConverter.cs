@@ -45,7 +45,7 @@ namespace App
         static RepairThumbnailConverter()
         { repairTypeIcons = new Dictionary<RepairType, string>
                 { { RepairType.Photo, "loading" }, { RepairType.Video, "loading_s" },
-                { RepairType.Office, "loading_office" }, { RepairType.Audio, "loading_audio" } };
+                { RepairType.Document, "loading_office" }, { RepairType.Audio, "loading_audio" } };
             // Extension lookup ignores case, so ".PDF" and ".pdf" map to the same icon.
             extensionIcons = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
                 { { ".ppt", "ppt_icon" }, { ".pptx", "ppt_icon" }, { ".pps", "ppt_icon" },

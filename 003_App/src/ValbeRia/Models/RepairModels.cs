@@ -20,3 +20,28 @@ namespace ValbeRia.Models
         Unrepaired
     }
 }
+
+namespace ValbeRia.Models
+{
+    /// <summary>
+    /// Where the user is on the repair page; the leave report names the option chosen.
+    /// </summary>
+    public enum RepairOptionKind
+    {
+        None,
+        Home,
+        Repair,
+        Retrieving,
+        Standard,
+        Advanced,
+        AI
+    }
+
+    /// <summary>
+    /// The encoder a bitmap is saved with.
+    /// </summary>
+    public enum ExportFormat
+    {
+        ToPng
+    }
+}
