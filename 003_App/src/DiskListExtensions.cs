@@ -9,7 +9,7 @@ using SytaRel.Models;
 /// </summary>
 public static class DiskListExtensions
 {
-   private static readonly FolderSortComparer folderComparer = new FolderSortComparer { SortDirection = ListSortDirection.Descending };
+   private static readonly FolderSortComparer folderComparer = new FolderSortComparer { SortDirection = -1 };
 
    public static int FindInsertPosition(this IList<DiskFolder> list, DiskFolder folder)
    {

@@ -92,7 +92,7 @@ public sealed class DiskPathConverter : IMultiValueConverter
         {
             pathsb.Append(file.FileName);
         }
-        else if (file.FolderType == FolderType.文档文件夹 && file is DiskFile diskfile)
+        else if (file.FolderType == FolderType.Document && file is DiskFile diskfile)
         {
             pathsb.Append(DataParseHelper.GetDocType(diskfile.ScanType) + RuntimeGuard.DecodeString(2051046531) + file.FileName);
         }
@@ -111,17 +111,17 @@ public sealed class DiskPathConverter : IMultiValueConverter
         var folder = string.Empty;
         switch (folderType)
         {
-            case FolderType.视频文件夹:
+            case FolderType.CVideo:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051039776));
                 break;
-            case FolderType.图片文件夹:
+            case FolderType.BPhoto:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051039749));
                 break;
-            case FolderType.文档文件夹:
+            case FolderType.Document:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051039771));
                 break;
 
-            case FolderType.音频文件夹:
+            case FolderType.EAudio:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051040251));
                 break;
             case FolderType.微信:
@@ -133,10 +133,10 @@ public sealed class DiskPathConverter : IMultiValueConverter
             case FolderType.抖音文件夹:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051040148));
                 break;
-            case FolderType.压缩包文件夹:
+            case FolderType.FArchive:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051040110));
                 break;
-            case FolderType.安装包文件夹:
+            case FolderType.Exe:
                 folder = App.LanguageSettings.GetLocalizedString(RuntimeGuard.DecodeString(2051040077));
                 break;
             case FolderType.APK文件夹:

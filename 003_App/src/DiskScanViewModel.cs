@@ -635,7 +635,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         List<DiskPartition> commonDrives = new List<DiskPartition>()
         {
             new DiskPartition() { PartitionType = DiskPartitionType.ReycleBin },
-            new DiskPartition() { PartitionType = DiskPartitionType.OtherFolder },
+            new DiskPartition() { PartitionType = DiskPartitionType.Document },
             new DiskPartition() { PartitionType = DiskPartitionType.Desktop },
             new DiskPartition() { PartitionType = DiskPartitionType.Mirror }
         };
@@ -854,7 +854,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         Disk disk = obj as Disk;
         if (disk == null)
             return;
-        ExecuteDiskScan(disk, DiskPartitionType.PhysicalDisk, false);
+        StartDiskScan(disk, DiskPartitionType.Disk, false);
     }
     /// <summary>
     /// 高清视频分区扫描
@@ -894,7 +894,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         if (disk == null)
             return;
         AnalyticsReporter2.ReportDiskSelected(disk, null);
-        ExecuteDiskScan(disk, DiskPartitionType.PhysicalDisk, true);
+        StartDiskScan(disk, DiskPartitionType.Disk, true);
     }
     /// <summary>
     /// 内存卡分区扫描
@@ -905,7 +905,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         Disk disk = obj as Disk;
         if (disk == null)
             return;
-        ExecuteDiskScan(disk, DiskPartitionType.SDCard, false);
+        StartDiskScan(disk, DiskPartitionType.SDCard, false);
     }
 
     /// <summary>
@@ -914,7 +914,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
     /// <param name="disk"></param>
     /// <param name="scanType"></param>
     /// <param name="isEnVideo"></param>
-    private void ExecuteDiskScan(Disk disk, DiskPartitionType scanType, bool isEnVideo)
+    private void StartDiskScan(Disk disk, DiskPartitionType scanType, bool isEnVideo)
     {
         // A disk with no partitions cannot be scanned; the code after this check reads
         // _selDiskPar[0].
@@ -1015,7 +1015,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
         }
         try
         {
-            if (history.ScanPartitionType == DiskPartitionType.PhysicalDisk || history.ScanPartitionType == DiskPartitionType.SDCard)
+            if (history.ScanPartitionType == DiskPartitionType.Disk || history.ScanPartitionType == DiskPartitionType.SDCard)
             {
                 // Physical-disk and SD-card histories expand to every partition of the disk. A
                 // null disk throws into the silent catch, and StartScan then runs on the previous
@@ -1070,7 +1070,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     {"Style", "67"},
                     {"nSource", history.Source.ToString() ?? string.Empty},
                     {"FileSize", SizeFormatter.FormatSize(history.FileSize, 2, SizeUnit.BYTE, true) ?? string.Empty},
-                    {"FileCount", SizeFormatter.FormatInt(history.FileCount) ?? string.Empty}
+                    {"FileCount", SizeFormatter.FormatLong(history.FileCount) ?? string.Empty}
                 });
             ProcessHelper.LogInfo(RuntimeGuard.GetString(2051063296));
         }
@@ -1091,8 +1091,8 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             if (history != null)
             {
                 this._selDiskPar = new List<DiskPartition>();
-                if (history.ScanPartitionType == DiskPartitionType.LostFiles || history.ScanPartitionType == DiskPartitionType.ReycleBin
-                    || history.ScanPartitionType == DiskPartitionType.PhysicalDisk || history.ScanPartitionType == DiskPartitionType.SDCard)
+                if (history.ScanPartitionType == DiskPartitionType.AllLocal || history.ScanPartitionType == DiskPartitionType.ReycleBin
+                    || history.ScanPartitionType == DiskPartitionType.Disk || history.ScanPartitionType == DiskPartitionType.SDCard)
                 {
                     _selDiskPar.AddRange(DiskScanner.Instance.FindDiskByIndex(history.Partition.DiskIndex).Children);
                     foreach (DiskPartition p in _selDiskPar)
@@ -1106,7 +1106,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     _selDiskPar.Add(history.Partition);
                     foreach (DiskPartition p in _selDiskPar)
                     {
-                        p.ScanPartitionType = p.IsExternal ? DiskPartitionType.ExtDiskPartition : DiskPartitionType.LocalDiskPartition;
+                        p.ScanPartitionType = p.IsExternal ? DiskPartitionType.External : DiskPartitionType.Partition;
                         p.IsEnhancedVideoScan = history.IsEnhancedVideoScan;
                     }
                 }
@@ -1262,7 +1262,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                             Messenger.Default.Send<bool>(true, ViewAction.iCloudExpired);
                         }
                         DiskScanner.Instance.SetScanPartitions(partitions);
-                        MainViewModel.Instance.NavigateTo(ScanTask.Scanning);
+                        MainViewModel.Instance.NavigateTo(ScanTask.Scan);
                     }
                 }
                 catch
@@ -1312,7 +1312,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     }
                     partitons.Add(diskPartition);
                     break;
-                case DiskPartitionType.OtherFolder: //其他位置
+                case DiskPartitionType.Document: //其他位置
                     string scanFolder = FileDialogs.PickFolder();
                     if (string.IsNullOrWhiteSpace(scanFolder))
                     {
@@ -1337,7 +1337,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                 case DiskPartitionType.ReycleBin: //回收站
                 // Recycle-bin and lost-files scans cover every local partition that passes
                 // IsLocalScanPartition, not just the one that was clicked.
-                case DiskPartitionType.LostFiles:
+                case DiskPartitionType.AllLocal:
                     partitons.AddRange(DiskScanner.Instance.LocalPartitons.Where(IsLocalScanPartition));
                     break;
                 default:
@@ -1345,7 +1345,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                     break;
             }
             DiskPartitionType scanPartitionType = partition.PartitionType;
-            if (partition.PartitionType == DiskPartitionType.OtherFolder)
+            if (partition.PartitionType == DiskPartitionType.Document)
             {
                 // Picking the desktop folder by hand is recorded as a desktop scan rather than a
                 // folder scan.
@@ -1402,10 +1402,10 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             switch (partition.ScanPartitionType)
             {
                 case DiskPartitionType.ReycleBin:
-                case DiskPartitionType.LostFiles:
+                case DiskPartitionType.AllLocal:
                     partitons.AddRange(DiskScanner.Instance.LocalPartitons.Where(IsLocalRescanPartition));
                     break;
-                case DiskPartitionType.PhysicalDisk:
+                case DiskPartitionType.Disk:
                 case DiskPartitionType.SDCard:
                     partitons.AddRange(DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex).Children);
                     break;
@@ -1492,7 +1492,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
     private void DeviceNotFind()
     {
         AnalyticsReporter.ReportActionWithExit(EventCategory.UserOperation, AnalyticsEvent.UserOperation_RefreshLink, RuntimeGuard.GetString(2051063595), false);
-        Messenger.Default.Send<HelpTopic>(HelpTopic.DeviceNotFound);
+        Messenger.Default.Send<HelpTopic>(HelpTopic.DeviceNotFind);
     }
     #endregion
 
@@ -1632,6 +1632,158 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
     private ScanHistory FindLatestHistory()
     {
         return ScanHistoryStore.FindLatestScan(this._selDiskPar[0]);
+    }
+    #endregion
+
+    #region 条件与回调
+    /// <summary>
+    /// Tips of the common entries: the recycle bin is offered while a local volume is mounted,
+    /// the backup while a drive holds a File History folder.
+    /// </summary>
+    private Tuple<bool, bool> LoadTipState()
+    {
+        bool hasRecycleBin = DiskScanner.Instance.LocalPartitons.Any(IsLocalPartition);
+        bool hasBackup = false;
+        try
+        {
+            hasBackup = DriveScanner.GetInstance().MountDrive();
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+        return Tuple.Create(hasRecycleBin, hasBackup);
+    }
+
+    private void ApplyTipState(Task<Tuple<bool, bool>> tipTask, List<DiskPartition> commonDrives)
+    {
+        if (tipTask.IsFaulted)
+        {
+            return;
+        }
+        foreach (DiskPartition p in commonDrives)
+        {
+            if (p.PartitionType == DiskPartitionType.ReycleBin)
+            {
+                p.IsValid = tipTask.Result.Item1;
+            }
+            else if (p.PartitionType == DiskPartitionType.Backup)
+            {
+                p.IsValid = tipTask.Result.Item2;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The diagnosis is over; a partition that opens is scanned.
+    /// </summary>
+    private void OnPartitionChecked(DiskPartition partition, bool result)
+    {
+        _isCheckingPartition = false;
+        if (result)
+        {
+            StartDriveScan(partition, false);
+        }
+    }
+
+    /// <summary>
+    /// Trims this process's memory before an image is made.
+    /// </summary>
+    private void SetVirtualMemory()
+    {
+        NativeMethods2.Cleanup();
+    }
+
+    /// <summary>
+    /// The image goes into a folder the user picks, named after the partition; the image page
+    /// reads it from the partition's ScanThumbFolder.
+    /// </summary>
+    private void StartMirrorScan(DiskPartition partition)
+    {
+        string folder = FileDialogs.PickFolder();
+        if (string.IsNullOrWhiteSpace(folder))
+        {
+            return;
+        }
+        string name = string.IsNullOrWhiteSpace(partition.Name) ? DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex)?.Name : partition.Name;
+        name = new string((name ?? partition.DiskIndex.ToString()).Where(c => Array.IndexOf(Path.GetInvalidFileNameChars(), c) < 0).ToArray());
+        partition.ScanThumbFolder = Path.Combine(folder, name + ".img");
+        DiskScanner.Instance.MirrorPartition = partition;
+        MainViewModel.Instance.NavigateTo(ScanTask.CreateMirror);
+    }
+
+    /// <summary>
+    /// The chosen video formats are scanned on the whole disk kept by the history.
+    /// </summary>
+    private void OnEnVideoConfirmExecute()
+    {
+        if (_fullScanVideoPartitions == null || _fullScanVideoPartitions.Count == 0 || !VideoFormats.Any(p => p.IsSelected))
+        {
+            return;
+        }
+        DisplayEnVideoFormat = false;
+        _selDiskPar = _fullScanVideoPartitions;
+        _fullScanVideoPartitions = null;
+        DataParseHelper.FileTypeFilterDic.Clear();
+        DataParseHelper.FileTypeFilterDic.Add(FolderType.CVideo, 0);
+        foreach (DiskPartition p in _selDiskPar)
+        {
+            p.IsEnhancedVideoScan = true;
+            p.History = null;
+        }
+        ScanState.SetLastUpdateTime(DateTime.UtcNow);
+        StartScan(_selDiskPar, DateTime.Now);
+    }
+
+    private void OnLatestHistoryLoaded(Task<ScanHistory> historyTask)
+    {
+        OnHistoryLoaded(historyTask.IsFaulted ? null : historyTask.Result);
+    }
+
+    private static DiskPartition ClonePartition(DiskPartition partition)
+    {
+        return SerializableHelper.JsonSerialize(partition).JsonDerialize<DiskPartition>();
+    }
+
+    private static bool IsLockedPartition(DiskPartition partition)
+    {
+        return partition.BitLockerStatus == BitLockerStatus.Locked;
+    }
+
+    private static bool IsEncryptedPartition(DiskPartition partition)
+    {
+        return partition.BitLockerStatus != BitLockerStatus.None;
+    }
+
+    private static bool IsAccessiblePartition(DiskPartition partition)
+    {
+        return partition.BitLockerStatus != BitLockerStatus.Locked && partition.BitLockerStatus != BitLockerStatus.LockedAndNoAccess;
+    }
+
+    /// <summary>
+    /// A local volume with a drive letter: the recycle bin and lost files scans cover those.
+    /// </summary>
+    private static bool IsLocalPartition(DiskPartition partition)
+    {
+        return !string.IsNullOrEmpty(partition.MountPoint);
+    }
+
+    private static bool IsLocalScanPartition(DiskPartition partition)
+    {
+        return IsLocalPartition(partition) && IsAccessiblePartition(partition);
+    }
+
+    private static bool IsLocalRescanPartition(DiskPartition partition)
+    {
+        return IsLocalScanPartition(partition);
+    }
+
+    /// <summary>
+    /// The partition is still locked and the history recorded it locked.
+    /// </summary>
+    private static bool IsHistoryBitLocker(ScanHistory history, DiskPartition partition)
+    {
+        return partition.Uuid != null && history.Bitlockers.ContainsKey(partition.Uuid) && IsLockedPartition(partition);
     }
     #endregion
 }

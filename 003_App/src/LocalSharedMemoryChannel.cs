@@ -46,7 +46,7 @@ public sealed class LocalSharedMemoryChannel : PipeClientBase2
   }
 
   [SpecialName]
-  public override uint BufferSize()
+  public override uint GetBufferSize()
   {
     return 1048576;
   }

@@ -71,7 +71,7 @@ public sealed class SharedMemoryStorage : PipeClientBase2
     public override string ProcessArguments()
     {
         // A null setting is turned into an empty argument string.
-        string memorySharingSafeName = GlobalConfig.m_MemorySharingSafeName;
+        string memorySharingSafeName = NativeMethods2.InstanceId;
         if (memorySharingSafeName == null)
         {
             memorySharingSafeName = string.Empty;
@@ -79,7 +79,7 @@ public sealed class SharedMemoryStorage : PipeClientBase2
         return memorySharingSafeName;
     }
 
-    public override uint GetShareSize()
+    public override uint GetBufferSize()
     {
         // 1 MiB, which is 1024 × 1024 bytes.
         return 1048576u;
@@ -179,7 +179,7 @@ public sealed class SharedMemoryBuffer : PipeClientBase2
         return memorySharingSafeName;
     }
 
-    public override uint GetShareSize()
+    public override uint GetBufferSize()
     {
         return 1048576u;
     }
@@ -213,4 +213,15 @@ public sealed class SharedMemoryBuffer : PipeClientBase2
 
     #endregion
 
+}
+
+/// <summary>
+/// The main store's shared-memory channels; each name is also the channel's pipe name.
+/// </summary>
+public enum ShareMemAgent
+{
+    MainStoreRead,
+    MainStoreWrite,
+    RedoReadClientMutex,
+    RedoWriteClientMutex
 }

@@ -1,9 +1,9 @@
+using System;
 using System.IO.MemoryMappedFiles;
 using System.IO.Pipes;
 using System.Runtime.ExceptionServices;
 using System.Security;
 using App;
-using BugSplatDotNet;
 using SytaRel;
 
 public sealed class PipeClientBase : PipeClientBase2
@@ -47,7 +47,7 @@ public sealed class PipeClientBase : PipeClientBase2
 		return text;
 	}
 
-	public override uint PipeBufferSize()
+	public override uint GetBufferSize()
 	{
 		// 1048576 bytes is 1 MiB per pipe buffer.
 		return 1048576u;
@@ -101,6 +101,33 @@ public sealed class PipeClientBase : PipeClientBase2
 	        }
 	    }
 	    return true;
+	}
+
+
+	/// <summary>
+	/// Saves one found file: the request from DataParser.FileToProtoBuf goes through the shared
+	/// view as frame 1 with command 1; a positive limitSize caps the bytes written. -99 when the
+	/// helper is not reached.
+	/// </summary>
+	public int SaveTestFile(byte[] request, int limitSize = 0)
+	{
+		lock (requestLock)
+		{
+			try
+			{
+				if (!EnsureConnected())
+				{
+					return -99;
+				}
+				return SendSharedRequest(viewStream, 1, request, 1, limitSize > 0 ? limitSize.ToString() : null);
+			}
+			catch (Exception ex)
+			{
+				ProcessHelper.LogError(ex, Name);
+				Dispose();
+			}
+		}
+		return -99;
 	}
 
 	[SecurityCritical]

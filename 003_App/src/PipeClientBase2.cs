@@ -267,6 +267,31 @@ public abstract class PipeClientBase2 : IDisposable
 	}
 
 	/// <summary>
+	/// Writes a request into the helper's shared view as kind, length and data, then announces it
+	/// with the command; arg travels in the message's Data. The reply's code, -99 without reply.
+	/// </summary>
+	protected int SendSharedRequest(Stream view, int kind, byte[] data, int cmd, string arg)
+	{
+		view.Seek(0L, SeekOrigin.Begin);
+		byte[] head = BitConverter.GetBytes(kind);
+		view.Write(head, 0, head.Length);
+		head = BitConverter.GetBytes(data.Length);
+		view.Write(head, 0, head.Length);
+		view.Write(data, 0, data.Length);
+		PipeMsg<string> reply = SendMessage<string>(SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+		{
+			Cmd = cmd,
+			Data = arg
+		}));
+		return reply == null ? -99 : reply.Code;
+	}
+
+	protected bool IsPipeConnected()
+	{
+		return inPipe != null && inPipe.IsConnected && outPipe != null && outPipe.IsConnected;
+	}
+
+	/// <summary>
 	/// 功能：判断进程是否已启动
 	/// </summary>
 	/// <returns></returns>

@@ -150,3 +150,10 @@ public sealed class ScanContext
 		_isHidden = val;
 	}
 }
+
+/// <summary>
+/// The scan job the context holds for the screens.
+/// </summary>
+public sealed class ScanJob
+{
+}

@@ -16,12 +16,12 @@ public sealed class ScanPageViewModel : ViewModelBase
 
     private readonly List<FileTypeFilterEx> scanTypes = new List<FileTypeFilterEx>
     {
-        new FileTypeFilterEx { Name = FolderType.Video, IsSelected = true },
-        new FileTypeFilterEx { Name = FolderType.Photo, IsSelected = true },
-        new FileTypeFilterEx { Name = FolderType.Music, IsSelected = true },
-        new FileTypeFilterEx { Name = FolderType.Doc, IsSelected = true },
-        new FileTypeFilterEx { Name = FolderType.Archive, IsSelected = true },
-        new FileTypeFilterEx { Name = FolderType.Other, IsSelected = false },
+        new FileTypeFilterEx { Name = FolderType.CVideo, IsSelected = true },
+        new FileTypeFilterEx { Name = FolderType.BPhoto, IsSelected = true },
+        new FileTypeFilterEx { Name = FolderType.EAudio, IsSelected = true },
+        new FileTypeFilterEx { Name = FolderType.Document, IsSelected = true },
+        new FileTypeFilterEx { Name = FolderType.FArchive, IsSelected = true },
+        new FileTypeFilterEx { Name = FolderType.IOther, IsSelected = false },
     };
     /// <summary>
     /// Starts at 5 to match the five entries preselected above. Change it together with those
@@ -54,12 +54,12 @@ public sealed class ScanPageViewModel : ViewModelBase
                 {
                     foreach (FileTypeFilterEx curModel in ScanTypes.Where(m => m.IsSelected))
                     {
-                        if (curModel.Name == FolderType.Archive)
+                        if (curModel.Name == FolderType.FArchive)
                         {
                             // Archive expands into Zip, EXE and Info. These Adds have no
                             // ContainsKey guard, and Add throws on a duplicate key.
                             DataParseHelper.FileTypeFilterDic.Add(FolderType.Zip, 0);
-                            DataParseHelper.FileTypeFilterDic.Add(FolderType.EXE, 0);
+                            DataParseHelper.FileTypeFilterDic.Add(FolderType.Exe, 0);
                             DataParseHelper.FileTypeFilterDic.Add(FolderType.Info, 0);
                         }
                         if (!DataParseHelper.FileTypeFilterDic.ContainsKey(curModel.Name))
@@ -128,4 +128,12 @@ public sealed class ScanPageViewModel : ViewModelBase
             }
         }
     }
+}
+
+/// <summary>
+/// One file type of the scan page: its category and whether it is checked.
+/// </summary>
+public sealed class FileTypeFilterEx : SelectedBindBase
+{
+    public new FolderType Name { get; set; }
 }

@@ -43,13 +43,13 @@ public sealed class ScanPipeClient2 : PipeClientBase2
     #region Property
     public override string Name => DecodeBase64(RuntimeGuard.Decrypt(2051073522));
 
-    public override string InPipeName => DecodeBase64(RuntimeGuard.Decrypt(2051073503)) + RuntimeGuard.Decrypt(2051021783) + NativeMethods2.InstanceId;
+    public override string InPipeName() => DecodeBase64(RuntimeGuard.Decrypt(2051073503)) + RuntimeGuard.Decrypt(2051021783) + NativeMethods2.InstanceId;
 
-    public override string OutPipeName => DecodeBase64(RuntimeGuard.Decrypt(2051073464)) + RuntimeGuard.Decrypt(2051021783) + NativeMethods2.InstanceId;
+    public override string OutPipeName() => DecodeBase64(RuntimeGuard.Decrypt(2051073464)) + RuntimeGuard.Decrypt(2051021783) + NativeMethods2.InstanceId;
 
-    public override string ProcessArguments => NativeMethods2.InstanceId ?? string.Empty;
+    public override string ProcessArguments() => NativeMethods2.InstanceId ?? string.Empty;
 
-    public override uint PipeBufferSize => 1048576u;
+    public override uint GetBufferSize() => 1048576u;
 
     /// <summary>
     /// These accessors read and write m_Port, m_Progress and m_Speed; their names do not match the
@@ -157,10 +157,10 @@ public sealed class ScanPipeClient2 : PipeClientBase2
                 return;
             }
 
-            this.inPipe = new NamedPipeClientStream(RuntimeGuard.Decrypt(2051038082), InPipeName,
+            this.inPipe = new NamedPipeClientStream(RuntimeGuard.Decrypt(2051038082), InPipeName(),
                 PipeDirection.InOut);
 
-            this.outPipe = new NamedPipeClientStream(RuntimeGuard.Decrypt(2051038082), OutPipeName,
+            this.outPipe = new NamedPipeClientStream(RuntimeGuard.Decrypt(2051038082), OutPipeName(),
                 PipeDirection.InOut);
 
             if (!WaitForConnection(inPipe, GetTimeout()) || !WaitForConnection(outPipe, GetTimeout()))
@@ -205,7 +205,7 @@ public sealed class ScanPipeClient2 : PipeClientBase2
             PipeMsg<string> cmdpkg;
             var jsonMonitor = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>()
             {
-                Cmd = (enMsgTypeSub)EnumMsg4DDiG.Read
+                Cmd = (int)EnumMsg4DDiG.Read
             });
             // The Read command only tells the helper to pick up the block that is now in shared
             // memory.
@@ -259,7 +259,7 @@ public sealed class ScanPipeClient2 : PipeClientBase2
 
         var wxMessageJson = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>()
         {
-            Cmd = (enMsgTypeSub)EnumMsg4DDiG.StopNow
+            Cmd = (int)EnumMsg4DDiG.StopNow
         });
         this.SendRequestAndReadResult<string>(wxMessageJson, out _);
 
@@ -275,7 +275,7 @@ public sealed class ScanPipeClient2 : PipeClientBase2
 
         var wxMessageJson = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>()
         {
-            Cmd = (enMsgTypeSub)EnumMsg4DDiG.ScanStart
+            Cmd = (int)EnumMsg4DDiG.ScanStart
         });
         this.SendRequestAndReadResult<string>(wxMessageJson, out _);
 
@@ -434,7 +434,7 @@ public sealed class ScanPipeClient2 : PipeClientBase2
                     this.inPipe.Flush();
                     this.inPipe.WaitForPipeDrain();
 
-                    jsonSender = new byte[(int)PipeBufferSize];
+                    jsonSender = new byte[(int)GetBufferSize()];
                     // One Read is taken as the whole reply; a reply longer than PipeBufferSize (1
                     // MiB) or split across reads is cut short.
                     var cbRead = this.outPipe.Read(jsonSender, 0, jsonSender.Length);
@@ -504,4 +504,14 @@ public sealed class ScanPipeClient2 : PipeClientBase2
     }
 
     #endregion
+}
+
+/// <summary>
+/// Commands of the older scan client, numbered as ScanPipeClient sends them.
+/// </summary>
+public enum EnumMsg4DDiG
+{
+    Read = 1,
+    StopNow = 2,
+    ScanStart = 3
 }

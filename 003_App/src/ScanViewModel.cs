@@ -6,6 +6,10 @@ using TS.MvvmLight;
 using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
 using UpdateCom.Model;
+using System;
+using System.IO;
+using App;
+using SytaRel.Models;
 
 /// <summary>
 /// 扫描视图绑定类
@@ -170,4 +174,89 @@ public sealed class ScanViewModel : ViewModelBase
     #endregion
 
     #endregion
+}
+
+/// <summary>
+/// The Windows backup (File History) as a scan source: finds the backup folders on the attached
+/// drives and scans them.
+/// </summary>
+public sealed class DriveScanner : IDisposable
+{
+    private static DriveScanner instance;
+
+    private static readonly object instanceLock = new object();
+
+    private readonly List<DiskPartition> backupPartitions = new List<DiskPartition>();
+
+    public static DriveScanner GetInstance()
+    {
+        if (instance == null)
+        {
+            lock (instanceLock)
+            {
+                if (instance == null)
+                {
+                    instance = new DriveScanner();
+                }
+            }
+        }
+        return instance;
+    }
+
+    /// <summary>
+    /// True when a drive holds a File History folder at its root; those partitions are kept for
+    /// the scan, the folder as their scan folder.
+    /// </summary>
+    public bool MountDrive()
+    {
+        backupPartitions.Clear();
+        foreach (DriveInfo drive in DriveInfo.GetDrives())
+        {
+            try
+            {
+                string folder = Path.Combine(drive.RootDirectory.FullName, "FileHistory");
+                DiskPartition partition = drive.IsReady && Directory.Exists(folder) ? DiskScanner.Instance.FindPartitionByPath(drive.RootDirectory.FullName) : null;
+                if (partition != null)
+                {
+                    partition.ScanFolder = folder;
+                    backupPartitions.Add(partition);
+                }
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+        return backupPartitions.Count > 0;
+    }
+
+    /// <summary>
+    /// Scans the backup folders; mounted tells that MountDrive found them already.
+    /// </summary>
+    public void ScanAllPartitions(bool mounted)
+    {
+        if (!mounted && !MountDrive())
+        {
+            return;
+        }
+        List<DiskPartition> partitions = backupPartitions.ToList();
+        foreach (DiskPartition p in partitions)
+        {
+            p.ScanPartitionType = DiskPartitionType.Backup;
+            p.EnableSmallMemory = false;
+            p.IsEnhancedVideoScan = false;
+            p.History = null;
+        }
+        ScanState.SetPartitionType(DiskPartitionType.Backup);
+        ScanState.SetPartitions(partitions);
+        ScanState.SetFileSystem(partitions[0].SystemType);
+        Messenger.Default.Send(ViewAction.CancelTipsType, ViewAction.CancelTipsType);
+        DiskScanner.Instance.SetScanPartitions(partitions);
+        MainViewModel.Instance.NavigateTo(ScanTask.Scan);
+    }
+
+    public void Dispose()
+    {
+        backupPartitions.Clear();
+    }
 }

@@ -20,15 +20,15 @@ public sealed class SharedMemoryPipeClient : PipeClientBase2, IDisposable
         get { return DecodeBase64("U2VydmVy"); }
     }
 
-    public override string InPipeName =>
+    public override string InPipeName() =>
         DecodeBase64("U2VydmVyXzE=") + "_" + NativeMethods2.InstanceId;
 
-    public override string OutPipeName =>
+    public override string OutPipeName() =>
         DecodeBase64("U2VydmVyXzI=") + "_" + NativeMethods2.InstanceId;
 
-    public override string ProcessArguments => NativeMethods2.InstanceId ?? string.Empty;
+    public override string ProcessArguments() => NativeMethods2.InstanceId ?? string.Empty;
 
-    public override uint MMF_Size => 4096 * 256;
+    public override uint GetBufferSize() => 4096 * 256;
 
     /// <summary>
     /// Double-checked locking. Only one instance is ever created, even when several threads call
@@ -62,8 +62,8 @@ public sealed class SharedMemoryPipeClient : PipeClientBase2, IDisposable
 
         if (this.inPipe == null)
         {
-            this.inPipe = new NamedPipeClientStream(".", this.InPipeName, PipeDirection.InOut);
-            this.outPipe = new NamedPipeClientStream(".", this.OutPipeName, PipeDirection.InOut);
+            this.inPipe = new NamedPipeClientStream(".", this.InPipeName(), PipeDirection.InOut);
+            this.outPipe = new NamedPipeClientStream(".", this.OutPipeName(), PipeDirection.InOut);
 
             if (!WaitForConnection(this.inPipe, GetTimeout()) || !WaitForConnection(this.outPipe, GetTimeout()))
             {
@@ -85,6 +85,33 @@ public sealed class SharedMemoryPipeClient : PipeClientBase2, IDisposable
                 return false;
         }
         return true;
+    }
+
+
+    /// <summary>
+    /// Saves one found file: the request from DataParser.FileToProtoBuf goes through the shared
+    /// view as frame 1 with command 1; a positive limitSize caps the bytes written. -99 when the
+    /// helper is not reached.
+    /// </summary>
+    public int SaveTestFile(byte[] request, int limitSize = 0)
+    {
+        lock (requestLock)
+        {
+            try
+            {
+                if (!CreateConnect())
+                {
+                    return -99;
+                }
+                return SendSharedRequest(_mmvs, 1, request, 1, limitSize > 0 ? limitSize.ToString() : null);
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex, Name);
+                Dispose();
+            }
+        }
+        return -99;
     }
 
     /// <summary>

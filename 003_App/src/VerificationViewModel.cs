@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using App;
 using TSCommon;
+using SytaRel.Models;
 using SytaRel.Models.Cloud;
 using TS.MvvmLight;
 using TS.MvvmLight.Command;

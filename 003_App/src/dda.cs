@@ -13,6 +13,10 @@ using SytaRel;
 using SytaRel.Helper;
 using SytaRel.Models;
 using SytaRel.Models.PipeMsg;
+using System.Linq;
+using System.Management;
+using SytaRel.Models.Filter;
+using TS.MvvmLight.Messaging;
 
 public sealed partial class ScanPipeClient : PipeClientBase2
 {
@@ -86,7 +90,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     /// <summary>
     /// 1 MiB. This is the largest reply SendRequest can read in one call.
     /// </summary>
-    public override uint ReadBufferSize()
+    public override uint GetBufferSize()
     {
         return 1048576u;
     }
@@ -802,7 +806,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                             if (enableSmallMemory)
                             {
                                 SmallMemoryInfo smallMemoryInfo = DataParser.ParseSmallMemoryInfo(array);
-                                this.scanResultHandlers?.Invoke(smallMemoryInfo.FileCount, smallMemoryInfo.TotalFileSize);
+                                this.scanResultHandlers?.Invoke((ulong)smallMemoryInfo.FileCount, (ulong)smallMemoryInfo.TotalFileSize);
                             }
                             break;
                         }
@@ -922,7 +926,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     // Waits until the other side has drained the request before reading, so the
                     // reply read belongs to this request.
                     this.inPipe.WaitForPipeDrain();
-                    buffer = new byte[(int)this.ReadBufferSize()];
+                    buffer = new byte[(int)this.GetBufferSize()];
                     // The reply is taken from a single Read into a buffer of ReadBufferSize (1
                     // MiB). The response stays null when the pipes are not connected or an
                     // exception is logged.
@@ -1044,6 +1048,48 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         public Action CompletionCallback;
 
         public Func<DiskPartition, bool> PartitionFilter;
+
+        /// <summary>
+        /// Asks the engine which file system the image file holds.
+        /// </summary>
+        public Tuple<int, FileSystemType> bls()
+        {
+            return this.Owner.RequestFileSystem(this.FilePath);
+        }
+
+        /// <summary>
+        /// Frees the client; an image the engine read (code 0) is scanned as one partition,
+        /// anything else shows a warning.
+        /// </summary>
+        public void jrc()
+        {
+            this.Owner.SetBusy(false);
+            Tuple<int, FileSystemType> result = this.Task.Result;
+            if (result.Item1 == 0)
+            {
+                DiskPartition partition = new DiskPartition
+                {
+                    Name = Path.GetFileName(this.FilePath),
+                    DeviceId = this.FilePath,
+                    Uuid = this.FilePath,
+                    PartitionType = DiskPartitionType.Mirror,
+                    ScanPartitionType = DiskPartitionType.Mirror,
+                    SystemType = result.Item2,
+                    TotalSize = (ulong)new FileInfo(this.FilePath).Length
+                };
+                List<DiskPartition> partitions = new List<DiskPartition> { partition };
+                ScanState.SetPartitionType(DiskPartitionType.Mirror);
+                ScanState.SetPartitions(partitions);
+                ScanState.SetFileSystem(partition.SystemType);
+                App.DiskScanner.Instance.SetScanPartitions(partitions);
+                App.MainViewModel.Instance.NavigateTo(App.ScanTask.Scan);
+            }
+            else
+            {
+                DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+            }
+            this.CompletionCallback?.Invoke();
+        }
     }
 }
 
@@ -1119,5 +1165,568 @@ public sealed class SelectionItem : SelectedBindBase
             }
         }
         return result;
+    }
+}
+
+namespace App
+{
+    /// <summary>
+    /// The disks and partitions of this machine and the scan of the chosen ones in the scan engine
+    /// (ScanPipeClient): the screens' one way to the engine.
+    /// </summary>
+    public sealed class DiskScanner
+    {
+        private static readonly DiskScanner instance = new DiskScanner();
+
+        private static FileFilter fileFilter;
+
+        private Action disksChanged;
+
+        private Action<ScanProgress2, int> scanChanged;
+
+        private List<DiskPartition> scanPartitions;
+
+        private long finished = 1;
+
+        private volatile bool isScaning;
+
+        public static DiskScanner Instance
+        {
+            get { return instance; }
+        }
+
+        public List<Disk> AllDisks { get; private set; } = new List<Disk>();
+
+        public List<DiskPartition> AllPartitons { get; private set; } = new List<DiskPartition>();
+
+        public List<DiskPartition> LocalPartitons { get; private set; } = new List<DiskPartition>();
+
+        public List<DiskPartition> ExternalPartitons { get; private set; } = new List<DiskPartition>();
+
+        public List<DiskPartition> ScanPartitions
+        {
+            get { return scanPartitions; }
+        }
+
+        public DiskPartition CurrentScanPartition
+        {
+            get { return scanPartitions?.FirstOrDefault(); }
+        }
+
+        /// <summary>
+        /// The partition an image is made of.
+        /// </summary>
+        public DiskPartition MirrorPartition { get; set; }
+
+        public bool IsScaning
+        {
+            get { return isScaning; }
+        }
+
+        public bool IsDeepScan
+        {
+            get { return DataParseHelper.IsDeepScan; }
+            set { DataParseHelper.IsDeepScan = value; }
+        }
+
+        public TaskState ScanStatus { get; private set; } = TaskState.Stop;
+
+        public bool DisplaySuggest { get; set; }
+
+        /// <summary>
+        /// The quick scan's results are kept in a deep scan when the engine reads the file system
+        /// itself (NTFS to FAT64).
+        /// </summary>
+        public bool IsSupportMergeScan
+        {
+            get
+            {
+                DiskPartition p = CurrentScanPartition;
+                return p != null && p.SystemType >= FileSystemType.NTFS && p.SystemType <= FileSystemType.FAT64;
+            }
+        }
+
+        #region Disk list
+
+        /// <summary>
+        /// Reads the disks, their partitions and volumes from WMI, then tells the disk-list
+        /// handlers. False when WMI could not be read.
+        /// </summary>
+        public bool LoadDisks()
+        {
+            List<Disk> disks = new List<Disk>();
+            try
+            {
+                string systemRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive"))
+                {
+                    foreach (ManagementObject drive in searcher.Get())
+                    {
+                        string bus = drive["InterfaceType"] as string;
+                        string media = drive["MediaType"] as string;
+                        Disk disk = new Disk
+                        {
+                            Index = Convert.ToInt32(drive["Index"]),
+                            Name = drive["Model"] as string,
+                            ProductName = drive["Model"] as string,
+                            VendorName = drive["Manufacturer"] as string,
+                            DeviceId = drive["DeviceID"] as string,
+                            Uuid = (drive["SerialNumber"] as string)?.Trim(),
+                            TotalSize = Convert.ToUInt64(drive["Size"] ?? 0UL),
+                            IsExternal = bus == "USB" || (media != null && media.StartsWith("Removable", StringComparison.OrdinalIgnoreCase)),
+                            Children = new List<DiskPartition>()
+                        };
+                        disk.DiskType = disk.IsExternal ? DiskType.UDISK : DiskType.HDD;
+                        foreach (ManagementObject part in drive.GetRelated("Win32_DiskPartition"))
+                        {
+                            DiskPartition partition = new DiskPartition
+                            {
+                                Id = disk.Children.Count,
+                                DiskIndex = disk.Index,
+                                DiskType = disk.DiskType,
+                                DeviceId = disk.DeviceId,
+                                IsExternal = disk.IsExternal,
+                                DiskOffset = Convert.ToInt64(part["StartingOffset"] ?? 0L),
+                                TotalSize = Convert.ToUInt64(part["Size"] ?? 0UL),
+                                PartitionName = part["Name"] as string,
+                                PartitionType = disk.IsExternal ? DiskPartitionType.External : DiskPartitionType.Partition,
+                                IsValid = true
+                            };
+                            foreach (ManagementObject volume in part.GetRelated("Win32_LogicalDisk"))
+                            {
+                                string letter = volume["DeviceID"] as string;
+                                partition.MountPoint = letter + "\\";
+                                partition.DosDeviceName = letter;
+                                partition.Name = volume["VolumeName"] as string;
+                                partition.Uuid = volume["VolumeSerialNumber"] as string;
+                                partition.PartitionFileType = volume["FileSystem"] as string;
+                                partition.SystemType = ToFileSystemType(partition.PartitionFileType);
+                                partition.IsSystemPartition = string.Equals(partition.MountPoint, systemRoot, StringComparison.OrdinalIgnoreCase);
+                            }
+                            if (partition.MountPoint == null)
+                            {
+                                partition.Uuid = disk.Uuid + partition.DiskOffset;
+                            }
+                            disk.IsBoot |= partition.IsSystemPartition;
+                            disk.Children.Add(partition);
+                        }
+                        disks.Add(disk);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+                return false;
+            }
+            SetDisks(disks);
+            return true;
+        }
+
+        /// <summary>
+        /// Takes a new disk list: every partition, the internal and the external ones.
+        /// </summary>
+        public void SetDisks(List<Disk> disks)
+        {
+            List<DiskPartition> all = disks.Where(d => d.Children != null).SelectMany(d => d.Children).ToList();
+            AllDisks = disks;
+            AllPartitons = all;
+            LocalPartitons = all.Where(p => !p.IsExternal).ToList();
+            ExternalPartitons = all.Where(p => p.IsExternal).ToList();
+            disksChanged?.Invoke();
+        }
+
+        private static FileSystemType ToFileSystemType(string name)
+        {
+            switch ((name ?? string.Empty).ToUpperInvariant())
+            {
+                case "NTFS":
+                    return FileSystemType.NTFS;
+                case "FAT":
+                case "FAT16":
+                    return FileSystemType.FAT16;
+                case "FAT12":
+                    return FileSystemType.FAT12;
+                case "FAT32":
+                    return FileSystemType.FAT32;
+                case "EXFAT":
+                    return FileSystemType.FAT64;
+                case "REFS":
+                    return FileSystemType.REFS;
+                default:
+                    return FileSystemType.Unknown;
+            }
+        }
+
+        public Disk FindDiskByIndex(int index)
+        {
+            return AllDisks?.FirstOrDefault(d => d.Index == index);
+        }
+
+        /// <summary>
+        /// The volume holding the path: the longest mount point it starts with.
+        /// </summary>
+        public DiskPartition FindPartitionByPath(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+            return AllPartitons?.Where(p => !string.IsNullOrEmpty(p.MountPoint) && path.StartsWith(p.MountPoint, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(p => p.MountPoint.Length).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The scanned partition a found file came from, by its mount point; with one partition,
+        /// that one.
+        /// </summary>
+        public DiskPartition FindPartitionByFile(DiskFile file)
+        {
+            List<DiskPartition> parts = scanPartitions;
+            if (file == null || parts == null || parts.Count == 0)
+            {
+                return null;
+            }
+            DiskPartition partition;
+            if (TryFindScanPartition(file.MountPoint, out partition))
+            {
+                return partition;
+            }
+            return parts.Count == 1 ? parts[0] : null;
+        }
+
+        public bool TryFindScanPartition(string mountPoint, out DiskPartition partition)
+        {
+            partition = scanPartitions?.FirstOrDefault(p => p.MountPoint != null && string.Equals(p.MountPoint, mountPoint, StringComparison.OrdinalIgnoreCase));
+            return partition != null;
+        }
+
+        /// <summary>
+        /// A partition with a drive letter is ready while its root can be read.
+        /// </summary>
+        public bool EnsurePartitionReady(DiskPartition partition)
+        {
+            if (partition == null)
+            {
+                return false;
+            }
+            return string.IsNullOrEmpty(partition.MountPoint) || Directory.Exists(partition.MountPoint);
+        }
+
+        /// <summary>
+        /// The file's partition is still in the disk list (its device was not removed).
+        /// </summary>
+        public bool IsFileOnAvailableDisk(DiskFile file)
+        {
+            DiskPartition partition = FindPartitionByFile(file);
+            return partition != null && AllPartitons.Any(p => p.DiskIndex == partition.DiskIndex && p.DiskOffset == partition.DiskOffset);
+        }
+
+        /// <summary>
+        /// Where the engines find a found file: its partition's id and its path there.
+        /// </summary>
+        public string ResolveFileLocationKey(DiskFile file)
+        {
+            DiskPartition partition = FindPartitionByFile(file);
+            return (partition?.Uuid ?? file.MountPoint) + "|" + file.FullPath;
+        }
+
+        public void AddFinishedHandler(Action handler)
+        {
+            disksChanged += handler;
+        }
+
+        public void RemoveFinishedHandler(Action handler)
+        {
+            disksChanged -= handler;
+        }
+
+        #endregion
+
+        #region Scan
+
+        /// <summary>
+        /// Several partitions or a location given by folder are only scanned quickly.
+        /// </summary>
+        public bool NeedsMultiPartitionScan()
+        {
+            List<DiskPartition> parts = scanPartitions;
+            if (parts == null || parts.Count == 0)
+            {
+                return false;
+            }
+            DiskPartitionType type = parts[0].ScanPartitionType;
+            return parts.Count > 1 || type == DiskPartitionType.ReycleBin || type == DiskPartitionType.Desktop || type == DiskPartitionType.Document || type == DiskPartitionType.Backup;
+        }
+
+        /// <summary>
+        /// Lost partitions, deep-only ones and file systems the engine does not read get the deep
+        /// (combined) scan only.
+        /// </summary>
+        public bool CanUseCombineScan()
+        {
+            DiskPartition p = CurrentScanPartition;
+            return p != null && !NeedsMultiPartitionScan() && (p.OnlyDeepScan || p.IsLostPartition || !IsSupportMergeScan);
+        }
+
+        public ScanMode GetRecommendedScanMode()
+        {
+            return CanUseCombineScan() ? ScanMode.CombineScan : ScanMode.FastScan;
+        }
+
+        public bool IsRecoveryPartition()
+        {
+            return CurrentScanPartition?.ScanPartitionType == DiskPartitionType.RecoveryPartition;
+        }
+
+        public bool IsMp4PartitionType()
+        {
+            return CurrentScanPartition?.IsEnhancedVideoScan == true;
+        }
+
+        public bool IsCloudPartitionType()
+        {
+            DiskPartitionType? type = CurrentScanPartition?.ScanPartitionType;
+            return type >= DiskPartitionType.Cloud && type <= DiskPartitionType.ICloudCalendarAttach;
+        }
+
+        public void SetScanPartitions(List<DiskPartition> partitions)
+        {
+            scanPartitions = partitions;
+        }
+
+        /// <summary>
+        /// Leaves the scan: the parser thread stops and no partition is chosen.
+        /// </summary>
+        public void ResetScanPartitions()
+        {
+            DataParseHelper.AbortThread();
+            scanPartitions = null;
+            MirrorPartition = null;
+        }
+
+        /// <summary>
+        /// Builds the result trees for the chosen partitions and returns the type tree's root.
+        /// </summary>
+        public DiskFolder InitCloudFolder(Action<byte[]> zipFileAction)
+        {
+            List<DiskPartition> parts = scanPartitions;
+            if (IsCloudPartitionType())
+            {
+                return DataParseHelper.InitiCloudFolder(parts, zipFileAction);
+            }
+            return DataParseHelper.InitRootFolder(parts, FindDiskByIndex(parts[0].DiskIndex) ?? new Disk(), zipFileAction)?.Item2;
+        }
+
+        public void AddFinishedHandler(Action<ScanProgress2, int> handler)
+        {
+            scanChanged += handler;
+        }
+
+        public void RemoveFinishedHandler(Action<ScanProgress2, int> handler)
+        {
+            scanChanged -= handler;
+        }
+
+        /// <summary>
+        /// Drops the screens' progress handlers of the engine client; the scanner's own end of
+        /// scan stays.
+        /// </summary>
+        public void DetachProgressHandlers()
+        {
+            ScanPipeClient client = ScanPipeClient.GetInstance();
+            client.ClearHandlers();
+            client.ScanCompleted += OnScanCompleted;
+        }
+
+        /// <summary>
+        /// Starts the parser thread and sends the scan request of the chosen partitions to the
+        /// engine (frame Scan, JSON). A combined scan of a file system the engine reads runs in two
+        /// phases.
+        /// </summary>
+        public void StartScan(ScanMode mode)
+        {
+            List<DiskPartition> parts = scanPartitions;
+            if (parts == null || parts.Count == 0 || isScaning)
+            {
+                return;
+            }
+            IsDeepScan = mode == ScanMode.CombineScan;
+            ScanStatus = TaskState.Start;
+            isScaning = true;
+            Interlocked.Exchange(ref finished, 0);
+            ScanPipeClient client = ScanPipeClient.GetInstance();
+            client.ScanCompleted -= OnScanCompleted;
+            client.ScanCompleted += OnScanCompleted;
+            client.EnableSmallMemory = parts[0].EnableSmallMemory;
+            client.SetTwoPhase(IsDeepScan && IsSupportMergeScan);
+            client.SetCompletedSteps(0);
+            client.SetTotalSteps(parts.Count);
+            client.SetLastProgress(0);
+            DataParseHelper.InitThread();
+            scanChanged?.Invoke(IsDeepScan ? ScanProgress2.DeepScaning : ScanProgress2.QuickScaning, 0);
+            client.SendFrame(BuildScanRequest(parts, mode), FrameKind.Scan);
+        }
+
+        /// <summary>
+        /// The request the engine reads: mode, file-type flags and the partitions.
+        /// </summary>
+        public static byte[] BuildScanRequest(List<DiskPartition> partitions, ScanMode mode)
+        {
+            return Encoding.UTF8.GetBytes(SerializableHelper.JsonSerializeCaseName(new ScanRequest
+            {
+                Mode = (int)mode,
+                FilterType = GetFileTypeFilterFlags(),
+                Partitions = partitions
+            }));
+        }
+
+        public void PauseScan()
+        {
+            if (!isScaning)
+            {
+                return;
+            }
+            ScanStatus = TaskState.Pause;
+            DataParseHelper.PauseParseJson(true);
+            ScanPipeClient.GetInstance().SendStopRequest();
+        }
+
+        public void ResumeScan()
+        {
+            if (!isScaning)
+            {
+                return;
+            }
+            ScanStatus = TaskState.Start;
+            DataParseHelper.PauseParseJson(false);
+            ScanPipeClient.GetInstance().SendRestartRequest();
+        }
+
+        /// <summary>
+        /// Stops the engine and asks for its result; without one in 15 s the scan ends here with
+        /// that code.
+        /// </summary>
+        public void StopScan()
+        {
+            if (!isScaning)
+            {
+                return;
+            }
+            ScanStatus = TaskState.Stop;
+            DataParseHelper.PauseParseJson(false);
+            ScanPipeClient client = ScanPipeClient.GetInstance();
+            client.SendStopRequest();
+            OnScanCompleted(client.RunScanWithTimeout());
+        }
+
+        /// <summary>
+        /// The engine's final result: the queued batches are parsed first, then the handlers hear
+        /// of the end (stopped or completed, with the code). Only the first end counts.
+        /// </summary>
+        private void OnScanCompleted(int code)
+        {
+            if (Interlocked.Exchange(ref finished, 1) == 1)
+            {
+                return;
+            }
+            bool stopped = ScanStatus == TaskState.Stop;
+            ScanPipeClient client = ScanPipeClient.GetInstance();
+            client.ScanCompleted -= OnScanCompleted;
+            Task.Factory.StartNew(() => client.TryCompleteScan(), TaskCreationOptions.LongRunning);
+            DataParseHelper.WaitQueueCompleted(() =>
+            {
+                ScanStatus = stopped ? TaskState.Stop : TaskState.Complete;
+                isScaning = false;
+                ScanProgress2 phase = stopped ? ScanProgress2.QuickStop : ScanProgress2.QuickCompleted;
+                scanChanged?.Invoke(IsDeepScan ? phase + 3 : phase, code);
+            });
+        }
+
+        /// <summary>
+        /// Tells the scan screen the device was lost (false): the scan stops.
+        /// </summary>
+        public void SendScanStateMessage(bool isRunning)
+        {
+            if (!isRunning)
+            {
+                StopScan();
+            }
+            Messenger.Default.Send<bool>(isRunning, ViewAction.ScanStop);
+        }
+
+        public void ClearSearchSuggestions()
+        {
+            DisplaySuggest = false;
+        }
+
+        /// <summary>
+        /// The report's default file name: the scanned location and the time.
+        /// </summary>
+        public string BuildReportFileName()
+        {
+            DiskPartition p = CurrentScanPartition;
+            string name = p == null ? string.Empty : (string.IsNullOrEmpty(p.Name) ? p.MountPoint : p.Name) ?? string.Empty;
+            name = new string(name.Where(c => Array.IndexOf(Path.GetInvalidFileNameChars(), c) < 0).ToArray());
+            return name + "_" + DateTime.Now.ToString("yyyyMMddHHmmss");
+        }
+
+        /// <summary>
+        /// The chosen file types as bits (1 &lt;&lt; type); 0 when all types are scanned.
+        /// </summary>
+        public static int GetFileTypeFilterFlags()
+        {
+            int flags = 0;
+            foreach (FolderType type in DataParseHelper.FileTypeFilterDic.Keys)
+            {
+                flags |= 1 << (int)type;
+            }
+            return flags;
+        }
+
+        public static void SetGlobalSwitch(bool isOn)
+        {
+            instance.isScaning = isOn;
+        }
+
+        public static FileFilter GetFileFilter()
+        {
+            return fileFilter ?? new FileFilter();
+        }
+
+        public static void SetFileFilter(FileFilter filter)
+        {
+            fileFilter = filter;
+        }
+
+        #endregion
+
+        private sealed class ScanRequest
+        {
+            public int Mode { get; set; }
+            public int FilterType { get; set; }
+            public List<DiskPartition> Partitions { get; set; }
+        }
+    }
+
+    /// <summary>
+    /// What the result screen shows, kept for the search screen.
+    /// </summary>
+    public sealed class FileFilter
+    {
+        public ScanMode ScanType { get; set; }
+        public ListLayout ListType { get; set; }
+        public FilterCondition Condition { get; set; } = new FilterCondition();
+        public bool IsEnhancedVideoScan { get; set; }
+
+        public FilterCondition fjj()
+        {
+            return Condition;
+        }
+
+        public bool kdp()
+        {
+            return IsEnhancedVideoScan;
+        }
     }
 }

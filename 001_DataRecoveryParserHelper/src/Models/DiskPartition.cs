@@ -12,6 +12,7 @@ namespace SytaRel.Models
         public DiskType DiskType { get; set; }
         public string DiskPTType { get; set; }
         public bool IsExternal { get; set; }
+        public bool IsBoot { get; set; }
         public string VendorName { get; set; }
         public string ProductName { get; set; }
         public List<DiskPartition> Children { get; set; }

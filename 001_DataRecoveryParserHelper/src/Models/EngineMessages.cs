@@ -56,7 +56,7 @@ namespace SytaRel.Models
     public class PhoneInfo
     {
         [ProtoMember(1)]
-        public string Id { get; set; }
+        public int Id { get; set; }
         [ProtoMember(2)]
         public string Name { get; set; }
     }

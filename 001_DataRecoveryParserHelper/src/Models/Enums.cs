@@ -17,7 +17,15 @@ namespace SytaRel.Models
         HWeb,
         IOther,
         JNoExtension,
-        DDatabase
+        DDatabase,
+        Zip,
+        Exe,
+        Info,
+        普通文件夹,
+        APK文件夹,
+        微信,
+        QQ文件夹,
+        抖音文件夹
     }
 
     public enum DiskPartitionType
@@ -37,7 +45,9 @@ namespace SytaRel.Models
         ICloudPhoto,
         ICloudVideo,
         ICloudNoteAttach,
-        ICloudCalendarAttach
+        ICloudCalendarAttach,
+        Mirror,
+        RecoveryPartition
     }
 
     /// <summary>

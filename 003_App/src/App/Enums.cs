@@ -379,6 +379,7 @@ namespace App
         Device,
         SMS,
         Phone,
+        PhoneReset,
     }
 
     public enum ChatStatus : byte

@@ -17,7 +17,7 @@ namespace App
                 var diskFile = (value is DiskFile) ? (value as DiskFile) : (value as DiskFile);
                 if (diskFile == null) return false;
                 // True only for files found by a quick scan. Any exception also yields false.
-                return diskFile.ScanType == FileScanType.Quick;
+                return diskFile.ScanType == FileScanType.FILE_INFO_JSON_SCAN;
             }
             catch { }
             return false;

@@ -18,5 +18,9 @@ namespace SytaRel.Models.Filter
         public DateTime? ModifyEndTime { get; set; }
         public Dictionary<FolderType, Dictionary<string, byte>> FileTypeDic { get; set; }
         public Dictionary<TagsType, Dictionary<string, byte>> TagDic { get; set; }
+        /// <summary>
+        /// The searched text.
+        /// </summary>
+        public string Text { get; set; }
     }
 }
