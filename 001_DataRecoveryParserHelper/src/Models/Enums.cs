@@ -40,7 +40,15 @@ namespace SytaRel.Models
         Shooting,
         NotePhone,
         VxNote,
-        QQNote
+        QQNote,
+        Zip,
+        Exe,
+        Info,
+        普通文件夹,
+        APK文件夹,
+        微信,
+        QQ文件夹,
+        抖音文件夹
     }
 
     public enum DiskPartitionType
@@ -98,7 +106,8 @@ namespace SytaRel.Models
         Custom,
         FolderEachFile,
         FileDataBase,
-        UnknownLostPartition
+        UnknownLostPartition,
+        Mirror
     }
 
     /// <summary>

@@ -388,6 +388,7 @@ namespace App
         Device,
         SMS,
         Phone,
+        PhoneReset,
     }
 
     public enum ChatStatus : byte
