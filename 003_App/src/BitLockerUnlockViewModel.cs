@@ -10,7 +10,6 @@ using System;
 using TS.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Threading;
-using TS.Common.Model;
 using TS.Common.Helper;
 using App;
 
@@ -564,6 +563,16 @@ public sealed class BitLockerUnlockViewModel : ViewModelBase
         }
 
         NativeMethods2.CloseByName("BitLockerUnlock");
+    }
+
+    /// <summary>
+    /// The unlocked partition is marked open for the scan; the dialog then moves on as a skip does:
+    /// the image is made, the next locked partition is shown, or the scan goes on.
+    /// </summary>
+    private void CheckLockPartitions()
+    {
+        this.LockPartition.BitLockerStatus = BitLockerStatus.None;
+        SkiLockPartition();
     }
 
     /// <summary>

@@ -8,11 +8,9 @@ using System.Windows.Shell;
 using SytaRel.Models;
 using SytaRel.Models.Cloud;
 using SytaRel.Helper;
-using ValbeRia.Manages;
 using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
 using TS.MvvmLight.Threading;
-using SytaRel.XML;
 using App;
 
 public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
@@ -976,7 +974,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       // The file-type filter is shared with earlier scans, so it is emptied before this one.
       DataParseHelper.FileTypeFilterDic.Clear();
       DiskScanner.Instance.SetScanPartitions(iCloudPartitions);
-      MainViewModel.Instance.NavigateTo(ScanTask.CloudScan);
+      MainViewModel.Instance.NavigateTo(ScanTask.ScaniCloud);
       this.DisplayiCloud = false;
       AnalyticsReporter2.ReportDiskSummary("yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功", "yingyonghui_iCloud1-刷新列表_全部-自动成功");
       AnalyticsReporter2.ReportAutoScan();   
@@ -994,8 +992,8 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Computer)) scanTypes.Add(FileScanType.ICloudDisk);
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.PhotoAndVideo))
       {
-         scanTypes.Add(FileScanType.ICloudPhoto);
-         scanTypes.Add(FileScanType.ICloudVideo);
+         scanTypes.Add(FileScanType.ICLOUD_PHOTO_SCAN);
+         scanTypes.Add(FileScanType.ICLOUD_VIDEO_SCAN);
       }
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Contact)) scanTypes.Add(FileScanType.ICloudContact);
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Note))
@@ -1045,10 +1043,10 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
          case FileScanType.ICloudDisk:
             icloudType = DiskPartitionType.Cloud;
             break;
-         case FileScanType.ICloudPhoto:
+         case FileScanType.ICLOUD_PHOTO_SCAN:
             icloudType = DiskPartitionType.ICloudPhoto;
             break;
-         case FileScanType.ICloudVideo:
+         case FileScanType.ICLOUD_VIDEO_SCAN:
             icloudType = DiskPartitionType.ICloudVideo;
             break;
          case FileScanType.ICloudContact:
@@ -1148,7 +1146,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       ScanState.IsLostPartition = false;
       DataParseHelper.FileTypeFilterDic.Clear();
       DiskScanner.Instance.SetScanPartitions(iCloudPartitions);
-      MainViewModel.Instance.NavigateTo(ScanTask.CloudScan);
+      MainViewModel.Instance.NavigateTo(ScanTask.ScaniCloud);
       this.DisplayHistory = false;
       this.DisplayiCloud = false;
       AnalyticsReporter2.ReportHistoryImport(history.FileCount);

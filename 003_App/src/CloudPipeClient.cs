@@ -1,5 +1,7 @@
 using App;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.IO.Pipes;
@@ -10,7 +12,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using SytaRel;
 using SytaRel.Helper;
+using SytaRel.Models;
+using SytaRel.Models.Cloud;
 using SytaRel.Models.PipeMsg;
+using TS.MvvmLight.Messaging;
 
 /// <summary>
 /// Singleton client for the cloud-scanning helper; one connection, one shared-memory view and one
@@ -124,10 +129,10 @@ public sealed class CloudPipeClient : PipeClientBase2
 			{
 				return Tuple.Create(-1, string.Empty);
 			}
-			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<CloudLogin>
+			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<SytaRel.Models.PipeMsg.CloudLogin>
 			{
 				Cmd = (sbyte)cmdType,
-				Data = new CloudLogin
+				Data = new SytaRel.Models.PipeMsg.CloudLogin
 				{
 					Cloud_type = what,
 					Success_text = success_text
@@ -447,5 +452,188 @@ public sealed class CloudPipeClient : PipeClientBase2
 	private void RunReadLoop()
 	{
 		ReadLoop();
+	}
+}
+
+/// <summary>
+/// The request kinds of a cloud session (CloudPipeClient.OpenCloudSession).
+/// </summary>
+public enum PipeCommand : sbyte
+{
+	Login = 1,
+}
+
+/// <summary>
+/// Client for the phone-cloud engine: sign-in with its two-step code, the item counts per data
+/// kind and the download of found items. Each request is a JSON message over the pipe pair,
+/// answered by the engine's code and data; byte data comes Base64 in the reply.
+/// </summary>
+public sealed class CloudPipeClient2 : PipeClientBase2
+{
+	private const sbyte CmdLogin = 1;
+	private const sbyte CmdDeviceCode = 2;
+	private const sbyte CmdVerifyCode = 3;
+	private const sbyte CmdSubmitCode = 4;
+	private const sbyte CmdPhoneInfo = 5;
+	private const sbyte CmdTypeCounts = 6;
+	private const sbyte CmdDownload = 7;
+	private static CloudPipeClient2 instance;
+	private static readonly object instanceLock = new object();
+	private event Action<double> scanProgress;
+	// Set once the two-step code is taken, or by Dispose when the code screen is cancelled.
+	private readonly ManualResetEventSlim codeTaken = new ManualResetEventSlim(false);
+
+	private CloudPipeClient2()
+	{
+	}
+
+	public override string Name => "ICloudEngine";
+
+	public override string InPipeName() => Name + "_In_" + NativeMethods2.InstanceId;
+
+	public override string OutPipeName() => Name + "_Out_" + NativeMethods2.InstanceId;
+
+	public override string ProcessArguments() => NativeMethods2.InstanceId ?? string.Empty;
+
+	public override uint GetBufferSize() => 1048576u;
+
+	public bool IsLogined { get; set; }
+
+	public string UserName { get; private set; }
+
+	/// <summary>
+	/// The data kinds chosen for the scan with their item counts.
+	/// </summary>
+	public Dictionary<ICloudTypeNumber, int> TypeCounts { get; } = new Dictionary<ICloudTypeNumber, int>();
+
+	public static CloudPipeClient2 GetInstance()
+	{
+		if (instance == null)
+		{
+			lock (instanceLock)
+			{
+				if (instance == null)
+					instance = new CloudPipeClient2();
+			}
+		}
+		return instance;
+	}
+
+	public void AddScanProgressHandler(Action<double> handler)
+	{
+		scanProgress += handler;
+	}
+
+	public void RemoveScanProgressHandler(Action<double> handler)
+	{
+		scanProgress -= handler;
+	}
+
+	/// <summary>
+	/// The engine's code for the sign-in, 0 signed in. An account that asks for its two-step code
+	/// gets the code screen; the sign-in is asked again once a code is taken or the screen cancelled.
+	/// </summary>
+	public int Login(string userName, string pwd)
+	{
+		var user = new CloudUser { UserName = userName, Pwd = pwd };
+		int code = Request(CmdLogin, user, out string _);
+		if (code == (int)ErrorCode.ERROR_CLOUD_TWO_FACTOR_AUTHENTICATION)
+		{
+			codeTaken.Reset();
+			Messenger.Default.Send<object>(new VerificationViewModel(codeTaken.Set), ViewAction.ICloudCode);
+			codeTaken.Wait();
+			code = Request(CmdLogin, user, out string _);
+			Messenger.Default.Send<ViewAction>(ViewAction.CancelTipsType, ViewAction.CancelTipsType);
+		}
+		if (code == 0)
+		{
+			UserName = userName;
+		}
+		return code;
+	}
+
+	public int SendDeviceCode()
+	{
+		return Request<string>(CmdDeviceCode, null, out string _);
+	}
+
+	public int SendVerifyCode(int phoneId)
+	{
+		return Request(CmdVerifyCode, phoneId, out string _);
+	}
+
+	public int SubmitVerificationCode(bool isPhone, int phoneId, string code)
+	{
+		int result = Request(CmdSubmitCode, new { IsPhone = isPhone, PhoneId = phoneId, Code = code }, out string _);
+		if (result == 0)
+		{
+			codeTaken.Set();
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The trusted phones as protobuf (DataParser.ParsePhoneInfo), null without a reply.
+	/// </summary>
+	public byte[] GetPhoneInfo()
+	{
+		return Request<string>(CmdPhoneInfo, null, out string data) == 0 && data != null ? Convert.FromBase64String(data) : null;
+	}
+
+	/// <summary>
+	/// Asks the item count of each kind and sends each under its ICloudDataType token.
+	/// </summary>
+	public void LoadICloudDatas(List<ICloudTypeNumber> types)
+	{
+		if (Request(CmdTypeCounts, types.Select(t => (int)t).ToList(), out string data) != 0 || data == null)
+		{
+			return;
+		}
+		foreach (var count in data.JsonDerialize<Dictionary<ICloudTypeNumber, int>>())
+		{
+			ICloudDataType token = count.Key == ICloudTypeNumber.Computer ? ICloudDataType.DiskNumber
+				: count.Key == ICloudTypeNumber.PhotoAndVideo ? ICloudDataType.PhotoNumber
+				: count.Key == ICloudTypeNumber.Contact ? ICloudDataType.ContactNumber
+				: count.Key == ICloudTypeNumber.Note ? ICloudDataType.NoteNumber
+				: count.Key == ICloudTypeNumber.Calendar ? ICloudDataType.CalendarNumber
+				: ICloudDataType.ReminderNumber;
+			Messenger.Default.Send<int>(count.Value, token);
+		}
+	}
+
+	/// <summary>
+	/// Has the engine download the item behind url to path; its code (0 saved).
+	/// </summary>
+	public int ExchangeCredentials(string url, string path)
+	{
+		return Request(CmdDownload, new { Url = url, Dest = path }, out string _);
+	}
+
+	public override void Dispose()
+	{
+		IsLogined = false;
+		codeTaken.Set();
+		base.Dispose();
+	}
+
+	/// <summary>
+	/// The engine's code, -1 without a reply.
+	/// </summary>
+	private int Request<T>(sbyte cmd, T data, out string reply)
+	{
+		var rsp = SendRequest<PipeMsg<string>>(SerializableHelper.JsonSerializeCaseName(new PipeMsg<T> { Cmd = cmd, Data = data }));
+		reply = rsp?.Data;
+		return rsp == null ? -1 : rsp.Code;
+	}
+}
+
+/// <summary>
+/// The phone-cloud sign-in: 1 signed in, 0 refused.
+/// </summary>
+public static class CloudLogin
+{
+	public static int Login(string userName, string pwd)
+	{
+		return CloudPipeClient2.GetInstance().Login(userName, pwd) == 0 ? 1 : 0;
 	}
 }

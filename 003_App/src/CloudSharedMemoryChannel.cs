@@ -4,6 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Security;
 using System.Threading;
+using System;
+using System.IO;
+using SytaRel.Helper;
+using SytaRel.Models.PipeMsg;
 
 /// <summary>
 /// Process-wide cloud channel; unlike the local channel its process arguments are only the instance
@@ -44,7 +48,7 @@ public sealed class CloudSharedMemoryChannel : PipeClientBase2
   }
 
   [SpecialName]
-  public override uint BufferSize()
+  public override uint GetBufferSize()
   {
     return 1048576;
   }
@@ -112,6 +116,59 @@ public sealed class CloudSharedMemoryChannel : PipeClientBase2
         return false;
     }
     return true;
+  }
+
+  /// <summary>
+  /// A found item's preview: the request (DataParser.CloudFileToProtoBuf) goes into the view,
+  /// the engine writes the content back in the same frame; the engine's code, -99 without one.
+  /// </summary>
+  public int GetFilePreview(byte[] request, out byte[] content)
+  {
+    content = null;
+    int code = SendFrame(1, request);
+    if (code == 0)
+    {
+      this.viewStream.Seek(4L, SeekOrigin.Begin);
+      byte[] length = new byte[4];
+      this.viewStream.Read(length, 0, length.Length);
+      content = new byte[BitConverter.ToInt32(length, 0)];
+      int read = 0;
+      while (read < content.Length)
+        read += this.viewStream.Read(content, read, content.Length - read);
+    }
+    return code;
+  }
+
+  /// <summary>
+  /// Saves a found item to the path the request names; the engine's code.
+  /// </summary>
+  public int HandleIOSRecovery(byte[] request)
+  {
+    return SendFrame(2, request);
+  }
+
+  /// <summary>
+  /// Frame in the view: a 4-byte mark, a 4-byte length, the payload; then the command tells the
+  /// engine it is there.
+  /// </summary>
+  private int SendFrame(int cmd, byte[] payload)
+  {
+    try
+    {
+      if (!EnsureConnected())
+        return -99;
+      this.viewStream.Seek(0L, SeekOrigin.Begin);
+      this.viewStream.Write(BitConverter.GetBytes(2), 0, 4);
+      this.viewStream.Write(BitConverter.GetBytes(payload.Length), 0, 4);
+      this.viewStream.Write(payload, 0, payload.Length);
+      PipeMsg<string> reply = SendRequest<PipeMsg<string>>(SerializableHelper.JsonSerializeCaseName(new PipeMsg<string> { Cmd = cmd }));
+      return reply == null ? -99 : reply.Code;
+    }
+    catch (Exception ex)
+    {
+      ProcessHelper.LogError(ex);
+      return -99;
+    }
   }
 
   /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,6 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using App;
 using TS.MvvmLight.Command;
+using TS.MvvmLight.Messaging;
+using TS.MvvmLight.Threading;
+using SytaRel.Helper;
 using SytaRel.Models;
 using SytaRel.Models.Filter;
 
@@ -143,6 +147,82 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	public DiskExplorerViewModel() {
 		Initialize();
 	}
+	/// <summary>
+	/// Starts the NAS scan of the volumes chosen on the NAS page: their results go into a fresh
+	/// tree, and the NAS client's progress, status and end reach this page.
+	/// </summary>
+	private void Initialize() {
+		try {
+			this.IsRegsitered = PurchaseFlow.HasEntitlement();
+			this.CurrTreeType = NodeKind.FileType;
+			ScanState.SetScanTarget(CurrTreeType);
+			NasScanClient client = NasScanClient.GetInstance();
+			List<NASVoume> volumes = client.GetVolumes()?.Where(v => v.IsSelected).ToList();
+			if (volumes == null || volumes.Count == 0) {
+				return;
+			}
+			// Each listener is removed before it is added, so a page built again keeps one each.
+			client.RemoveFinishedListener((Action<double>)OnNasProgress);
+			client.RemoveFinishedListener((Action<TaskState, int>)OnNasStatus);
+			client.RemoveFinishedListener((Action)OnNasScanEnd);
+			client.AddFinishedListener((Action<double>)OnNasProgress);
+			client.AddFinishedListener((Action<TaskState, int>)OnNasStatus);
+			client.AddFinishedListener((Action)OnNasScanEnd);
+			List<DiskPartition> partitions = volumes.Select(v => new DiskPartition {
+				Uuid = v.Uuid,
+				Name = v.Name,
+				MountPoint = v.Uuid,
+				PartitionFileType = v.PartitionFileType,
+				TotalSize = v.TotalSize,
+				PartitionType = DiskPartitionType.NAS,
+				ScanPartitionType = DiskPartitionType.NAS
+			}).ToList();
+			DataParseHelper.RemoveAllEvent();
+			this.RootTypeFolder = DataParseHelper.InitRootFolder(partitions, null, null).Item2;
+			DataParseHelper.InitThread();
+			this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
+			this.DiskTypeFolders[0].IsSelected = true;
+			this.SelectTypeFolder(this.DiskTypeFolders[0]);
+			this.ScanStatus = TaskState.Start;
+			this.ProgressStatus = ScanProgress2.QuickScaning;
+			List<string> uuids = volumes.Select(v => v.Uuid).ToList();
+			Task.Factory.StartNew(() => client.StartScan(uuids), TaskCreationOptions.LongRunning);
+		}
+		catch (Exception ex) {
+			ProcessHelper.LogError(ex);
+		}
+	}
+
+	protected override void OnStopScanRequested() {
+		if (this.ScanStatus == TaskState.Start || this.ScanStatus == TaskState.Pause) {
+			NasScanClient.GetInstance().StopScan();
+		}
+	}
+
+	private void OnNasProgress(double progress) {
+		DispatcherHelper.AsyncRunOnUI(() => this.ScanProgress = progress);
+	}
+
+	/// <summary>
+	/// The first pass (ScanType 0) reports Complete before the second pass runs; only a Stop or the
+	/// second pass's Complete ends the page's scan.
+	/// </summary>
+	private void OnNasStatus(TaskState state, int code) {
+		bool ended = state == TaskState.Stop || state == TaskState.Complete && NasScanClient.GetInstance().ScanType != 0;
+		if (!ended) {
+			return;
+		}
+		DispatcherHelper.AsyncRunOnUI(() => {
+			this.ScanStatus = state;
+			this.ProgressStatus = state == TaskState.Complete ? ScanProgress2.QuickCompleted : ScanProgress2.QuickStop;
+			Messenger.Default.Send<object>(code == (int)ErrorCode.ERROR_SERVER_LOGOFF ? code : (int)state, ViewAction.ScanComplete);
+		});
+	}
+
+	private void OnNasScanEnd() {
+		DispatcherHelper.AsyncRunOnUI(() => this.IsShowNetError = this.ScanStatus != TaskState.Complete);
+	}
+
 	public bool IsSingleFileMenu {
 		get {
 			return ContextMenuMode == ContextMenuKind.SingleFile;

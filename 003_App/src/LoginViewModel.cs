@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using SytaRel.Models;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -186,4 +188,59 @@ public sealed class LoginViewModel : ViewModelBase
     }
 
     #endregion
+}
+
+/// <summary>
+/// A cloud drive's sign-in. The sign-in itself is the cloud service's own, done by the cloud
+/// engine; the engine answers with its code (0 signed in) and the account's name.
+/// </summary>
+public static class DiskInfo
+{
+    public static Tuple<int, string> GetDisk(AccountBind disk)
+    {
+        var result = CloudPipeClient.GetInstance().OpenCloudSession((int)disk.Type, LanguageSettings.GetLocalizedString("CloudLoginSuccess"), PipeCommand.Login);
+        if (result.Item1 == 0)
+        {
+            // Kept by provider number, as the cloud page reads it back at start.
+            disk.Account = result.Item2;
+            ReInfo.Instance.CloudLogins = ReInfo.Instance.CloudLogins ?? new Dictionary<int, string>();
+            ReInfo.Instance.CloudLogins[(int)disk.Type] = result.Item2;
+            ReInfo.Instance.Save();
+        }
+        return result;
+    }
+}
+
+/// <summary>
+/// The result of a cloud drive's sign-in, sent under LoginResultKey to the page that shows it.
+/// </summary>
+public static class CloudDiskAuthViewModel
+{
+    public static readonly object LoginResultKey = new object();
+
+    public sealed class NASLoginStatus
+    {
+        public int ErrorCode { get; set; }
+        public string Error { get; set; }
+    }
+}
+
+/// <summary>
+/// The cloud drives' page: after a sign-in the scan page of the drives is shown.
+/// </summary>
+public sealed class DiskFilesManage
+{
+    public static DiskFilesManage Instance { get; } = new DiskFilesManage();
+
+    public ScanTask MyDisk => ScanTask.Scan;
+}
+
+public sealed class NavigationService
+{
+    public static NavigationService Instance { get; } = new NavigationService();
+
+    public void SetNavigation(ScanTask task)
+    {
+        MainViewModel.Instance.NavigateTo(task);
+    }
 }

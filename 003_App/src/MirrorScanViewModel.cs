@@ -5,6 +5,7 @@ using App;
 using TS.MvvmLight.Command;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel;
 
 public sealed partial class MirrorScanViewModel : ViewModelBase2
 {
@@ -300,6 +301,35 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
   {
     public MirrorScanViewModel Owner;
     public Task<int> ScanTask;
+
+    /// <summary>
+    /// Asks the scan engine to copy the partition into the image file; blocks until it replies
+    /// with its code, progress arriving meanwhile through OnMirrorProgress.
+    /// </summary>
+    public int hhq()
+    {
+      return ScanPipeClient.GetInstance().SendBufferRequest(DataParser.FileToProtoBuf(null, Owner.MirrorPartition, Owner.MirrorPath));
+    }
+
+    /// <summary>
+    /// A cancel has already set Stop or Pause; only a job still marked Start takes the engine's
+    /// code: 0 completes it, any other ends it as a cancel does.
+    /// </summary>
+    public void kkb()
+    {
+      ScanPipeClient.GetInstance().RemoveProgressHandler(Owner.OnMirrorProgress);
+      if (Owner.CreateStatus != TaskState.Start)
+        return;
+      if (ScanTask.Result == 0)
+      {
+        Owner.Progress = 100.0;
+        Owner.CreateStatus = TaskState.Complete;
+      }
+      else
+      {
+        Owner.CancelMirror();
+      }
+    }
   }
 
   private sealed class ProgressCounter

@@ -3,15 +3,16 @@ public sealed class NasModule : ComponentBase
     private static NasModule _instance;
     private static readonly object _locker = new object();
 
-    public override string Name
+    // The module name is stored Base64-encoded and decoded on each read; the host names its pipes
+    // and arguments by it.
+    public override string ComponentName()
     {
-        // The module name is stored Base64-encoded and decoded on each read.
-        get { return PipeClientBase2.DecodeBase64("TmFzTW9kdWxl"); }
+        return PipeClientBase2.DecodeBase64("TmFzTW9kdWxl");
     }
 
-    public override int Priority
+    public override int Priority()
     {
-        get { return 50; }
+        return 50;
     }
 
     /// <summary>

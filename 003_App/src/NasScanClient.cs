@@ -13,6 +13,7 @@ using App;
 using SytaRel;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel.Enumerations;
 using SytaRel.Models.PipeMsg;
 
 public sealed partial class NasScanClient : PipeClientBase2
@@ -91,6 +92,10 @@ public sealed partial class NasScanClient : PipeClientBase2
         private set => Interlocked.Exchange(ref this._scanStatus, (long)value);
     }
 
+    // The thread running Connection; a Dispose from any other thread meanwhile is a cancel.
+    private volatile Thread _connectThread;
+    private volatile bool _connectCanceled;
+
     private NasScanClient()
     {
     }
@@ -155,7 +160,7 @@ public sealed partial class NasScanClient : PipeClientBase2
         return NativeMethods2.InstanceId ?? string.Empty;
     }
 
-    public override UInt32 NamedPipeBufferSize()
+    public override UInt32 GetBufferSize()
     {
         return 1024 * 1024;  // 1MB
     }
@@ -257,6 +262,55 @@ public sealed partial class NasScanClient : PipeClientBase2
         }
 
         return ErrorCode.ERROR_PARAM;
+    }
+
+    public ErrorCode Connection(string ip, string port, string account, string pwd, bool isRemembered, out Reason err)
+    {
+        if (!int.TryParse(port, out int value))
+        {
+            err = ToReason(ErrorCode.ERROR_START_SERVER);
+            return ErrorCode.ERROR_START_SERVER;
+        }
+        return Connection(ip, value, account, pwd, isRemembered, out err);
+    }
+
+    /// <summary>
+    /// Starts the NAS engine on the given server and reads its volumes (GetVolumes). A
+    /// successful connection is remembered by IP, with its password only if isRemembered.
+    /// </summary>
+    public ErrorCode Connection(string ip, int port, string account, string pwd, bool isRemembered, out Reason err)
+    {
+        _connectThread = Thread.CurrentThread;
+        _connectCanceled = false;
+        ErrorCode code = StartServer(new NASServerInfo { Ip = ip, Port = port, Account = account, Pwd = pwd });
+        if (code == ErrorCode.ERROR_NO)
+        {
+            code = ReceiveVolumes();
+        }
+        _connectThread = null;
+        err = _connectCanceled ? Reason.ERROR_CANCEL : ToReason(code);
+        if (err == Reason.ERROR_NO)
+        {
+            var connects = ReInfo.Instance.NasConnects ?? new List<NasConnect>();
+            connects.RemoveAll(r => string.Compare(r.IpAddress, ip, StringComparison.OrdinalIgnoreCase) == 0);
+            connects.Insert(0, new NasConnect { IpAddress = ip, Port = port.ToString(), Account = account, Pwd = isRemembered ? pwd : string.Empty, IsRemembered = isRemembered });
+            ReInfo.Instance.NasConnects = connects;
+            ReInfo.Instance.Save();
+        }
+        return code;
+    }
+
+    /// <summary>
+    /// The engine's codes that name a connection failure map to the Reason of that name; any
+    /// other failure to a value no Reason names.
+    /// </summary>
+    public static Reason ToReason(ErrorCode code)
+    {
+        if (code == ErrorCode.ERROR_NO)
+        {
+            return Reason.ERROR_NO;
+        }
+        return Enum.TryParse(code.ToString(), out Reason reason) && reason != Reason.ERROR_NO ? reason : (Reason)(-1);
     }
 
     [HandleProcessCorruptedStateExceptions]
@@ -861,7 +915,7 @@ public sealed partial class NasScanClient : PipeClientBase2
                     inPipe.Flush();
                     inPipe.WaitForPipeDrain();
 
-                    buff = new byte[NamedPipeBufferSize()];
+                    buff = new byte[GetBufferSize()];
                     // A single Read is treated as the whole reply, which holds up to the 1 MB
                     // buffer size.
                     int l = outPipe.Read(buff, 0, buff.Length);
@@ -893,7 +947,7 @@ public sealed partial class NasScanClient : PipeClientBase2
                 inPipe.Flush();
                 inPipe.WaitForPipeDrain();
 
-                buff = new byte[NamedPipeBufferSize()];
+                buff = new byte[GetBufferSize()];
                 int l = PrimaryPipe.Read(buff, 0, buff.Length);
                 string json = Encoding.UTF8.GetString(buff, 0, l);
                 pipe = json == null ? null : SerializableHelper.JsonDerialize<PipeMsg<T>>(json);
@@ -921,7 +975,7 @@ public sealed partial class NasScanClient : PipeClientBase2
                 inPipe.Flush();
                 inPipe.WaitForPipeDrain();
 
-                buff = new byte[NamedPipeBufferSize()];
+                buff = new byte[GetBufferSize()];
                 int l = SecondaryPipe.Read(buff, 0, buff.Length);
                 string json = Encoding.UTF8.GetString(buff, 0, l);
                 pipe = json == null ? null : SerializableHelper.JsonDerialize<PipeMsg<T>>(json);
@@ -940,6 +994,10 @@ public sealed partial class NasScanClient : PipeClientBase2
 
     public override void Dispose()
     {
+        if (_connectThread != null && _connectThread != Thread.CurrentThread)
+        {
+            _connectCanceled = true;
+        }
         // Marked stopped first so that pause, resume and status checks made while teardown is
         // running see Stop.
         ScanStatus = TaskState.Stop;
@@ -1036,5 +1094,10 @@ public sealed partial class NasScanClient : PipeClientBase2
     private sealed partial class UuidFilter
     {
         public string TargetUuid;
+
+        public bool dhz(NASVoume volume)
+        {
+            return volume.Uuid == TargetUuid;
+        }
     }
 }

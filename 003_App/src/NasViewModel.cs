@@ -234,6 +234,15 @@ public sealed partial class NasViewModel : ViewModelBase2
                                              { "Error",NasDevices.Count>0?"NoError": "NoNas"}
                                 });
     }
+    private void ExecuteManulConnectCommand()
+    {
+        // A connection typed by hand starts from an empty form.
+        Connect = new NasConnect();
+        ConnectionClear();
+        ConnectionTextChanged();
+        DisplayConnect = true;
+    }
+
     private void ConnectionClear()
     {
         IsConnectFailed = false;
@@ -258,7 +267,7 @@ public sealed partial class NasViewModel : ViewModelBase2
 
     private void ExecuteSSHNotOpenCommand()
     {
-        Messenger.Default.Send(HelpTopic.NasSSHdAlert);
+        Messenger.Default.Send(HelpTopic.SSHHelp);
     }
 
     private void ExecuteConnectCommand()
@@ -440,7 +449,7 @@ public sealed partial class NasViewModel : ViewModelBase2
         ScanState.SetPartitionType(DiskPartitionType.NAS);
         ScanState.IsEnhancedVideoScan = false;
         AnalyticsReporter2.ReportDiskSummary(volume.PartitionFileType, "NAS", "SendSourceType");
-        MainViewModel.Instance.NavigateTo(ScanTask.NasScan);
+        MainViewModel.Instance.NavigateTo(ScanTask.ScanNAS);
         DisplayConnect = false;
         DisplayNAS = false;
         // This resets the connection state after leaving, so reopening the form starts clean.

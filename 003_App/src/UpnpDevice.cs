@@ -9,7 +9,6 @@ using System.Net.NetworkInformation;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using SytaRel.Models;
-using SytaRel.XML;
 using System.Collections.Concurrent;
 using System.Linq;
 
@@ -90,6 +89,11 @@ public sealed class UpnpDevice : SelectedBindBase
     }
     #endregion
     /// <summary>
+    /// Where the SSDP search is sent: the UPnP multicast group unless a setting points it elsewhere.
+    /// </summary>
+    public static IPEndPoint SearchEndPoint = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+
+    /// <summary>
     /// Returns devices keyed by the responder's IPv4 address as text. Any failure outside a single
     /// device yields whatever was collected, possibly an empty dictionary.
     /// </summary>
@@ -105,14 +109,14 @@ public sealed class UpnpDevice : SelectedBindBase
             var localAddrs = GetLocalIPv4Addresses();
 
             string searchRequest = "M-SEARCH * HTTP/1.1\r\n" +
-                "ST: urn:schemas-upnp-org:service:RenderingControl:1\r\n" +
+                "ST: upnp:rootdevice\r\n" +
                 "MAN: \"ssdp:discover\"\r\n" +
                 "MX: 3\r\n" +
                 "HOST: 239.255.255.250:1900\r\n";
 
             IPAddress responseAddr = IPAddress.Parse("0.0.0.0");
             IPEndPoint anyEndPoint = new IPEndPoint(IPAddress.Parse("0.0.0.0"), 1900);
-            IPEndPoint upnpEndPoint = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+            IPEndPoint upnpEndPoint = SearchEndPoint;
 
             ParallelOptions parallelOptions = new ParallelOptions();
             // At most two network cards are probed at the same time.
@@ -127,6 +131,8 @@ public sealed class UpnpDevice : SelectedBindBase
                     // Binding to this card's own address makes the multicast search leave through
                     // that card. Port 0 lets the system pick a free port.
                     socket.Bind(new IPEndPoint(localAddress, 0));
+                    // Replies are awaited for the MX time; the timeout ends reception on this card.
+                    socket.ReceiveTimeout = 3000;
                     socket.SendTo(Encoding.ASCII.GetBytes(searchRequest), SocketFlags.None, upnpEndPoint);
 
                     byte[] requestData = new byte[512];
@@ -139,9 +145,9 @@ public sealed class UpnpDevice : SelectedBindBase
                             // ReceiveFrom overwrites this by ref with the sender's endpoint.
                             System.Net.EndPoint tempRemoteEP = anyEndPoint;
                             int count = socket.ReceiveFrom(requestData, ref tempRemoteEP);
-                            upnpEndPoint = tempRemoteEP as IPEndPoint;
+                            IPEndPoint remoteEndPoint = tempRemoteEP as IPEndPoint;
 
-                            if (count <= 0 || upnpEndPoint == null)
+                            if (count <= 0 || remoteEndPoint == null)
                             {
                                 break;
                             }
@@ -151,7 +157,7 @@ public sealed class UpnpDevice : SelectedBindBase
                             // Only root-device replies that carry a location header are recorded.
                             if (ddRespData.Contains("upnp:rootdevice") && ddRespData.Contains("location"))
                             {
-                                responseAddr = upnpEndPoint.Address;
+                                responseAddr = remoteEndPoint.Address;
                                 descriptions.TryAdd(responseAddr.ToString(), GetLocation(ddRespData, "location"));
                             }
                         }
@@ -241,10 +247,12 @@ public sealed class UpnpDevice : SelectedBindBase
                                 break;
                         }
                     }
-                    if ((ssdpObj.FriendlyName != null && ssdpObj.FriendlyName.ToLower().Contains("upnp://")) ||
+                    // Devices whose texts name an upnp:// address or whose maker is on the list above
+                    // (TVs, set-top boxes, cameras) are skipped; the rest are kept.
+                    if (!((ssdpObj.FriendlyName != null && ssdpObj.FriendlyName.ToLower().Contains("upnp://")) ||
                         (ssdpObj.ModelDescription != null && ssdpObj.ModelDescription.ToLower().Contains("upnp://")) ||
                         (ssdpObj.ModelType != null && ssdpObj.ModelType.ToLower().Contains("upnp://")) ||
-                        (ssdpObj.Manufacturer != null && filterItems.Any(x => ssdpObj.Manufacturer.ToLower().Contains(x))))
+                        (ssdpObj.Manufacturer != null && filterItems.Any(x => ssdpObj.Manufacturer.ToLower().Contains(x)))))
                     {
                         // Keys come from a dictionary, so no duplicate can reach Add.
                         adds.Add(upnp, ssdpObj);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ProtoBuf;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel.Models.Cloud;
 
 namespace SytaRel
 {
@@ -55,7 +56,8 @@ namespace SytaRel
 
         /// <summary>
         /// A request for a found file's data: the file as the engine sent it, under the partition
-        /// it was found on, to be written to the given path.
+        /// it was found on, to be written to the given path. Without a file it asks for the whole
+        /// partition (a disk image).
         /// </summary>
         public static byte[] FileToProtoBuf(DiskFile file, DiskPartition partition, string path)
         {
@@ -63,7 +65,7 @@ namespace SytaRel
             {
                 Uuid = partition?.Uuid,
                 MountPoint = partition?.MountPoint,
-                FullPath = file.FullPath,
+                FullPath = file?.FullPath,
                 Dest = path,
                 File = file
             });

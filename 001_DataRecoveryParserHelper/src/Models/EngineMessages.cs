@@ -52,22 +52,6 @@ namespace SytaRel.Models
         public long TotalFileSize { get; set; }
     }
 
-    [ProtoContract]
-    public class PhoneInfo
-    {
-        [ProtoMember(1)]
-        public string Id { get; set; }
-        [ProtoMember(2)]
-        public string Name { get; set; }
-    }
-
-    [ProtoContract]
-    public class PhoneInfoList
-    {
-        [ProtoMember(1)]
-        public List<PhoneInfo> Phones { get; set; }
-    }
-
     /// <summary>
     /// The NAS engine's status, progress and, in a scan buffer, a batch of found files.
     /// </summary>
@@ -102,5 +86,24 @@ namespace SytaRel.Models
     {
         [ProtoMember(1)]
         public List<NASVoume> Volumes { get; set; }
+    }
+}
+
+namespace SytaRel.Models.Cloud
+{
+    [ProtoContract]
+    public class PhoneInfo
+    {
+        [ProtoMember(1)]
+        public int Id { get; set; }
+        [ProtoMember(2)]
+        public string Name { get; set; }
+    }
+
+    [ProtoContract]
+    public class PhoneInfoList
+    {
+        [ProtoMember(1)]
+        public List<PhoneInfo> Phones { get; set; }
     }
 }

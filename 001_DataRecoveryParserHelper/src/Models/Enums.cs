@@ -37,7 +37,18 @@ namespace SytaRel.Models
         ICloudPhoto,
         ICloudVideo,
         ICloudNoteAttach,
-        ICloudCalendarAttach
+        ICloudCalendarAttach,
+        DiskImage,
+        VirtualDiskImage,
+        OtherImage,
+        Mirror,
+        NAS,
+        iCloudContact,
+        iCloudNote,
+        iCloudReminder,
+        iCloudCalendar,
+        iCloudSafari,
+        iCloudCalendarEvent
     }
 
     /// <summary>
@@ -51,7 +62,14 @@ namespace SytaRel.Models
         FILE_INFO_BACKUP_SCAN,
         FILE_INFO_MP4_SCAN,
         ICLOUD_PHOTO_SCAN,
-        ICLOUD_VIDEO_SCAN
+        ICLOUD_VIDEO_SCAN,
+        ICloudDisk,
+        ICloudContact,
+        ICloudNote,
+        ICloudUrl,
+        ICloudReminder,
+        ICloudCalendar,
+        ICloudCalendarEvent
     }
 
     public enum TagsType

@@ -10,6 +10,8 @@ namespace SytaRel.Enumerations
         ERROR_SSH_LOGIN_FAIL,
         ERROR_CAN_NOT_REACH,
         ERROR_NET_IS_UNCONNECTED,
-        ERROR_INVALID_HOST
+        ERROR_INVALID_HOST,
+        ERROR_TIMEOUT,
+        ERROR_CANCEL
     }
 }

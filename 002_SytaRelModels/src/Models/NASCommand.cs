@@ -34,6 +34,14 @@ namespace SytaRel.Models
     [ProtoContract]
     public class NASServerInfo
     {
+        [ProtoMember(1)]
+        public string Ip { get; set; }
+        [ProtoMember(2)]
+        public int Port { get; set; }
+        [ProtoMember(3)]
+        public string Account { get; set; }
+        [ProtoMember(4)]
+        public string Pwd { get; set; }
     }
 
     [ProtoContract]

@@ -217,6 +217,7 @@ namespace App
         Manual,
         Auto,
         AutoAfterManual,
+        None,
     }
 
     public enum TemplateSource : byte
@@ -308,6 +309,13 @@ namespace App
         ERROR_DISK_HAS_SHIFTED = 1908,
         ERROR_SHARED_MEMORY = 1909,
         ERROR_BUFFER_TOO_LARGE = 1910,
+        ERROR_SERVER_LOGOFF,
+        ERROR_TIMEOUT,
+        ERROR_UNKNOW,
+        ERROR_SMB_LOGIN_FAIL,
+        ERROR_SSH_LOGIN_FAIL,
+        ERROR_CAN_NOT_REACH,
+        ERROR_INVALID_HOST,
     }
 
     public enum ExportMode : byte
@@ -379,6 +387,7 @@ namespace App
         Device,
         SMS,
         Phone,
+        PhoneReset,
     }
 
     public enum ChatStatus : byte
@@ -421,6 +430,8 @@ namespace App
         Dropbox,
         OneDrive,
         iCloud,
+        WeChat,
+        QQ,
     }
 
     public enum ContactField : byte
@@ -457,6 +468,7 @@ namespace App
         CloudLogin,
         ICloudCode,
         SSHHelp,
+        NasConnected,
     }
 
     public enum PartitionState
@@ -487,6 +499,9 @@ namespace App
         Decrypting,
         Success,
         Failed,
+        CancelForPassword,
+        CancelForSuccess,
+        CancelForFailure,
     }
 
     public enum FolderShortcut : byte

@@ -94,6 +94,6 @@ namespace SytaRel.Models.Cloud
     public class ICloudType : SelectedBindBase
     {
         public ICloudTypeNumber Type { get; set; }
-        public int Number { get; set; }
+        public int? Number { get; set; }
     }
 }
