@@ -8,11 +8,9 @@ using System.Windows.Shell;
 using SytaRel.Models;
 using SytaRel.Models.Cloud;
 using SytaRel.Helper;
-using ValbeRia.Manages;
 using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
 using TS.MvvmLight.Threading;
-using SytaRel.XML;
 using App;
 
 public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
@@ -994,8 +992,8 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Computer)) scanTypes.Add(FileScanType.ICloudDisk);
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.PhotoAndVideo))
       {
-         scanTypes.Add(FileScanType.ICloudPhoto);
-         scanTypes.Add(FileScanType.ICloudVideo);
+         scanTypes.Add(FileScanType.ICLOUD_PHOTO_SCAN);
+         scanTypes.Add(FileScanType.ICLOUD_VIDEO_SCAN);
       }
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Contact)) scanTypes.Add(FileScanType.ICloudContact);
       if (dicICloudTypeNumbers.ContainsKey(ICloudTypeNumber.Note))
@@ -1045,10 +1043,10 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
          case FileScanType.ICloudDisk:
             icloudType = DiskPartitionType.Cloud;
             break;
-         case FileScanType.ICloudPhoto:
+         case FileScanType.ICLOUD_PHOTO_SCAN:
             icloudType = DiskPartitionType.ICloudPhoto;
             break;
-         case FileScanType.ICloudVideo:
+         case FileScanType.ICLOUD_VIDEO_SCAN:
             icloudType = DiskPartitionType.ICloudVideo;
             break;
          case FileScanType.ICloudContact:

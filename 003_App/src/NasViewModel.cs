@@ -234,6 +234,15 @@ public sealed partial class NasViewModel : ViewModelBase2
                                              { "Error",NasDevices.Count>0?"NoError": "NoNas"}
                                 });
     }
+    private void ExecuteManulConnectCommand()
+    {
+        // A connection typed by hand starts from an empty form.
+        Connect = new NasConnect();
+        ConnectionClear();
+        ConnectionTextChanged();
+        DisplayConnect = true;
+    }
+
     private void ConnectionClear()
     {
         IsConnectFailed = false;
@@ -258,7 +267,7 @@ public sealed partial class NasViewModel : ViewModelBase2
 
     private void ExecuteSSHNotOpenCommand()
     {
-        Messenger.Default.Send(HelpTopic.NasSSHdAlert);
+        Messenger.Default.Send(HelpTopic.SSHHelp);
     }
 
     private void ExecuteConnectCommand()

@@ -107,7 +107,16 @@ namespace SytaRel.Models
         FolderEachFile,
         FileDataBase,
         UnknownLostPartition,
-        Mirror
+        Mirror,
+        DiskImage,
+        VirtualDiskImage,
+        OtherImage,
+        iCloudContact,
+        iCloudNote,
+        iCloudReminder,
+        iCloudCalendar,
+        iCloudSafari,
+        iCloudCalendarEvent
     }
 
     /// <summary>
@@ -142,7 +151,14 @@ namespace SytaRel.Models
         ScanType_0x21 = 0x21,
         ScanType_0x24 = 0x24,
         ScanType_0x27 = 0x27,
-        ScanType_0x6E = 0x6E
+        ScanType_0x6E = 0x6E,
+        ICloudDisk,
+        ICloudContact,
+        ICloudNote,
+        ICloudUrl,
+        ICloudReminder,
+        ICloudCalendar,
+        ICloudCalendarEvent
     }
 
     public enum TagsType

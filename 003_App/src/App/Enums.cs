@@ -226,6 +226,7 @@ namespace App
         Manual,
         Auto,
         AutoAfterManual,
+        None,
     }
 
     public enum TemplateSource : byte
@@ -317,6 +318,13 @@ namespace App
         ERROR_DISK_HAS_SHIFTED = 1908,
         ERROR_SHARED_MEMORY = 1909,
         ERROR_BUFFER_TOO_LARGE = 1910,
+        ERROR_SERVER_LOGOFF,
+        ERROR_TIMEOUT,
+        ERROR_UNKNOW,
+        ERROR_SMB_LOGIN_FAIL,
+        ERROR_SSH_LOGIN_FAIL,
+        ERROR_CAN_NOT_REACH,
+        ERROR_INVALID_HOST,
     }
 
     public enum ExportMode : byte
@@ -431,6 +439,8 @@ namespace App
         Dropbox,
         OneDrive,
         iCloud,
+        WeChat,
+        QQ,
     }
 
     public enum ContactField : byte
@@ -467,6 +477,7 @@ namespace App
         CloudLogin,
         ICloudCode,
         SSHHelp,
+        NasConnected,
     }
 
     public enum PartitionState
@@ -497,6 +508,9 @@ namespace App
         Decrypting,
         Success,
         Failed,
+        CancelForPassword,
+        CancelForSuccess,
+        CancelForFailure,
     }
 
     public enum FolderShortcut : byte
