@@ -355,6 +355,10 @@ public sealed partial class ConfigManager
                     if (localInfo != null)
                         GetInstance().SetConfig(localInfo);
                 }
+                else
+                {
+                    SaveDefaultConfig();
+                }
                 var baseUrl = App.AppConfig.Instance.DownloadConfigUrl;
                 if (string.IsNullOrWhiteSpace(baseUrl))
                     return;

@@ -227,14 +227,20 @@ namespace App {
         }
         
         /// <summary>
-        /// Sets up logging and crash handling, the embedded-assembly resolver, ends instances
-        /// left behind, then the UI dispatcher, language and theme before the main window shows.
+        /// Sets up logging and crash handling and the embedded-assembly resolver, stops when the
+        /// deployed files fail their check, ends instances left behind, starts the settings
+        /// update, then the UI dispatcher, language and theme before the main window shows.
         /// </summary>
         private void RunEntry(string[] args) {
             ScanState.StartTime = System.DateTime.UtcNow;
             this.RegisterExceptionHandlers();
             System.AppDomain.CurrentDomain.AssemblyResolve += this.ResolveEmbeddedAssembly;
+            if (!ExceptionFilters.CheckDeployedFiles()) {
+                this.Shutdown();
+                return;
+            }
             this.KillOtherInstances();
+            ConfigManager.CheckForUpdates();
             TS.MvvmLight.Threading.DispatcherHelper.Initialize();
             LanguageSettings.Instance.InitLanguage();
             ThemeManager.Instance.LoadTheme();
