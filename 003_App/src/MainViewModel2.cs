@@ -1998,7 +1998,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Titlebar, AnalyticsEvent.Titlebar_Click_Share, null);
 		AppInfo.Instance.FreeShareSize = ConfigManager.GetInstance().GetFreeShareSize();
 		IsFreeShared = AppInfo.Instance.IsFreeShared;
-		Messenger.Default.Send<ScanGuideKind>(ScanGuideKind.FreeShare);
+		Messenger.Default.Send<ScanGuideKind>(ScanGuideKind.FreeShareGuide);
 	}
 
 	[SecurityCritical]

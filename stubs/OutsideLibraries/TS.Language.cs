@@ -48,9 +48,9 @@ namespace TS.Language
         public List<LanguageItemInfo> Languages { get; private set; } = new List<LanguageItemInfo>();
 
         /// <summary>
-        /// The current language's name as the program stores it: its culture name.
+        /// The current language as the program stores it: its two-letter name in capitals.
         /// </summary>
-        public string RegLanName => CurrentLanguage.Culture.Name;
+        public string RegLanName => CurrentLanguage.Culture.TwoLetterISOLanguageName.ToUpperInvariant();
 
         /// <summary>
         /// Takes as languages the files under the folder whose names are culture names

@@ -1,0 +1,157 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using App;
+using SytaRel.Models;
+using TS.MvvmLight.Threading;
+
+/// <summary>
+/// The message handlers and background steps of the main window's view model.
+/// </summary>
+public sealed partial class MainViewModel2
+{
+	/// <summary>
+	/// The system partition holds the program's temporary files: they are deleted without being
+	/// overwritten there, so freed space the user may still recover stays as it is.
+	/// </summary>
+	private static bool doq(DiskPartition partition)
+	{
+		return partition.IsSystemPartition;
+	}
+
+	/// <summary>
+	/// Reads the disks again after a device change; false when they can't be read.
+	/// </summary>
+	private bool dor()
+	{
+		return DiskScanner.Instance.LoadDisks();
+	}
+
+	private void jxw()
+	{
+		if (!DiskScanner.Instance.LoadDisks())
+		{
+			DispatcherHelper.AsyncRunOnUI(ShowRaidFailTips);
+		}
+	}
+
+	/// <summary>
+	/// The start-up load: the disk list.
+	/// </summary>
+	private bool jxt()
+	{
+		return DiskScanner.Instance.LoadDisks();
+	}
+
+	private void dos()
+	{
+		Buy(null);
+	}
+
+	private sealed partial class LanguageRefreshContext
+	{
+		internal void dma(TaskEvent eventKind) => owner.ShowTopTips(eventKind);
+		internal void dma(HelpTopic topic) => owner.SetTips(null, topic);
+		internal void dma(ProgressKind kind) => owner.SetSecondTips(null, kind);
+		internal void dma(DeviceEvent eventKind) => owner.OnDeviceChanged(eventKind);
+
+		internal void dma(ScanGuideKind kind)
+		{
+			owner.GuideTipsObject = null;
+			owner.GuideTipsType = kind;
+		}
+
+		internal void dma(bool enable) => owner.EnableMain = enable;
+		internal void dmb(bool enable) => owner.EnableHistory = enable;
+		internal void dmc(bool cover) => owner.IsCoverMenu = cover;
+		internal void dmd(bool refresh) => owner.DisplayRaidGuide();
+		internal void dme(bool isExpired) => owner.ResetICloud(isExpired);
+
+		internal void dma(ViewAction action) => owner.CancelTips();
+		internal void dmb(ViewAction action) => owner.CancelSecondTips();
+		internal void dmc(ViewAction action) => owner.CancelTopTips();
+		internal void dmd(ViewAction action) => owner.CancelGuideTips();
+		internal void dme(ViewAction action) => owner.ShowGuide(isArrival: false, reportDisk: false);
+		internal void dmf(ViewAction action) => owner.DisplayRaidGuide();
+
+		internal void dma(object tip) => owner.SetTips(tip, HelpTopic.ScanFileType);
+		internal void dmb(object tip) => owner.SetTips(tip, HelpTopic.ScanBackup);
+		internal void dmc(object tip) => owner.SetTips(tip, HelpTopic.SelectMirror);
+		internal void dmd(object tip) => owner.SetTips(tip, HelpTopic.OpenBitLock);
+		internal void dme(object tip) => owner.SetTips(tip, HelpTopic.OpenLastScan);
+		internal void dmf(object tip) => owner.SetTips(tip, HelpTopic.PreviewRepairFile);
+		internal void dmg(object tip) => owner.SetTips(tip, HelpTopic.AdvancedRepair);
+		internal void dmh(object tip) => owner.SetTips(tip, HelpTopic.CloudLogin);
+		internal void dmi(object tip) => owner.SetTips(tip, HelpTopic.ICloudCode);
+		internal void dmj(object tip) => owner.SetSecondTips(tip, ProgressKind.RepairProgress);
+		internal void dmk(object tip) => owner.SetSecondTips(tip, ProgressKind.HistoryProgress);
+		internal void dml(object tip) => owner.SetSecondTips(tip, ProgressKind.DiscountCodeExit);
+		internal void dmm(object tip) => owner.SetSecondTips(tip, ProgressKind.FreeBuy);
+		internal void dmn(object tip) => owner.SetTopTips(tip, TaskEvent.ScanComplete);
+
+		/// <summary>
+		/// Whether the licence is in place, read off the UI thread after start-up.
+		/// </summary>
+		internal bool dma() => PurchaseFlow.HasEntitlement();
+	}
+
+	private sealed partial class LoginContext
+	{
+		internal void dnl()
+		{
+			try
+			{
+				owner.owner.IsRegsitered = resultTask.Result;
+			}
+			catch
+			{
+			}
+		}
+	}
+
+	private sealed partial class TopTipsContext
+	{
+		internal void dmw() => owner.SetTopTips(null, eventKind);
+	}
+
+	private sealed partial class ConnectionStateTracker
+	{
+		/// <summary>
+		/// After a removal (isConnected) or an arrival the disks are read again: the scanned
+		/// partition's disk being there or not tells whether the device is connected.
+		/// </summary>
+		internal void dlt()
+		{
+			Thread.Sleep(1000);
+			DiskScanner.Instance.LoadDisks();
+			DiskPartition partition = DiskScanner.Instance.CurrentScanPartition;
+			owner.IsDeviceDisconnected = partition == null || DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex) == null;
+		}
+
+		internal void dlu()
+		{
+			owner.IsDisconnected = false;
+			owner.ShowTopTips(owner.IsDeviceDisconnected ? TaskEvent.DeviceDisconnect : TaskEvent.DeviceReconnect);
+		}
+	}
+
+	private sealed partial class LoginEventContext
+	{
+		internal void dpf() => owner.Logined = MainViewModel.Instance.IsLogined;
+	}
+
+	private sealed partial class FreeShareStarter
+	{
+		/// <summary>
+		/// Moves the start-up progress to 40 while the disks load.
+		/// </summary>
+		internal void dnb()
+		{
+			while (!startTask.IsCompleted && owner.HotProgress < 40)
+			{
+				owner.HotProgress += 1;
+				Thread.Sleep(50);
+			}
+		}
+	}
+}
