@@ -54,3 +54,57 @@ internal sealed class DiskFileBuckets
         return GetFirstBucket().Count > 0 || GetSecondBucket().Count > 0 || GetThirdBucket().Count > 0;
     }
 }
+
+/// <summary>
+/// One group of the quick analysis: its files (each once) and their total size; the index a file
+/// is added under counts it in one of the group's sub-groups.
+/// </summary>
+public sealed class DiskFileBucket : TS.MvvmLight.ViewModelBase
+{
+    private readonly List<DiskFile> files = new List<DiskFile>();
+    private readonly HashSet<int> fileIds = new HashSet<int>();
+    private readonly int[] groupCounts;
+    private bool isSelected;
+
+    internal DiskFileBucket(int kind, int groupCount)
+    {
+        Kind = kind;
+        groupCounts = new int[groupCount];
+    }
+
+    public int Kind { get; }
+
+    public List<DiskFile> Files => files;
+
+    public int Count => files.Count;
+
+    public long TotalBytes { get; private set; }
+
+    public bool HasFiles => files.Count > 0;
+
+    public bool IsSelected
+    {
+        get { return isSelected; }
+        set
+        {
+            if (isSelected != value)
+            {
+                isSelected = value;
+                RaisePropertyChanged(nameof(IsSelected));
+            }
+        }
+    }
+
+    internal void bty(DiskFile file, int groupIndex)
+    {
+        if (groupIndex >= 0 && groupIndex < groupCounts.Length)
+        {
+            groupCounts[groupIndex]++;
+        }
+        if (fileIds.Add(file.Id))
+        {
+            files.Add(file);
+            TotalBytes += (long)(file.Size ?? 0);
+        }
+    }
+}

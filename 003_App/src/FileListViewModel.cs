@@ -911,7 +911,7 @@ public class FileListViewModel : ViewModelBase2
                 if (diskFile.ScanType == FileScanType.DeepScan || diskFile.ScanType == FileScanType.MergeScan)
                 {
                     ds = new ObservableCollection<DiskFile>(DataSource?.Source?
-                                                            .Where(a => a.DiskData.IsTypeFile)
+                                                            .Where(a => a.DiskData is DiskFile)
                                                             .GroupBy(a => a.DiskData.Signature)
                                                             .SelectMany(a => a.Select(b => b.DiskData as DiskFile)));
                 }
@@ -1065,7 +1065,7 @@ public class FileListViewModel : ViewModelBase2
         }
 
         DataParseHelper.IsUpdateDataing = true;
-        if (ScanStatus == TaskState.None)
+        if (ScanStatus == TaskState.Start)
         {
             scanTimer?.Stop();
         }
@@ -1077,7 +1077,7 @@ public class FileListViewModel : ViewModelBase2
 
         IsQuerying = false;
         DataParseHelper.IsUpdateDataing = false;
-        if (ScanStatus == TaskState.None)
+        if (ScanStatus == TaskState.Start)
         {
             scanTimer?.Start();
         }
@@ -1099,7 +1099,7 @@ public class FileListViewModel : ViewModelBase2
             switch (sortMemberPath)
             {
                 case nameof(DiskFolder.Id):
-                case nameof(DiskFolder.Name):
+                case nameof(DiskFolder.DiskName):
                     if (direction != ListSortDirection.Descending)
                     {
                         Fendo2 = files.OrderBy(a => a.DiskData.DiskName);
@@ -1224,13 +1224,12 @@ public class FileListViewModel : ViewModelBase2
         ParallelQuery<DiskBase> files = DataParseHelper.ParseFiles(folder.ChildFileIds)
             .AsParallel()
             .WithDegreeOfParallelism(degree)
-            .Where(a => a != null)
-            .Select(a => a.DiskData);
+            .Where(a => a != null);
         OrderedParallelQuery<DiskBase> Fendo2 = null;
         switch (sortMemberPath)
         {
             case nameof(DiskFolder.Id):
-            case nameof(DiskFolder.Name):
+            case nameof(DiskFolder.DiskName):
                 if (direction != ListSortDirection.Descending)
                 {
                     Fendo2 = files.OrderBy(a => a.DiskName);
@@ -1444,13 +1443,12 @@ public class FileListViewModel : ViewModelBase2
         ParallelQuery<DiskBase> files = DataParseHelper.ParseFiles(folder.ChildFileIds)
             .AsParallel()
             .WithDegreeOfParallelism(degree)
-            .Where(a => a != null)
-            .Select(a => a.DiskData);
+            .Where(a => a != null);
         OrderedParallelQuery<DiskBase> Fendo2 = null;
         switch (sortMemberPath)
         {
             case nameof(DiskFolder.Id):
-            case nameof(DiskFolder.Name):
+            case nameof(DiskFolder.DiskName):
                 if (direction != ListSortDirection.Descending)
                 {
                     Fendo2 = files.OrderBy(a => a.DiskName);
@@ -1611,6 +1609,37 @@ public class FileListViewModel : ViewModelBase2
     private void OpenFilter()
     {
         AnalyticsReporter2.kge();
+        LoadFilterLists();
+    }
+
+    /// <summary>
+    /// Fills each filter group with the scan's choices and their counts; a group with checked
+    /// choices keeps them.
+    /// </summary>
+    protected void LoadFilterLists()
+    {
+        foreach (FilterItem item in FilterItems)
+        {
+            switch (item.Condition)
+            {
+                case CommonFilterCondition<FileStatusFilter> c when !c.HasCheckedItems:
+                    c.Items = FilterConverter.GetFileStatusFilter();
+                    break;
+                case ChildFilterCondition<FileTypeFilter> c when !c.HasCheckedItems:
+                    c.Items = FilterConverter.GetFileTypeFilter();
+                    break;
+                case CommonFilterCondition<DateTimeFilter> c when !c.HasCheckedItems:
+                    c.Items = FilterConverter.GetDateTimeFilter();
+                    break;
+                case CommonFilterCondition<FileSizeFilter> c when !c.HasCheckedItems:
+                    c.Items = FilterConverter.GetFileSizeFilter();
+                    break;
+                case ChildFilterCondition<FileTagsFilter> c when !c.HasCheckedItems:
+                    c.Items = FilterConverter.GetFileTagsFilter();
+                    break;
+            }
+        }
+        RaisePropertyChanged(nameof(FilterItems));
     }
 
     /// <summary>
@@ -1835,17 +1864,17 @@ public class FileListViewModel : ViewModelBase2
 
             if (statusCondition != null && statusCondition.HasCheckedItems)
             {
-                filterCondition.FileStatusType = FilterConverter.GetFilterFileStatus(statusCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                filterCondition.FileStatusType = FilterConverter.GetFilterFileStatus(statusCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Name).ToList());
             }
 
             if (sizeCondition != null && sizeCondition.HasCheckedItems)
             {
-                filterCondition.FileSizeType = FilterConverter.GetFilterFileSize(sizeCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                filterCondition.FileSizeType = FilterConverter.GetFilterFileSize(sizeCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Name).ToList());
             }
 
             if (dateCondition != null && dateCondition.HasCheckedItems)
             {
-                filterCondition.ModifyTimeType = FilterConverter.GetFilterModifyTime(dateCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                filterCondition.ModifyTimeType = FilterConverter.GetFilterModifyTime(dateCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Name).ToList());
                 // Only the first checked date entry supplies the start and end times, even when
                 // several are checked.
                 DateTimeFilter dateFilter = dateCondition.Items.FirstOrDefault(a => a.IsChecked == true);
@@ -1858,7 +1887,7 @@ public class FileListViewModel : ViewModelBase2
 
             if (typeCondition != null && typeCondition.HasCheckedItems)
             {
-                filterCondition.FileType = FilterConverter.GetFilterFileType(typeCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                filterCondition.FileType = FilterConverter.GetFilterFileType(typeCondition.Items.Where(a => a.IsChecked != false).Select(a => a.Name).ToList());
                 foreach (FileTypeFilter typeFilter in typeCondition.Items)
                 {
                     if (filterCondition.FileTypeDic == null)
@@ -1890,7 +1919,7 @@ public class FileListViewModel : ViewModelBase2
 
             if (tagsCondition != null && tagsCondition.HasCheckedItems)
             {
-                filterCondition.TagsType = FilterConverter.GetFilterTagsType(tagsCondition.Items.Where(a => a.IsChecked == true).Select(a => a.Type).ToList());
+                filterCondition.TagsType = FilterConverter.GetFilterTagsType(tagsCondition.Items.Where(a => a.IsChecked != false).Select(a => a.Name).ToList());
                 foreach (FileTagsFilter tagsFilter in tagsCondition.Items)
                 {
                     if (filterCondition.TagDic == null)
@@ -1974,6 +2003,221 @@ public class FileListViewModel : ViewModelBase2
     }
 
     protected virtual void FindFromRightMenu(object o)
+    {
+    }
+}
+
+/// <summary>
+/// Base of the scan results pages: the scan's state and progress, the type-folder tree, and the
+/// page's commands (back, pause, resume, stop, refresh, item clicks), whose hooks the pages
+/// override. Pause, resume and stop go to the scanner.
+/// </summary>
+public abstract class ScanViewModelBase : FileListViewModel
+{
+    /// <summary>
+    /// The folder whose list is shown.
+    /// </summary>
+    protected DiskFolder dfz;
+    /// <summary>
+    /// When the scan started (UTC).
+    /// </summary>
+    protected DateTime dfx;
+    /// <summary>
+    /// The last-result event is still to be reported.
+    /// </summary>
+    protected bool dgd = true;
+
+    private NodeKind _currTreeType;
+    private List<DiskFolder> _diskTypeFolders;
+    private bool _enableLoadResult;
+    private bool _isLookFastScan;
+    private bool _isOnlyFastScan;
+    private bool _isOnlyCombineScan;
+    private bool _isHasDeepScan;
+    private bool _enableSmallMemory;
+    private bool _isAIScanReportAvailable;
+    private long _isExitingApp;
+    private long _needUpdateFile;
+    private double _scanProgress;
+    private double _scanItemSize;
+
+    public DelegateCommand ExecuteScanPrompt => new DelegateCommand(OnScanPromptRequested);
+    public DelegateCommand ExecuteStopScan => new DelegateCommand(OnStopScanRequested);
+    public DelegateCommand ExecutePauseScan => new DelegateCommand(PauseScan);
+    public DelegateCommand ExecuteResumeScan => new DelegateCommand(ResumeScan);
+    public DelegateCommand ExecuteRefresh => new DelegateCommand(OnRefreshRequested);
+    public DelegateCommand<object> ExecuteFileItemSelected => new DelegateCommand<object>(OnFileItemSelected);
+    public DelegateCommand<object> ExecuteFolderItemSelected => new DelegateCommand<object>(OnFolderItemSelected);
+    public DelegateCommand<object> ExecuteTypeFolderSelected => new DelegateCommand<object>(__n18e27e8a479dddbe149975e0);
+    public DelegateCommand<object> ExecuteAsyncItem => new DelegateCommand<object>(ExecuteAsyncItemAction);
+
+    public NodeKind CurrTreeType
+    {
+        get { return _currTreeType; }
+        set { if (_currTreeType != value) { _currTreeType = value; RaisePropertyChanged(nameof(CurrTreeType)); } }
+    }
+
+    public List<DiskFolder> DiskTypeFolders
+    {
+        get { return _diskTypeFolders; }
+        set { if (_diskTypeFolders != value) { _diskTypeFolders = value; RaisePropertyChanged(nameof(DiskTypeFolders)); } }
+    }
+
+    public bool EnableLoadResult
+    {
+        get { return _enableLoadResult; }
+        set { if (_enableLoadResult != value) { _enableLoadResult = value; RaisePropertyChanged(nameof(EnableLoadResult)); } }
+    }
+
+    public bool IsLookFastScan
+    {
+        get { return _isLookFastScan; }
+        set { if (_isLookFastScan != value) { _isLookFastScan = value; RaisePropertyChanged(nameof(IsLookFastScan)); } }
+    }
+
+    public bool IsOnlyFastScan
+    {
+        get { return _isOnlyFastScan; }
+        set { if (_isOnlyFastScan != value) { _isOnlyFastScan = value; RaisePropertyChanged(nameof(IsOnlyFastScan)); } }
+    }
+
+    public bool IsOnlyCombineScan
+    {
+        get { return _isOnlyCombineScan; }
+        set { if (_isOnlyCombineScan != value) { _isOnlyCombineScan = value; RaisePropertyChanged(nameof(IsOnlyCombineScan)); } }
+    }
+
+    public bool IsHasDeepScan
+    {
+        get { return _isHasDeepScan; }
+        set { if (_isHasDeepScan != value) { _isHasDeepScan = value; RaisePropertyChanged(nameof(IsHasDeepScan)); } }
+    }
+
+    public bool EnableSmallMemory
+    {
+        get { return _enableSmallMemory; }
+        set { if (_enableSmallMemory != value) { _enableSmallMemory = value; RaisePropertyChanged(nameof(EnableSmallMemory)); } }
+    }
+
+    public bool IsAIScanReportAvailable
+    {
+        get { return _isAIScanReportAvailable; }
+        set { if (_isAIScanReportAvailable != value) { _isAIScanReportAvailable = value; RaisePropertyChanged(nameof(IsAIScanReportAvailable)); } }
+    }
+
+    /// <summary>
+    /// Whether the AI help for the results is switched on.
+    /// </summary>
+    public bool QueryAISetting => App.MainViewModel.Instance.EnableAIScan;
+
+    /// <summary>
+    /// Set from the window's closing and the login handlers, read on scan threads.
+    /// </summary>
+    public bool IsExitingApp
+    {
+        get { return Interlocked.Read(ref _isExitingApp) == 1; }
+        set { Interlocked.Exchange(ref _isExitingApp, value ? 1 : 0); RaisePropertyChanged(nameof(IsExitingApp)); }
+    }
+
+    /// <summary>
+    /// Set by the scan callback, cleared by the refresh timer.
+    /// </summary>
+    public bool NeedUpdateFile
+    {
+        get { return Interlocked.Read(ref _needUpdateFile) == 1; }
+        set { Interlocked.Exchange(ref _needUpdateFile, value ? 1 : 0); }
+    }
+
+    public double ScanProgress
+    {
+        get { return _scanProgress; }
+        set { if (_scanProgress != value) { _scanProgress = value; RaisePropertyChanged(nameof(ScanProgress)); } }
+    }
+
+    public double ScanItemSize
+    {
+        get { return _scanItemSize; }
+        set { if (_scanItemSize != value) { _scanItemSize = value; RaisePropertyChanged(nameof(ScanItemSize)); } }
+    }
+
+    protected void SetProgressBarValue(double value)
+    {
+        ScanProgress = value;
+    }
+
+    private void PauseScan()
+    {
+        if (ScanStatus != TaskState.Start)
+        {
+            return;
+        }
+        DiskScanner.Instance.PauseScan();
+        ScanStatus = TaskState.Pause;
+    }
+
+    private void ResumeScan()
+    {
+        if (ScanStatus != TaskState.Pause)
+        {
+            return;
+        }
+        DiskScanner.Instance.ResumeScan();
+        ScanStatus = TaskState.Start;
+    }
+
+    /// <summary>
+    /// Stops a running scan off the calling thread, waiting up to 5 s for it, then runs action.
+    /// </summary>
+    protected async Task StopScanAsync(Action action)
+    {
+        if (DiskScanner.Instance.IsScaning)
+        {
+            await Task.Factory.StartNew(() =>
+            {
+                DiskScanner.Instance.StopScan();
+                for (int count = 5; DiskScanner.Instance.IsScaning && count > 0; count--)
+                {
+                    Thread.Sleep(1000);
+                }
+            }, TaskCreationOptions.PreferFairness);
+        }
+        action?.Invoke();
+    }
+
+    protected virtual void OnScanPromptRequested()
+    {
+    }
+
+    protected virtual void OnStopScanRequested()
+    {
+        StopScanAsync(null);
+    }
+
+    protected virtual void OnRefreshRequested()
+    {
+    }
+
+    public virtual void OnFileItemSelected(object item)
+    {
+        HandleItemSelection(item as DiskFile);
+    }
+
+    public virtual void OnFolderItemSelected(object item)
+    {
+        HandleItemSelection(item as DiskFolder);
+    }
+
+    /// <summary>
+    /// A check box of the tree or list changed: the pages spread it to children and parents.
+    /// </summary>
+    public virtual void ExecuteAsyncItemAction(object item)
+    {
+    }
+
+    /// <summary>
+    /// A type folder was clicked: the pages load its list.
+    /// </summary>
+    protected virtual void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
     {
     }
 }

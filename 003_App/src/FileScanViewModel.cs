@@ -171,7 +171,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             // view model is built again in the same process.
             AnalyticsReporter.RemoveLoginHandler(OnLoginStateChanged);
             AnalyticsReporter.AddLoginHandler(OnLoginStateChanged);
-            this.CurrTreeType = NodeKind.FileType;
+            this.CurrTreeType = NodeKind.TypeFolder;
             ScanState.SetScanTarget(CurrTreeType);
             this.UserName = CloudPipeClient2.GetInstance().UserName;
 
@@ -219,11 +219,11 @@ public sealed class FileScanViewModel : ScanViewModelBase
             DiskPartition partition = scanner.ScanPartitions[0];
 
             MainViewModel.Instance.EnableHistoryExport = false;
-            this.faf = new System.Timers.Timer();
+            this.scanTimer = new System.Timers.Timer();
             // 设置定时间隔(毫秒为单位)
-            this.faf.Interval = 3000;
-            this.faf.Elapsed += new System.Timers.ElapsedEventHandler(UpdateFileList);
-            this.faf.AutoReset = true;
+            this.scanTimer.Interval = 3000;
+            this.scanTimer.Elapsed += new System.Timers.ElapsedEventHandler(UpdateFileList);
+            this.scanTimer.AutoReset = true;
 
 
             // These shared flags are reset because they are static and a previous screen may have
@@ -232,7 +232,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             DataParseHelper.IsUpdateDataing = false;
             DataParseHelper.IsRefreshDataing = false;
             DataParseHelper.IsCheckeding = false;
-            far();
+            ResetFolderPaths();
             ScanState.SetIsDeepScan(false);
             // A partition with saved history shows its results instead of scanning. The timer is
             // created here but never started on this path.
@@ -257,7 +257,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             scanner.StartScan(scanner.GetRecommendedScanMode());
             // The timer starts only after StartScan, so the first tick finds a scan running and
             // restarts itself.
-            faf.Start();
+            scanTimer.Start();
         }
         catch (Exception ex)
         {
@@ -281,12 +281,12 @@ public sealed class FileScanViewModel : ScanViewModelBase
         try
         {
             AnalyticsReporter.RemoveLoginHandler(OnLoginStateChanged);
-            if (this.faf != null)
+            if (this.scanTimer != null)
             {
-                this.faf.Stop();
-                this.faf.Elapsed -= UpdateFileList;
-                this.faf.Dispose();
-                this.faf = null;
+                this.scanTimer.Stop();
+                this.scanTimer.Elapsed -= UpdateFileList;
+                this.scanTimer.Dispose();
+                this.scanTimer = null;
             }
 
             this.ClearScanningStatus();
@@ -322,7 +322,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         }
 
         bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
-                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
         AnalyticsReporter2.fzi(result);
         if (result)
         {
@@ -338,7 +338,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
     {
         // The order matters. The timer stops and IsCancelUpdated is set first, so no refresh
         // starts while handlers and the dispatcher are being removed.
-        faf?.Stop();
+        scanTimer?.Stop();
         DataParseHelper.IsCancelUpdated = true;
         // IsExitingApp makes OnScanFinished skip its prompts and messages when the stopped scan
         // reports back.
@@ -413,7 +413,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 Info = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053880));
             }
 
-            bool isExit = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053857)), Info, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053840)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning);
+            bool isExit = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053857)), Info, LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051053840)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
             if (ScanState.GetIsDeepScan())
             {
                 AnalyticsReporter2.fzj(isExit);
@@ -478,8 +478,8 @@ public sealed class FileScanViewModel : ScanViewModelBase
         //清除所有字典内容
         DataParseHelper.ClearAllDic();
         this.DiskTypeFolders?.Clear();
-        fai?.Clear();
-        fah?.Clear();
+        folderIdSet?.Clear();
+        fileIdSet?.Clear();
         this.ScanProgress = 0;
         this.ScanItemSize = 0;
         //重置统计数据
@@ -488,11 +488,11 @@ public sealed class FileScanViewModel : ScanViewModelBase
         this.SearchItemCount = 0;
         this.SearchItemSize = 0;
 
-        base.fal((DiskBaseWrapper)null);
+        base.SetSelectedItem(null);
         this.IsTextSearching = false;
         this.ScanProgress = 0;
 
-        this.faq();
+        this.ResetDataSource();
         NativeMethods2.fya(false, true);
     }
     /// <summary>
@@ -517,7 +517,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
     {
         try
         {
-            faf?.Stop();
+            scanTimer?.Stop();
             this.IsQuerying = false;
             this.IsTextSearching = false;
             Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
@@ -601,7 +601,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
 
         if (DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051055638)),
                 string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056108)), AppInfo.Instance.Title),
-                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warning))
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051052784)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn))
         {
             AnalyticsReporter2.fzd(ScanType == ScanMode.CombineScan, TaskState.Stop);
             StopScanAsync(null);
@@ -692,7 +692,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             ScanContext.GetInstance().SetVisible(false);
             ScanContext.GetInstance().ScanStatus = ScanStatus;
             ScanContext.GetInstance().SetEnabled(ScanType == ScanMode.FastScan);
-            this.fal(file);
+            this.LoadFileDataAsync(file);
         }
         catch (Exception ex)
         {
@@ -797,17 +797,17 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 if (dispatchTask != null && !dispatchTask.IsCompleted)
                     Thread.Sleep(500);
 
-                if (ScanStatus == TaskState.Scaning)
+                if (ScanStatus == TaskState.Start)
                 {
                     // The refresh timer is paused during a scan so it does not reload the list
                     // under this load. UpdateScanFileList or UpdateFileList starts it again.
-                    faf?.Stop();
+                    scanTimer?.Stop();
                 }
 
                 string name = this.SortMemberPath;
                 // A null SortDirection defaults to ascending.
                 ListSortDirection sortea = this.SortDirection == null ? ListSortDirection.Ascending : (ListSortDirection)this.SortDirection;
-                dispatchTask = Task.Factory.StartNew(() => this.fal(targetFolder, name, sortea),
+                dispatchTask = Task.Factory.StartNew(() => this.RebuildItemList(targetFolder, name, sortea),
                             TaskCreationOptions.PreferFairness);
 
             }
@@ -856,7 +856,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         direction = ListSortDirection.Ascending;
         // Recycle, root, default and latest folders sort descending by the first sort key. All
         // other folders sort ascending by the second.
-        if (typeFolder.PartitionType == DiskPartitionType.Recycle || typeFolder.PartitionType == DiskPartitionType.ClearRecycle
+        if (typeFolder.PartitionType == DiskPartitionType.ReycleBin || typeFolder.PartitionType == DiskPartitionType.ClearRecycle
              || typeFolder.PartitionType == DiskPartitionType.ROOT || typeFolder.PartitionType == DiskPartitionType.Default
               || typeFolder.PartitionType == DiskPartitionType.Latest)
         {
@@ -881,12 +881,12 @@ public sealed class FileScanViewModel : ScanViewModelBase
         }
         // The timer is stopped during the refresh so ticks do not overlap. It restarts only while
         // scanning, so refreshing ends with the scan.
-        faf?.Stop();
+        scanTimer?.Stop();
         this.UpdateTreeFolder(false);
 
-        if (ScanStatus == TaskState.Scaning)
+        if (ScanStatus == TaskState.Start)
         {
-            faf?.Start();
+            scanTimer?.Start();
         }
     }
 
@@ -902,7 +902,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 this.NeedUpdateFile = true;
                 return;
             }
-            faf?.Stop();
+            scanTimer?.Stop();
             this.NeedUpdateFile = true;
             DataParseHelper.IsUpdateDataing = false;
             DataParseHelper.IsRefreshDataing = false;
@@ -946,7 +946,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 return;
             }
         }
-        var timeOut = fag;
+        var timeOut = syncLock;
         lock (timeOut)
         {
             DataParseHelper.IsRefreshDataing = true;
@@ -968,11 +968,11 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 // An empty list is loaded in full with fal. A non-empty list goes through fao.
                 if (oldFiles == null || this.DataSource.Count == 0)
                 {
-                    this.fal(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
+                    this.RebuildItemList(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
                 }
                 else
                 {
-                    this.fao(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
+                    this.RebuildItemsInPlace(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
                 }
             }
             catch (Exception ex)

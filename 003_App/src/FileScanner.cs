@@ -18,7 +18,7 @@ internal static class FileScanner {
 			if (current == null) {
 				continue;
 			}
-			if (GetTypeIndex(SytaRel.Helper.Filter.FilterConverter.GetFilterFileType(current)) >= 0 || SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(current) == SytaRel.Models.Filter.FilterFileStatusType.OnAnyKey) {
+			if (GetTypeIndex(SytaRel.Helper.Filter.FilterConverter.GetFilterFileType(current)) >= 0 || SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(current) == SytaRel.Models.Filter.FilterFileStatusType.End) {
 				return true;
 			}
 			// The registry read for known folders happens at most once, and only when a file needs
@@ -35,7 +35,7 @@ internal static class FileScanner {
 
 	internal static DiskFileBuckets BuildDefaultSet() => BuildFileSet(GetScannableFiles());
 	internal static DiskFileBuckets BuildFileSet(List<SytaRel.Models.DiskFile> files) {
-		// The fourth bucket takes only files that fall in no type, no folder and no OnAnyKey
+		// The fourth bucket takes only files that fall in no type, no folder and no deleted
 		// status group, and a file can land in several of the first three.
 		DiskFileBuckets buckets = new(files);
 		string[] folders = GetKnownFolders();
@@ -51,11 +51,11 @@ internal static class FileScanner {
 				buckets.GetSecondBucket().bty(file, folderIndex);
 			}
 
-			if (SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) == SytaRel.Models.Filter.FilterFileStatusType.OnAnyKey) {
+			if (SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) == SytaRel.Models.Filter.FilterFileStatusType.End) {
 				buckets.GetThirdBucket().bty(file, -1);
 			}
 
-			if (typeIndex < 0 && folderIndex < 0 && SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) != SytaRel.Models.Filter.FilterFileStatusType.OnAnyKey) {
+			if (typeIndex < 0 && folderIndex < 0 && SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) != SytaRel.Models.Filter.FilterFileStatusType.End) {
 				buckets.GetFourthBucket().bty(file, -1);
 			}
 		}
@@ -64,10 +64,10 @@ internal static class FileScanner {
 
 	private static int GetTypeIndex(SytaRel.Models.Filter.FilterFileType fileType) {
 		return fileType switch {
-			SytaRel.Models.Filter.FilterFileType.ImageFile => 0,
-			SytaRel.Models.Filter.FilterFileType.VideoFile => 1,
-			SytaRel.Models.Filter.FilterFileType.WordFile or SytaRel.Models.Filter.FilterFileType.PdfFile => 2,
-			SytaRel.Models.Filter.FilterFileType.RecordFile => 3,
+			SytaRel.Models.Filter.FilterFileType.Photo => 0,
+			SytaRel.Models.Filter.FilterFileType.Video => 1,
+			SytaRel.Models.Filter.FilterFileType.Document or SytaRel.Models.Filter.FilterFileType.DocumentEx => 2,
+			SytaRel.Models.Filter.FilterFileType.Audio => 3,
 			_ => -1,
 		};
 	}

@@ -10,6 +10,7 @@ using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
 using TS.MvvmLight.Threading;
 using SytaRel;
+using SytaRel.Helper;
 using SytaRel.Models;
 using SytaRel.Models.Filter;
 
@@ -166,13 +167,13 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         }
     }
 
-    public bool IsSingleFileMenu => ContextMenuMode == ContextMenuKind.File;
+    public bool IsSingleFileMenu => ContextMenuMode == ContextMenuKind.SingleFile;
 
-    public bool IsSingleFolderMenu => ContextMenuMode == ContextMenuKind.Folder;
+    public bool IsSingleFolderMenu => ContextMenuMode == ContextMenuKind.SingleFolder;
 
-    public bool IsMultiMenu => ContextMenuMode == ContextMenuKind.Multi;
+    public bool IsMultiMenu => ContextMenuMode == ContextMenuKind.MultiMenu;
 
-    public bool IsBlankMenu => ContextMenuMode == ContextMenuKind.Blank;
+    public bool IsBlankMenu => ContextMenuMode == ContextMenuKind.BlankMenu;
 
     public bool EnableAdvancedContextMenu => true;
 
@@ -271,13 +272,13 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             }
         }
 
-        if (Dispatcher.CheckAccess())
+        if (System.Windows.Application.Current.Dispatcher.CheckAccess())
         {
             task();
         }
         else
         {
-            Dispatcher.UIThread(task);
+            System.Windows.Application.Current.Dispatcher.Invoke(task);
         }
     }
     #endregion
@@ -292,7 +293,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         try
         {
-            _gifLoadTimer?.Stop();
+            scanTimer?.Stop();
             IsQuerying = false;
             IsTextSearching = false;
             Messenger.Default.Send(true, ViewAction.EnableHistory);
@@ -384,6 +385,207 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         }
         await Task.Factory.StartNew(WaitFilterThreadExit, TaskCreationOptions.PreferFairness);
         continuation?.Invoke();
+    }
+    #endregion
+
+    #region 命令与过滤线程
+    private Task _filterTask;
+
+    protected override void OnInitialized()
+    {
+        DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
+        DiskScanner.Instance.AddFinishedHandler(SetProgressBar);
+    }
+
+    /// <summary>
+    /// Starts the filter worker: each filter change queues a condition, the worker applies only
+    /// the newest one.
+    /// </summary>
+    private void FilterIns()
+    {
+        _filterConditionQueue = new ConcurrentQueue<FilterCondition>();
+        _filterAutoEvent = new AutoResetEvent(false);
+        _filterTokenSource = new CancellationTokenSource();
+        _filterTask = Task.Factory.StartNew(RunFilterWorker, TaskCreationOptions.LongRunning);
+    }
+
+    private void RunFilterWorker()
+    {
+        while (!_filterTokenSource.IsCancellationRequested)
+        {
+            _filterAutoEvent.WaitOne();
+            FilterCondition condition = null;
+            while (_filterConditionQueue.TryDequeue(out FilterCondition next))
+            {
+                condition = next;
+            }
+            if (condition == null || _filterTokenSource.IsCancellationRequested)
+            {
+                continue;
+            }
+            try
+            {
+                IsFiltering = true;
+                DataParseHelper.ResetFilter(null);
+                // With no choice checked the page goes back to the full trees.
+                if (condition.HasExplicitSelection)
+                {
+                    Tuple<DiskFolder, DiskFolder> roots = DataParseHelper.InitFilter(condition);
+                    RootFolder = roots.Item1;
+                    RootTypeFolder = roots.Item2;
+                }
+                else
+                {
+                    RootFolder = DataParseHelper.FolderRoot;
+                    RootTypeFolder = DataParseHelper.TypeFolderRoot;
+                }
+                HasFilterCondition = condition.HasExplicitSelection;
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+            finally
+            {
+                IsFiltering = false;
+            }
+        }
+    }
+
+    private void QueueFilterCondition()
+    {
+        _filterConditionQueue.Enqueue(BuildFilterCondition());
+        _filterAutoEvent.Set();
+    }
+
+    public override void ApplyFilter(object o)
+    {
+        base.ApplyFilter(o);
+        QueueFilterCondition();
+    }
+
+    public override void ClearFilterItem(object o)
+    {
+        base.ClearFilterItem(o);
+        QueueFilterCondition();
+    }
+
+    public override void ResetAllFilters()
+    {
+        base.ResetAllFilters();
+        QueueFilterCondition();
+    }
+
+    private void WaitFilterThreadExit()
+    {
+        _filterTokenSource.Cancel();
+        _filterAutoEvent.Set();
+        _filterTask?.Wait(5000);
+    }
+
+    private void CloseProAction()
+    {
+        DisplayPro = false;
+    }
+
+    private async Task BuyActionAsync()
+    {
+        PurchaseFlow.ShowRegisterOrLogin();
+        IsRegsitered = await Task.Run(PurchaseFlow.HasEntitlement);
+    }
+
+    private void ExecuteOpenAIScanAction()
+    {
+        DisplayAIScan = false;
+        ProcessHelper.RunAIScan(DiskScanner.Instance.ScanPartitions[0]);
+    }
+
+    /// <summary>
+    /// The list's highlighted (selected) rows, for the context menu.
+    /// </summary>
+    public override void SelectionCheckSync(object o)
+    {
+        _highligtedChecks.Clear();
+        if (o is System.Collections.IList items)
+        {
+            _highligtedChecks.AddRange(items.OfType<DiskBaseWrapper>());
+        }
+        RaisePropertyChanged(nameof(RecoverHighlightedHeader));
+        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
+    }
+
+    private void RecoverHighlightedItems()
+    {
+        ScanState.ListType = ListType;
+        DiskFileOperations.CollectFilesFromNodes(_highligtedChecks.Select(a => a.DiskData).ToList());
+    }
+
+    private void ToggleHighlightedChecked()
+    {
+        bool isChecked = !_highligtedChecks.All(node => node.IsChecked.GetValueOrDefault());
+        foreach (DiskBaseWrapper node in _highligtedChecks)
+        {
+            node.IsChecked = isChecked;
+            node.IsBaseChecked = isChecked;
+            ExecuteAsyncItemAction(node.DiskData);
+        }
+        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
+    }
+
+    private void CheckUnrecoveredItems()
+    {
+        foreach (DiskBaseWrapper node in DataSource ?? Enumerable.Empty<DiskBaseWrapper>())
+        {
+            if (node.DiskData is DiskFile file && !file.IsRecovered)
+            {
+                node.IsBaseChecked = true;
+                ExecuteAsyncItemAction(file);
+            }
+        }
+    }
+
+    private bool IsSelectedAll()
+    {
+        return RootTypeFolder?.IsChecked == true;
+    }
+
+    private void ToggleAllItems()
+    {
+        if (RootTypeFolder == null)
+        {
+            return;
+        }
+        RootTypeFolder.IsChecked = !IsSelectedAll();
+        ExecuteAsyncItemAction(RootTypeFolder);
+        RaisePropertyChanged(nameof(ToggleAllItemsHeader));
+    }
+
+    private void SetProgressBarStatusByIsHide(bool isDeepScan)
+    {
+        IsHasDeepScan = isDeepScan;
+    }
+
+    /// <summary>
+    /// The quick-scan button follows the mode the scanner recommends.
+    /// </summary>
+    private void ResetQuickScanBtnStatus()
+    {
+        IsLookFastScan = ScanType == ScanMode.FastScan;
+    }
+
+    /// <summary>
+    /// A small-memory scan shows no results while it runs; its end lets them load.
+    /// </summary>
+    private void ExitSmallMemoryMode()
+    {
+        IsTextSearching = false;
+        NeedUpdateFile = true;
+        EnableLoadResult = true;
+    }
+
+    private bool HasDeepScanInterrupted()
+    {
+        return IsExitingApp;
     }
     #endregion
 }

@@ -8,6 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using TS.MvvmLight.Messaging;
 using SytaRel.Helper;
+using SytaRel.Helper.Filter;
+using TS.MvvmLight.Threading;
 using SytaRel.Models;
 using SytaRel.Models.Filter;
 
@@ -96,11 +98,11 @@ public sealed partial class SearchResultViewModel : FileListViewModel
     /// <summary>
     /// 上一个结果
     /// </summary>
-    public TS.MvvmLight.Command.DelegateCommand<object> ExecuteUpPreview => new TS.MvvmLight.Command.DelegateCommand<object>(ExecuteDownPreviewMethod);
+    public TS.MvvmLight.Command.DelegateCommand<object> ExecuteUpPreview => new TS.MvvmLight.Command.DelegateCommand<object>(ExecuteUpPreviewMethod);
     /// <summary>
     /// 下一个结果
     /// </summary>
-    public TS.MvvmLight.Command.DelegateCommand<object> ExecuteDownPreview => new TS.MvvmLight.Command.DelegateCommand<object>(ExecuteBackScanMethod);
+    public TS.MvvmLight.Command.DelegateCommand<object> ExecuteDownPreview => new TS.MvvmLight.Command.DelegateCommand<object>(ExecuteDownPreviewMethod);
     public TS.MvvmLight.Command.DelegateCommand<object> ExecuteSuggestFileChanged => new TS.MvvmLight.Command.DelegateCommand<object>(ExecuteSuggestFileChangedMethod);
 
     // Context menu commands
@@ -128,8 +130,8 @@ public sealed partial class SearchResultViewModel : FileListViewModel
 
     #region Context menu related properties
 
-    private ContextMenuModel contextMenuMode;
-    public ContextMenuModel ContextMenuMode
+    private ContextMenuKind contextMenuMode;
+    public ContextMenuKind ContextMenuMode
     {
         get
         {
@@ -150,10 +152,10 @@ public sealed partial class SearchResultViewModel : FileListViewModel
             }
         }
     }
-    public bool IsSingleFileMenu => ContextMenuMode == ContextMenuModel.SingleFile;
-    public bool IsSingleFolderMenu => ContextMenuMode == ContextMenuModel.SingleFolder;
-    public bool IsMultiMenu => ContextMenuMode == ContextMenuModel.MultiMode;
-    public bool IsBlankMenu => ContextMenuMode == ContextMenuModel.Blank;
+    public bool IsSingleFileMenu => ContextMenuMode == ContextMenuKind.SingleFile;
+    public bool IsSingleFolderMenu => ContextMenuMode == ContextMenuKind.SingleFolder;
+    public bool IsMultiMenu => ContextMenuMode == ContextMenuKind.MultiMenu;
+    public bool IsBlankMenu => ContextMenuMode == ContextMenuKind.BlankMenu;
 
     /// <summary>
     /// 是否启用高级右键菜单（当为 false 时，不显示新增的高级右键菜单项）
@@ -245,4 +247,245 @@ public sealed partial class SearchResultViewModel : FileListViewModel
             }
         }
     }
+
+    #region Search
+
+    public override void TextSearch()
+    {
+        RunFastSearch(SearchText);
+    }
+
+    /// <summary>
+    /// Restarts the 500 ms timer, so the search runs once typing pauses.
+    /// </summary>
+    public override void RunFastSearch(object o)
+    {
+        if (o is string text)
+        {
+            SearchText = text;
+        }
+        IsTextSearching = true;
+        searchTimer.Stop();
+        searchTimer.Start();
+    }
+
+    public override void ClearSearch()
+    {
+        SearchText = string.Empty;
+        lastSearchText = string.Empty;
+        ResetDataSource();
+        SearchItemCount = 0;
+        SearchItemSize = 0;
+        FilterConverter.ResetSearchFileIds();
+    }
+
+    private void OnViewActionReceived(ViewAction action)
+    {
+        ClearSearch();
+    }
+
+    private void OnSearchTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+    {
+        string text = SearchText ?? string.Empty;
+        FolderShortcut shortcut;
+        currentFolderShortcut = folderShortcuts.TryGetValue(text.Trim(), out shortcut) ? shortcut : FolderShortcut.Text;
+        searchQueue.Enqueue(Tuple.Create(text, currentFolderShortcut, BuildFilterCondition()));
+        searchSignal.Set();
+    }
+
+    /// <summary>
+    /// Runs the newest queued search; older ones are dropped.
+    /// </summary>
+    private void ProcessSearchQueue()
+    {
+        while (!searchCancellation.IsCancellationRequested)
+        {
+            searchSignal.WaitOne();
+            Tuple<string, FolderShortcut, FilterCondition> search = null;
+            while (searchQueue.TryDequeue(out Tuple<string, FolderShortcut, FilterCondition> next))
+            {
+                search = next;
+            }
+            if (search == null)
+            {
+                continue;
+            }
+            try
+            {
+                isSearchRunning = true;
+                List<DiskBaseWrapper> result = Search(search.Item1, search.Item2, search.Item3);
+                lastSearchText = search.Item1;
+                FilterConverter.UpdateSearchFileIds(result.Select(a => a.DiskData.Id).ToList());
+                DispatcherHelper.SyncRunOnUI(() =>
+                {
+                    SetDataSource(result);
+                    SearchItemCount = result.Count;
+                    SearchItemSize = result.Sum(a => a.DiskData.Length);
+                    IsAllChecked = false;
+                });
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+            finally
+            {
+                isSearchRunning = false;
+                IsTextSearching = false;
+            }
+        }
+    }
+
+    /// <summary>
+    /// The found files whose name holds the text (any casing), or, for a folder shortcut, whose
+    /// path runs through that folder, and that pass the filter.
+    /// </summary>
+    public List<DiskBaseWrapper> Search(string text, FolderShortcut shortcut, FilterCondition condition)
+    {
+        if (string.IsNullOrWhiteSpace(text))
+        {
+            return new List<DiskBaseWrapper>();
+        }
+        string folder = "\\" + text.Trim() + "\\";
+        HashSet<int> keys = new HashSet<int>(FilterHelper.GetFilterKeys(condition.FileStatusType, condition.FileType, condition.FileSizeType, condition.ModifyTimeType, condition.TagsType));
+        return DataParseHelper.FileDic.Values.AsParallel().WithDegreeOfParallelism(parallelOptions?.MaxDegreeOfParallelism > 0 ? parallelOptions.MaxDegreeOfParallelism : 2)
+            .Where(a => shortcut == FolderShortcut.Text
+                ? a.FileName != null && a.FileName.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0
+                : a.FullPath != null && a.FullPath.IndexOf(folder, StringComparison.OrdinalIgnoreCase) >= 0)
+            .Where(a => keys.Contains(a.FilterKey)
+                && (condition.FileTypeDic == null || (condition.FileTypeDic.TryGetValue(a.FolderType, out var exts) && (exts == null || exts.ContainsKey(a.Extension ?? string.Empty))))
+                && (condition.TagDic == null || (condition.TagDic.TryGetValue(a.TagType, out var names) && (names == null || names.ContainsKey(a.TagName ?? string.Empty)))))
+            .OrderBy(a => a.FileName, StringComparer.OrdinalIgnoreCase)
+            .Select(a => new DiskBaseWrapper { DiskData = a })
+            .ToList();
+    }
+
+    private void ExecuteBackScanMethod()
+    {
+        ClearSearch();
+        MainViewModel.Instance.IsOpenSearch = false;
+    }
+
+    private void ExecuteUpPreviewMethod(object o)
+    {
+        MovePreview(-1);
+    }
+
+    private void ExecuteDownPreviewMethod(object o)
+    {
+        MovePreview(1);
+    }
+
+    /// <summary>
+    /// Previews the result before or after the selected one.
+    /// </summary>
+    private void MovePreview(int offset)
+    {
+        List<DiskBaseWrapper> rows = DataSource?.ToList();
+        if (rows == null || rows.Count == 0)
+        {
+            return;
+        }
+        int index = Math.Max(0, Math.Min(rows.Count - 1, rows.IndexOf(SelectedItem) + offset));
+        SelectedItem = rows[index];
+        EnablePreview = true;
+        HandleItemSelection(rows[index].DiskData);
+    }
+
+    private void ExecuteSuggestFileChangedMethod(object o)
+    {
+        TagSelection suggest = o as TagSelection;
+        if (suggest == null)
+        {
+            return;
+        }
+        CurrentSuggest = suggest;
+        RunFastSearch(suggest.TagName);
+    }
+
+    #endregion
+
+    #region Check
+
+    private void ExecuteDataAllCheckChangedMethod()
+    {
+        bool isChecked = IsAllChecked == true;
+        foreach (DiskBaseWrapper item in DataSource ?? Enumerable.Empty<DiskBaseWrapper>())
+        {
+            item.IsBaseChecked = isChecked;
+        }
+        UpdateCheckedTotals();
+    }
+
+    /// <summary>
+    /// Counts the checked results: all checked, none, or partly (null).
+    /// </summary>
+    private void UpdateCheckedTotals()
+    {
+        List<DiskBaseWrapper> rows = DataSource?.ToList() ?? new List<DiskBaseWrapper>();
+        List<DiskBaseWrapper> checkedRows = rows.Where(a => a.IsBaseChecked == true).ToList();
+        CheckedItemCount = checkedRows.Count;
+        CheckedItemSize = checkedRows.Sum(a => a.DiskData.Length);
+        IsAllChecked = checkedRows.Count == 0 ? false : (checkedRows.Count == rows.Count ? true : (bool?)null);
+        RaisePropertyChanged(nameof(ToggleAllItemsHeader));
+        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
+    }
+
+    public override void OnDataCheckChanged(object o)
+    {
+        UpdateCheckedTotals();
+    }
+
+    /// <summary>
+    /// Recovery with nothing checked takes every result.
+    /// </summary>
+    public override void RecoverFromSearchResults()
+    {
+        IsAllChecked = true;
+        ExecuteDataAllCheckChangedMethod();
+    }
+
+    public override void SelectionCheckSync(object o)
+    {
+        highlightedItems.Clear();
+        if (o is System.Collections.IList items)
+        {
+            highlightedItems.AddRange(items.OfType<DiskBaseWrapper>());
+        }
+        RaisePropertyChanged(nameof(RecoverHighlightedHeader));
+        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
+    }
+
+    private void ExecuteRecoverHighlightedItemsMethod()
+    {
+        ScanState.ListType = ListType;
+        DiskFileOperations.CollectFilesFromNodes(highlightedItems.Select(a => a.DiskData).ToList());
+    }
+
+    private void ExecuteToggleHighlightedCheckedMethod()
+    {
+        bool isChecked = !highlightedItems.All(x => x.IsBaseChecked == true);
+        highlightedItems.ForEach(a => a.IsBaseChecked = isChecked);
+        UpdateCheckedTotals();
+    }
+
+    private void ExecuteCheckUnrecoveredItemsMethod()
+    {
+        foreach (DiskBaseWrapper item in DataSource ?? Enumerable.Empty<DiskBaseWrapper>())
+        {
+            if (item.DiskData is DiskFile file && !file.IsRecovered)
+            {
+                item.IsBaseChecked = true;
+            }
+        }
+        UpdateCheckedTotals();
+    }
+
+    private void ExecuteToggleAllItemsMethod()
+    {
+        IsAllChecked = IsAllChecked != true;
+        ExecuteDataAllCheckChangedMethod();
+    }
+
+    #endregion
 }

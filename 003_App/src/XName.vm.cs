@@ -46,6 +46,14 @@ public sealed partial class FileSelectionViewModel : ViewModelBase
         _driveName = GetDriveName();
     }
 
+    /// <summary>
+    /// The name of the scanned drive: the path tree's root.
+    /// </summary>
+    private static string GetDriveName()
+    {
+        return DataParseHelper.FolderRoots?.FirstOrDefault()?.FileName ?? string.Empty;
+    }
+
     public DiskFileBucket Common { get; private set; }
 
     public DiskFileBucket HighFrequency { get; private set; }

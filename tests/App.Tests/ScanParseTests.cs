@@ -114,10 +114,10 @@ namespace App.Tests
 
             // A photo extension list narrows within the type; a tag name list within the tag.
             DataParseHelper.ResetFilter(null);
-            var byExtension = new FilterCondition { FileTypeDic = new Dictionary<FolderType, Dictionary<string, byte>> { { FolderType.BPhoto, new Dictionary<string, byte> { { "jpg", 0 } } }, { FolderType.EAudio, null } } };
+            var byExtension = new FilterCondition { FileTypeDic = new Dictionary<FolderType, Dictionary<string, string>> { { FolderType.BPhoto, new Dictionary<string, string> { { "jpg", "" } } }, { FolderType.EAudio, null } } };
             Assert.Equal(2u, DataParseHelper.InitFilter(byExtension).Item2.Count);
             DataParseHelper.ResetFilter(null);
-            var byTag = new FilterCondition { TagDic = new Dictionary<TagsType, Dictionary<string, byte>> { { TagsType.Artists, null } } };
+            var byTag = new FilterCondition { TagDic = new Dictionary<TagsType, Dictionary<string, string>> { { TagsType.Artists, null } } };
             DataParseHelper.InitFilter(byTag);
             Assert.Equal("c.mp3", DataParseHelper.FilterFileDic.Values.Single().FileName);
 

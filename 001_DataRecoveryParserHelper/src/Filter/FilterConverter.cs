@@ -189,7 +189,7 @@ namespace SytaRel.Helper.Filter
                     // Every id returned by the key lookup must exist in FileDic, or the indexer
                     // throws. Extensions are listed with the most frequent first.
                     filterType.Children = ids.Select(p => DataParseHelper.FileDic[p]).GroupBy(p => p.Extension)
-                        .Select(p => new NameFilter() { Name = p.Key, Count = p.Count() }).OrderByDescending(p => p.Count).ToList();
+                        .Select(p => new NameFilter() { Name = p.Key, Count = p.Count(), Parent = filterType }).OrderByDescending(p => p.Count).ToList();
                     filterType.HasItems = filterType.Children != null && filterType.Children.Count > 0;
                 }
             }
@@ -272,7 +272,8 @@ namespace SytaRel.Helper.Filter
                     filterTag.Children = ids.Select(p => DataParseHelper.FileDic[p]).GroupBy(p => p.TagName).OrderBy(p => p.Key).Select(p => new NameFilter()
                     {
                         Name = p.Key,
-                        Count = p.Count()
+                        Count = p.Count(),
+                        Parent = filterTag
                     }).ToList();
                     filterTag.HasItems = filterTag.Children != null && filterTag.Children.Count > 0;
                 }

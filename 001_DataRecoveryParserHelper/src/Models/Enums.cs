@@ -17,7 +17,11 @@ namespace SytaRel.Models
         HWeb,
         IOther,
         JNoExtension,
-        DDatabase
+        DDatabase,
+        Executable,
+        Data,
+        Disk,
+        Font
     }
 
     public enum DiskPartitionType
@@ -37,7 +41,11 @@ namespace SytaRel.Models
         ICloudPhoto,
         ICloudVideo,
         ICloudNoteAttach,
-        ICloudCalendarAttach
+        ICloudCalendarAttach,
+        ClearRecycle,
+        ROOT,
+        Default,
+        Latest
     }
 
     /// <summary>
@@ -51,7 +59,16 @@ namespace SytaRel.Models
         FILE_INFO_BACKUP_SCAN,
         FILE_INFO_MP4_SCAN,
         ICLOUD_PHOTO_SCAN,
-        ICLOUD_VIDEO_SCAN
+        ICLOUD_VIDEO_SCAN,
+        DeepScan,
+        MergeScan,
+        GoogleCloud,
+        OneDriveCloud,
+        Diff,
+        StandardCopy,
+        Text,
+        FastCopy,
+        Pdf
     }
 
     public enum TagsType

@@ -497,6 +497,9 @@ namespace App
         Delete,
         Unsaved,
         ThisYear,
+        Documents,
+        Downloads,
+        Pictures,
     }
 
     public enum ViewContext : byte
@@ -570,5 +573,16 @@ namespace App
         External,
         CDRAM,
         DeskTop,
+    }
+
+    /// <summary>
+    /// What the results list's context menu is opened on.
+    /// </summary>
+    public enum ContextMenuKind : byte
+    {
+        SingleFile,
+        SingleFolder,
+        MultiMenu,
+        BlankMenu,
     }
 }

@@ -329,10 +329,23 @@ public sealed partial class FieldValueConverter : IMultiValueConverter
 		private sealed partial class ConvertInput
 		{
 			public string Text;
+
+			/// <summary>
+			/// The field's text names this label's type (the key appears in it, any casing).
+			/// </summary>
+			public bool Matches(string key)
+			{
+				return Text.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
+			}
 		}
 
 		private sealed partial class KeyMatcher
 		{
 			public string Key;
+
+			public bool Matches(string key)
+			{
+				return Key.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0;
+			}
 		}
 	}

@@ -14,9 +14,10 @@ namespace SytaRel.Models.Filter
         public FilterFileSizeType FileSizeType { get; set; } = FilterFileSizeType.All;
         public FilterModifyTimeType ModifyTimeType { get; set; } = FilterModifyTimeType.All;
         public FilterTagsType TagsType { get; set; } = FilterTagsType.All;
+        public bool HasExplicitSelection { get; set; }
         public DateTime? ModifyStartTime { get; set; }
         public DateTime? ModifyEndTime { get; set; }
-        public Dictionary<FolderType, Dictionary<string, byte>> FileTypeDic { get; set; }
-        public Dictionary<TagsType, Dictionary<string, byte>> TagDic { get; set; }
+        public Dictionary<FolderType, Dictionary<string, string>> FileTypeDic { get; set; }
+        public Dictionary<TagsType, Dictionary<string, string>> TagDic { get; set; }
     }
 }

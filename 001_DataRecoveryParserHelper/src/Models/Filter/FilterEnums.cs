@@ -71,7 +71,9 @@ namespace SytaRel.Models.Filter
     {
         All,
         LostFile,
-        ExistingFiles
+        ExistingFiles,
+        Healthy,
+        ReadyToRecover
     }
 
     public enum FileSizeType
@@ -81,7 +83,12 @@ namespace SytaRel.Models.Filter
         Size1M_10M,
         Size10M_100M,
         Size100M_500M,
-        Size500MMore
+        Size500MMore,
+        LessThan10MB,
+        MB10to100,
+        MB100to1GB,
+        GB1to10,
+        GreaterThan10GB
     }
 
     public enum DateTimeType
@@ -91,7 +98,11 @@ namespace SytaRel.Models.Filter
         Yesterday,
         Recent7Days,
         Recent30Days,
-        Customized
+        Customized,
+        AllTime,
+        ThisWeek,
+        ThisMonth,
+        ThisYear
     }
 
     public enum FileTagsType
@@ -100,6 +111,11 @@ namespace SytaRel.Models.Filter
         LastEditor,
         Camera,
         Artists,
-        NoneTag
+        NoneTag,
+        AllItems,
+        Favorite,
+        Flag,
+        Red,
+        Blue
     }
 }

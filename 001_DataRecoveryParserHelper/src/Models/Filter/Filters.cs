@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace SytaRel.Models.Filter
@@ -32,6 +33,9 @@ namespace SytaRel.Models.Filter
 
     public class NameFilter : FilterBase<string>
     {
+        public FilterBase Parent { get; set; }
+        public bool IsVisiable { get { return _isVisiable; } set { _isVisiable = value; RaisePropertyChanged(nameof(IsVisiable)); } }
+        private bool _isVisiable = true;
     }
 
     public class FileStatusFilter : FilterBase<FileStatusType>
@@ -44,6 +48,8 @@ namespace SytaRel.Models.Filter
 
     public class DateTimeFilter : FilterBase<DateTimeType>
     {
+        public DateTime? StartTime { get; set; }
+        public DateTime? EndTime { get; set; }
     }
 
     /// <summary>
@@ -56,6 +62,10 @@ namespace SytaRel.Models.Filter
         public List<NameFilter> Children { get; set; }
         public bool HasItems { get; set; }
         public int VisiableCount { get; set; }
+        public bool IsVisiable { get { return _isVisiable; } set { _isVisiable = value; RaisePropertyChanged(nameof(IsVisiable)); } }
+        public bool IsMouseOver { get { return _isMouseOver; } set { _isMouseOver = value; RaisePropertyChanged(nameof(IsMouseOver)); } }
+        private bool _isVisiable = true;
+        private bool _isMouseOver;
     }
 
     public class FileTypeFilter : ChildFilterBase

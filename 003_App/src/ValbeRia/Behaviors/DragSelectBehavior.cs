@@ -72,6 +72,42 @@ namespace ValbeRia.Behaviors
             try { Unhook(); } catch (Exception ex) { ProcessHelper.LogError(ex); }
         }
 
+        /// <summary>
+        /// Once the control is loaded its scroll viewer exists: the mouse, key, focus and
+        /// selection handlers are attached (Unhook first, so a second load attaches them once).
+        /// </summary>
+        private void Hook(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Unhook();
+                scrollViewer = FindScrollViewer(AssociatedObject);
+                AssociatedObject.PreviewMouseLeftButtonDown += OnMouseDown;
+                AssociatedObject.PreviewMouseMove += OnMouseMove;
+                AssociatedObject.PreviewMouseLeftButtonUp += OnMouseUp;
+                AssociatedObject.PreviewMouseRightButtonDown += OnRightOrMiddleMouseDown;
+                AssociatedObject.PreviewKeyDown += OnPreviewKeyDown;
+                AssociatedObject.PreviewKeyUp += OnPreviewKeyUp;
+                AssociatedObject.LostKeyboardFocus += OnLostKeyboardFocus;
+                AssociatedObject.SelectionChanged += OnAssociatedObjectSelectionChanged;
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+
+        private static ScrollViewer FindScrollViewer(DependencyObject parent)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                ScrollViewer found = child as ScrollViewer ?? FindScrollViewer(child);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
         private void Unhook()
         {
             try
@@ -851,6 +887,12 @@ namespace ValbeRia.Behaviors
                 // Frozen brushes can be shared by all instances and across threads.
                 FillBrush.Freeze();
                 BorderPen.Freeze();
+            }
+
+            public void SetRect(Rect value)
+            {
+                rect = value;
+                InvalidateVisual();
             }
 
             public SelectionAdorner(UIElement child) : base(child)

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using SytaRel.Helper;
+using SytaRel.Helper.Filter;
+using SytaRel.Models;
+using SytaRel.Models.Filter;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// The results page's filter and search over a scan parsed from one engine batch.
+    /// </summary>
+    [Collection("ScanState")]
+    public class ResultsTests
+    {
+        private static void ScanBatch()
+        {
+            DataParseHelper.ClearAllDic();
+            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition };
+            DataParseHelper.InitRootFolder(new List<DiskPartition> { part }, new Disk { Name = "Disk 0" }, null);
+            var batch = new DiskDataWrapper
+            {
+                Uuid = "u1",
+                File_list = new List<DiskFile>
+                {
+                    new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = true },
+                    new DiskFile { TempFullPath = @"Users\b.png", Size = 300, IsExist = false },
+                    new DiskFile { TempFullPath = @"c.mp3", Size = 200, IsExist = false },
+                }
+            };
+            DataParseHelper.ParseBuffer(SerializableHelper.ProtoBufSerialize(batch));
+        }
+
+        private static T Condition<T>(FileListViewModel vm, FilterType type) where T : class
+        {
+            return vm.FilterItems.Single(a => a.FilterType == type).Condition as T;
+        }
+
+        [Fact]
+        public void CheckedTypeChoiceNarrowsTheTrees()
+        {
+            ScanBatch();
+            var vm = new FileListViewModel();
+            var types = Condition<ChildFilterCondition<FileTypeFilter>>(vm, FilterType.Type);
+            types.Items = FilterConverter.GetFileTypeFilter();
+            Assert.False(vm.BuildFilterCondition().HasExplicitSelection);
+
+            // One extension of the photos: the type is partly checked, only png passes.
+            NameFilter png = types.Items.Single(a => a.Name == FolderType.BPhoto).Children.Single(a => a.Name == "png");
+            vm.ApplyFilter(png);
+            Assert.Null(types.Items.Single(a => a.Name == FolderType.BPhoto).IsChecked);
+            FilterCondition condition = vm.BuildFilterCondition();
+            Assert.True(condition.HasExplicitSelection);
+            Assert.Equal(FilterFileType.Photo, condition.FileType);
+            Assert.Equal(new[] { "png" }, condition.FileTypeDic[FolderType.BPhoto].Keys);
+
+            DataParseHelper.InitFilter(condition);
+            Assert.Equal("b.png", DataParseHelper.FilterFileDic.Values.Single().FileName);
+
+            // Clearing the group unchecks type and extension again.
+            vm.ClearFilterItem(vm.FilterItems.Single(a => a.FilterType == FilterType.Type));
+            Assert.False(vm.BuildFilterCondition().HasExplicitSelection);
+            DataParseHelper.ResetFilter(null);
+        }
+
+        [Fact]
+        public void StatusChoiceTogglesAndSetsTheMask()
+        {
+            ScanBatch();
+            var vm = new FileListViewModel();
+            var status = Condition<CommonFilterCondition<FileStatusFilter>>(vm, FilterType.Status);
+            status.Items = FilterConverter.GetFileStatusFilter();
+            FileStatusFilter lost = status.Items.Single(a => a.Name == FileStatusType.LostFile);
+            Assert.Equal(2, lost.Count);
+
+            vm.ApplyFilter(lost);
+            Assert.Equal(FilterFileStatusType.End, vm.BuildFilterCondition().FileStatusType);
+            vm.ApplyFilter(lost);
+            Assert.False(status.HasCheckedItems);
+        }
+
+        [Fact]
+        public void SortedRebuildPutsFoldersThenFilesInOrder()
+        {
+            ScanBatch();
+            var vm = new FileListViewModel();
+            vm.DataSource = new ConcurrentCollection<DiskBaseWrapper>(new System.Collections.ObjectModel.ObservableCollection<DiskBaseWrapper>());
+            DiskFolder users = DataParseHelper.FolderDic.Values.First(a => a.FileName == "Users");
+
+            vm.RebuildItemsInPlace(users, nameof(DiskFile.Length), System.ComponentModel.ListSortDirection.Descending);
+
+            Assert.Equal(new[] { "b.png", "a.jpg" }, vm.DataSource.Select(a => a.DiskData.FileName));
+            Assert.Equal(0, vm.FileStartIndex);
+            Assert.Equal(2, vm.FileCount);
+            Assert.Equal(0, vm.FolderCount);
+        }
+
+        [Fact]
+        public void TypeSearchHidesExtensionsThatDoNotMatch()
+        {
+            ScanBatch();
+            var vm = new FileListViewModel();
+            var types = Condition<ChildFilterCondition<FileTypeFilter>>(vm, FilterType.Type);
+            types.Items = FilterConverter.GetFileTypeFilter();
+            FileTypeFilter photo = types.Items.Single(a => a.Name == FolderType.BPhoto);
+
+            vm.TypeSearchText = "PN";
+            vm.ExecuteTypeTextSearch.Execute(null);
+            Assert.Equal(1, photo.VisiableCount);
+            Assert.False(photo.Children.Single(a => a.Name == "jpg").IsVisiable);
+
+            // A search that finds nothing hides the type.
+            vm.TypeSearchText = "zzz";
+            vm.ExecuteTypeTextSearch.Execute(null);
+            Assert.False(photo.IsVisiable);
+            vm.ExecuteClearTypeSearch.Execute(null);
+            Assert.True(photo.IsVisiable);
+        }
+    }
+}
