@@ -48,7 +48,11 @@ namespace SytaRel.Models
         APK文件夹,
         微信,
         QQ文件夹,
-        抖音文件夹
+        抖音文件夹,
+        Executable,
+        Data,
+        Disk,
+        Font
     }
 
     public enum DiskPartitionType
@@ -116,7 +120,11 @@ namespace SytaRel.Models
         iCloudReminder,
         iCloudCalendar,
         iCloudSafari,
-        iCloudCalendarEvent
+        iCloudCalendarEvent,
+        ClearRecycle,
+        ROOT,
+        Default,
+        Latest
     }
 
     /// <summary>
@@ -158,7 +166,16 @@ namespace SytaRel.Models
         ICloudUrl,
         ICloudReminder,
         ICloudCalendar,
-        ICloudCalendarEvent
+        ICloudCalendarEvent,
+        DeepScan,
+        MergeScan,
+        GoogleCloud,
+        OneDriveCloud,
+        Diff,
+        StandardCopy,
+        Text,
+        FastCopy,
+        Pdf
     }
 
     public enum TagsType

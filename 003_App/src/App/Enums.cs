@@ -521,6 +521,9 @@ namespace App
         Delete,
         Unsaved,
         ThisYear,
+        Documents,
+        Downloads,
+        Pictures,
     }
 
     public enum ViewContext : byte
@@ -597,5 +600,16 @@ namespace App
         External,
         CDRAM,
         DeskTop,
+    }
+
+    /// <summary>
+    /// What the results list's context menu is opened on.
+    /// </summary>
+    public enum ContextMenuKind : byte
+    {
+        SingleFile,
+        SingleFolder,
+        MultiMenu,
+        BlankMenu,
     }
 }
