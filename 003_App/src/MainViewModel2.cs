@@ -1854,7 +1854,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			IsOpenHistory = false;
 			List<DiskPartition> list = new List<DiskPartition>();
-			if (scanHistory.ScanPartitionType == DiskPartitionType.Raid || scanHistory.ScanPartitionType == DiskPartitionType.Disk || scanHistory.ScanPartitionType == DiskPartitionType.Nas || scanHistory.ScanPartitionType == DiskPartitionType.Mirror)
+			if (scanHistory.ScanPartitionType == DiskPartitionType.Raid || scanHistory.ScanPartitionType == DiskPartitionType.Disk || scanHistory.ScanPartitionType == DiskPartitionType.NAS || scanHistory.ScanPartitionType == DiskPartitionType.Mirror)
 			{
 				// Whole-disk kinds (Raid, Disk, Nas, Mirror) reopen every child partition of the
 				// recorded disk index. Other kinds reopen only the single recorded partition.

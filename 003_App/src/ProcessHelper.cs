@@ -445,8 +445,9 @@ public static partial class ProcessHelper
 			{
 				return;
 			}
-			// A null partition or one of these partition types is skipped silently.
-			if (partition == null || partition.ScanPartitionType == DiskPartitionType.kf44166e633b5943eb4d44e3b || partition.ScanPartitionType == DiskPartitionType.e8fdab990527aa2446a87f85d || partition.ScanPartitionType == DiskPartitionType.kd441071ec79e214ec761c294 || partition.ScanPartitionType == DiskPartitionType.kec99cad931b3a6cbc4fc8309 || partition.ScanPartitionType == DiskPartitionType.edb4370ff4e8e6d74680bc314 || partition.ScanPartitionType == DiskPartitionType.kf5ab8fb97f8b200dc24ad6ff)
+			// A null partition, or a scan of a folder, the recycle bin, a backup, a cloud account or
+			// a NAS (no disk offset to read), is skipped silently.
+			if (partition == null || partition.ScanPartitionType == DiskPartitionType.Desktop || partition.ScanPartitionType == DiskPartitionType.ReycleBin || partition.ScanPartitionType == DiskPartitionType.Document || partition.ScanPartitionType == DiskPartitionType.Backup || partition.ScanPartitionType == DiskPartitionType.Cloud || partition.ScanPartitionType == DiskPartitionType.NAS)
 			{
 				return;
 			}

@@ -124,7 +124,8 @@ namespace SytaRel.Models
         ClearRecycle,
         ROOT,
         Default,
-        Latest
+        Latest,
+        Raid
     }
 
     /// <summary>
