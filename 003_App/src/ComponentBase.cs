@@ -23,9 +23,9 @@ public abstract partial class ComponentBase : PipeClientBase2
         get { return PipeClientBase2.DecodeBase64(RuntimeGuard.dpy(2051073259)); }
     }
 
-    public virtual string ComponentName()
+    public virtual string FunctionName
     {
-        return componentName;
+        get { return componentName; }
     }
 
     private void SetComponentName(string value)
@@ -33,9 +33,9 @@ public abstract partial class ComponentBase : PipeClientBase2
         componentName = value;
     }
 
-    public virtual int Priority()
+    public virtual int Priority
     {
-        return priority;
+        get { return priority; }
     }
 
     private void SetPriority(int value)
@@ -46,17 +46,17 @@ public abstract partial class ComponentBase : PipeClientBase2
     public override string InPipeName()
     {
         // The instance id keeps pipe names apart when several copies run at once.
-        return ComponentName() + RuntimeGuard.dpy(2051073228) + NativeMethods2.InstanceId;
+        return FunctionName + RuntimeGuard.dpy(2051073228) + NativeMethods2.InstanceId;
     }
 
     public override string OutPipeName()
     {
-        return ComponentName() + RuntimeGuard.dpy(2051073244) + NativeMethods2.InstanceId;
+        return FunctionName + RuntimeGuard.dpy(2051073244) + NativeMethods2.InstanceId;
     }
 
     public override string ProcessArguments()
     {
-        return RuntimeGuard.dpy(2051072848) + ComponentName() + RuntimeGuard.dpy(2051076375) + NativeMethods2.InstanceId;
+        return RuntimeGuard.dpy(2051072848) + FunctionName + RuntimeGuard.dpy(2051076375) + NativeMethods2.InstanceId;
     }
 
     /// <summary>
@@ -70,7 +70,7 @@ public abstract partial class ComponentBase : PipeClientBase2
         context.sourcePath = sourcePath;
         context.targetPath = targetPath;
         Task<int> task = Task.Factory.StartNew<int>(new Func<int>(context.asg), TaskCreationOptions.PreferFairness);
-        if (task.Wait(TimeSpan.FromSeconds(Priority())))
+        if (task.Wait(TimeSpan.FromSeconds(Priority)))
         {
             return task.Result;
         }

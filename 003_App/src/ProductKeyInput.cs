@@ -12,7 +12,7 @@ using TS.MvvmLight.Messaging;
 /// <summary>
 /// Holds the six typed segments of a recovery key so the view can bind one box to each segment.
 /// </summary>
-public sealed class ProductKeyInput : BindBase
+public sealed class ProductKeyInput : TS.MvvmLight.BindBase
 {
     private string _one;
     private string _two;
@@ -109,7 +109,7 @@ public sealed class ProductKeyInput : BindBase
             if (_six != value)
             {
                 _six = value;
-                RaisePropertyChanged("Six");
+                RaisePropertyChanged("SixthSegment");
             }
         }
     }

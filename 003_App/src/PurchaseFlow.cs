@@ -661,3 +661,116 @@ public static class PurchaseFlow
 
     #endregion
 }
+
+/// <summary>
+/// The page a purchase link is opened from; ParseLinkType turns it into the link's page tag.
+/// </summary>
+public enum NavigationAction
+{
+    None,
+    PreviewInit,
+    ScanBefore,
+    ScanAfter,
+    RecoverySuccBefore,
+    RecoverySuccAfterOut,
+    RecoverySuccAfterIn,
+    PreviewSFWindowLifetimeClick,
+    PreviewSFWindowMonthlyClick
+}
+
+/// <summary>
+/// Hands the embedded purchase dialog's events on to the program's analytics.
+/// </summary>
+public sealed class GaReporter : IGABase
+{
+    public void SendEvent(string category, string action, string label)
+    {
+        AnalyticsReporter.ReportActionEvent(category, action, label);
+    }
+}
+
+/// <summary>
+/// The time-limited offer (activity) made to users without a licence: it runs for one day from
+/// StartActivity and ends early with StopActivity.
+/// </summary>
+public sealed class ActivityManager
+{
+    private const long ActivityLengthSeconds = 86400L;
+
+    private static readonly DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+    private static readonly ActivityManager instance = new ActivityManager();
+
+    /// <summary>End of the running offer in Unix seconds; 0 when none runs.</summary>
+    private long endSeconds;
+
+    public static ActivityManager Instance
+    {
+        get { return instance; }
+    }
+
+    public bool IsSaved { get; set; }
+
+    public bool DisplayActivity { get; set; }
+
+    public bool DisplayMain { get; set; } = true;
+
+    /// <summary>
+    /// Offers are made only by the editions that sell through the web site; the NXZ and store
+    /// editions buy inside the program.
+    /// </summary>
+    public bool IsSupport
+    {
+        get { return !AppInfo.Instance.IsNXZ && !AppInfo.Instance.IsMicroStore; }
+    }
+
+    public bool IsSupportSite
+    {
+        get { return IsSupport; }
+    }
+
+    /// <summary>Seconds left of the running offer, 0 when none runs.</summary>
+    public long ActivitySeconds
+    {
+        get { return Math.Max(0L, System.Threading.Interlocked.Read(ref endSeconds) - ToUnixSeconds(DateTime.Now)); }
+    }
+
+    public bool HasActivity
+    {
+        get { return ActivitySeconds > 0L; }
+    }
+
+    /// <summary>The offer's best price holds while the offer runs.</summary>
+    public bool IsBestPrice
+    {
+        get { return HasActivity; }
+    }
+
+    /// <summary>A running offer keeps its end; a new one starts only when none runs.</summary>
+    public void StartActivity()
+    {
+        if (!HasActivity)
+        {
+            System.Threading.Interlocked.Exchange(ref endSeconds, ToUnixSeconds(DateTime.Now) + ActivityLengthSeconds);
+        }
+    }
+
+    public void StopActivity()
+    {
+        System.Threading.Interlocked.Exchange(ref endSeconds, 0L);
+    }
+
+    /// <summary>A licensed user gets no offer, so a licence found at start ends the running one.</summary>
+    public void SyncActivityTime()
+    {
+        if (PurchaseFlow.HasEntitlement())
+        {
+            StopActivity();
+        }
+    }
+
+    public static long ToUnixSeconds(DateTime time)
+    {
+        return (long)(time.ToUniversalTime() - UnixEpoch).TotalSeconds;
+    }
+}

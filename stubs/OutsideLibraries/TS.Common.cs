@@ -1,6 +1,10 @@
-// Stand-in for the maker's TS.Common library (disk-device helpers). Written from the app's
-// callers only: opens a volume or disk device and asks Windows about it with DeviceIoControl.
+// Stand-in for the maker's TS.Common library (disk-device helpers, the web-site opener, and the
+// goods/upgrade and A/B-test lookups against the maker's services). Written from the app's callers
+// only: opens a volume or disk device and asks Windows about it with DeviceIoControl; opens web
+// addresses in the default browser. The maker's services are not known here: the goods lookup
+// answers unpaid (no goods) and the A/B-test check finds no test.
 using System;
+using System.Diagnostics;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -67,5 +71,78 @@ namespace TS.Common.Helper.DiskDrive
 
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool DeviceIoControl(SafeFileHandle device, uint ioControlCode, byte[] inBuffer, uint inBufferSize, byte[] outBuffer, uint outBufferSize, out uint bytesReturned, IntPtr overlapped);
+    }
+}
+
+namespace TS.Common.Helper
+{
+    public enum GoodsAuth
+    {
+        None,
+        Forever,
+        Time,
+        Count,
+        Pro,
+        Business,
+        Demo
+    }
+
+    /// <summary>One offer: its price, currency and buy link.</summary>
+    public sealed class GoodsInfo
+    {
+        public string Currency { get; set; }
+
+        public string CurrencySymbol { get; set; }
+
+        public string TotalPrice { get; set; }
+
+        public string BuyLink { get; set; }
+    }
+
+    /// <summary>The goods an account bought, by their kind of licence.</summary>
+    public sealed class GoodsListItem
+    {
+        public GoodsAuth Auth_unit { get; set; }
+    }
+
+    public static class WebSiteHelper
+    {
+        /// <summary>Opens an absolute http(s) address in the default browser; anything else is ignored.</summary>
+        public static void OpenWebSite(string url)
+        {
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+            }
+        }
+    }
+
+    public sealed class PCUpgradeHelper
+    {
+        public static readonly PCUpgradeHelper Instance = new PCUpgradeHelper();
+
+        public void Init(TS.Base.IHttpRequestBase request, TS.Base.ILogBase logger)
+        {
+        }
+
+        /// <summary>Unpaid: no goods are found for any account.</summary>
+        public GoodsListItem GetGoodsAuth(int[] pids, string email)
+        {
+            return null;
+        }
+    }
+
+    public static class ABTestHeper
+    {
+        /// <summary>The test version to switch to, or null: no test is found.</summary>
+        public static int? CanUpdateABTest(TS.Base.IHttpRequestBase request, TS.Base.ILogBase logger, string url, string trademark, string onlineValue, string version, int timeoutMs)
+        {
+            return null;
+        }
+
+        public static void UpdateABTest(int version, string mainPath, Action completed)
+        {
+        }
     }
 }

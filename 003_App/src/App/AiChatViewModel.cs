@@ -524,7 +524,7 @@ namespace App
                     {
                         using (var reader = new StreamReader(path, Encoding.UTF8))
                         {
-                            chatLanguage = SerializableHelper.JsonDerialize<ChatLanguage>(zp.gix(reader.ReadToEnd()));
+                            chatLanguage = SerializableHelper.JsonDerialize<ChatLanguage>(DecodeKeywords(reader.ReadToEnd()));
                         }
 
                         // The cached file's version is sent to the service. A reply is adopted and
@@ -537,7 +537,7 @@ namespace App
                             chatLanguage = update;
                             using (var writer = new StreamWriter(path, false, Encoding.UTF8))
                             {
-                                writer.Write(zp.giw(SerializableHelper.JsonSerialize(update)));
+                                writer.Write(EncodeKeywords(SerializableHelper.JsonSerialize(update)));
                             }
                         }
                     }
@@ -690,22 +690,66 @@ namespace App
                 AnalyticsEvent.AICustomer_Close_Duration, labels);
         }
 
+        /// <summary>
+        /// The keyword file holds its JSON as Base64 of the UTF-8 text, as the program's other
+        /// stored files do.
+        /// </summary>
+        private static string DecodeKeywords(string text)
+        {
+            return Encoding.UTF8.GetString(Convert.FromBase64String(text));
+        }
+
+        private static string EncodeKeywords(string json)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
+        }
+
+        /// <summary>
+        /// Ends the thinking state of an answer bubble and gives the input box back.
+        /// </summary>
+        private void FinishAnswer(IntentMessage message, ChatStatus status)
+        {
+            message.Status = status;
+            EnableAsk = true;
+            IsFocused = true;
+        }
+
         [Serializable]
         private sealed partial class SharedActionHolder
         {
             public static Action CachedHandler;
             public static readonly SharedActionHolder Instance = new SharedActionHolder();
+
+            public void OpenFeedback()
+            {
+                PurchaseFlow.ShowFeedback();
+            }
         }
 
         private sealed partial class FileFormatFilter
         {
             public string FileFormat;
+
+            /// <summary>
+            /// Format folders are named by extension; the service may name several formats
+            /// separated by commas.
+            /// </summary>
+            public bool MatchesFormat(DiskFolder folder)
+            {
+                return FileFormat.Split(',').Any(x => string.Equals(x.Trim().TrimStart('.'), folder.FileName, StringComparison.OrdinalIgnoreCase));
+            }
         }
 
         private sealed partial class ChatResponseContext
         {
             public ChatResposeInfo Response;
             public ChatRequestState State;
+
+            public string GetChunk(int index)
+            {
+                int start = index * 10;
+                return Response.Content.Substring(start, Math.Min(10, Response.Content.Length - start));
+            }
         }
 
         private sealed partial class FolderLookup
@@ -713,6 +757,33 @@ namespace App
             public FolderType FolderType;
             public bool HasFolder;
             public ChatResponseContext ResponseContext;
+
+            /// <summary>
+            /// Documents are sorted by extension under the DocumentEx root folder, so the
+            /// document intent looks there.
+            /// </summary>
+            public bool MatchesIntentFolder(DiskFolder folder)
+            {
+                return folder.FolderType == FolderType.DocumentEx;
+            }
+
+            public bool MatchesTypeFolder(DiskFolder folder)
+            {
+                return folder.FolderType == FolderType;
+            }
+
+            /// <summary>
+            /// Tags the answer with the intent so its recovery button can open the folder.
+            /// </summary>
+            public void ApplyIntent()
+            {
+                ChatTag tag = ResponseContext.Response.Tag;
+                IntentMessage message = ResponseContext.State.Message;
+                message.IntentType = tag.Intent_type;
+                message.FileFormat = tag.File_formats;
+                message.HasFileFormat = HasFolder;
+                message.EnableTag = tag.Intent_type != default(IntentType);
+            }
         }
 
         private sealed partial class ChatRequestState
@@ -721,12 +792,36 @@ namespace App
             public AiChatViewModel Owner;
             public StringBuilder Builder;
             public Action StreamAction;
+
+            public void OnNoResponse()
+            {
+                Owner.FinishAnswer(Message, ChatStatus.None);
+            }
+
+            public void OnEmptyContent()
+            {
+                Owner.FinishAnswer(Message, ChatStatus.None);
+            }
+
+            /// <summary>
+            /// Shows the reply received so far.
+            /// </summary>
+            public void OnStreamUpdate()
+            {
+                Message.Msg = Builder.ToString();
+                Message.Status = ChatStatus.None;
+            }
         }
 
         private sealed partial class ErrorContext
         {
             public ChatStatus ErrorKind;
             public ChatResponseContext Response;
+
+            public void ApplyError()
+            {
+                Response.State.Owner.FinishAnswer(Response.State.Message, ErrorKind);
+            }
         }
 
         private sealed partial class ChatTaskContext
@@ -734,9 +829,58 @@ namespace App
             public AiChatViewModel Owner;
             public string Text;
             public IntentMessage Message;
-            public Action OnStreamStarted;
-            public Action OnEmptyReply;
+            public Action OnKeywordMatched;
+            public Action OnFinished;
             public Action OnFailed;
+
+            /// <summary>
+            /// A question equal to a local keyword is refused here, without asking the service;
+            /// any other is sent. Input comes back once the answer is complete.
+            /// </summary>
+            public void Run()
+            {
+                try
+                {
+                    if (Owner.MatchesLocalKeywords(Text))
+                    {
+                        OnKeywordMatched = OnKeywordMatched ?? RefuseKeyword;
+                        WindowDocker.PostToUi(OnKeywordMatched);
+                        return;
+                    }
+
+                    Owner.RequestAnswer(Text, Message);
+                    OnFinished = OnFinished ?? Finish;
+                    WindowDocker.PostToUi(OnFinished);
+                }
+                catch (Exception ex)
+                {
+                    ProcessHelper.LogError(ex);
+                    OnFailed = OnFailed ?? ShowNetError;
+                    WindowDocker.PostToUi(OnFailed);
+                }
+            }
+
+            private void RefuseKeyword()
+            {
+                Owner.FinishAnswer(Message, ChatStatus.Taboowords);
+            }
+
+            /// <summary>
+            /// Input comes back; a bubble still thinking got no usable reply.
+            /// </summary>
+            private void Finish()
+            {
+                Owner.FinishAnswer(Message, Message.Status == ChatStatus.Thinking ? ChatStatus.None : Message.Status);
+            }
+
+            /// <summary>
+            /// The failed bubble keeps the question, which a retry sends again.
+            /// </summary>
+            private void ShowNetError()
+            {
+                Message.Msg = Text;
+                Owner.FinishAnswer(Message, ChatStatus.NetError);
+            }
         }
     }
 }

@@ -221,7 +221,7 @@ public sealed partial class PriceViewModel : SytaRel.Models.BindBase
 			System.Func<string, string> keySelector = SortKeyCache.KeySelector;
 			if (keySelector == null)
 			{
-				keySelector = new System.Func<string, string>(SortKeyCache.Default.jaj);
+				keySelector = new System.Func<string, string>(SortKeyCache.Default.SelectKey);
 				SortKeyCache.KeySelector = keySelector;
 			}
 			// Keys are sorted before joining so the signed string comes out the same every time,
@@ -300,5 +300,13 @@ public sealed partial class PriceViewModel : SytaRel.Models.BindBase
 		public static System.Func<string, string> KeySelector;
 
 		public static readonly SortKeyCache Default = new SortKeyCache();
+
+		/// <summary>
+		/// Each parameter is sorted by its own name.
+		/// </summary>
+		internal string SelectKey(string key)
+		{
+			return key;
+		}
 	}
 }

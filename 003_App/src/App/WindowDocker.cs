@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using TS.MvvmLight;
 using TS.MvvmLight.Threading;
 
@@ -121,7 +122,7 @@ public sealed partial class WindowDocker : BindBase
 		ThreadStarter starter = new ThreadStarter();
 		using ((starter.ResetSignal = new AutoResetEvent(false)))
 		{
-			Thread thread = new Thread(starter.iew)
+			Thread thread = new Thread(starter.Run)
 			{
 				IsBackground = true
 			};
@@ -151,7 +152,7 @@ public sealed partial class WindowDocker : BindBase
 			snapshot.TopEdge = mainWindow.Top;
 			snapshot.IsMaximized = mainWindow.WindowState == WindowState.Maximized;
 			EnsureUiThread();
-			uiContext?.Post(snapshot.iel, null);
+			uiContext?.Post(snapshot.Open, null);
 		}
 		catch (Exception)
 		{
@@ -165,7 +166,7 @@ public sealed partial class WindowDocker : BindBase
 			DockPosition position = new DockPosition();
 			position.Left = 0.0;
 			position.Top = 0.0;
-			DispatcherHelper.SyncRunOnUI(position.ief);
+			DispatcherHelper.SyncRunOnUI(position.ReadMainWindow);
 			// Within 10 units horizontally the dock window snaps to the computed position and
 			// counts as attached; any larger gap detaches it.
 			if (Math.Abs(dockWindow.Left - position.Left) <= 10.0)
@@ -194,7 +195,7 @@ public sealed partial class WindowDocker : BindBase
 		{
 			try
 			{
-				uiContext?.Post(message.ieo, null);
+				uiContext?.Post(message.Follow, null);
 			}
 			catch (Exception)
 			{
@@ -210,7 +211,7 @@ public sealed partial class WindowDocker : BindBase
 		{
 			// A call before the UI thread exists is silently dropped because uiContext is still
 			// null.
-			uiContext?.Post(callback.ieh, null);
+			uiContext?.Post(callback.Invoke, null);
 		}
 		catch (Exception)
 		{
@@ -223,7 +224,7 @@ public sealed partial class WindowDocker : BindBase
 		{
 			if (Instance.IsShowed)
 			{
-				uiContext?.Post(DispatchCallbacks.Shared.iet, null);
+				uiContext?.Post(DispatchCallbacks.Shared.Redock, null);
 			}
 		}
 		catch (Exception)
@@ -235,7 +236,7 @@ public sealed partial class WindowDocker : BindBase
 	{
 		try
 		{
-			uiContext?.Post(DispatchCallbacks.Shared.ieu, null);
+			uiContext?.Post(DispatchCallbacks.Shared.BringToFront, null);
 		}
 		catch (Exception)
 		{
@@ -252,6 +253,42 @@ public sealed partial class WindowDocker : BindBase
 		public static SendOrPostCallback DetachCallback;
 
 		public static readonly DispatchCallbacks Shared = new DispatchCallbacks();
+
+		/// <summary>
+		/// Puts the shown window back beside the main window.
+		/// </summary>
+		public void Redock(object state)
+		{
+			if (dockWindow == null)
+			{
+				return;
+			}
+			DockPosition position = new DockPosition();
+			DispatcherHelper.SyncRunOnUI(position.ReadMainWindow);
+			dockWindow.Left = position.Left;
+			dockWindow.Top = position.Top;
+			SetAttached(true);
+		}
+
+		public void BringToFront(object state)
+		{
+			if (dockWindow == null)
+			{
+				return;
+			}
+			if (dockWindow.WindowState == WindowState.Minimized)
+			{
+				dockWindow.WindowState = WindowState.Normal;
+			}
+			dockWindow.Activate();
+		}
+
+		public void OnClosed(object sender, EventArgs e)
+		{
+			dockWindow = null;
+			SetAttached(false);
+			Instance.IsShowed = false;
+		}
 	}
 
 	private sealed partial class DockPosition
@@ -259,11 +296,36 @@ public sealed partial class WindowDocker : BindBase
 		public double Left;
 
 		public double Top;
+
+		/// <summary>
+		/// Runs on the main window's thread: the point right of its right edge.
+		/// </summary>
+		public void ReadMainWindow()
+		{
+			Window mainWindow = Application.Current.MainWindow;
+			Left = mainWindow.Left + mainWindow.Width;
+			Top = mainWindow.Top;
+		}
 	}
 
 	private sealed partial class ActionCallback
 	{
 		public Action Callback;
+
+		/// <summary>
+		/// Errors are logged here, since one thrown on the window's thread would end it.
+		/// </summary>
+		public void Invoke(object state)
+		{
+			try
+			{
+				Callback?.Invoke();
+			}
+			catch (Exception ex)
+			{
+				ProcessHelper.LogError(ex);
+			}
+		}
 	}
 
 	private sealed partial class WindowSnapshot
@@ -273,6 +335,32 @@ public sealed partial class WindowDocker : BindBase
 		public double RightEdge;
 
 		public double TopEdge;
+
+		/// <summary>
+		/// Opens the chat window beside the main window, or at the right of the work area when the
+		/// main window is maximized.
+		/// </summary>
+		public void Open(object state)
+		{
+			dockWindow = new MainWindow3 { DataContext = new AiChatViewModel() };
+			if (IsMaximized)
+			{
+				dockWindow.Left = SystemParameters.WorkArea.Right - dockWindow.Width;
+				dockWindow.Top = SystemParameters.WorkArea.Top;
+				SetAttached(false);
+			}
+			else
+			{
+				dockWindow.Left = RightEdge;
+				dockWindow.Top = TopEdge;
+				SetAttached(true);
+			}
+			DispatchCallbacks.ShownHandler = DispatchCallbacks.ShownHandler ?? DispatchCallbacks.Shared.OnClosed;
+			dockWindow.Closed += DispatchCallbacks.ShownHandler;
+			dockWindow.LocationChanged += AlignToMainWindow;
+			dockWindow.Show();
+			Instance.IsShowed = true;
+		}
 	}
 
 	private sealed partial class PositionMessage
@@ -280,11 +368,35 @@ public sealed partial class WindowDocker : BindBase
 		public double X;
 
 		public double Y;
+
+		/// <summary>
+		/// The main window moved: an attached chat window moves with it.
+		/// </summary>
+		public void Follow(object state)
+		{
+			if (dockWindow != null && IsAttached())
+			{
+				dockWindow.Left = X;
+				dockWindow.Top = Y;
+			}
+		}
 	}
 
 	private sealed partial class ThreadStarter
 	{
 		public AutoResetEvent ResetSignal;
+
+		/// <summary>
+		/// The window's thread: its context is published, the waiting caller released, and the
+		/// thread then runs its dispatcher until the program ends.
+		/// </summary>
+		public void Run()
+		{
+			uiContext = new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher);
+			SynchronizationContext.SetSynchronizationContext(uiContext);
+			ResetSignal.Set();
+			Dispatcher.Run();
+		}
 	}
 }
 }
