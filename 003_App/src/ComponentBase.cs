@@ -63,17 +63,17 @@ public abstract partial class ComponentBase : PipeClientBase2
     public override string InPipeName()
     {
         // The instance id keeps pipe names apart when several copies run at once.
-        return ComponentName() + RuntimeGuard.dpy(2051073228) + NativeMethods2.InstanceId;
+        return FunctionName + RuntimeGuard.dpy(2051073228) + NativeMethods2.InstanceId;
     }
 
     public override string OutPipeName()
     {
-        return ComponentName() + RuntimeGuard.dpy(2051073244) + NativeMethods2.InstanceId;
+        return FunctionName + RuntimeGuard.dpy(2051073244) + NativeMethods2.InstanceId;
     }
 
     public override string ProcessArguments()
     {
-        return RuntimeGuard.dpy(2051072848) + ComponentName() + RuntimeGuard.dpy(2051076375) + NativeMethods2.InstanceId;
+        return RuntimeGuard.dpy(2051072848) + FunctionName + RuntimeGuard.dpy(2051076375) + NativeMethods2.InstanceId;
     }
 
     /// <summary>

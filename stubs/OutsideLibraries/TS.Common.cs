@@ -1,11 +1,14 @@
-// Stand-in for the maker's TS.Common library (disk-device helpers, file drop on a window, the
-// sub-product settings handed to a companion tool). Written from the app's callers only: opens a
-// volume or disk device and asks Windows about it with DeviceIoControl; takes WM_DROPFILES on a
-// window (also from a non-elevated Explorer); copies a product's settings between JSON files.
-using System;
+// Stand-in for the maker's TS.Common library, written from the app's callers only: disk-device
+// helpers (opens a volume or disk device and asks Windows about it with DeviceIoControl); file drop
+// on a window (WM_DROPFILES, also from a non-elevated Explorer); a product's settings copied between
+// JSON files; the web-site opener (default browser); the goods/upgrade and A/B-test lookups against
+// the maker's services, which are not known here: the goods lookup answers unpaid (no goods) and the
+// A/B-test check finds no test.
 using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System;
 using Microsoft.Win32.SafeHandles;
 
 namespace TS.Common.Helper.DiskDrive
@@ -174,6 +177,79 @@ namespace TS.Common.Helper.TSConfig
             foreach (var setting in config)
                 target[setting.Key] = setting.Value?.DeepClone();
             File.WriteAllText(targetFile, target.ToJsonString());
+        }
+    }
+}
+
+namespace TS.Common.Helper
+{
+    public enum GoodsAuth
+    {
+        None,
+        Forever,
+        Time,
+        Count,
+        Pro,
+        Business,
+        Demo
+    }
+
+    /// <summary>One offer: its price, currency and buy link.</summary>
+    public sealed class GoodsInfo
+    {
+        public string Currency { get; set; }
+
+        public string CurrencySymbol { get; set; }
+
+        public string TotalPrice { get; set; }
+
+        public string BuyLink { get; set; }
+    }
+
+    /// <summary>The goods an account bought, by their kind of licence.</summary>
+    public sealed class GoodsListItem
+    {
+        public GoodsAuth Auth_unit { get; set; }
+    }
+
+    public static class WebSiteHelper
+    {
+        /// <summary>Opens an absolute http(s) address in the default browser; anything else is ignored.</summary>
+        public static void OpenWebSite(string url)
+        {
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+            }
+        }
+    }
+
+    public sealed class PCUpgradeHelper
+    {
+        public static readonly PCUpgradeHelper Instance = new PCUpgradeHelper();
+
+        public void Init(TS.Base.IHttpRequestBase request, TS.Base.ILogBase logger)
+        {
+        }
+
+        /// <summary>Unpaid: no goods are found for any account.</summary>
+        public GoodsListItem GetGoodsAuth(int[] pids, string email)
+        {
+            return null;
+        }
+    }
+
+    public static class ABTestHeper
+    {
+        /// <summary>The test version to switch to, or null: no test is found.</summary>
+        public static int? CanUpdateABTest(TS.Base.IHttpRequestBase request, TS.Base.ILogBase logger, string url, string trademark, string onlineValue, string version, int timeoutMs)
+        {
+            return null;
+        }
+
+        public static void UpdateABTest(int version, string mainPath, Action completed)
+        {
         }
     }
 }
