@@ -30,6 +30,7 @@ using TS.MvvmLight.Threading;
 using TSCommon;
 using SytaRel.Helper;
 using SytaRel.Models;
+using SytaRel.Utils;
 
 public sealed partial class MainViewModel2 : ViewModelBase
 {
@@ -793,10 +794,10 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		// subscribe twice. The same pattern is used for CommonUrlAction, CommonAction and the
 		// updater events.
 		ScanHistoryStore.GetInstance().RemoveLoadStartedHandler(new Action(OnHistoryLoadStarted));
-		ScanHistoryStore.GetInstance().RemoveLoadStartedHandler(new Action<double>(OnHistoryLoadProgress));
+		ScanHistoryStore.GetInstance().RemoveLoadProgressHandler(new Action<double>(OnHistoryLoadProgress));
 		ScanHistoryStore.GetInstance().RemoveLoadCompletedHandler(new Action(OnHistoryLoadCompleted));
 		ScanHistoryStore.GetInstance().AddLoadStartedHandler(new Action(OnHistoryLoadStarted));
-		ScanHistoryStore.GetInstance().AddLoadStartedHandler(new Action<double>(OnHistoryLoadProgress));
+		ScanHistoryStore.GetInstance().AddLoadProgressHandler(new Action<double>(OnHistoryLoadProgress));
 		ScanHistoryStore.GetInstance().AddLoadCompletedHandler(new Action(OnHistoryLoadCompleted));
 		Application.Current.MainWindow.Closing -= OnMainWindowClosing;
 		Application.Current.MainWindow.Closing += OnMainWindowClosing;
@@ -1116,10 +1117,10 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			TopTipsType = loginContext.owner.isEnabled ? TaskEvent.None : TaskEvent.PartFail;
 			loginContext.resultTask = Task.Factory.StartNew<bool>(new Func<bool>(loginContext.owner.dma), TaskCreationOptions.PreferFairness);
 			loginContext.resultTask.ConfigureAwait(continueOnCapturedContext: true).GetAwaiter().OnCompleted(loginContext.dnl);
-			TSCommon.__nf89144206863bc31c0c0e661.Instance().DownloadBeginHandler -= OnDownloadBegin;
-			TSCommon.__nf89144206863bc31c0c0e661.Instance().UpdaterInstallWillRelanchHandler -= OnUpdaterWillRelaunch;
-			TSCommon.__nf89144206863bc31c0c0e661.Instance().UpdaterInstallWillRelanchHandler += OnUpdaterWillRelaunch;
-			TSCommon.__nf89144206863bc31c0c0e661.Instance().DownloadBeginHandler += OnDownloadBegin;
+			TSCommon.UpdaterNotifier.Instance().DownloadBeginHandler -= OnDownloadBegin;
+			TSCommon.UpdaterNotifier.Instance().UpdaterInstallWillRelanchHandler -= OnUpdaterWillRelaunch;
+			TSCommon.UpdaterNotifier.Instance().UpdaterInstallWillRelanchHandler += OnUpdaterWillRelaunch;
+			TSCommon.UpdaterNotifier.Instance().DownloadBeginHandler += OnDownloadBegin;
 			UpdateChecker.CheckForAutoUpdate();
 			List<Disk> allDisks = DiskScanner.Instance.AllDisks;
 			ScanHistoryStore.LoadHistoriesAsync((allDisks != null) ? allDisks.ToList() : null);
@@ -1677,7 +1678,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		// non-numeric value does nothing.
 		if (param != null && int.TryParse(param.ToString(), out int mode))
 		{
-			ThemeManager.Instance.ApplyMode((ThemeMode)mode);
+			ThemeManager.Instance.ApplyMode((App.ThemeMode)mode);
 		}
 	}
 
@@ -1937,7 +1938,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			},
 			{
 				RuntimeGuard.dpy(2051020861),
-				SizeFormatter.FormatInt(scanHistory.FileCount) ?? string.Empty
+				SizeFormatter.FormatLong(scanHistory.FileCount) ?? string.Empty
 			}
 		});
 	}
@@ -2425,7 +2426,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			{
 				// For the crashed-PC view, that page decides whether the close may proceed. Every
 				// other view asks through the repair prompt.
-				if (!MainViewModel.GetShellContext().LastCrashedPC.khi())
+				if (!MainViewModel.GetShellContext().LastCrashedPC.ConfirmExit())
 				{
 					eventArgs.Cancel = true;
 					return;

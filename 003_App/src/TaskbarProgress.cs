@@ -294,7 +294,7 @@ public static class TaskbarProgress
 			// queue it without waiting.
 			context?.Send(state =>
 			{
-				processBar.ifd._na6a3bae452939c530d38a2d1(new PipeRead2CCCC());
+				processBar.ApplyState(new PipeRead2CCCC());
 			}, null);
 		}
 		catch
@@ -316,7 +316,7 @@ public static class TaskbarProgress
 			var context = _syncContext;
 			context?.Post(state =>
 			{
-				processBar.ifd._na6a3bae452939c530d38a2d1(new PipeRead2CCCC
+				processBar.ApplyState(new PipeRead2CCCC
 				{
 					Ret = 2
 				});
@@ -358,7 +358,7 @@ public static class TaskbarProgress
 			var context = _syncContext;
 			context?.Post(state =>
 			{
-				processBar.ifd._na6a3bae452939c530d38a2d1(new PipeRead2CCCC
+				processBar.ApplyState(new PipeRead2CCCC
 				{
 					Ret = ComponentInfo.Instance.Try_again
 				});
@@ -373,7 +373,7 @@ public static class TaskbarProgress
 	/// 功能：进度条标题
 	/// </summary>
 	/// <returns></returns>
-	static string GetTitle()
+	internal static string GetTitle()
 	{
 		// The tray text depends on the product variant and on whether a scan is running.
 		if (AppInfo.Instance.IsNXZ)

@@ -87,6 +87,12 @@ namespace AccountCenterV3.Services
 
         public event EventHandler<LoginStateChangedEventArgs> LoginStateChanged;
 
+        public event EventHandler<UserEntitlementsChangedEventArgs> UserEntitlementsChanged;
+
+        public event EventHandler<ExternalLinkRequestEventArgs> ExternalLinkRequested;
+
+        public event EventHandler<GaNotifyEventArgs> GaNotify;
+
         /// <summary>Null: no account is signed in, so there are no entitlements.</summary>
         public UserEntitlementsSnapshot GetUserEntitlements()
         {

@@ -51,6 +51,20 @@ namespace TSCommon
         }
     }
 
+    /// <summary>
+    /// The updater's notifications; no update is ever found here, so they are never raised.
+    /// </summary>
+    public sealed class UpdaterNotifier
+    {
+        private static readonly UpdaterNotifier instance = new UpdaterNotifier();
+
+        public static UpdaterNotifier Instance() => instance;
+
+        public event System.EventHandler DownloadBeginHandler;
+
+        public event System.EventHandler UpdaterInstallWillRelanchHandler;
+    }
+
     public sealed class PidProvider
     {
         private static readonly PidProvider instance = new PidProvider();

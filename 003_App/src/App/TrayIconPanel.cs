@@ -1,57 +1,47 @@
-using System;
-using System.CodeDom.Compiler;
-using System.ComponentModel;
-using System.Diagnostics;
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
-using TS.MvvmLight.Common.Controls;
 
 namespace App
 {
-public sealed class TrayIconPanel : UserControl, IComponentConnector
+public sealed partial class TrayIconPanel : UserControl
 {
-	internal TrayIconPanel RootView;
-
-	internal NotifyIcon trayIcon;
-
-	private bool contentLoaded;
-
 	public TrayIconPanel()
 	{
 		InitializeComponent();
 	}
 
-	[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-	[DebuggerNonUserCode]
-	public void InitializeComponent()
+	/// <summary>
+	/// A state message from TaskbarProgress: 0 (at exit) takes the icon out of the notification
+	/// area, any other refreshes its text.
+	/// </summary>
+	internal void ApplyState(PipeRead2CCCC message)
 	{
-		if (contentLoaded)
+		if (message.Ret == 0)
 		{
+			trayIcon.Dispose();
 			return;
 		}
-		contentLoaded = true;
-		Uri resourceLocator = new Uri(StringTable.dpy(2051044065), UriKind.Relative);
-		Application.LoadComponent(this, resourceLocator);
+		trayIcon.Text = TaskbarProgress.GetTitle();
 	}
+}
 
-	[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-	[DebuggerNonUserCode]
-	[EditorBrowsable(EditorBrowsableState.Never)]
-	void IComponentConnector.Connect(int connectionId, Object target)
-	{
-		switch (connectionId)
-		{
-		case 1:
-			RootView = (TrayIconPanel)target;
-			break;
-		case 2:
-			trayIcon = (NotifyIcon)target;
-			break;
-		default:
-			contentLoaded = true;
-			break;
-		}
-	}
+/// <summary>
+/// A state message for the tray panel.
+/// </summary>
+internal sealed class PipeRead2CCCC
+{
+	public int Ret { get; set; }
+}
+
+/// <summary>
+/// The tray panel's state codes.
+/// </summary>
+internal sealed class ComponentInfo
+{
+	public static ComponentInfo Instance { get; } = new ComponentInfo();
+
+	/// <summary>
+	/// Refresh the text again (language or theme changed).
+	/// </summary>
+	public int Try_again { get; } = 1;
 }
 }
