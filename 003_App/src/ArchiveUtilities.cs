@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using SytaRel.Utils;
 
 public static class ArchiveUtilities
 {
@@ -79,7 +80,7 @@ public static class ArchiveUtilities
                 using (IWriter writer = WriterFactory.Open(stream, arType, writerOption))
                 {
                     // The "*" pattern takes all names; filter alone decides which files go in.
-                    writer.WriteAll(SourceDic, "*", filter, SearchOption.AllDirectories);
+                    writer.WriteAll(SourceDic, "*", filter.Compile(), SearchOption.AllDirectories);
                 }
             }
             // Any exception is logged and reported as false, and a partly written archive may

@@ -342,7 +342,7 @@ public static partial class DiskFileOperations
                 // The second argument is true for every mode except OneSave. Here it matches the
                 // flag used for the main file.
                 var targetPath = PathManager.ResolveOutputPath(
-                    Path.Combine(Path.GetDirectoryName(outDir), $"{Path.GetFileNameWithoutExtension(outDir)}{RecoverParameters.SimilarPhotoSuffix}{Path.GetExtension(sourcePath)}"),
+                    Path.Combine(Path.GetDirectoryName(outDir), $"{Path.GetFileNameWithoutExtension(outDir)}{StringTable.Get(2051021812)}{Path.GetExtension(sourcePath)}"),
                     saveType != ExportMode.OneSave);
                 if (!string.IsNullOrWhiteSpace(targetPath))
                 {
@@ -407,7 +407,7 @@ public static partial class DiskFileOperations
             result = SaveTestFileMitSingle(file, outDir, isgeneratedPath);
             CopySimilarPhotoFile(file, sourcePath, saveType);
         }
-        catch (PathManager.PathLengthException e)
+        catch (PathTooLongException e)
         {
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
@@ -479,7 +479,7 @@ public static partial class DiskFileOperations
             }
             result = SubmitFileScan(file, outDir, limitSize);
         }
-        catch (PathManager.PathLengthException e)
+        catch (PathTooLongException e)
         {
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
@@ -605,7 +605,7 @@ public static partial class DiskFileOperations
 
             if (files == null || files.Count == 0)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return;
             }
 
@@ -713,7 +713,7 @@ public static partial class DiskFileOperations
 
             if (files == null || files.Count == 0)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(Encoding.UTF8.GetString(Convert.FromBase64String(""))), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return;
             }
 
@@ -765,6 +765,41 @@ public static partial class DiskFileOperations
     }
 
     /// <summary>
+    /// The ticked files of the list the user is looking at: the search results while search is
+    /// open, else the whole tree.
+    /// </summary>
+    private static DiskScanResult CollectSearchResult()
+    {
+        var source = MainViewModel.Instance.IsOpenSearch ? DataParseHelper.FilterFileDic : DataParseHelper.FileDic;
+        List<DiskFile> files = source.Values.Where(f => f.IsChecked == true).ToList();
+        return BackupScanBaseResult(files, PromoCategory.Upgrade, PromoPlacement.Upgrade_Recover_Button);
+    }
+
+    private static DiskFile GetFileById(int id)
+    {
+        return DataParseHelper.FileDic.TryGetValue(id, out DiskFile file) ? file : null;
+    }
+
+    private static DiskFile GetSearchFileById(int id)
+    {
+        return DataParseHelper.FilterFileDic.TryGetValue(id, out DiskFile file) ? file : null;
+    }
+
+    /// <summary>
+    /// Asks where to save (the save dialog checks the licence or free quota and the space), then
+    /// runs the recovery with its progress window.
+    /// </summary>
+    private static void OpenRecoverWindow(DiskScanResult result, bool enableRepair)
+    {
+        if (!DialogHelper.ShowSaveDialog(result, out string savePath, out ExportMode saveType, out int cloudType) || !IsPath(savePath))
+        {
+            return;
+        }
+        PathManager.SetTargetFolder(savePath);
+        DialogHelper.ShowRepairSettings(result, saveType, savePath, enableRepair, cloudType);
+    }
+
+    /// <summary>
     /// Creates the folder if it is missing. Returns false and shows a warning if it cannot be
     /// created.
     /// </summary>
@@ -782,7 +817,7 @@ public static partial class DiskFileOperations
         catch (Exception e)
         {
             ProcessHelper.LogError(e);
-            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF400018"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF400018"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
             return false;
         }
         return result;
@@ -801,14 +836,14 @@ public static partial class DiskFileOperations
             bool result = NativeMethods2.GetDiskSpace(path, out usedSize, out totalSize, out freeSpace);
             if (result == false)
             {
-                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
             if (size > usedSize)
             {
                 // The amount reported is the shortfall, size minus the compared value. Example: 5
                 // GB requested against 3 GB gives 2 GB.
-                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warning);
+                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
         }

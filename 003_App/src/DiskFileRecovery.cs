@@ -11,6 +11,7 @@ using Language;
 using SytaRel.Helper;
 using SytaRel.Models;
 using SytaRel.Models.Cloud;
+using SytaRel.Utils;
 using Application = System.Windows.Application;
 using DrawingImage = System.Windows.Media.DrawingImage;
 
@@ -683,8 +684,8 @@ public static class DiskFileRecovery
     {
         ContactBase cloudDetailInfo;
         // Holds the highest count seen across contacts, per field group, in this order: phones,
-        // emails, urls, addresses, dates, related names, and IM plus profiles combined. The array
-        // is filled in but not read later in this method.
+        // emails, urls, addresses, dates, related names, and IM plus profiles combined. The CSV
+        // export makes that many numbered columns per group.
         int[] maxFieldSizes = new int[7];
         var resource = Path.Combine(PathManager.GetTargetFolder(), CacheFileFolderHandle(FileScanType.Details, default(FolderType)));
         if (!Directory.Exists(resource))
@@ -872,7 +873,7 @@ public static class DiskFileRecovery
         // Two outputs are written: a CSV of the contact cards, and a card sheet that pairs each
         // image path and name with its label/value pairs. This method returns 0 no matter what
         // either export does.
-        ContactExporter.ExportContactsToCsv(resource, vTuples, contactCards);
+        ContactExporter.ExportContactsToCsv(Path.ChangeExtension(PathHelper.Combine(resource, AvatarUtils.DIAT_SHOW_CONTACTFILE_NAME), ".csv"), vTuples.Select(k => k.Item2).ToList(), maxFieldSizes, contactCards);
         ContactExporter.ExportCards(PathHelper.Combine(resource, AvatarUtils.DIAT_SHOW_CONTACTFILE_NAME), OptimizeLanguage.Csv_Tip_Title_LocalPath, LanguageSettings.GetLocalizedString("pub_LogFile_ChildType"), vTuples, vContents);
 
         contactCards.Clear();
@@ -1083,4 +1084,82 @@ public static class DiskFileRecovery
     }
 
     #endregion
+}
+
+/// <summary>
+/// The outcome of one recovery batch: the last engine code (0 or 9 success, -1 error, -2
+/// stopped), how many files were saved and their total size.
+/// </summary>
+public sealed class FrameInfo
+{
+    private readonly int index;
+    private readonly ulong flags;
+
+    public FrameInfo(int index, int count, ulong flags)
+    {
+        this.index = index;
+        Count = count;
+        this.flags = flags;
+    }
+
+    public int Count { get; }
+
+    public int GetIndex()
+    {
+        return index;
+    }
+
+    public ulong GetFlags()
+    {
+        return flags;
+    }
+}
+
+/// <summary>
+/// Writes a contact's structured field as one line of text: an address list as its first
+/// street item's parts, an instant-message list as its user names.
+/// </summary>
+public sealed class AddressTextConverter : System.Windows.Data.IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+        if (value is List<StreetItem> streets && streets.Count > 0 && streets[0] != null)
+        {
+            StreetItem item = streets[0];
+            return string.Join(" ", new[] { item.Street, item.City, item.State, item.PostalCode, item.Country }.Where(k => !string.IsNullOrWhiteSpace(k)));
+        }
+        if (value is List<InstantMessageItem> accounts)
+        {
+            return string.Join(" ", accounts.Where(k => k != null && !string.IsNullOrWhiteSpace(k.UserName)).Select(k => k.UserName));
+        }
+        return string.Empty;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+        return System.Windows.Data.Binding.DoNothing;
+    }
+}
+
+public static partial class ImageExtensions
+{
+    /// <summary>
+    /// Renders a drawing at its own size and the given dpi and writes it as a PNG file.
+    /// </summary>
+    public static void SaveDrawingAsPng(DrawingImage drawing, string path, double dpi)
+    {
+        var visual = new System.Windows.Media.DrawingVisual();
+        using (var context = visual.RenderOpen())
+        {
+            context.DrawImage(drawing, new System.Windows.Rect(0, 0, drawing.Width, drawing.Height));
+        }
+        var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Ceiling(drawing.Width * dpi / 96), (int)Math.Ceiling(drawing.Height * dpi / 96), dpi, dpi, System.Windows.Media.PixelFormats.Pbgra32);
+        bitmap.Render(visual);
+        var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+        encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
+        using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+        {
+            encoder.Save(stream);
+        }
+    }
 }

@@ -314,7 +314,7 @@ public static class FileDialogs
                             // can still catch long paths.
                             if (MainViewModel.Instance.NavigateToken == ScanTask.Scan && PathManager.IsPathTooLong(commonOpenFileDialog.FileName))
                             {
-                                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                                DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                             }
                             else
                             {
@@ -336,16 +336,16 @@ public static class FileDialogs
                         }
                         else
                         {
-                            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                            DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                         }
                     }
                     catch (System.IO.PathTooLongException)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042713)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                     }
                     catch (Exception)
                     {
-                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                        DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString((MainViewModel.Instance.NavigateToken == default(ScanTask) ? RuntimeGuard.dpy(2051030486) : RuntimeGuard.dpy(2051042790))), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
                     }
                 }
             }
@@ -359,9 +359,10 @@ public static class FileDialogs
                 IntPtr lpItemIDList = NativeMethods2.fya(ref browseInfo);
                 if (lpItemIDList != IntPtr.Zero)
                 {
-                    // The 260-byte buffer is freed right after it is read. The ID list comes from
-                    // COM memory, so it is released with FreeCoTaskMem.
-                    IntPtr intPtr = Marshal.AllocHGlobal(260);
+                    // The buffer holds MAX_PATH (260) wide characters and is freed right after it
+                    // is read. The ID list comes from COM memory, so it is released with
+                    // FreeCoTaskMem.
+                    IntPtr intPtr = Marshal.AllocHGlobal(260 * 2);
                     NativeMethods2.fyb(lpItemIDList, intPtr);
                     string result2 = Marshal.PtrToStringAuto(intPtr);
                     Marshal.FreeHGlobal(intPtr);
@@ -392,4 +393,11 @@ public static class FileDialogs
         }
         return dialog.ShowDialog(window);
     }
+}
+
+public static partial class NativeMethods2
+{
+    /// <summary>SHBrowseForFolder.</summary>
+    [DllImport("shell32.dll", EntryPoint = "SHBrowseForFolderW", CharSet = CharSet.Unicode)]
+    public static extern IntPtr fya(ref BufferDescriptor lpbi);
 }

@@ -1,7 +1,13 @@
 using App;
 using SharpCompress.Common;
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
+using SharpCompress.Readers;
+using SharpCompress.Writers.Zip;
+using SytaRel.Helper;
 using System.Threading.Tasks;
 using TS.MvvmLight;
 using TS.MvvmLight.Command;
@@ -205,6 +211,83 @@ public sealed partial class ImportViewModel : ViewModelBase
     return (ScanHistory) null;
   }
 
+  /// <summary>
+  /// Export: writes the current scan's record and its result archives (normal and deep) into one
+  /// zip at FilePath. The record is the first entry, so an import knows what follows.
+  /// </summary>
+  private bool ScanArchive()
+  {
+    ScanHistory history = ScanHistoryStore.GetInstance().GetCurrentHistory();
+    if (history == null || string.IsNullOrWhiteSpace(FilePath))
+      return false;
+    List<string> files = new[] { history.SaveFilePath, history.DeepFilePath }.Where(path => !string.IsNullOrWhiteSpace(path) && File.Exists(path)).ToList();
+    if (files.Count == 0)
+      return false;
+    double totalSize = files.Sum(CallCache.parseCache ?? (CallCache.parseCache = path => new FileInfo(path).Length));
+    long bytesWritten = 0L;
+    ZipWriterOptions options = new ZipWriterOptions(CompressionType.Deflate);
+    options.ArchiveEncoding.Default = Encoding.UTF8;
+    using (FileStream stream = new FileStream(FilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+    using (ZipWriter writer = new ZipWriter(stream, options))
+    {
+      using (MemoryStream record = new MemoryStream(Encoding.UTF8.GetBytes(SerializableHelper.JsonSerialize(history))))
+        writer.Write(HistoryEntryName, record, DateTime.Now);
+      foreach (string path in files)
+      {
+        using (FileStream source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+          writer.Write(Path.GetFileName(path), source, DateTime.Now);
+        bytesWritten += new FileInfo(path).Length;
+        Progress = bytesWritten / totalSize * 100.0;
+      }
+    }
+    return true;
+  }
+
+  /// <summary>
+  /// Import: extracts an exported zip into the temp folder and returns its record pointing at the
+  /// extracted archives. An archive without a readable record, or without its result archive,
+  /// fails.
+  /// </summary>
+  private ScanHistory ImportHistory()
+  {
+    ImportViewModel.ImportResultHolder holder = new ImportViewModel.ImportResultHolder();
+    Dictionary<string, string> extracted = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+    long bytesRead = 0L;
+    double totalSize = new FileInfo(FilePath).Length;
+    ReaderOptions options = new ReaderOptions();
+    options.ArchiveEncoding.Default = Encoding.UTF8;
+    using (FileStream stream = new FileStream(FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+    using (IReader reader = ReaderFactory.Open(stream, options))
+    {
+      while (reader.MoveToNextEntry())
+      {
+        if (reader.Entry.IsDirectory)
+          continue;
+        using (EntryStream entryStream = reader.OpenEntryStream())
+        {
+          if (reader.Entry.Key == HistoryEntryName)
+          {
+            using (StreamReader text = new StreamReader(entryStream, Encoding.UTF8))
+              holder.importedHistory = SerializableHelper.JsonDerialize<ScanHistory>(text.ReadToEnd());
+          }
+          else
+          {
+            extracted[reader.Entry.Key] = ExtractEntry(entryStream, reader.Entry.Key, ref bytesRead, totalSize);
+          }
+        }
+      }
+    }
+    ScanHistory history = holder.importedHistory;
+    if (history == null || string.IsNullOrWhiteSpace(history.SaveFilePath) || !extracted.TryGetValue(Path.GetFileName(history.SaveFilePath), out string savePath))
+      throw new InvalidDataException("Not an exported scan history: " + FilePath);
+    history.SaveFilePath = savePath;
+    history.DeepFilePath = !string.IsNullOrWhiteSpace(history.DeepFilePath) && extracted.TryGetValue(Path.GetFileName(history.DeepFilePath), out string deepPath) ? deepPath : null;
+    history.Source = HisSource.History;
+    return history;
+  }
+
+  private const string HistoryEntryName = "history.json";
+
   [Serializable]
   private sealed class CallCache
   {
@@ -221,11 +304,24 @@ public sealed partial class ImportViewModel : ViewModelBase
   {
     public Task<ScanHistory> importTask;
     public ImportViewModel owner;
+
+    public void OnImportCompleted()
+    {
+      ScanHistory history = importTask.Result;
+      owner.HistoryStatus = history != null ? TransferStatus.ImportSuccess : TransferStatus.ImportFailed;
+      if (history != null)
+        owner.ImportCompleted?.Invoke(history);
+    }
   }
 
   private sealed partial class ScanClosure
   {
     public Task<bool> scanTask;
     public ImportViewModel owner;
+
+    public void OnScanCompleted()
+    {
+      owner.HistoryStatus = scanTask.Result ? TransferStatus.ExportSuccess : TransferStatus.ExportFailed;
+    }
   }
 }

@@ -486,6 +486,27 @@ public sealed partial class ScanHistoryStore
 		return await Task.Factory.StartNew(() => CollectDiskHistories(disks), TaskCreationOptions.PreferFairness);
 	}
 
+	/// <summary>
+	/// Every saved record, newest first. A record made of a source that is attached now is bound
+	/// to that live partition; the others keep the partition stored with them.
+	/// </summary>
+	private static List<ScanHistory> CollectDiskHistories(List<Disk> disks)
+	{
+		List<DiskPartition> partitions = disks.Where((Disk d) => d?.Children != null).SelectMany((Disk d) => d.Children).ToList();
+		List<ScanHistory> list = LoadHistoriesByKey("/");
+		foreach (ScanHistory history in list)
+		{
+			DiskPartition partition = partitions.FirstOrDefault((DiskPartition p) => !string.IsNullOrWhiteSpace(history.Uuid) && GetPartitionUuid(p) == history.Uuid);
+			if (partition != null)
+			{
+				history.Partition = partition;
+			}
+		}
+		return (from x in list
+		orderby x.ScanDateTime descending
+		select x).ToList<ScanHistory>();
+	}
+
 	[SecurityCritical]
 	[SuppressUnmanagedCodeSecurity]
 	[HandleProcessCorruptedStateExceptions]

@@ -37,7 +37,16 @@ namespace SytaRel.Models
         ICloudPhoto,
         ICloudVideo,
         ICloudNoteAttach,
-        ICloudCalendarAttach
+        ICloudCalendarAttach,
+        ExternalDisk,
+        Folder,
+        SelectedFolder,
+        LostPartition,
+        LostDisk,
+        MacTimemachine,
+        DynamicVhd,
+        DeletedRaid,
+        RawRaid
     }
 
     /// <summary>
@@ -51,7 +60,22 @@ namespace SytaRel.Models
         FILE_INFO_BACKUP_SCAN,
         FILE_INFO_MP4_SCAN,
         ICLOUD_PHOTO_SCAN,
-        ICLOUD_VIDEO_SCAN
+        ICLOUD_VIDEO_SCAN,
+        DiskImage,
+        IOS,
+        NAS_SMB,
+        NAS_NFS,
+        NAS_AFP,
+        Mail,
+        Photo,
+        Video,
+        EmailAttachment,
+        Attachment_Archive,
+        Details,
+        Notes,
+        CalendarCloud,
+        Calendar,
+        Restore
     }
 
     public enum TagsType

@@ -33,7 +33,7 @@ namespace SytaRel.Models
         /// <summary>
         /// Per cloud type, when and where its files were last recovered.
         /// </summary>
-        public Dictionary<int, Tuple<DateTime, string>> CloudSaveLogins { get; set; }
+        public Dictionary<int, Tuple<long, string>> CloudSaveLogins { get; set; }
 
         public void Save()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -486,6 +487,7 @@ namespace App
 			}
 			FreeUnUseSize -= size;
 			AppInfo.Instance.FreeUsedSize += size;
+			RegistryStore.SaveStoredState(AppInfo.Instance.FreeUsedSize, AppInfo.Instance.IsFreeShared);
 		}
 
 		/// <summary>
@@ -499,7 +501,7 @@ namespace App
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051021477)),
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051031181)),
 				LanguageSettings.GetLocalizedString(StringTable.Get(2051042697)),
-				NoticeType.Warning))
+				NoticeType.Warn))
 			{
 				DiskFileRecovery.StartRecovery();
 				return;
@@ -670,7 +672,7 @@ namespace App
 			}
 			// Photos are repaired when they cannot be opened for editing. Videos and documents are
 			// repaired when the primary check fails within 20000 ms.
-			if (type != ProgressType.Completed || string.IsNullOrWhiteSpace(file.TempFullPath) || !File.Exists(file.TempFullPath))
+			if (type != ProgressType.Recover || string.IsNullOrWhiteSpace(file.TempFullPath) || !File.Exists(file.TempFullPath))
 			{
 				return;
 			}
@@ -727,12 +729,61 @@ namespace App
 			public RecoveryViewModel owner;
 			public int recoveredCount;
 			public int unrecoveredCount;
+
+			/// <summary>
+			/// The recovery loop is parked by the reporter's answer; the screen shows the counts
+			/// and the continue-recovery offer.
+			/// </summary>
+			public void ShowLimitReached()
+			{
+				owner.RecoveryedCount = recoveredCount;
+				owner.UnRecoveryedCount = unrecoveredCount;
+				owner.RecoveryStatus = RecoveryStage.FreeRecoveryPause;
+			}
 		}
 
 		private sealed partial class RecoveryRunContext
 		{
 			public RecoveryViewModel owner;
 			public DateTime startTime;
+			private List<DiskFile> files;
+
+			/// <summary>
+			/// Cloud-account results are written per data kind; the free edition walks the files
+			/// smallest first against its quota; otherwise every file is saved in list order.
+			/// </summary>
+			public void Run()
+			{
+				files = owner.Info.GetFiles();
+				if (ScanState.GetPartitionType() == DiskPartitionType.Cloud)
+				{
+					owner.SetFrameInfo(DiskFileRecovery.RecoverFilesByScanType(files));
+				}
+				else if (IsFreeUnlocked())
+				{
+					owner.SetFrameInfo(DiskFileRecovery.RecoverFilesWithCallbacks(files, -1, owner.SaveType, owner.EnableRepair, owner.CheckFreeLimit, owner.ConsumeFreeSize));
+				}
+				else
+				{
+					owner.SetFrameInfo(DiskFileRecovery.RecoverFiles(files, -1, owner.SaveType, owner.EnableRepair));
+				}
+			}
+
+			public void OnFinished()
+			{
+				FrameInfo frame = owner.GetFrameInfo();
+				DiskFileOperations.SetBusyFlag(false);
+				owner.Progress = 100.0;
+				owner.RecoveryedCount = frame.Count;
+				owner.UnRecoveryedCount = files.Count - frame.Count;
+				if (!IsFreeUnlocked())
+				{
+					owner.RecoveryedTotalSize = frame.GetFlags();
+				}
+				owner.IsHasRename = PathManager.IsFileNameTruncated() || PathManager.IsPathTruncated();
+				owner.RecoveryStatus = IsFreeUnlocked() ? RecoveryStage.FreeRecoveryCompleted : RecoveryStage.RecoveryCompleted;
+				AnalyticsReporter2.SendRecoverResultReport(frame, files, (DateTime.UtcNow - startTime).TotalSeconds);
+			}
 		}
 
 		private sealed partial class ProgressUpdateContext
@@ -740,6 +791,12 @@ namespace App
 			public RecoveryViewModel owner;
 			public string fileName;
 			public double progress;
+
+			public void Apply()
+			{
+				owner.FileName = fileName;
+				owner.Progress = progress;
+			}
 		}
 	}
 }

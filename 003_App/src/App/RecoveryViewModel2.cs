@@ -18,6 +18,7 @@ using SytaRel.Models;
 using TS.MvvmLight;
 using TS.MvvmLight.Command;
 using TS.MvvmLight.Messaging;
+using TS.MvvmLight.Threading;
 
 namespace App
 {
@@ -98,29 +99,29 @@ namespace App
 						}
 					}
 				}
-				BackupService.ReportDeviceDetails(this.Infos);
+				AnalyticsReporter2.ReportDeviceDetails(this.Infos);
 			}
 			catch
 			{
 			}
 			try
 			{
-				this.CloudPaths = new List<PathEntry>
+				this.CloudPaths = new List<DiskDriveInfo>
 				{
-					new PathEntry
+					new DiskDriveInfo
 					{
 						PathType = LocationKind.Cloud,
 						CloudType = CloudService.ONE_DRIVE,
 						VolumeLabel = StringTable.dpy(2051042482),
 						IsSelected = true
 					},
-					new PathEntry
+					new DiskDriveInfo
 					{
 						PathType = LocationKind.Cloud,
 						CloudType = CloudService.GOOGLE_DRIVE,
 						VolumeLabel = StringTable.dpy(2051042435)
 					},
-					new PathEntry
+					new DiskDriveInfo
 					{
 						PathType = LocationKind.Cloud,
 						CloudType = CloudService.DROPBOX,
@@ -129,7 +130,7 @@ namespace App
 				};
 				if (ReInfo.Instance.CloudSaveLogins != null && ReInfo.Instance.CloudSaveLogins.Count > 0)
 				{
-					foreach (PathEntry pathEntry in this.CloudPaths)
+					foreach (DiskDriveInfo pathEntry in this.CloudPaths)
 					{
 						int key = (int)pathEntry.CloudType;
 						if (ReInfo.Instance.CloudSaveLogins.ContainsKey(key))
@@ -142,7 +143,7 @@ namespace App
 					// Entries without a saved login keep their default Time.
 					this.CloudPathSelectedItem = (from pathEntry in this.CloudPaths
 					orderby pathEntry.Time descending
-					select pathEntry).FirstOrDefault<PathEntry>();
+					select pathEntry).FirstOrDefault<DiskDriveInfo>();
 				}
 				else
 				{
@@ -159,14 +160,14 @@ namespace App
 			{
 			}
 			// This forces an initial local-path load as if a device had just arrived.
-			this.OnDeviceChanged(DeviceEvent.DeviceArrival);
+			this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 		}
 
 		private void OnDeviceChanged(DeviceEvent action)
 		{
 			// Only arrival and removal change the set of usable drives. All other device events
 			// are ignored.
-			if (action != DeviceEvent.DeviceArrival && action != DeviceEvent.DeviceRemoveComplete)
+			if (action != DeviceEvent.DBT_DEVICEARRIVAL && action != DeviceEvent.DBT_DEVICEREMOVECOMPLETE)
 			{
 				return;
 			}
@@ -177,23 +178,23 @@ namespace App
 				return;
 			}
 			this.IsLoading = true;
-			List<PathEntry> list = new List<PathEntry>();
+			List<DiskDriveInfo> list = new List<DiskDriveInfo>();
 			if (this.LocalPaths != null && this.LocalPaths.Count > 0)
 			{
 				// Copying the current list keeps a folder the user already picked across a
 				// refresh.
-				list = this.LocalPaths.ToList<PathEntry>();
+				list = this.LocalPaths.ToList<DiskDriveInfo>();
 			}
 			else
 			{
 				// The first load seeds a Desktop entry and an empty Folder entry. Selecting the
 				// empty Folder entry opens the folder picker.
-				list.Add(new PathEntry
+				list.Add(new DiskDriveInfo
 				{
 					PathType = LocationKind.DeskTop,
-					FolderPath = SpecialPaths.GetSpecialFolderPath(Environment.SpecialFolder.Desktop)
+					FolderPath = SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop)
 				});
-				list.Add(new PathEntry
+				list.Add(new DiskDriveInfo
 				{
 					PathType = LocationKind.Folder
 				});
@@ -233,7 +234,7 @@ namespace App
 
 		private void OnLocalPathSelected(object arg)
 		{
-			PathEntry selectedItem = arg as PathEntry;
+			DiskDriveInfo selectedItem = arg as DiskDriveInfo;
 			if (selectedItem == null)
 			{
 				return;
@@ -252,7 +253,7 @@ namespace App
 					this.isBrowsingFolder = true;
 					try
 					{
-						text = FolderBrowser.PickFolder();
+						text = FileDialogs.PickFolder();
 					}
 					finally
 					{
@@ -270,7 +271,7 @@ namespace App
 					}
 					// A folder that already appears in LocalPaths is matched without regard to
 					// case. Its space and access figures are reused.
-					PathEntry pathEntry = this.LocalPaths.Where((PathEntry lp) => lp.PathType == LocationKind.Folder).FirstOrDefault((PathEntry lp) => string.Equals(lp.FolderPath, text, StringComparison.OrdinalIgnoreCase));
+					DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo lp) => lp.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo lp) => string.Equals(lp.FolderPath, text, StringComparison.OrdinalIgnoreCase));
 					if (pathEntry != null)
 					{
 						selectedItem.FreeSpace = pathEntry.FreeSpace;
@@ -307,7 +308,7 @@ namespace App
 
 		private void OnFolderSelected(object arg)
 		{
-			PathEntry lp = arg as PathEntry;
+			DiskDriveInfo lp = arg as DiskDriveInfo;
 			if (lp == null)
 			{
 				return;
@@ -326,7 +327,7 @@ namespace App
 				this.isBrowsingFolder = true;
 				try
 				{
-					text = FolderBrowser.PickFolder();
+					text = FileDialogs.PickFolder();
 				}
 				finally
 				{
@@ -336,7 +337,7 @@ namespace App
 				{
 					return;
 				}
-				PathEntry pathEntry = this.LocalPaths.Where((PathEntry selectedItem) => selectedItem.PathType == LocationKind.Folder).FirstOrDefault((PathEntry item) => string.Equals(item.FolderPath, text, StringComparison.OrdinalIgnoreCase));
+				DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo selectedItem) => selectedItem.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo item) => string.Equals(item.FolderPath, text, StringComparison.OrdinalIgnoreCase));
 				if (pathEntry != null)
 				{
 					lp.FreeSpace = pathEntry.FreeSpace;
@@ -369,7 +370,7 @@ namespace App
 
 		private void OnCloudLogout(object arg)
 		{
-			PathEntry cloud = arg as PathEntry;
+			DiskDriveInfo cloud = arg as DiskDriveInfo;
 			if (cloud == null)
 			{
 				return;
@@ -421,7 +422,7 @@ namespace App
 					{
 						return;
 					}
-					BackupService.ReportVolumeDetails(this.Infos, this.LocalPathSelectedItem, this.PathSaveType);
+					AnalyticsReporter2.ReportVolumeDetails(this.Infos, this.LocalPathSelectedItem, this.PathSaveType);
 				}
 				else
 				{
@@ -429,11 +430,11 @@ namespace App
 					{
 						return;
 					}
-					BackupService.ReportVolumeDetails(this.Infos, this.CloudPathSelectedItem, this.PathSaveType);
+					AnalyticsReporter2.ReportVolumeDetails(this.Infos, this.CloudPathSelectedItem, this.PathSaveType);
 				}
 				// Volume details are reported before the disk-space check. They are reported even
 				// when recovery stops here.
-				if (!ScanValidator.EnsureDiskSpaceAvailable(this.Infos))
+				if (!PurchaseFlow.EnsureDiskSpaceAvailable(this.Infos))
 				{
 					return;
 				}
@@ -446,21 +447,21 @@ namespace App
 					// The int cloud type maps to a provider: 0 is Google, 1 is Dropbox, and any
 					// other value is OneDrive.
 					int cloudType = (int)this.CloudPathSelectedItem.CloudType;
-					CloudKind provider;
+					NoticeType provider;
 					if (cloudType != 0)
 					{
 						if (cloudType != 1)
 						{
-							provider = CloudKind.OneDrive;
+							provider = NoticeType.OneDrive;
 						}
 						else
 						{
-							provider = CloudKind.Dropbox;
+							provider = NoticeType.Dropbox;
 						}
 					}
 					else
 					{
-						provider = CloudKind.Google;
+						provider = NoticeType.Google;
 					}
 					this.LoadCloud(cloudType, this.CloudPathSelectedItem.VolumeLabel, provider);
 				}
@@ -478,7 +479,7 @@ namespace App
 			{
 				// Saving onto the partition being recovered only warns. The user may go on, and
 				// declining the prompt aborts.
-				if (this.LocalPathSelectedItem.PathStatus == SpaceIssue.SourcePartition && !DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042402)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042369)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042342)), CloudKind.Warning))
+				if (this.LocalPathSelectedItem.PathStatus == SpaceIssue.SourcePartition && !DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042402)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042369)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042342)), NoticeType.Warn))
 				{
 					return;
 				}
@@ -486,11 +487,11 @@ namespace App
 				{
 					// The message shows the shortfall. With FileSize 10 GB and FreeSpace 3 GB, it
 					// shows 7 GB. This branch runs only when HasEnoughSpace is false.
-					DialogService.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042354)), SizeFormatter.FormatSize(this.FileSize - this.LocalPathSelectedItem.FreeSpace, 2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
+					DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042354)), SizeFormatter.FormatSize(this.FileSize - this.LocalPathSelectedItem.FreeSpace, 2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, NoticeType.Error);
 				}
 				else if (!this.LocalPathSelectedItem.CanReadWrite)
 				{
-					DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042790)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
+					DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042790)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, NoticeType.Error);
 				}
 				else
 				{
@@ -499,7 +500,7 @@ namespace App
 					if (this.LocalPathSelectedItem.DriveFormat != null && this.LocalPathSelectedItem.DriveFormat.Equals(StringTable.dpy(2051042757), StringComparison.OrdinalIgnoreCase))
 					{
 						List<DiskFile> source = this.Infos.GetFiles();
-						if (source.Exists((DiskFile file) => file.FileSize > uint.MaxValue) && !DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042761)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042735)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042697)), CloudKind.Warning))
+						if (source.Exists((DiskFile file) => file.FileSize > uint.MaxValue) && !DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042761)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042735)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051042697)), NoticeType.Warn))
 						{
 							return;
 						}
@@ -529,16 +530,16 @@ namespace App
 			{
 				// PathTooLongException is caught before the general handler, so it gets its own
 				// message.
-				DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042713)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
+				DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042713)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, NoticeType.Error);
 			}
 			catch (Exception ex)
 			{
 				ProcessHelper.LogError(ex, StringTable.dpy(2051042624));
-				DialogService.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042790)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, CloudKind.Error);
+				DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(StringTable.dpy(2051042790)), LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, NoticeType.Error);
 			}
 		}
 
-		private void LoadCloud(int cloudType, string cloudName, CloudKind provider)
+		private void LoadCloud(int cloudType, string cloudName, NoticeType provider)
 		{
 			// IsCloudLoading stops a second login check from starting while one is running.
 			if (this.IsCloudLoading)
@@ -564,7 +565,183 @@ namespace App
 		private void CancelCloud()
 		{
 			// Disposing the shared probe is how a pending cloud operation is cancelled.
-			NetworkProbe.Instance().Dispose();
+			CloudPipeClient.GetInstance().Dispose();
+		}
+
+		/// <summary>
+		/// Off the UI thread: reads the saved cloud logins before the lists are built.
+		/// </summary>
+		private static bool PrepareLoad()
+		{
+			return ReInfo.Instance != null;
+		}
+
+		private void OnLoadCompleted(Task<bool> loadTask)
+		{
+			this.LoadSaveLocations();
+		}
+
+		/// <summary>
+		/// A device that comes or goes before the first listing has finished is covered by that
+		/// listing, so only later messages refresh it.
+		/// </summary>
+		private void OnDeviceMessage(DeviceEvent action, Task<bool> loadTask)
+		{
+			if (loadTask == null || !loadTask.IsCompleted)
+			{
+				return;
+			}
+			DispatcherHelper.AsyncRunOnUI(delegate()
+			{
+				this.OnDeviceChanged(action);
+			});
+		}
+
+		/// <summary>
+		/// Lists the ready drives after the entries kept from before and measures every entry:
+		/// free space against the size to recover, whether it can be written, and whether it is a
+		/// partition being recovered. Runs off the UI thread; the list is published on it.
+		/// </summary>
+		private void LoadLocalPaths(List<DiskDriveInfo> list)
+		{
+			try
+			{
+				string systemRoot = Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System));
+				foreach (DriveInfo drive in DriveInfo.GetDrives())
+				{
+					if (!drive.IsReady || (drive.DriveType != DriveType.Fixed && drive.DriveType != DriveType.Removable))
+					{
+						continue;
+					}
+					string letter = drive.Name.TrimEnd('\\');
+					if (list.Exists((DiskDriveInfo item) => item.PathType != LocationKind.DeskTop && item.PathType != LocationKind.Folder && string.Equals(item.Letter, letter, StringComparison.OrdinalIgnoreCase)))
+					{
+						continue;
+					}
+					list.Add(new DiskDriveInfo
+					{
+						PathType = string.Equals(drive.Name, systemRoot, StringComparison.OrdinalIgnoreCase) ? LocationKind.System : (drive.DriveType == DriveType.Removable ? LocationKind.External : LocationKind.Local),
+						Letter = letter,
+						VolumeLabel = string.IsNullOrWhiteSpace(drive.VolumeLabel) ? letter : drive.VolumeLabel
+					});
+				}
+				foreach (DiskDriveInfo item in list)
+				{
+					string folder = (item.PathType == LocationKind.DeskTop || item.PathType == LocationKind.Folder) ? item.FolderPath : item.Letter + Path.DirectorySeparatorChar;
+					if (string.IsNullOrWhiteSpace(folder))
+					{
+						continue;
+					}
+					DriveInfo drive = new DriveInfo(Path.GetPathRoot(folder));
+					item.DriveFormat = drive.IsReady ? drive.DriveFormat : null;
+					item.FreeSpace = drive.IsReady ? (ulong)drive.AvailableFreeSpace : 0UL;
+					item.HasEnoughSpace = item.FreeSpace > this.FileSize;
+					item.CanReadWrite = RecoveryViewModel2.CanWrite(folder);
+					string root = drive.Name.TrimEnd('\\');
+					if (this.partitionDevices != null && this.partitionDevices.Values.Any((string device) => string.Equals(device, root, StringComparison.OrdinalIgnoreCase)))
+					{
+						item.PathStatus = SpaceIssue.SourcePartition;
+					}
+					else if (!item.HasEnoughSpace)
+					{
+						item.PathStatus = SpaceIssue.NoEnoughSpace;
+					}
+					else if (!item.CanReadWrite)
+					{
+						item.PathStatus = SpaceIssue.NoCanReadWrite;
+					}
+					else
+					{
+						item.PathStatus = SpaceIssue.None;
+					}
+				}
+			}
+			catch (Exception ex)
+			{
+				ProcessHelper.LogError(ex);
+			}
+			DispatcherHelper.AsyncRunOnUI(delegate()
+			{
+				string selected = this.LocalPathSelectedItem?.FolderPath ?? this.LocalPathSelectedItem?.Letter;
+				this.LocalPaths = new ObservableCollection<DiskDriveInfo>(list);
+				this.LocalPathSelectedItem = list.FirstOrDefault((DiskDriveInfo item) => selected != null && (item.FolderPath ?? item.Letter) == selected) ?? list[0];
+				this.LocalPathSelectedItem.IsSelected = true;
+				this.IsLoading = false;
+			});
+		}
+
+		private static bool CanWrite(string folder)
+		{
+			try
+			{
+				string probe = Path.Combine(folder, Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(probe);
+				Directory.Delete(probe);
+				return true;
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Brings the main window back once the save dialog has closed.
+		/// </summary>
+		private static void ShowMainWindow()
+		{
+			DispatcherHelper.AsyncRunOnUI(delegate()
+			{
+				Window mainWindow = Application.Current?.MainWindow;
+				if (mainWindow != null)
+				{
+					mainWindow.Show();
+					mainWindow.Activate();
+				}
+			});
+		}
+
+		/// <summary>
+		/// The cloud engine signs in to the chosen drive (the user confirms in the browser it
+		/// opens) and answers with its code and the account's save path.
+		/// </summary>
+		private Tuple<int, string> CheckCloudLogin(int cloudType, string informationText)
+		{
+			return CloudPipeClient.GetInstance().OpenCloudSession(cloudType, informationText, PipeCommand.Login);
+		}
+
+		private static void SignOutCloud(int cloudType)
+		{
+			CloudPipeClient.GetInstance().OpenCloudSession(cloudType, string.Empty, PipeCommand.Logout);
+		}
+
+		/// <summary>
+		/// A signed-in drive is remembered with its time and closes the dialog with the drive's
+		/// path; a refused or failed sign-in tells the user and keeps the dialog open.
+		/// </summary>
+		private void OnCloudLoginChecked(Task<Tuple<int, string>> checkAndLoginTask, int cloudType, string cloudName, NoticeType provider)
+		{
+			this.IsCloudLoading = false;
+			Tuple<int, string> result = checkAndLoginTask.IsFaulted ? null : checkAndLoginTask.Result;
+			if (result == null || result.Item1 != 0 || string.IsNullOrWhiteSpace(result.Item2))
+			{
+				DialogHelper.ShowImageMessage(cloudName, LanguageSettings.GetLocalizedString(StringTable.dpy(2051032720)), null, provider);
+				return;
+			}
+			if (ReInfo.Instance.CloudSaveLogins == null)
+			{
+				ReInfo.Instance.CloudSaveLogins = new Dictionary<int, Tuple<long, string>>();
+			}
+			ReInfo.Instance.CloudSaveLogins[cloudType] = Tuple.Create(DateTime.Now.Ticks, result.Item2);
+			ReInfo.Instance.Save();
+			this.CloudPathSelectedItem.Letter = result.Item2;
+			this.CloudType = cloudType;
+			this.SavePath = result.Item2;
+			this.DialogResult = true;
+			if (this.window != null)
+			{
+				this.window.Close();
+			}
 		}
 
 		#region property 
@@ -609,22 +786,22 @@ namespace App
 		/// <summary>
 		/// 本地路径信息
 		/// </summary>
-		private ObservableCollection<PathEntry> localPaths;
+		private ObservableCollection<DiskDriveInfo> localPaths;
 
 		/// <summary>
 		/// 选中的本地路径
 		/// </summary>
-		private PathEntry localPathSelectedItem;
+		private DiskDriveInfo localPathSelectedItem;
 
 		/// <summary>
 		/// 云盘路径信息
 		/// </summary>
-		private List<PathEntry> cloudPaths;
+		private List<DiskDriveInfo> cloudPaths;
 
 		/// <summary>
 		/// 选中的云盘路径
 		/// </summary>
-		private PathEntry cloudPathSelectedItem;
+		private DiskDriveInfo cloudPathSelectedItem;
 
 		/// <summary>
 		/// 选中的恢复类型
@@ -749,7 +926,7 @@ namespace App
 			}
 		}
 
-		public ObservableCollection<PathEntry> LocalPaths
+		public ObservableCollection<DiskDriveInfo> LocalPaths
 		{
 			get
 			{
@@ -765,7 +942,7 @@ namespace App
 			}
 		}
 
-		public PathEntry LocalPathSelectedItem
+		public DiskDriveInfo LocalPathSelectedItem
 		{
 			get
 			{
@@ -781,7 +958,7 @@ namespace App
 			}
 		}
 
-		public List<PathEntry> CloudPaths
+		public List<DiskDriveInfo> CloudPaths
 		{
 			get
 			{
@@ -797,7 +974,7 @@ namespace App
 			}
 		}
 
-		public PathEntry CloudPathSelectedItem
+		public DiskDriveInfo CloudPathSelectedItem
 		{
 			get
 			{
@@ -905,7 +1082,7 @@ namespace App
 			}
 		}
 
-		public ScanResult2 Infos
+		public DiskScanResult Infos
 		{
 			get
 			{
@@ -920,6 +1097,21 @@ namespace App
 		/// <summary>
 		/// 磁盘信息
 		/// </summary>
-		private ScanResult2 infos;
+		private DiskScanResult infos;
+	}
+}
+
+namespace App
+{
+	/// <summary>
+	/// The save-location dialog; its model is made with it.
+	/// </summary>
+	public sealed partial class SaveDialog
+	{
+		public SaveDialog()
+		{
+			this.InitializeComponent();
+			base.DataContext = new RecoveryViewModel2();
+		}
 	}
 }

@@ -33,6 +33,23 @@ namespace SytaRel.Models.Cloud
     }
 
     /// <summary>
+    /// One account of a contact's instant-message entry.
+    /// </summary>
+    public class InstantMessageItem
+    {
+        public string UserName { get; set; }
+    }
+
+    /// <summary>
+    /// A contact's social profile: its kind and the user name on it.
+    /// </summary>
+    public class ProfileField
+    {
+        public string Label { get; set; }
+        public string User { get; set; }
+    }
+
+    /// <summary>
     /// A cloud contact as the cloud engine sends it in a file's key.
     /// </summary>
     public class ContactBase
@@ -56,8 +73,8 @@ namespace SytaRel.Models.Cloud
         public List<LabelField<List<StreetItem>>> StreetAddresses { get; set; }
         public List<LabelField> Dates { get; set; }
         public List<LabelField> RelatedNames { get; set; }
-        public List<LabelField> IMs { get; set; }
-        public List<LabelField> Profiles { get; set; }
+        public List<LabelField<List<InstantMessageItem>>> IMs { get; set; }
+        public List<ProfileField> Profiles { get; set; }
     }
 
     public class CalendarContent
