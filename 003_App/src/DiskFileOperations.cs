@@ -342,7 +342,7 @@ public static partial class DiskFileOperations
                 // The second argument is true for every mode except OneSave. Here it matches the
                 // flag used for the main file.
                 var targetPath = PathManager.ResolveOutputPath(
-                    Path.Combine(Path.GetDirectoryName(outDir), $"{Path.GetFileNameWithoutExtension(outDir)}{RecoverParameters.SimilarPhotoSuffix}{Path.GetExtension(sourcePath)}"),
+                    Path.Combine(Path.GetDirectoryName(outDir), $"{Path.GetFileNameWithoutExtension(outDir)}{StringTable.Get(2051021812)}{Path.GetExtension(sourcePath)}"),
                     saveType != ExportMode.OneSave);
                 if (!string.IsNullOrWhiteSpace(targetPath))
                 {
@@ -407,7 +407,7 @@ public static partial class DiskFileOperations
             result = SaveTestFileMitSingle(file, outDir, isgeneratedPath);
             CopySimilarPhotoFile(file, sourcePath, saveType);
         }
-        catch (PathManager.PathLengthException e)
+        catch (PathTooLongException e)
         {
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
@@ -479,7 +479,7 @@ public static partial class DiskFileOperations
             }
             result = SubmitFileScan(file, outDir, limitSize);
         }
-        catch (PathManager.PathLengthException e)
+        catch (PathTooLongException e)
         {
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
@@ -762,6 +762,41 @@ public static partial class DiskFileOperations
         backupData.Source = reocverTypeFnd;
 
         return backupData;
+    }
+
+    /// <summary>
+    /// The ticked files of the list the user is looking at: the search results while search is
+    /// open, else the whole tree.
+    /// </summary>
+    private static DiskScanResult CollectSearchResult()
+    {
+        var source = MainViewModel.Instance.IsOpenSearch ? DataParseHelper.FilterFileDic : DataParseHelper.FileDic;
+        List<DiskFile> files = source.Values.Where(f => f.IsChecked == true).ToList();
+        return BackupScanBaseResult(files, PromoCategory.Upgrade, PromoPlacement.Upgrade_Recover_Button);
+    }
+
+    private static DiskFile GetFileById(int id)
+    {
+        return DataParseHelper.FileDic.TryGetValue(id, out DiskFile file) ? file : null;
+    }
+
+    private static DiskFile GetSearchFileById(int id)
+    {
+        return DataParseHelper.FilterFileDic.TryGetValue(id, out DiskFile file) ? file : null;
+    }
+
+    /// <summary>
+    /// Asks where to save (the save dialog checks the licence or free quota and the space), then
+    /// runs the recovery with its progress window.
+    /// </summary>
+    private static void OpenRecoverWindow(DiskScanResult result, bool enableRepair)
+    {
+        if (!DialogHelper.ShowSaveDialog(result, out string savePath, out ExportMode saveType, out int cloudType) || !IsPath(savePath))
+        {
+            return;
+        }
+        PathManager.SetTargetFolder(savePath);
+        DialogHelper.ShowRepairSettings(result, saveType, savePath, enableRepair, cloudType);
     }
 
     /// <summary>

@@ -125,7 +125,14 @@ namespace SytaRel.Models
         ROOT,
         Default,
         Latest,
-        Raid
+        Raid,
+        ExternalDisk,
+        SelectedFolder,
+        LostDisk,
+        MacTimemachine,
+        DynamicVhd,
+        DeletedRaid,
+        RawRaid
     }
 
     /// <summary>
@@ -176,7 +183,22 @@ namespace SytaRel.Models
         StandardCopy,
         Text,
         FastCopy,
-        Pdf
+        Pdf,
+        DiskImage,
+        IOS,
+        NAS_SMB,
+        NAS_NFS,
+        NAS_AFP,
+        Mail,
+        Photo,
+        Video,
+        EmailAttachment,
+        Attachment_Archive,
+        Details,
+        Notes,
+        CalendarCloud,
+        Calendar,
+        Restore
     }
 
     public enum TagsType
