@@ -868,7 +868,7 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
                 result.source = System.Enum.IsDefined(typeof(BurnResult), result.index) ? (BurnResult)result.index : BurnResult.Fail;
                 if (result.source == BurnResult.Succeed)
                 {
-                    List<SytaRel.Models.DiskPartition> partitions = DiskScanner.Instance.LocalPartitons;
+                    List<SytaRel.Models.DiskPartition> partitions = App.DiskScanner.Instance.LocalPartitons;
                     PartitionContext target = new PartitionContext
                     {
                         partition = partitions.FirstOrDefault(this.firstFilter ?? (this.firstFilter = this.IsSystemPartition)) ?? partitions.FirstOrDefault(this.secondFilter ?? (this.secondFilter = this.IsLocalMounted))

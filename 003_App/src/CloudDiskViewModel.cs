@@ -426,7 +426,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
 
          // The main product id decides the provider list. For the four ids listed, iCloud is left
          // out and only WeChat and QQ are shown.
-         int trunID = PidProvider.Instance().GetMainPID();
+         int trunID = TSCommon.PidProvider.Instance().GetMainPID();
          List<StorageProvider> providers;
          if (trunID == 10314 || trunID == 10341 || trunID == 10330 || trunID == 10355)
          {

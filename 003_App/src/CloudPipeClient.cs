@@ -461,6 +461,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 public enum PipeCommand : sbyte
 {
 	Login = 1,
+	Logout = 2,
 }
 
 /// <summary>

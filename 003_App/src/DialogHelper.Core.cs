@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
@@ -127,4 +128,59 @@ public static partial class DialogHelper
             Result = RunWithBackdrop(() => MessageDialog.ShowMessage(Title, Body, Caption, GetNoticeImage(Kind)));
         }
     }
+}
+
+/// <summary>
+/// Checks that a partition's disk can be read before the partition opens; StateChanged tells the
+/// check is done.
+/// </summary>
+public sealed class DiskDiagnosisViewModel
+{
+    private EventHandler stateChanged;
+
+    public DiskDiagnosisViewModel(DiskPartition partition)
+    {
+        Partition = partition;
+    }
+
+    public DiskPartition Partition { get; }
+
+    public bool IsReadable { get; private set; }
+
+    public void AddStateChangedHandler(EventHandler handler) => stateChanged += handler;
+
+    public void RemoveStateChangedHandler(EventHandler handler) => stateChanged -= handler;
+
+    public void BeginLoad()
+    {
+        System.Threading.Tasks.Task.Run(() =>
+        {
+            IsReadable = DiskScanner.Instance.FindDiskByIndex(Partition.DiskIndex) != null;
+            TS.MvvmLight.Threading.DispatcherHelper.AsyncRunOnUI(() => stateChanged?.Invoke(this, EventArgs.Empty));
+        });
+    }
+}
+
+/// <summary>
+/// The upgrade offer: confirmed, it opens the purchase page for the offer's place.
+/// </summary>
+public static class UpgradePromptWindow
+{
+    public static void Show(PromoCategory category, PromoPlacement origin, ulong id, ulong timestamp, Action onComplete)
+    {
+        if (ConfirmDialog.ShowConfirm())
+        {
+            AnalyticsReporter2.ReportBuyClick(category, origin);
+            PurchaseFlow.OpenPurchaseLink(origin, NavigationAction.None);
+        }
+        onComplete?.Invoke();
+    }
+}
+
+public static partial class DialogHelper
+{
+    /// <summary>
+    /// The repair parameter a large file gets, so the engine repairs it in its release mode.
+    /// </summary>
+    public const string Release = "Release";
 }

@@ -664,7 +664,7 @@ public static partial class DialogHelper
                 {
                     try
                     {
-                        var diskFile = session.FirstFile
+                        var diskFile = session.AllFiles.FirstOrDefault()
                         ?? DataParseHelper.FileDic.Values.FirstOrDefault();
                         if (diskFile != null)
                         {

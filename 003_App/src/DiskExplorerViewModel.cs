@@ -154,7 +154,7 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	private void Initialize() {
 		try {
 			this.IsRegsitered = PurchaseFlow.HasEntitlement();
-			this.CurrTreeType = NodeKind.FileType;
+			this.CurrTreeType = NodeKind.TypeFolder;
 			ScanState.SetScanTarget(CurrTreeType);
 			NasScanClient client = NasScanClient.GetInstance();
 			List<NASVoume> volumes = client.GetVolumes()?.Where(v => v.IsSelected).ToList();

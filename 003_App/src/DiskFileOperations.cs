@@ -152,7 +152,7 @@ public static partial class DiskFileOperations
                 return null;
             }
             Task<BitmapSource> task = Task.Factory.StartNew(
-                () => DataParser.ProtoBufToImage(bytes, maxSize),
+                () => ImageExtensions.ProtoBufToImage(bytes, maxSize),
                 TaskCreationOptions.PreferFairness);
 
             // A preview that does not finish within 20 seconds has its shared-memory storage
@@ -185,7 +185,7 @@ public static partial class DiskFileOperations
         try
         {
             Task<BitmapSource> task = Task.Factory.StartNew(
-                () => DataParser.ProtoBufToImage(path, maxSize),
+                () => ImageExtensions.ProtoBufToImage(path, maxSize),
                 TaskCreationOptions.PreferFairness);
 
             if (!task.Wait(TimeSpan.FromSeconds(20)))

@@ -1140,26 +1140,3 @@ public sealed class AddressTextConverter : System.Windows.Data.IValueConverter
         return System.Windows.Data.Binding.DoNothing;
     }
 }
-
-public static partial class ImageExtensions
-{
-    /// <summary>
-    /// Renders a drawing at its own size and the given dpi and writes it as a PNG file.
-    /// </summary>
-    public static void SaveDrawingAsPng(DrawingImage drawing, string path, double dpi)
-    {
-        var visual = new System.Windows.Media.DrawingVisual();
-        using (var context = visual.RenderOpen())
-        {
-            context.DrawImage(drawing, new System.Windows.Rect(0, 0, drawing.Width, drawing.Height));
-        }
-        var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Ceiling(drawing.Width * dpi / 96), (int)Math.Ceiling(drawing.Height * dpi / 96), dpi, dpi, System.Windows.Media.PixelFormats.Pbgra32);
-        bitmap.Render(visual);
-        var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
-        encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bitmap));
-        using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
-        {
-            encoder.Save(stream);
-        }
-    }
-}

@@ -2014,6 +2014,116 @@ public class FileListViewModel : ViewModelBase2
 /// </summary>
 public abstract class ScanViewModelBase : FileListViewModel
 {
+    protected void SelectTypeFolder(DiskFolder typeFolder)
+    {
+        if (dfz != null)
+        {
+            dfz.IsSelected = false;
+        }
+        // A type folder with subfolders shows its first child. Otherwise it shows itself. Both
+        // checks are needed because ChildFolderDic and Children are separate collections.
+        if (typeFolder.ChildFolderDic.Count > 0 && typeFolder.Children != null && typeFolder.Children.Count > 0)
+        {
+            dfz = typeFolder.Children[0];
+        }
+        else
+        {
+            dfz = typeFolder;
+        }
+        ListSortDirection sortDirection;
+        SortMemberPath = GetDefaultSortingMethodAndReturnSortName(typeFolder, out sortDirection);
+        SortDirection = sortDirection;
+        dfz.IsSelected = true;
+    }
+
+    //获取排序和排序名
+    protected string GetDefaultSortingMethodAndReturnSortName(DiskFolder typeFolder, out ListSortDirection direction)
+    {
+        direction = ListSortDirection.Ascending;
+        // Recycle, root, default and latest folders sort descending by the first sort key. All
+        // other folders sort ascending by the second.
+        if (typeFolder.PartitionType == DiskPartitionType.ReycleBin || typeFolder.PartitionType == DiskPartitionType.ClearRecycle
+             || typeFolder.PartitionType == DiskPartitionType.ROOT || typeFolder.PartitionType == DiskPartitionType.Default
+              || typeFolder.PartitionType == DiskPartitionType.Latest)
+        {
+            direction = ListSortDirection.Descending;
+            return RuntimeGuard.dpy(2051061221);
+        }
+        return RuntimeGuard.dpy(2051020135);
+    }
+
+
+    /// <summary>
+    /// The rows highlighted in the list, for the context menu.
+    /// </summary>
+    protected readonly List<DiskBaseWrapper> _highligtedChecks = new List<DiskBaseWrapper>();
+
+    protected void OnBuy()
+    {
+        PurchaseFlow.ShowRegisterOrLogin();
+    }
+
+    /// <summary>
+    /// The list's highlighted (selected) rows, for the context menu.
+    /// </summary>
+    public override void SelectionCheckSync(object o)
+    {
+        _highligtedChecks.Clear();
+        if (o is System.Collections.IList items)
+        {
+            _highligtedChecks.AddRange(items.OfType<DiskBaseWrapper>());
+        }
+        RaisePropertyChanged("RecoverHighlightedHeader");
+        RaisePropertyChanged("ToggleHighlightedCheckedHeader");
+    }
+
+    protected void RecoverHighlightedItems()
+    {
+        ScanState.ListType = ListType;
+        DiskFileOperations.CollectFilesFromNodes(_highligtedChecks.Select(a => a.DiskData).ToList());
+    }
+
+    protected void ToggleHighlightedChecked()
+    {
+        bool isChecked = !_highligtedChecks.All(node => node.IsChecked.GetValueOrDefault());
+        foreach (DiskBaseWrapper node in _highligtedChecks)
+        {
+            node.IsChecked = isChecked;
+            node.IsBaseChecked = isChecked;
+            ExecuteAsyncItemAction(node.DiskData);
+        }
+        RaisePropertyChanged("ToggleHighlightedCheckedHeader");
+    }
+
+    protected void CheckUnrecoveredItems()
+    {
+        foreach (DiskBaseWrapper node in DataSource ?? Enumerable.Empty<DiskBaseWrapper>())
+        {
+            if (node.DiskData is DiskFile file && !file.IsRecovered)
+            {
+                node.IsBaseChecked = true;
+                ExecuteAsyncItemAction(file);
+            }
+        }
+    }
+
+    protected bool IsAllChecked()
+    {
+        return RootTypeFolder?.IsChecked == true;
+    }
+
+    protected void ToggleAllItems()
+    {
+        if (RootTypeFolder == null)
+        {
+            return;
+        }
+        RootTypeFolder.IsChecked = !IsAllChecked();
+        ExecuteAsyncItemAction(RootTypeFolder);
+        RaisePropertyChanged("ToggleAllItemsHeader");
+    }
+
+
     /// <summary>
     /// The folder whose list is shown.
     /// </summary>

@@ -745,28 +745,6 @@ public sealed class FileScanViewModel : ScanViewModelBase
         }
     }
 
-    private void SelectTypeFolder(DiskFolder typeFolder)
-    {
-        if (dfz != null)
-        {
-            dfz.IsSelected = false;
-        }
-        // A type folder with subfolders shows its first child. Otherwise it shows itself. Both
-        // checks are needed because ChildFolderDic and Children are separate collections.
-        if (typeFolder.ChildFolderDic.Count > 0 && typeFolder.Children != null && typeFolder.Children.Count > 0)
-        {
-            dfz = typeFolder.Children[0];
-        }
-        else
-        {
-            dfz = typeFolder;
-        }
-        ListSortDirection sortDirection;
-        SortMemberPath = GetDefaultSortingMethodAndReturnSortName(typeFolder, out sortDirection);
-        SortDirection = sortDirection;
-        dfz.IsSelected = true;
-    }
-
     /// <summary>
     /// 开始分发文件改变事件
     /// </summary>
@@ -850,22 +828,6 @@ public sealed class FileScanViewModel : ScanViewModelBase
         {
         }
     }
-    //获取排序和排序名
-    string GetDefaultSortingMethodAndReturnSortName(DiskFolder typeFolder, out ListSortDirection direction)
-    {
-        direction = ListSortDirection.Ascending;
-        // Recycle, root, default and latest folders sort descending by the first sort key. All
-        // other folders sort ascending by the second.
-        if (typeFolder.PartitionType == DiskPartitionType.ReycleBin || typeFolder.PartitionType == DiskPartitionType.ClearRecycle
-             || typeFolder.PartitionType == DiskPartitionType.ROOT || typeFolder.PartitionType == DiskPartitionType.Default
-              || typeFolder.PartitionType == DiskPartitionType.Latest)
-        {
-            direction = ListSortDirection.Descending;
-            return RuntimeGuard.dpy(2051061221);
-        }
-        return RuntimeGuard.dpy(2051020135);
-    }
-
     /// <summary>
     /// 定时器执行的方法
     /// </summary>
@@ -1487,4 +1449,18 @@ public sealed class FileScanViewModel : ScanViewModelBase
         catch { }
     }
     #endregion
+}
+
+/// <summary>
+/// Note-page notices: a found cloud-drive file (Google Drive, OneDrive) can be previewed from the
+/// cloud.
+/// </summary>
+public static class NoteRelativeEvents
+{
+    public static event Action CloudPreviewButtonShown;
+
+    public static void ShowCloudPreviewButton()
+    {
+        CloudPreviewButtonShown?.Invoke();
+    }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
 /// <summary>
@@ -40,4 +41,11 @@ public sealed class IconListItem
         }
     }
     private BitmapSource icon;
+
+    /// <summary>
+    /// Where the entry's program is downloaded from, and its size.
+    /// </summary>
+    public List<string> DownloadUrls { get; set; }
+
+    public long Size { get; set; }
 }

@@ -52,7 +52,35 @@ public static class ImageExtensions
     }
 
     /// <summary>Drops the memory copy a loaded bitmap was decoded from.</summary>
-    public static void ReleaseImageStream(ImageSource source)
+    /// <summary>
+    /// A found file's content, as the engine hands it out, decoded into a picture no wider than
+    /// maxSize; null when it is no picture.
+    /// </summary>
+    public static BitmapSource ProtoBufToImage(byte[] content, int maxSize)
+    {
+        try
+        {
+            var bitmap = new BitmapImage();
+            bitmap.BeginInit();
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
+            bitmap.DecodePixelWidth = maxSize;
+            bitmap.StreamSource = new MemoryStream(content);
+            bitmap.EndInit();
+            bitmap.Freeze();
+            return bitmap;
+        }
+        catch
+        {
+            return null;
+        }
+    }
+
+    public static BitmapSource ProtoBufToImage(string path, int maxSize)
+    {
+        return File.Exists(path) ? ProtoBufToImage(File.ReadAllBytes(path), maxSize) : null;
+    }
+
+    public static void ReleaseImageStream(this ImageSource source)
     {
         try
         {
@@ -114,5 +142,30 @@ public static class ImageExtensions
         var bitmap = new RenderTargetBitmap((int)Math.Ceiling(drawing.Width * scale), (int)Math.Ceiling(drawing.Height * scale), dpi, dpi, PixelFormats.Pbgra32);
         bitmap.Render(visual);
         SaveBitmapSource(bitmap, path, ExportFormat.ToPng);
+    }
+}
+
+/// <summary>
+/// Reads an image file's pixel size from its header without decoding it.
+/// </summary>
+public static class ImageSizeReader
+{
+    /// <summary>
+    /// Size.Empty when the file can't be read as an image.
+    /// </summary>
+    public static Size GetImageSizeFromFile(string path)
+    {
+        try
+        {
+            using (var stream = File.OpenRead(path))
+            {
+                var frame = BitmapFrame.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                return new Size(frame.PixelWidth, frame.PixelHeight);
+            }
+        }
+        catch
+        {
+            return Size.Empty;
+        }
     }
 }

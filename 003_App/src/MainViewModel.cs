@@ -248,3 +248,15 @@ public sealed class MenuGuideViewModel : ViewModelBase
         }
     }
 }
+
+/// <summary>
+/// Opens the file repair page when a repair card is clicked in an edition that offers file repair.
+/// </summary>
+public sealed class UpdateViewModel : ViewModelBase
+{
+    public System.Threading.Tasks.Task RefreshOnOpenAsync()
+    {
+        return System.Threading.Tasks.Task.Run(() =>
+            TS.MvvmLight.Threading.DispatcherHelper.AsyncRunOnUI(() => App.MainViewModel.Instance.NavigateTo(ScanTask.RepairFile)));
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Linq;
 using System.Threading.Tasks;
 using App;
 using SytaRel.Models;
@@ -154,4 +155,95 @@ public sealed partial class MainViewModel2
 			}
 		}
 	}
+}
+
+public sealed partial class MainViewModel2
+{
+	/// <summary>
+	/// The account center's sign-in succeeded: the licence is read again.
+	/// </summary>
+	private void jxs()
+	{
+		ApplyRegisterState(PurchaseFlow.HasEntitlement(), null);
+	}
+
+	/// <summary>
+	/// 1 while this user's PC upgrade offer still stands.
+	/// </summary>
+	private int jxu()
+	{
+		return TS.Common.Helper.PCUpgradeHelper.Instance.GetGoodsAuth(TSCommon.PidProvider.Instance().GetAllPIDs().ToArray(), null) != null ? 1 : 0;
+	}
+
+	/// <summary>
+	/// The editions outside NXZ sign in through the account center: its payment set-up and its
+	/// events.
+	/// </summary>
+	private void djx()
+	{
+		PurchaseFlow.InitializePayment();
+		AccountCenterV3.Services.AccountCenterManager manager = AccountCenterV3.Services.AccountCenterManager.Instance;
+		manager.LoginStateChanged -= OnLoginStateChanged;
+		manager.LoginStateChanged += OnLoginStateChanged;
+		manager.UserEntitlementsChanged -= OnEntitlementsChanged;
+		manager.UserEntitlementsChanged += OnEntitlementsChanged;
+		manager.ExternalLinkRequested -= OnExternalLinkRequested;
+		manager.ExternalLinkRequested += OnExternalLinkRequested;
+		manager.GaNotify -= OnGaNotify;
+		manager.GaNotify += OnGaNotify;
+	}
+
+	private sealed partial class UpgradeIconRestorer
+	{
+		/// <summary>
+		/// Looks up what the signed-in user owns: with an upgrade offer for it the upgrade icon
+		/// (or, not yet seen, the banner) shows; without one both go.
+		/// </summary>
+		internal void dow()
+		{
+			try
+			{
+				TS.Common.Helper.GoodsListItem goods = TS.Common.Helper.PCUpgradeHelper.Instance.GetGoodsAuth(TSCommon.PidProvider.Instance().GetAllPIDs().ToArray(), userEmail);
+				Tuple<int, int> ids = goods == null ? null : GetGoodsItemIds(goods.Auth_unit);
+				if (ids == null)
+				{
+					DispatcherHelper.AsyncRunOnUI(RestoreUpgradeState);
+					return;
+				}
+				owner.UserEamilAuth = goods.Auth_unit;
+				owner._goodsInfo = new TS.Common.Helper.GoodsInfo();
+				UpgradeIconShower shower = new UpgradeIconShower
+				{
+					showIcon = AppConfig.Instance.ShowPCUpgraded == 1,
+					restorer = this
+				};
+				DispatcherHelper.AsyncRunOnUI(shower.ShowUpgradeIconOrMenu);
+				pendingAction?.Invoke();
+			}
+			catch (Exception ex)
+			{
+				ProcessHelper.LogError(ex);
+				DispatcherHelper.AsyncRunOnUI(RestoreUpgradeState);
+			}
+		}
+	}
+}
+
+/// <summary>
+/// The exit offer shown when the user leaves during a promotion: leaving runs the exit action,
+/// staying closes the offer.
+/// </summary>
+public sealed class MainMenuViewModel : TS.MvvmLight.ViewModelBase
+{
+	private readonly Action exitAction;
+
+	public MainMenuViewModel(Action exitAction)
+	{
+		this.exitAction = exitAction;
+	}
+
+	public TS.MvvmLight.Command.DelegateCommand ExecuteExit => new TS.MvvmLight.Command.DelegateCommand(() => exitAction?.Invoke());
+
+	public TS.MvvmLight.Command.DelegateCommand ExecuteStay => new TS.MvvmLight.Command.DelegateCommand(() =>
+		TS.MvvmLight.Messaging.Messenger.Default.Send<ViewAction>(ViewAction.CancelSecondTipsType, ViewAction.CancelSecondTipsType));
 }

@@ -32,7 +32,6 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     private AutoResetEvent _filterAutoEvent;
     private CancellationTokenSource _filterTokenSource;
     private ContextMenuKind _contextMenuMode;
-    private readonly List<DiskBaseWrapper> _highligtedChecks = new List<DiskBaseWrapper>();
     private bool _displayPro = true;
     private ConcurrentQueue<DiskFolder> _folderQueue = new ConcurrentQueue<DiskFolder>();
     private CancellationTokenSource _folderTokenSource = new CancellationTokenSource();
@@ -201,7 +200,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         get
         {
-            if (IsSelectedAll())
+            if (IsAllChecked())
             {
                 return LanguageSettings.GetLocalizedString(GlobalConst.Text.SelectAllCheck);
             }
@@ -498,66 +497,6 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         DisplayAIScan = false;
         ProcessHelper.RunAIScan(DiskScanner.Instance.ScanPartitions[0]);
-    }
-
-    /// <summary>
-    /// The list's highlighted (selected) rows, for the context menu.
-    /// </summary>
-    public override void SelectionCheckSync(object o)
-    {
-        _highligtedChecks.Clear();
-        if (o is System.Collections.IList items)
-        {
-            _highligtedChecks.AddRange(items.OfType<DiskBaseWrapper>());
-        }
-        RaisePropertyChanged(nameof(RecoverHighlightedHeader));
-        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
-    }
-
-    private void RecoverHighlightedItems()
-    {
-        ScanState.ListType = ListType;
-        DiskFileOperations.CollectFilesFromNodes(_highligtedChecks.Select(a => a.DiskData).ToList());
-    }
-
-    private void ToggleHighlightedChecked()
-    {
-        bool isChecked = !_highligtedChecks.All(node => node.IsChecked.GetValueOrDefault());
-        foreach (DiskBaseWrapper node in _highligtedChecks)
-        {
-            node.IsChecked = isChecked;
-            node.IsBaseChecked = isChecked;
-            ExecuteAsyncItemAction(node.DiskData);
-        }
-        RaisePropertyChanged(nameof(ToggleHighlightedCheckedHeader));
-    }
-
-    private void CheckUnrecoveredItems()
-    {
-        foreach (DiskBaseWrapper node in DataSource ?? Enumerable.Empty<DiskBaseWrapper>())
-        {
-            if (node.DiskData is DiskFile file && !file.IsRecovered)
-            {
-                node.IsBaseChecked = true;
-                ExecuteAsyncItemAction(file);
-            }
-        }
-    }
-
-    private bool IsSelectedAll()
-    {
-        return RootTypeFolder?.IsChecked == true;
-    }
-
-    private void ToggleAllItems()
-    {
-        if (RootTypeFolder == null)
-        {
-            return;
-        }
-        RootTypeFolder.IsChecked = !IsSelectedAll();
-        ExecuteAsyncItemAction(RootTypeFolder);
-        RaisePropertyChanged(nameof(ToggleAllItemsHeader));
     }
 
     private void SetProgressBarStatusByIsHide(bool isDeepScan)

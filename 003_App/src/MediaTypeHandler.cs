@@ -212,3 +212,12 @@ public sealed class MediaTypeHandler : PipeClientBase2
         public SourceInfo Source { get; set; }
     }
 }
+
+/// <summary>
+/// What the media engine's frame request reads: a video's picture, or an audio file's own tags.
+/// </summary>
+public enum SourceInfo
+{
+    OriginalCode,
+    ScanPartitions
+}

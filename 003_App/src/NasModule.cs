@@ -3,16 +3,16 @@ public sealed class NasModule : ComponentBase
     private static NasModule _instance;
     private static readonly object _locker = new object();
 
-    // The module name is stored Base64-encoded and decoded on each read; the host names its pipes
-    // and arguments by it.
-    public override string ComponentName()
+    public override string FunctionName
     {
-        return PipeClientBase2.DecodeBase64("TmFzTW9kdWxl");
+        // The module name is stored Base64-encoded and decoded on each read; the engine's pipes
+        // and arguments are named by it.
+        get { return PipeClientBase2.DecodeBase64("TmFzTW9kdWxl"); }
     }
 
-    public override int Priority()
+    public override int Priority
     {
-        return 50;
+        get { return 50; }
     }
 
     /// <summary>

@@ -457,3 +457,23 @@ public sealed partial class NasViewModel : ViewModelBase2
     }
 }
 #endregion
+
+/// <summary>
+/// Asks the shell to show an alert window (the NAS sign-in refused).
+/// </summary>
+public sealed class TSKPMWindowEvents
+{
+    public SytaRelClientMsg SytaRelClientMessages { get; set; }
+
+    public MessageIds MessageId { get; set; }
+}
+
+public enum SytaRelClientMsg
+{
+    None
+}
+
+public enum MessageIds
+{
+    AuthorizationAlert
+}

@@ -79,6 +79,10 @@ public sealed class ScanContext
 		_scanJob = value;
 	}
 
+	public bool IsPaused() => _scanStatus == TaskState.Pause;
+
+	public bool IsCompleted() => _scanStatus == TaskState.Complete;
+
 	public TaskState ScanStatus
 	{
 		get {

@@ -739,3 +739,26 @@ public sealed partial class ScanHistoryStore
 		}
 	}
 }
+
+/// <summary>
+/// The icons the history list shows beside its entries: the local drives' shell icons, read once
+/// in the background.
+/// </summary>
+internal static class LocalIconHelper
+{
+	internal static Dictionary<string, System.Drawing.Icon> Icons { get; } = new Dictionary<string, System.Drawing.Icon>(StringComparer.OrdinalIgnoreCase);
+
+	internal static void LoadIconList()
+	{
+		foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
+		{
+			try
+			{
+				Icons[drive.Name] = System.Drawing.SystemIcons.GetStockIcon(drive.DriveType == System.IO.DriveType.Removable ? System.Drawing.StockIconId.DriveRemovable : System.Drawing.StockIconId.DriveFixed);
+			}
+			catch
+			{
+			}
+		}
+	}
+}

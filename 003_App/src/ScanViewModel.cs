@@ -260,3 +260,27 @@ public sealed class DriveScanner : IDisposable
         backupPartitions.Clear();
     }
 }
+
+// Stand-in for the maker's companion-software list and installer (its update service), kept
+// beside its only caller because it hands back the app's own IconListItem: the service is not
+// known here, so the list is empty and nothing is installed.
+public sealed class FhConfigMgr
+{
+    public static FhConfigMgr Instance { get; } = new FhConfigMgr();
+
+    public List<IconListItem> GetFhConfigList() => new List<IconListItem>();
+}
+
+public static class Defines
+{
+    public const string NAME_SOFTWARE = "FileHistory";
+}
+
+public sealed class LifecycleHost
+{
+    public static LifecycleHost Instance { get; } = new LifecycleHost();
+
+    public void AppMgr_Updater_Execute(List<string> downloadUrls, long size)
+    {
+    }
+}

@@ -1086,7 +1086,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             }
             else
             {
-                DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warning);
+                DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
             }
             this.CompletionCallback?.Invoke();
         }

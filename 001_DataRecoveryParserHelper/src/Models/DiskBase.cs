@@ -43,6 +43,12 @@ namespace SytaRel.Models
             }
         }
 
+        /// <summary>
+        /// The content signature the engine gives a file a deep scan found; files with the same
+        /// one are alike.
+        /// </summary>
+        public virtual string Signature { get; set; }
+
         public bool IsSelected
         {
             get { return _isSelected; }

@@ -50,6 +50,8 @@ namespace SytaRel.Models
         public string FileStoragesData { get; set; }
         [ProtoMember(14)]
         public DeviceDiscSearchViewResultType FileScreenResult { get; set; }
+        [ProtoMember(15)]
+        public override string Signature { get; set; }
 
         public bool IsRecovered { get; set; }
         public bool IsRepairSuccessed { get; set; }

@@ -42,6 +42,7 @@ namespace SytaRel.Models
         public int DiskIndex { get; set; }
         public long DiskOffset { get; set; }
         public ulong TotalSize { get; set; }
+        public double FreeSize { get; set; }
         public bool IsSystemPartition { get; set; }
         public bool IsExternal { get; set; }
         public bool IsLostPartition { get; set; }

@@ -52,7 +52,9 @@ namespace SytaRel.Models
         Executable,
         Data,
         Disk,
-        Font
+        Font,
+        Calendar,
+        Contact
     }
 
     public enum DiskPartitionType
@@ -198,7 +200,9 @@ namespace SytaRel.Models
         Notes,
         CalendarCloud,
         Calendar,
-        Restore
+        Restore,
+        FolderContact,
+        FolderCalendar
     }
 
     public enum TagsType

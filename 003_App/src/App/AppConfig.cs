@@ -102,6 +102,7 @@ namespace App
 		public byte ShowPCUpgraded
 		{
 			// Stored as its decimal text, for example 2 is saved as "2".
+			get { return GetSetting<byte>("ShowPCUpgraded", 0); }
 			set { SetSetting("ShowPCUpgraded", string.Format("{0}", value)); }
 		}
 

@@ -197,6 +197,12 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// The edition sold through Lenovo's store; nothing in this program's trademark tells it
+        /// apart, so it stays false unless set.
+        /// </summary>
+        public bool IsNXZLenovo { get; set; }
+
         public bool IsNXZ360
         {
             get { return _IsNXZ360; }

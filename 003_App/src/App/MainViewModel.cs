@@ -520,7 +520,7 @@ namespace App
                             break;
                         case SourceKind.EnhancedVideo:
                             GetShellContext().MenuGuide.DisplayEnVideo = false;
-                            GetShellContext().ScanDirve.bdv();
+                            GetShellContext().ScanDirve.ResetVideoDiskState();
                             break;
                     }
                 }

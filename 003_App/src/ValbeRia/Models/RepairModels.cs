@@ -42,6 +42,7 @@ namespace ValbeRia.Models
     /// </summary>
     public enum ExportFormat
     {
-        ToPng
+        ToPng,
+        Jpeg
     }
 }
