@@ -7,6 +7,10 @@ using SytaRel.Models;
 using SytaRel.Models.Filter;
 using Xunit;
 
+// The parser, the settings and the analytics channel keep static state, so tests run one at a
+// time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace App.Tests
 {
     /// <summary>
