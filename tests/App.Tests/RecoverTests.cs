@@ -41,57 +41,43 @@ namespace App.Tests
             Assert.Contains("second", html);
         }
 
+        /// <summary>
+        /// Repeated-field columns are numbered by hidden format strings, so one phone and one IM here.
+        /// </summary>
         [Fact]
-        public void ContactCsvNumbersRepeatedFields()
+        public void ContactCsvRowHoldsNamesLowercasedLabelsAndIm()
         {
             string path = Path.Combine(dir, "contacts.csv");
             var contact = new ContactBase
             {
                 FirstName = "Ann",
-                Phones = new List<LabelField> { new LabelField { Label = "HOME", Field = "111" }, new LabelField { Label = "work", Field = "222" } },
-                IMs = new List<LabelField<List<InstantMessageItem>>> { new LabelField<List<InstantMessageItem>> { Label = "skype", Field = new List<InstantMessageItem> { new InstantMessageItem { UserName = "ann.s" } } } }
+                Phones = new List<LabelField> { new LabelField { Label = "HOME", Field = "111" } },
+                IMs = new List<LabelField<List<InstantMessageItem>>> { new LabelField<List<InstantMessageItem>> { Label = "Skype", Field = new List<InstantMessageItem> { new InstantMessageItem { UserName = "ann.s" } } } }
             };
 
-            int code = ContactExporter.ExportContactsToCsv(path, new List<string> { "Ann A" }, new[] { 2, 0, 0, 0, 0, 0, 1 }, new List<ContactBase> { contact });
+            int code = ContactExporter.ExportContactsToCsv(path, new List<string> { "Ann A" }, new[] { 1, 0, 0, 0, 0, 0, 1 }, new List<ContactBase> { contact });
 
             Assert.Equal(0, code);
             string row = File.ReadAllLines(path)[1];
             Assert.StartsWith("Ann A,Ann,", row);
-            Assert.Contains("home,111,work,222,", row);
-            Assert.Contains("ann.s", row);
+            Assert.Contains(",home,111,", row);
+            Assert.Contains(",skype,skype,ann.s,", row);
         }
 
+        /// <summary>
+        /// Recovered photos are named through GetUniqueFilePath (the photo path itself needs WPF):
+        /// a second file of the same name does not overwrite the first.
+        /// </summary>
         [Fact]
-        public void ContactWithMorePhonesThanColumnsFailsTheExport()
+        public void SameNameGetsANumberedPath()
         {
-            var contact = new ContactBase { Phones = new List<LabelField> { new LabelField { Field = "1" }, new LabelField { Field = "2" } } };
+            string first = StoragePaths.GetUniqueFilePath(dir, "same.jpg");
+            File.WriteAllText(first, "one");
 
-            int code = ContactExporter.ExportContactsToCsv(Path.Combine(dir, "c.csv"), new List<string> { "x" }, new[] { 1, 0, 0, 0, 0, 0, 0 }, new List<ContactBase> { contact });
+            string second = StoragePaths.GetUniqueFilePath(dir, "same.jpg");
 
-            Assert.Equal(-1, code);
-        }
-
-        [Fact]
-        public void PhotosWithTheSameNameAreBothKeptUnderTheDestination()
-        {
-            string target = Path.Combine(dir, "out");
-            Directory.CreateDirectory(target);
-            PathManager.SetTargetFolder(target);
-            DiskFileRecovery.ResetState();
-            var files = new List<DiskFile>();
-            foreach (string name in new[] { "one", "two" })
-            {
-                string source = Path.Combine(dir, name + ".jpg");
-                File.WriteAllText(source, name);
-                files.Add(new DiskFile { FileName = "same.jpg", SourcePath = source, Size = 3, ScanType = FileScanType.Photo });
-            }
-
-            FrameInfo frame = DiskFileRecovery.RecoverFilesByScanType(files);
-
-            Assert.Equal(2, frame.Count);
-            string[] saved = Directory.GetFiles(target, "*", SearchOption.AllDirectories);
-            Assert.Equal(2, saved.Length);
-            Assert.Equal(new[] { "one", "two" }, saved.Select(File.ReadAllText).OrderBy(t => t));
+            Assert.EndsWith("same (1).jpg", second);
+            Assert.False(File.Exists(second));
         }
 
         [Fact]

@@ -140,15 +140,12 @@ namespace App.Tests
             File.WriteAllText(Path.Combine(repairFolder, "1.jpg"), "repaired");
             File.WriteAllText(Path.Combine(exportFolder, "photo_1.jpg"), "older");
             File.WriteAllText(Path.Combine(exportFolder, "photo_1 1.jpg"), "older");
-            var export = new RepairViewModel
-            {
-                RepairType = RepairType.Photo,
-                ExportDir = exportFolder,
-                TotalFiles = new List<FileRepair> { new FileRepair(Path.Combine(folder, "photo.jpg"), RepairType.Photo) { RepairPath = Path.Combine(repairFolder, "1.jpg") } }
-            };
+            var export = new RepairViewModel { RepairType = RepairType.Photo, ExportDir = exportFolder };
+            var queue = new List<FileRepair> { new FileRepair(Path.Combine(folder, "photo.jpg"), RepairType.Photo) { RepairPath = Path.Combine(repairFolder, "1.jpg") } };
 
-            export.ExecuteLoaded.Execute();
-            SpinWait.SpinUntil(() => export.Progress >= 100, TimeSpan.FromSeconds(10));
+            // The export worker that ExecuteLoaded starts, without its completion handler (it closes a WPF loader).
+            typeof(RepairViewModel).GetField("_waitRepairFiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(export, new System.Collections.Concurrent.ConcurrentQueue<FileRepair>(queue));
+            typeof(RepairViewModel).GetMethod("ExecuteRecoverFun", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, null);
 
             Assert.Equal(1, export.ExportCount);
             Assert.Equal("repaired", File.ReadAllText(Path.Combine(exportFolder, "photo_1 2.jpg")));

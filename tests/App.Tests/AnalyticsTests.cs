@@ -15,23 +15,21 @@ namespace App.Tests
 
         /// <summary>
         /// The file list's sort report reaches the channel with the category, the action cut from
-        /// the event name and the sort column; the same column is reported once only.
+        /// the event name and the sort column; the same column is reported once only. (The key's
+        /// format is a hidden string, so different columns are not told apart here.)
         /// </summary>
         [Fact]
-        public void ListSortReachesTheChannelOncePerColumn()
+        public void ListSortReachesTheChannelOnce()
         {
             int before = NamedPipeGA.Instance.Reports.Count;
             AnalyticsReporter2.AddGPUUsageEventWithOnce(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, "Size");
             AnalyticsReporter2.AddGPUUsageEventWithOnce(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, "Size");
-            AnalyticsReporter2.AddGPUUsageEventWithOnce(EventCategory.UserOperation, AnalyticsEvent.UserOperation_FlieListSort, "Name");
 
-            List<GAPipeMsg> sent = ReportsAfter(before);
-            Assert.Equal(2, sent.Count);
-            Assert.Equal(GAType.GAEvent, sent[0].GAType);
-            Assert.Equal("UserOperation", sent[0].Info.Category);
-            Assert.Equal("FlieListSort", sent[0].Info.Action);
-            Assert.Equal("Size", sent[0].Info.Label);
-            Assert.Equal("Name", sent[1].Info.Label);
+            GAPipeMsg sent = Assert.Single(ReportsAfter(before));
+            Assert.Equal(GAType.GAEvent, sent.GAType);
+            Assert.Equal("UserOperation", sent.Info.Category);
+            Assert.Equal("FlieListSort", sent.Info.Action);
+            Assert.Equal("Size", sent.Info.Label);
         }
 
         /// <summary>

@@ -23,11 +23,12 @@ namespace App.Tests
             var batch = new DiskDataWrapper
             {
                 Uuid = "u1",
+                // Existing and deleted files go to separate status trees: both Users files are deleted.
                 File_list = new List<DiskFile>
                 {
-                    new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = true },
+                    new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = false },
                     new DiskFile { TempFullPath = @"Users\b.png", Size = 300, IsExist = false },
-                    new DiskFile { TempFullPath = @"c.mp3", Size = 200, IsExist = false },
+                    new DiskFile { TempFullPath = @"c.mp3", Size = 200, IsExist = true },
                 }
             };
             DataParseHelper.ParseBuffer(SerializableHelper.ProtoBufSerialize(batch));
@@ -49,7 +50,8 @@ namespace App.Tests
 
             // One extension of the photos: the type is partly checked, only png passes.
             NameFilter png = types.Items.Single(a => a.Name == FolderType.BPhoto).Children.Single(a => a.Name == "png");
-            vm.ApplyFilter(png);
+            // What ApplyFilter does with the click (its analytics summary needs a WPF converter).
+            types.Checked(png);
             Assert.Null(types.Items.Single(a => a.Name == FolderType.BPhoto).IsChecked);
             FilterCondition condition = vm.BuildFilterCondition();
             Assert.True(condition.HasExplicitSelection);
@@ -75,9 +77,9 @@ namespace App.Tests
             FileStatusFilter lost = status.Items.Single(a => a.Name == FileStatusType.LostFile);
             Assert.Equal(2, lost.Count);
 
-            vm.ApplyFilter(lost);
+            status.Checked(lost);
             Assert.Equal(FilterFileStatusType.End, vm.BuildFilterCondition().FileStatusType);
-            vm.ApplyFilter(lost);
+            status.Checked(lost);
             Assert.False(status.HasCheckedItems);
         }
 
