@@ -229,7 +229,7 @@ namespace App {
         /// <summary>
         /// Sets up logging and crash handling and the embedded-assembly resolver, stops when the
         /// deployed files fail their check, ends instances left behind, starts the settings
-        /// update, then the UI dispatcher, language and theme before the main window shows.
+        /// update and the analytics channel, then the UI dispatcher, language and theme before the main window shows.
         /// </summary>
         private void RunEntry(string[] args) {
             ScanState.StartTime = System.DateTime.UtcNow;
@@ -241,6 +241,7 @@ namespace App {
             }
             this.KillOtherInstances();
             ConfigManager.CheckForUpdates();
+            AnalyticsReporter.InitializeChannel(TSCommon.PidProvider.Instance().GetPID().ToString(), System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
             TS.MvvmLight.Threading.DispatcherHelper.Initialize();
             LanguageSettings.Instance.InitLanguage();
             ThemeManager.Instance.LoadTheme();
