@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using App;
 using ValbeRia.Behaviors;
 using TS.MvvmLight.Command;
+using TS.MvvmLight.Threading;
 using SytaRel.Helper;
 using SytaRel.Helper.Filter;
 using SytaRel.Models;
@@ -2317,11 +2318,329 @@ public abstract class ScanViewModelBase : FileListViewModel
         HandleItemSelection(item as DiskFolder);
     }
 
-    /// <summary>
-    /// A check box of the tree or list changed: the pages spread it to children and parents.
-    /// </summary>
-    public virtual void ExecuteAsyncItemAction(object item)
+    public virtual void ExecuteAsyncItemAction(object expandedParentItemPath)
     {
+        if (expandedParentItemPath == null)
+        {
+            return;
+        }
+        // Check propagation can touch the whole tree, so it runs off the UI thread.
+        Task.Factory.StartNew(() =>
+        {
+            ProcessPathExpanding(expandedParentItemPath);
+        });
+    }
+    /// <summary>
+    /// 处理单个节点的方法
+    /// </summary>
+    /// <param name="item"></param>
+    protected void ProcessPathExpanding(object item)
+    {
+        try
+        {
+            DiskFolder targetFolder = item as DiskFolder;
+            if (targetFolder != null)
+            {
+                // Checking the root goes through every folder and file at once instead of walking
+                // the tree.
+                if (targetFolder == DataParseHelper.TypeFolderRoot)
+                {
+                    this.CheckAllFolders(targetFolder);
+                    return;
+                }
+                this.ExpandingPath(targetFolder);
+                return;
+            }
+            if (item is DiskFile diskFile)
+            {
+                ExpandingParentPath(diskFile);
+                if (diskFile.ScanType == FileScanType.GoogleCloud || diskFile.ScanType == FileScanType.OneDriveCloud)
+                {
+                    DispatcherHelper.SyncRunOnUI(()=>NoteRelativeEvents.ShowCloudPreviewButton());
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+        finally
+        {
+            // Totals are recounted after every check change, even when propagation failed.
+            UpdateCheckedTotals();
+        }
+    }
+
+    /// <summary>
+    /// 根节点勾选时设置所有文件夹和文件
+    /// </summary>
+    /// <param name="targetFolder"></param>
+    void CheckAllFolders(DiskFolder targetFolder)
+    {
+        System.Threading.Tasks.ParallelOptions options = SystemInfo.CreateParallelOptions(2);
+        // A null (partly checked) state counts as checked, so clicking a partly checked box checks
+        // everything under it.
+        bool isChecked = targetFolder.IsChecked != false;
+        Parallel.Invoke(
+            () => Parallel.ForEach(DataParseHelper.TypeFolderDic.Values, options, folder =>
+            {
+                // Only folders that are not empty take the new state, so empty type folders keep
+                // their own check box.
+                if (folder.Count > 0)
+                {
+                    folder.IsChecked = isChecked;
+                }
+            }),
+            () => Parallel.ForEach(DataParseHelper.FileDic.Values, options, file =>
+            {
+                file.IsChecked = isChecked;
+            }));
+        try
+        {
+            if (dfz != null)
+            {
+                // Whether the list is a cloud group list is judged from the first file of the
+                // current folder only.
+                List<int> childFileIds = dfz.ChildFileIds;
+                if (childFileIds != null && childFileIds.Count > 0 && DataParseHelper.FileDic.TryGetValue(childFileIds[0], out DiskFile firstFile))
+                {
+                    if (firstFile.ScanType == FileScanType.GoogleCloud || firstFile.ScanType == FileScanType.OneDriveCloud)
+                    {
+                        DispatcherHelper.SyncRunOnUI(() => GroupItemBehvior.SetAllSelected(isChecked, firstFile.ScanType));
+                    }
+                }
+            }
+        }
+        catch
+        {
+        }
+    }
+
+    /// <summary>
+    /// 将文件夹的勾选状态应用到子节点，并更新父节点
+    /// </summary>
+    /// <param name="targetFolder"></param>
+    void ExpandingPath(DiskFolder targetFolder)
+    {
+        // Children are set downward while ancestors are recomputed in parallel. The ancestor pass
+        // reads child states that may still be changing.
+        bool isChecked = targetFolder.IsChecked != false;
+        Parallel.Invoke(
+            () =>
+            {
+                List<DiskFile> changedFiles = new List<DiskFile>();
+                Queue<DiskFolder> pathQueue = new Queue<DiskFolder>();
+                pathQueue.Enqueue(targetFolder);
+                while (pathQueue.Count > 0)
+                {
+                    DiskFolder current = pathQueue.Dequeue();
+                    //处理子节点文件夹
+                    if (current.ChildFolderDic.Count > 0)
+                    {
+                        foreach (DiskFolder child in current.ChildFolderDic.Values)
+                        {
+                            child.IsChecked = isChecked;
+                            pathQueue.Enqueue(child);
+                        }
+                    }
+                    //处理孩子文件
+                    if (current.ChildFileCount > 0)
+                    {
+                        current.ChildFileIds.ForEach(id =>
+                        {
+                            // The indexer throws for an id missing from FileDic. The outer
+                            // Parallel.Invoke then raises the exception to ProcessPathExpanding.
+                            DiskFile file = DataParseHelper.FileDic[id];
+                            file.IsChecked = isChecked;
+                            changedFiles.Add(file);
+                        });
+                    }
+                }
+                // Recomputes the folders that hold changed files, and their ancestors, bottom-up.
+                ExpandingChangedFilesAll(changedFiles);
+                if (changedFiles.Count > 0)
+                {
+                    if (changedFiles[0].ScanType == FileScanType.GoogleCloud || changedFiles[0].ScanType == FileScanType.OneDriveCloud)
+                    {
+                        DispatcherHelper.SyncRunOnUI(() => GroupItemBehvior.SetAllSelected(isChecked, changedFiles[0].ScanType));
+                    }
+                }
+            },
+            () => ExpandingTreeFolderParent(DataParseHelper.TypeFolderDic, targetFolder));
+    }
+
+    /// <summary>
+    /// 文件勾选后更新其所在文件夹及父节点
+    /// </summary>
+    /// <param name="item"></param>
+    void ExpandingParentPath(DiskFile item)
+    {
+        SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
+        if (!rootPathFolderDic.TryGetValue(item.ParentTypeId, out DiskFolder parentFolder))
+        {
+            return;
+        }
+        this.ExpandingFolderItemParent(parentFolder);
+        this.ExpandingTreeFolderParent(rootPathFolderDic, parentFolder);
+    }
+
+    /// <summary>
+    /// 从最深的父节点开始更新所有父节点的状态
+    /// </summary>
+    /// <param name="folders"></param>
+    /// <param name="targetFolder"></param>
+    void ExpandingTreeFolderParent(SafeDictionary<int, DiskFolder> folders, DiskFolder targetFolder)
+    {
+        Queue<DiskFolder> pathQueue;
+        Dictionary<int, DiskFolder> folderDic = new Dictionary<int, DiskFolder>();
+        pathQueue = new Queue<DiskFolder>();
+        pathQueue.Enqueue(targetFolder);
+        while (pathQueue.Count > 0)
+        {
+            DiskFolder preFolder = pathQueue.Dequeue();
+            // Follows ParentId upward until a parent is not in the dictionary. The upward chain
+            // must not loop, because a repeated Id makes folderDic.Add throw.
+            if (folders.TryGetValue(preFolder.ParentId, out DiskFolder item))
+            {
+                folderDic.Add(item.Id, item);
+                pathQueue.Enqueue(item);
+            }
+        }
+        // Deepest first, so each parent is recomputed from children that are already up to date.
+        foreach (DiskFolder folder in folderDic.Values.OrderByDescending(d => d.DeepCount))
+        {
+            this.ExpandingFolderItemParent(folder);
+        }
+    }
+
+    /// <summary>
+    ///更新父节点状态，仅用于一个节点的状态显示正确
+    /// </summary>
+    void ExpandingFolderItemParent(DiskFolder targetFolder)
+    {
+
+        int folderCount;
+
+        try
+        {
+            folderCount = targetFolder.ChildFolderDic.Count;
+            if (folderCount > 0)
+            {
+                IEnumerable<DiskFolder> folders = targetFolder.ChildFolderDic.Values;
+                if (folders.All(f => f.IsChecked == true))
+                {
+                    targetFolder.IsChecked = true;
+                }
+                else if (folders.Any(f => (f.IsChecked == true || f.IsChecked == null)))
+                {
+                    targetFolder.IsChecked = null;
+                }
+                else
+                {
+                    targetFolder.IsChecked = false;
+                }
+            }
+            //孩子里面再操作
+            if (targetFolder.ChildFileCount > 0)
+            {
+                List<int> childFileIds = targetFolder.ChildFileIds;
+                if (childFileIds.All(c => DataParseHelper.FileDic.TryGetValue(c, out var d) && d.IsChecked == true))
+                {
+                    // All files are checked. With no subfolders the folder is true. With
+                    // subfolders, false (no subfolder checked) becomes null and any other result
+                    // is kept.
+                    targetFolder.IsChecked = folderCount <= 0 ? true : (targetFolder.IsChecked == false ? null : targetFolder.IsChecked);
+                }
+                else if (childFileIds.Any(c => DataParseHelper.FileDic.TryGetValue(c, out var d) && (d.IsChecked == true || d.IsChecked == null)))
+                {
+                    targetFolder.IsChecked = null;
+                }
+                else
+                {
+                    // No file is checked or partly checked. With no subfolders the folder is
+                    // false. With subfolders a false result stays false and true becomes null.
+                    targetFolder.IsChecked = folderCount <= 0 ? false : (targetFolder.IsChecked == false ? targetFolder.IsChecked : null);
+                }
+            }
+
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+    /// <summary>
+    /// 更新为全部文件
+    /// </summary>
+    /// <param name="targetIds"></param>
+    void ExpandingChangedFilesAll(IEnumerable<DiskFile> targetIds)
+    {
+        try
+        {
+            SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
+            var tempIds = targetIds
+                     .GroupBy(c => c.ParentTypeId)
+                     .Where((c) => rootPathFolderDic.ContainsKey(c.Key))
+                     .Select(c => rootPathFolderDic[c.Key])
+                     .ToList();
+            SafeDictionary<int, DiskFolder> tempStatusSource = new SafeDictionary<int, DiskFolder>();
+            Parallel.ForEach(tempIds, SystemInfo.CreateParallelOptions(2), (folder) =>
+            {
+                Queue<DiskFolder> branch = new Queue<DiskFolder>();
+                branch.Enqueue(folder);
+                while (branch.Count > 0)
+                {
+                    DiskFolder current = branch.Dequeue();
+                    // TryAdd lets only the first thread to reach a folder walk on past it, so
+                    // shared ancestors are visited once across all branches.
+                    if (tempStatusSource.TryAdd(current.Id, current))
+                    {
+                        if (rootPathFolderDic.TryGetValue(current.ParentId, out DiskFolder parent))
+                        {
+                            branch.Enqueue(parent);
+                        }
+                    }
+                }
+            });
+            foreach (DiskFolder item in tempStatusSource.Values.OrderByDescending(c => c.DeepCount))
+            {
+                this.ExpandingFolderItemParent(item);
+            }
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+
+    /// <summary>
+    /// 统计已勾选的文件数量和大小
+    /// </summary>
+    private void UpdateCheckedTotals()
+    {
+        try
+        {
+            long checkedCount = 0;
+            long checkedSize = 0;
+            Parallel.ForEach(DataParseHelper.FileDic.Values, SystemInfo.CreateParallelOptions(2), file =>
+            {
+                if (file.IsChecked == true)
+                {
+                    Interlocked.Increment(ref checkedCount);
+                    // Counts checked files of any size, but adds only positive sizes. A null or
+                    // zero size counts toward the number and not the total.
+                    if (file.Size.HasValue && file.Size.Value > 0)
+                    {
+                        Interlocked.Add(ref checkedSize, (long)file.Size.Value);
+                    }
+                }
+            });
+            this.CheckedItemCount = checkedCount;
+            this.CheckedItemSize = checkedSize;
+        }
+        catch
+        {
+        }
     }
 
     /// <summary>

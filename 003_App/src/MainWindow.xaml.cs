@@ -394,6 +394,113 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
         DiskScanner.Instance.AddFinishedHandler(SetProgressBar);
+        DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
+        DiskScanner.Instance.AddFinishedHandler(OnScanFinished);
+        StartScanResults();
+    }
+
+    /// <summary>
+    /// Builds the result trees of the chosen partitions, shows the first type folder, starts the
+    /// folder-list worker and then the scan; each parsed batch reloads the folder shown.
+    /// </summary>
+    private void StartScanResults()
+    {
+        DiskScanner scanner = DiskScanner.Instance;
+        if (scanner.ScanPartitions == null || scanner.ScanPartitions.Count == 0)
+        {
+            return;
+        }
+        try
+        {
+            CurrTreeType = NodeKind.TypeFolder;
+            DataParseHelper.ScanFileAction = OnScanFilesParsed;
+            Task.Factory.StartNew(RunFolderWorker, TaskCreationOptions.LongRunning);
+            dfx = DateTime.UtcNow;
+            IsTextSearching = !EnableSmallMemory;
+            RootTypeFolder = scanner.InitCloudFolder(ScanHistoryStore.GetInstance().AppendEntry);
+            RootFolder = DataParseHelper.FolderRoot;
+            DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
+            SelectTypeFolder(DiskTypeFolders[0]);
+            QueueFolderLoad(dfz);
+            ScanStatus = TaskState.Start;
+            scanner.StartScan(scanner.GetRecommendedScanMode());
+        }
+        catch (Exception ex)
+        {
+            ProcessHelper.LogError(ex);
+        }
+    }
+
+    /// <summary>
+    /// A folder of the path tree or of the list was chosen: its list loads.
+    /// </summary>
+    public override void OnFolderSelected(DiskFolder folder)
+    {
+        dfz = folder;
+        QueueFolderLoad(folder);
+    }
+
+    protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
+    {
+        if (typeSelectedItem is DiskFolder typeFolder && typeFolder != dfz)
+        {
+            SelectTypeFolder(typeFolder);
+            QueueFolderLoad(dfz);
+        }
+    }
+
+    private void QueueFolderLoad(DiskFolder folder)
+    {
+        _folderQueue.Enqueue(folder);
+        _folderAutoEvent.Set();
+    }
+
+    /// <summary>
+    /// Loads the list of the newest folder queued; older requests are dropped.
+    /// </summary>
+    private void RunFolderWorker()
+    {
+        while (!_folderTokenSource.IsCancellationRequested)
+        {
+            _folderAutoEvent.WaitOne();
+            DiskFolder folder = null;
+            while (_folderQueue.TryDequeue(out DiskFolder next))
+            {
+                folder = next;
+            }
+            if (folder == null)
+            {
+                continue;
+            }
+            try
+            {
+                ScanItemSize = DataParseHelper.ScanTotalFileSize;
+                RebuildItemList(folder, SortMemberPath, SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+    }
+
+    private void OnScanFilesParsed(bool isLoadXml)
+    {
+        if (dfz != null)
+        {
+            QueueFolderLoad(dfz);
+        }
+    }
+
+    /// <summary>
+    /// A stopped or completed scan runs the end-of-scan handling.
+    /// </summary>
+    private void OnScanFinished(ScanProgress2 progressStatus, int scanCode)
+    {
+        if (progressStatus != ScanProgress2.QuickScaning && progressStatus != ScanProgress2.DeepScaning)
+        {
+            DispatcherHelper.AsyncRunOnUI(() => RealTimeUserActivateValidCallback(scanCode));
+        }
     }
 
     /// <summary>
