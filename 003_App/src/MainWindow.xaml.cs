@@ -416,12 +416,21 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             DataParseHelper.ScanFileAction = OnScanFilesParsed;
             Task.Factory.StartNew(RunFolderWorker, TaskCreationOptions.LongRunning);
             dfx = DateTime.UtcNow;
-            IsTextSearching = !EnableSmallMemory;
-            RootTypeFolder = scanner.InitCloudFolder(ScanHistoryStore.GetInstance().AppendEntry);
+            // A partition with a saved scan shows it from its archive instead of scanning again.
+            ScanHistory history = scanner.ScanPartitions[0].History;
+            IsTextSearching = history == null && !EnableSmallMemory;
+            RootTypeFolder = scanner.InitCloudFolder(history == null ? ScanHistoryStore.GetInstance().AppendEntry : (Action<byte[]>)null);
             RootFolder = DataParseHelper.FolderRoot;
             DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
             SelectTypeFolder(DiskTypeFolders[0]);
             QueueFolderLoad(dfz);
+            if (history != null)
+            {
+                ScanStatus = TaskState.Stop;
+                DiskScanner.SetGlobalSwitch(false);
+                Task.Factory.StartNew(() => ScanHistoryStore.GetInstance().LoadArchive(history.SaveFilePath, false, OnScanFilesParsed, () => EnableLoadResult = true), TaskCreationOptions.LongRunning);
+                return;
+            }
             ScanStatus = TaskState.Start;
             scanner.StartScan(scanner.GetRecommendedScanMode());
         }
