@@ -57,18 +57,29 @@ namespace TS.MvvmLight.Views
             }
         }
 
-        private static Frame FindFrame(DependencyObject parent)
+        /// <summary>
+        /// The window's outermost Frame (breadth first), not one nested inside a page or template.
+        /// </summary>
+        private static Frame FindFrame(DependencyObject root)
         {
-            if (parent == null)
+            var queue = new Queue<DependencyObject>();
+            if (root != null)
             {
-                return null;
+                queue.Enqueue(root);
             }
-            if (parent is Frame frame)
+            while (queue.Count > 0)
             {
-                return frame;
+                DependencyObject parent = queue.Dequeue();
+                if (parent is Frame frame)
+                {
+                    return frame;
+                }
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+                {
+                    queue.Enqueue(VisualTreeHelper.GetChild(parent, i));
+                }
             }
-            var children = Enumerable.Range(0, VisualTreeHelper.GetChildrenCount(parent)).Select(i => VisualTreeHelper.GetChild(parent, i));
-            return children.Select(FindFrame).FirstOrDefault(f => f != null);
+            return null;
         }
     }
 }
