@@ -293,8 +293,8 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
 
     /// <summary>
     /// The view reaches this page through its loaded element, so all setup and teardown hangs on
-    /// visibility changes. The handler is removed before it is added, so a repeated Loaded leaves
-    /// one subscription, not two.
+    /// visibility changes (a view already shown is set up at once). The handler is removed before
+    /// it is added, so a repeated Loaded leaves one subscription, not two.
     /// </summary>
     private void OnLoaded(object parameter)
     {
@@ -303,6 +303,12 @@ public sealed partial class BurnPageViewModel : ViewModelBase2
         {
             element.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(this.OnVisibleChanged);
             element.IsVisibleChanged += new DependencyPropertyChangedEventHandler(this.OnVisibleChanged);
+            // A view loaded while already shown gets no change: it is set up now, unless it is
+            // already (a repeated Loaded must not reset a running download or burn).
+            if (element.IsVisible && this.burnTimer == null)
+            {
+                this.OnVisibleChanged(element, new DependencyPropertyChangedEventArgs(UIElement.IsVisibleProperty, false, true));
+            }
         }
     }
 

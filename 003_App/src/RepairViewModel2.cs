@@ -912,7 +912,8 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 
 	/// <summary>
 	/// Files that are waiting or being repaired are not previewed. Once an export step exists, the
-	/// handler is registered again so the next preview request routes back here.
+	/// handler is registered again so the preview's export request (its list of files) routes to
+	/// Export.
 	/// </summary>
 	private void PreviewFile(object param, string from)
 	{
@@ -939,10 +940,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 								// Unregistering first leaves a single PreviewRepairExport handler
 								// no matter how many previews are opened.
 								Messenger.Default.Unregister((object)this);
-								Messenger.Default.Register<object>((object)this, ViewAction.PreviewRepairExport, (Action<object>)delegate(object sender)
-								{
-									PreviewFile(sender, RuntimeGuard.dpy(2051061850));
-								}, true);
+								Messenger.Default.Register<object>((object)this, ViewAction.PreviewRepairExport, (Action<object>)Export, true);
 							}
 						}
 					});
@@ -956,10 +954,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					if (RepairAction == ItemAction.Export)
 					{
 						Messenger.Default.Unregister((object)this);
-						Messenger.Default.Register<object>((object)this, ViewAction.PreviewRepairExport, (Action<object>)delegate(object sender)
-						{
-							PreviewFile(sender, RuntimeGuard.dpy(2051061850));
-						}, true);
+						Messenger.Default.Register<object>((object)this, ViewAction.PreviewRepairExport, (Action<object>)Export, true);
 					}
 				}
 			}

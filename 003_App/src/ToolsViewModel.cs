@@ -356,6 +356,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
                     DispatcherHelper.AsyncRunOnUI(() =>
                     {
                         toolDetail.IsShowNew = false;
+                        toolDetail.Status = ToolStatus.DownloadFailed;
                     });
                     File.Delete(updateToolFile);
                     return;
@@ -369,16 +370,18 @@ public sealed partial class ToolsViewModel : ViewModelBase
                 DispatcherHelper.AsyncRunOnUI(() =>
                 {
                     toolDetail.IsShowNew = exitCode == 0;
+                    toolDetail.Status = exitCode == 0 ? ToolStatus.Installing : ToolStatus.InstallFailed;
                 });
                 if (exitCode != 0)
                 {
                     return;
                 }
                 string toolFilePath = Path.Combine(SystemHelper.GetSubFolder(productRootPath, toolDetail.ProductName), toolDetail.ProductProcess);
-                await this.LaunchToolAsync(toolResult, toolFilePath);
+                int launchCode = await this.LaunchToolAsync(toolResult, toolFilePath);
                 DispatcherHelper.AsyncRunOnUI(() =>
                 {
                     toolDetail.IsShowNew = false;
+                    toolDetail.Status = launchCode == 0 ? ToolStatus.Normal : ToolStatus.InstallFailed;
                 });
             }
             else
@@ -402,8 +405,8 @@ public sealed partial class ToolsViewModel : ViewModelBase
         }
     }
     /// <summary>
-    /// Reports the job as failed (at most once) and hides the "new" badge. It then disposes the
-    /// client if one is given.
+    /// Reports the job as failed (at most once), hides the "new" badge and marks the tool's
+    /// download failed, so it can be clicked again. It then disposes the client if one is given.
     /// </summary>
     private void ReleaseToolResource(DownloadJob toolResult, MultiDownloadClient client)
     {
@@ -415,6 +418,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
         DispatcherHelper.AsyncRunOnUI(() =>
         {
             toolResult.GetTool().IsShowNew = false;
+            toolResult.GetTool().Status = ToolStatus.DownloadFailed;
         });
         if (client != null)
         {
