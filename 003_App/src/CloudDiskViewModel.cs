@@ -752,10 +752,11 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
          return result;
       }, TaskCreationOptions.LongRunning);
       // ConfigureAwait(true) makes IsLogining false on the captured UI context when the task ends.
-      // This happens whether the login succeeded or failed.
+      // This happens whether the login succeeded or failed; a success shows the data types.
       task.ConfigureAwait(true).GetAwaiter().OnCompleted(new Action(delegate
       {
          this.IsLogining = false;
+         this.DisplayiCloudDataType = task.Result == 1;
       }));
    }
    /// <summary>
@@ -934,10 +935,13 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       {
          return;
       }
-      // Scanning stays disabled while the counts load. In this class it is enabled again only by a
-      // logout or a page reset.
+      // Scanning stays disabled while the counts load.
       this.EnableiCloudScan = false;
-      Task.Factory.StartNew(() => CloudPipeClient2.GetInstance().LoadICloudDatas(iCloudFileScanTypes), TaskCreationOptions.PreferFairness);
+      Task.Factory.StartNew(() =>
+      {
+         CloudPipeClient2.GetInstance().LoadICloudDatas(iCloudFileScanTypes);
+         this.EnableiCloudScan = true;
+      }, TaskCreationOptions.PreferFairness);
       AnalyticsReporter2.ReportRefreshAll();
    }
    /// <summary>

@@ -23,7 +23,6 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	private ConcurrentQueue<FilterCondition> filterQueue;
 	private AutoResetEvent filterEvent;
 	private CancellationTokenSource filterCancellation;
-	private readonly List<DiskBaseWrapper> highlightedItems = new List<DiskBaseWrapper>();
 	private ConcurrentQueue<DiskFolder> pendingFolders = new ConcurrentQueue<DiskFolder>();
 	private CancellationTokenSource folderCancellation = new CancellationTokenSource();
 	private AutoResetEvent folderEvent = new AutoResetEvent(false);
@@ -93,7 +92,7 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	public string RecoverHighlightedHeader {
 		get {
 			string format = LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056359));
-			return string.Format(format, highlightedItems.Count);
+			return string.Format(format, _highligtedChecks.Count);
 		}
 	}
 	public string ToggleHighlightedCheckedHeader {
@@ -101,12 +100,12 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			// With nothing highlighted, or with any highlighted item unchecked, the toggle offers
 			// the same header; the other header appears only when every highlighted item is
 			// checked.
-			if ((highlightedItems.Count == 0)) {
+			if ((_highligtedChecks.Count == 0)) {
 				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
 			}
 			// Reads IsChecked.Value, so any highlighted item whose IsChecked is null throws here
 			// instead of counting as unchecked.
-			if ((!(highlightedItems.All(item => item.IsChecked.Value)))) {
+			if ((!(_highligtedChecks.All(item => item.IsChecked.Value)))) {
 				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
 			}
 			return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056346));
@@ -180,9 +179,12 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			DataParseHelper.RemoveAllEvent();
 			this.RootTypeFolder = DataParseHelper.InitRootFolder(partitions, null, null).Item2;
 			DataParseHelper.InitThread();
+			DataParseHelper.ScanFileAction = OnScanFilesParsed;
+			Task.Factory.StartNew(RunFolderWorker, TaskCreationOptions.LongRunning);
 			this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
 			this.DiskTypeFolders[0].IsSelected = true;
 			this.SelectTypeFolder(this.DiskTypeFolders[0]);
+			this.QueueFolderLoad(this.dfz);
 			this.ScanStatus = TaskState.Start;
 			this.ProgressStatus = ScanProgress2.QuickScaning;
 			List<string> uuids = volumes.Select(v => v.Uuid).ToList();
@@ -196,6 +198,58 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	protected override void OnStopScanRequested() {
 		if (this.ScanStatus == TaskState.Start || this.ScanStatus == TaskState.Pause) {
 			NasScanClient.GetInstance().StopScan();
+		}
+	}
+
+	/// <summary>
+	/// A folder of the list was chosen: its list loads.
+	/// </summary>
+	public override void OnFolderSelected(DiskFolder folder) {
+		this.dfz = folder;
+		this.QueueFolderLoad(folder);
+	}
+
+	protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem) {
+		if (typeSelectedItem is DiskFolder typeFolder && typeFolder != this.dfz) {
+			this.SelectTypeFolder(typeFolder);
+			this.QueueFolderLoad(this.dfz);
+		}
+	}
+
+	private void QueueFolderLoad(DiskFolder folder) {
+		pendingFolders.Enqueue(folder);
+		folderEvent.Set();
+	}
+
+	/// <summary>
+	/// Loads the list of the newest folder queued; older requests are dropped.
+	/// </summary>
+	private void RunFolderWorker() {
+		while (!folderCancellation.IsCancellationRequested) {
+			folderEvent.WaitOne();
+			DiskFolder folder = null;
+			while (pendingFolders.TryDequeue(out DiskFolder next)) {
+				folder = next;
+			}
+			if (folder == null) {
+				continue;
+			}
+			try {
+				this.ScanItemSize = DataParseHelper.ScanTotalFileSize;
+				this.RebuildItemList(folder, this.SortMemberPath, this.SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
+			}
+			catch (Exception ex) {
+				ProcessHelper.LogError(ex);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Each batch the engine sends reloads the folder shown.
+	/// </summary>
+	private void OnScanFilesParsed(bool isLoadXml) {
+		if (this.dfz != null) {
+			this.QueueFolderLoad(this.dfz);
 		}
 	}
 

@@ -410,6 +410,12 @@ public sealed partial class NasViewModel : ViewModelBase2
            var err = volumeTask.GetAwaiter().GetResult();
            switch (err)
            {
+               case Reason.ERROR_NO:
+                   // The reconnect reads the volumes anew; the list shown must be the client's,
+                   // where the scan looks for the chosen one.
+                   NASVoumes = NasScanClient.GetInstance().GetVolumes();
+                   ErrorCode = ErrorCode.ERROR_NO;
+                   break;
                case Reason.ERROR_SMB_LOGIN_FAIL:
                    ErrorCode = ErrorCode.ERROR_SMB_LOGIN_FAIL;
                    Messenger.Default.Send(new TSKPMWindowEvents { SytaRelClientMessages = SytaRelClientMsg.None, MessageId = MessageIds.AuthorizationAlert });
