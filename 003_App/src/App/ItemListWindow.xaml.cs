@@ -8,11 +8,19 @@ namespace App {
 	public sealed partial class ItemListWindow : Window
 	{
 		/// <summary>
-		/// Layout and content come from the XAML only.
+		/// Layout and content come from the XAML; the list scrolls to the file the view model
+		/// makes current.
 		/// </summary>
 		public ItemListWindow()
 		{
 			InitializeComponent();
+			ItemList.SelectionChanged += (sender, e) =>
+			{
+				if (ItemList.SelectedItem != null)
+				{
+					ItemList.ScrollIntoView(ItemList.SelectedItem);
+				}
+			};
 		}
 	}
 }
