@@ -120,5 +120,26 @@ namespace App.Tests
             vm.ExecuteClearTypeSearch.Execute(null);
             Assert.True(photo.IsVisiable);
         }
+
+        [Fact]
+        public void CheckingAFolderChecksItsFilesAndOneUncheckedFileLeavesItPartly()
+        {
+            ScanBatch();
+            var vm = new DiskScanViewModel2();
+            DiskFile a = DataParseHelper.FileDic.Values.Single(f => f.FileName == "a.jpg");
+            DiskFolder folder = DataParseHelper.TypeFolderDic[a.ParentTypeId];
+            long files = folder.ChildFileCount;
+
+            // The page's check box: the change spreads off the UI thread, then the totals follow.
+            folder.IsChecked = true;
+            vm.ExecuteAsyncItem.Execute(folder);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => vm.CheckedItemCount == files, 5000));
+            Assert.All(folder.ChildFileIds, id => Assert.True(DataParseHelper.FileDic[id].IsChecked));
+
+            a.IsChecked = false;
+            vm.ExecuteAsyncItem.Execute(a);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => vm.CheckedItemCount == files - 1, 5000));
+            Assert.Equal(files > 1 ? (bool?)null : false, folder.IsChecked);
+        }
     }
 }
