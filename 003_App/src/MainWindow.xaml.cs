@@ -432,6 +432,8 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
                 return;
             }
             ScanStatus = TaskState.Start;
+            ScanPipeClient.GetInstance().RemoveProgressHandler(OnScanProgress);
+            ScanPipeClient.GetInstance().AddProgressHandler(OnScanProgress);
             scanner.StartScan(scanner.GetRecommendedScanMode());
         }
         catch (Exception ex)
@@ -491,6 +493,16 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
                 ProcessHelper.LogError(ex);
             }
         }
+    }
+
+    /// <summary>
+    /// The engine's progress (0..100) moves the page's bar and the taskbar's.
+    /// </summary>
+    private void OnScanProgress(double progress)
+    {
+        SetProgressBarValue(progress);
+        TaskbarProgress.SetProgressState(TaskbarItemProgressState.Normal);
+        TaskbarProgress.SetProgressValue(progress / 100.0);
     }
 
     private void OnScanFilesParsed(bool isLoadXml)
