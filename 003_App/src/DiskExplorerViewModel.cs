@@ -236,7 +236,7 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			}
 			try {
 				this.ScanItemSize = DataParseHelper.ScanTotalFileSize;
-				this.RebuildItemList(folder, this.SortMemberPath, this.SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
+				this.LoadFolderList(folder, this.SortMemberPath, this.SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
 			}
 			catch (Exception ex) {
 				ProcessHelper.LogError(ex);

@@ -2251,6 +2251,23 @@ public abstract class ScanViewModelBase : FileListViewModel
         set { if (_scanItemSize != value) { _scanItemSize = value; RaisePropertyChanged(nameof(ScanItemSize)); } }
     }
 
+    /// <summary>
+    /// A new load of a folder's list: it clears the cancel flag that asked the previous load to
+    /// stop, rebuilds the list, and then lets the refreshes run again.
+    /// </summary>
+    protected void LoadFolderList(DiskFolder folder, string sortMemberPath, ListSortDirection direction)
+    {
+        DataParseHelper.IsCancelUpdated = false;
+        try
+        {
+            RebuildItemList(folder, sortMemberPath, direction);
+        }
+        finally
+        {
+            DataParseHelper.IsUpdateDataing = false;
+        }
+    }
+
     protected void SetProgressBarValue(double value)
     {
         ScanProgress = value;

@@ -785,7 +785,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 string name = this.SortMemberPath;
                 // A null SortDirection defaults to ascending.
                 ListSortDirection sortea = this.SortDirection == null ? ListSortDirection.Ascending : (ListSortDirection)this.SortDirection;
-                dispatchTask = Task.Factory.StartNew(() => this.RebuildItemList(targetFolder, name, sortea),
+                dispatchTask = Task.Factory.StartNew(() => this.LoadFolderList(targetFolder, name, sortea),
                             TaskCreationOptions.PreferFairness);
 
             }
@@ -930,7 +930,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 // An empty list is loaded in full with fal. A non-empty list goes through fao.
                 if (oldFiles == null || this.DataSource.Count == 0)
                 {
-                    this.RebuildItemList(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
+                    this.LoadFolderList(currentFolder, this.SortMemberPath, (ListSortDirection)(this.SortDirection == null ? 0 : this.SortDirection));
                 }
                 else
                 {

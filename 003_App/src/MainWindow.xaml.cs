@@ -422,7 +422,8 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             RootTypeFolder = scanner.InitCloudFolder(history == null ? ScanHistoryStore.GetInstance().AppendEntry : (Action<byte[]>)null);
             RootFolder = DataParseHelper.FolderRoot;
             DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
-            SelectTypeFolder(DiskTypeFolders[0]);
+            // A disk's type tree grows with the parsed files: the list starts at its root.
+            SelectTypeFolder(RootTypeFolder);
             QueueFolderLoad(dfz);
             if (history != null)
             {
@@ -486,7 +487,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             try
             {
                 ScanItemSize = DataParseHelper.ScanTotalFileSize;
-                RebuildItemList(folder, SortMemberPath, SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
+                LoadFolderList(folder, SortMemberPath, SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
             }
             catch (Exception ex)
             {

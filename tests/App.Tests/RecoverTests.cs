@@ -96,6 +96,28 @@ namespace App.Tests
         }
 
         [Fact]
+        public void SavedScanOpensInTheResultsInsteadOfScanning()
+        {
+            string archive = WriteScanArchive();
+            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, History = new ScanHistory { SaveFilePath = archive } };
+            DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { part });
+            try
+            {
+                // The results page's Loaded: the saved scan is read instead of scanning again.
+                var vm = new DiskScanViewModel2();
+                vm.Activate();
+                Assert.True(SpinWait.SpinUntil(() => vm.EnableLoadResult, 5000));
+                Assert.Equal("a.jpg", DataParseHelper.FileDic.Values.Single().FileName);
+                Assert.Same(DataParseHelper.FolderRoot, vm.RootFolder);
+                Assert.Equal(TaskState.Stop, vm.ScanStatus);
+            }
+            finally
+            {
+                DiskScanner.Instance.SetScanPartitions(null);
+            }
+        }
+
+        [Fact]
         public void ExportedHistoryImportsBackWithItsArchive()
         {
             string archive = WriteScanArchive();
