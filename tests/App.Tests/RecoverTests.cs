@@ -99,6 +99,7 @@ namespace App.Tests
         public void SavedScanOpensInTheResultsInsteadOfScanning()
         {
             string archive = WriteScanArchive();
+            DataParseHelper.ClearAllDic();
             var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, History = new ScanHistory { SaveFilePath = archive } };
             DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { part });
             try
