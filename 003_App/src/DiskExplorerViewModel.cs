@@ -180,7 +180,7 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			this.RootTypeFolder = DataParseHelper.InitRootFolder(partitions, null, null).Item2;
 			DataParseHelper.InitThread();
 			DataParseHelper.ScanFileAction = OnScanFilesParsed;
-			Task.Factory.StartNew(RunFolderWorker, TaskCreationOptions.LongRunning);
+			Task.Factory.StartNew(() => RunFolderWorker(pendingFolders, folderEvent, folderCancellation), TaskCreationOptions.LongRunning);
 			this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
 			this.DiskTypeFolders[0].IsSelected = true;
 			this.SelectTypeFolder(this.DiskTypeFolders[0]);
@@ -219,29 +219,6 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	private void QueueFolderLoad(DiskFolder folder) {
 		pendingFolders.Enqueue(folder);
 		folderEvent.Set();
-	}
-
-	/// <summary>
-	/// Loads the list of the newest folder queued; older requests are dropped.
-	/// </summary>
-	private void RunFolderWorker() {
-		while (!folderCancellation.IsCancellationRequested) {
-			folderEvent.WaitOne();
-			DiskFolder folder = null;
-			while (pendingFolders.TryDequeue(out DiskFolder next)) {
-				folder = next;
-			}
-			if (folder == null) {
-				continue;
-			}
-			try {
-				this.ScanItemSize = DataParseHelper.ScanTotalFileSize;
-				this.LoadFolderList(folder, this.SortMemberPath, this.SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
-			}
-			catch (Exception ex) {
-				ProcessHelper.LogError(ex);
-			}
-		}
 	}
 
 	/// <summary>

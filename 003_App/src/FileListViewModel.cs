@@ -2268,6 +2268,35 @@ public abstract class ScanViewModelBase : FileListViewModel
         }
     }
 
+    /// <summary>
+    /// Loads the list of the newest folder queued, until cancelled; older requests are dropped.
+    /// </summary>
+    protected void RunFolderWorker(System.Collections.Concurrent.ConcurrentQueue<DiskFolder> queue, AutoResetEvent signal, CancellationTokenSource cancel)
+    {
+        while (!cancel.IsCancellationRequested)
+        {
+            signal.WaitOne();
+            DiskFolder folder = null;
+            while (queue.TryDequeue(out DiskFolder next))
+            {
+                folder = next;
+            }
+            if (folder == null)
+            {
+                continue;
+            }
+            try
+            {
+                ScanItemSize = DataParseHelper.ScanTotalFileSize;
+                LoadFolderList(folder, SortMemberPath, SortDirection ?? ListSortDirection.Ascending);
+            }
+            catch (Exception ex)
+            {
+                ProcessHelper.LogError(ex);
+            }
+        }
+    }
+
     protected void SetProgressBarValue(double value)
     {
         ScanProgress = value;

@@ -414,7 +414,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         {
             CurrTreeType = NodeKind.TypeFolder;
             DataParseHelper.ScanFileAction = OnScanFilesParsed;
-            Task.Factory.StartNew(RunFolderWorker, TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(() => RunFolderWorker(_folderQueue, _folderAutoEvent, _folderTokenSource), TaskCreationOptions.LongRunning);
             dfx = DateTime.UtcNow;
             // A partition with a saved scan shows it from its archive instead of scanning again.
             ScanHistory history = scanner.ScanPartitions[0].History;
@@ -465,35 +465,6 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         _folderQueue.Enqueue(folder);
         _folderAutoEvent.Set();
-    }
-
-    /// <summary>
-    /// Loads the list of the newest folder queued; older requests are dropped.
-    /// </summary>
-    private void RunFolderWorker()
-    {
-        while (!_folderTokenSource.IsCancellationRequested)
-        {
-            _folderAutoEvent.WaitOne();
-            DiskFolder folder = null;
-            while (_folderQueue.TryDequeue(out DiskFolder next))
-            {
-                folder = next;
-            }
-            if (folder == null)
-            {
-                continue;
-            }
-            try
-            {
-                ScanItemSize = DataParseHelper.ScanTotalFileSize;
-                LoadFolderList(folder, SortMemberPath, SortDirection ?? System.ComponentModel.ListSortDirection.Ascending);
-            }
-            catch (Exception ex)
-            {
-                ProcessHelper.LogError(ex);
-            }
-        }
     }
 
     /// <summary>
