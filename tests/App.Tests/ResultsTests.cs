@@ -17,21 +17,11 @@ namespace App.Tests
     {
         private static void ScanBatch()
         {
-            DataParseHelper.ClearAllDic();
-            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition };
-            DataParseHelper.InitRootFolder(new List<DiskPartition> { part }, new Disk { Name = "Disk 0" }, null);
-            var batch = new DiskDataWrapper
-            {
-                Uuid = "u1",
-                // Existing and deleted files go to separate status trees: both Users files are deleted.
-                File_list = new List<DiskFile>
-                {
-                    new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = false },
-                    new DiskFile { TempFullPath = @"Users\b.png", Size = 300, IsExist = false },
-                    new DiskFile { TempFullPath = @"c.mp3", Size = 200, IsExist = true },
-                }
-            };
-            DataParseHelper.ParseBuffer(SerializableHelper.ProtoBufSerialize(batch));
+            // Existing and deleted files go to separate status trees: both Users files are deleted.
+            ScanParseTests.ParseBatch(
+                new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = false },
+                new DiskFile { TempFullPath = @"Users\b.png", Size = 300, IsExist = false },
+                new DiskFile { TempFullPath = @"c.mp3", Size = 200, IsExist = true });
         }
 
         private static T Condition<T>(FileListViewModel vm, FilterType type) where T : class

@@ -33,21 +33,23 @@ namespace App.Tests
         /// </summary>
         private static void ScanBatch()
         {
+            ParseBatch(
+                File(@"Users\a.jpg", 100, true, Now, TagsType.Camera, "Canon"),
+                File(@"Users\docs\b.docx", 5 * 1024 * 1024, false, LastYear),
+                File(@"c.mp3", 200 * 1024 * 1024, true, LastYear, TagsType.Artists, "Band"),
+                File(@"Users\noext", 10, false, null),
+                File(@"$RECYCLE.BIN\d.JPG", 50, true, Now));
+        }
+
+        /// <summary>
+        /// Fresh trees for partition C: ("u1"), then one engine batch of these files.
+        /// </summary>
+        internal static void ParseBatch(params DiskFile[] files)
+        {
             DataParseHelper.ClearAllDic();
             var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition };
             DataParseHelper.InitRootFolder(new List<DiskPartition> { part }, new Disk { Name = "Disk 0" }, null);
-            var batch = new DiskDataWrapper
-            {
-                Uuid = "u1",
-                File_list = new List<DiskFile>
-                {
-                    File(@"Users\a.jpg", 100, true, Now, TagsType.Camera, "Canon"),
-                    File(@"Users\docs\b.docx", 5 * 1024 * 1024, false, LastYear),
-                    File(@"c.mp3", 200 * 1024 * 1024, true, LastYear, TagsType.Artists, "Band"),
-                    File(@"Users\noext", 10, false, null),
-                    File(@"$RECYCLE.BIN\d.JPG", 50, true, Now)
-                }
-            };
+            var batch = new DiskDataWrapper { Uuid = "u1", File_list = new List<DiskFile>(files) };
             DataParseHelper.ParseBuffer(SerializableHelper.ProtoBufSerialize(batch));
         }
 
