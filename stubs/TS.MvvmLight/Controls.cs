@@ -1,5 +1,5 @@
 // Stand-in for the maker's MVVM library (TS.MvvmLight), which no registry serves: a text block
-// whose keyword is a link, and a tray icon element over the Windows Forms one.
+// whose keyword is a link, and a tray icon element over the Windows Forms one (icon, menu, double click).
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -78,11 +78,41 @@ namespace TS.MvvmLight.Common.Controls
     }
 
     /// <summary>
-    /// The tray icon placed in a view; hands on to the Windows Forms NotifyIcon.
+    /// The tray icon placed in a view; hands on to the Windows Forms NotifyIcon. It shows the
+    /// program's icon while loaded; a right click opens its ContextMenu, a double click runs
+    /// DoubleClickCommand.
     /// </summary>
     public class NotifyIcon : FrameworkElement, IDisposable
     {
+        public static readonly DependencyProperty DoubleClickCommandProperty = DependencyProperty.Register(
+            nameof(DoubleClickCommand), typeof(System.Windows.Input.ICommand), typeof(NotifyIcon));
+
         private readonly System.Windows.Forms.NotifyIcon _icon = new System.Windows.Forms.NotifyIcon();
+
+        public NotifyIcon()
+        {
+            Loaded += (s, e) =>
+            {
+                _icon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath);
+                _icon.Visible = true;
+            };
+            _icon.MouseClick += (s, e) =>
+            {
+                if (e.Button == System.Windows.Forms.MouseButtons.Right && ContextMenu != null)
+                {
+                    ContextMenu.DataContext = DataContext;
+                    ContextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.MousePoint;
+                    ContextMenu.IsOpen = true;
+                }
+            };
+            _icon.MouseDoubleClick += (s, e) => DoubleClickCommand?.Execute(null);
+        }
+
+        public System.Windows.Input.ICommand DoubleClickCommand
+        {
+            get => (System.Windows.Input.ICommand)GetValue(DoubleClickCommandProperty);
+            set => SetValue(DoubleClickCommandProperty, value);
+        }
 
         public string Text
         {
