@@ -195,6 +195,25 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 		}
 	}
 
+	/// <summary>
+	/// Back: once confirmed, no refresh runs any more, the NAS scan stops, this page's listeners
+	/// and folder worker end and the session returns home.
+	/// </summary>
+	protected override void OnScanPromptRequested() {
+		if (!ConfirmLeaveScan()) {
+			return;
+		}
+		DataParseHelper.IsCancelUpdated = true;
+		this.OnStopScanRequested();
+		NasScanClient client = NasScanClient.GetInstance();
+		client.RemoveFinishedListener((Action<double>)OnNasProgress);
+		client.RemoveFinishedListener((Action<TaskState, int>)OnNasStatus);
+		client.RemoveFinishedListener((Action)OnNasScanEnd);
+		folderCancellation.Cancel();
+		folderEvent.Set();
+		LeaveForHome();
+	}
+
 	protected override void OnStopScanRequested() {
 		if (this.ScanStatus == TaskState.Start || this.ScanStatus == TaskState.Pause) {
 			NasScanClient.GetInstance().StopScan();

@@ -2345,6 +2345,42 @@ public abstract class ScanViewModelBase : FileListViewModel
     {
     }
 
+    /// <summary>
+    /// Asks whether to leave the results; the question names a scan still running.
+    /// </summary>
+    protected static bool ConfirmLeaveScan()
+    {
+        // The prompt text depends on whether a scan is still running. Only the running-scan text
+        // is formatted with the app title.
+        string mes;
+        if (DiskScanner.Instance.IsScaning)
+        {
+            mes = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056550)), AppInfo.Instance.Title);
+        }
+        else
+        {
+            mes = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056585));
+        }
+
+        bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
+                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
+        AnalyticsReporter2.FileTypeFilterCount(result);
+        return result;
+    }
+
+    /// <summary>
+    /// The last step of leaving the results: the scan's partitions go and the session returns to
+    /// the home page.
+    /// </summary>
+    protected static void LeaveForHome()
+    {
+        TaskbarProgress.SetProgressState(System.Windows.Shell.TaskbarItemProgressState.None);
+        DiskScanner.Instance.ResetScanPartitions();
+        TS.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, ViewAction.EnableMain);
+        TS.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
+        MainViewModel.Instance.ResetSession(true);
+    }
+
     protected virtual void OnStopScanRequested()
     {
         StopScanAsync(null);

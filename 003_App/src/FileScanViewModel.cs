@@ -56,6 +56,14 @@ public sealed class FileScanViewModel : ScanViewModelBase
     }
 
     /// <summary>
+    /// The list's menu on the highlighted rows, as on the other results pages.
+    /// </summary>
+    public DelegateCommand ExecuteRecoverHighlightedItems => new DelegateCommand(RecoverHighlightedItems);
+    public DelegateCommand ExecuteToggleHighlightedChecked => new DelegateCommand(ToggleHighlightedChecked);
+    public DelegateCommand ExecuteCheckUnrecoveredItems => new DelegateCommand(CheckUnrecoveredItems);
+    public DelegateCommand ExecuteToggleAllItems => new DelegateCommand(ToggleAllItems);
+
+    /// <summary>
     /// 按文件分组后全选,多个分组在一起选中
     /// </summary>
     public DelegateCommand<object> ExecuteGroupDataChecked
@@ -309,22 +317,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
 
     protected override void OnScanPromptRequested()
     {
-        // The prompt text depends on whether a scan is still running. Only the running-scan text
-        // is formatted with the app title.
-        string mes;
-        if (DiskScanner.Instance.IsScaning)
-        {
-            mes = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056550)), AppInfo.Instance.Title);
-        }
-        else
-        {
-            mes = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056585));
-        }
-
-        bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
-                LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
-        AnalyticsReporter2.FileTypeFilterCount(result);
-        if (result)
+        if (ConfirmLeaveScan())
         {
             ProcessHelper.LogInfo(RuntimeGuard.dpy(2051056865));
             this.ReturnToHomePage();

@@ -444,6 +444,27 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     }
 
     /// <summary>
+    /// Back: once confirmed, no refresh runs any more, this page's handlers and workers end, the
+    /// scan stops and the session returns home.
+    /// </summary>
+    protected override void OnScanPromptRequested()
+    {
+        if (!ConfirmLeaveScan())
+        {
+            return;
+        }
+        DataParseHelper.IsCancelUpdated = true;
+        DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
+        DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
+        ScanPipeClient.GetInstance().RemoveProgressHandler(OnScanProgress);
+        _folderTokenSource.Cancel();
+        _folderAutoEvent.Set();
+        _filterTokenSource.Cancel();
+        _filterAutoEvent.Set();
+        _ = StopScanAsync(LeaveForHome);
+    }
+
+    /// <summary>
     /// A folder of the path tree or of the list was chosen: its list loads.
     /// </summary>
     public override void OnFolderSelected(DiskFolder folder)
