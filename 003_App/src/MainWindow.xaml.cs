@@ -396,7 +396,28 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         DiskScanner.Instance.AddFinishedHandler(SetProgressBar);
         DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
         DiskScanner.Instance.AddFinishedHandler(OnScanFinished);
+        Messenger.Default.Register<IntentMessage>(this, ViewAction.AIChecked, OnAIChecked, true);
         StartScanResults();
+    }
+
+    /// <summary>
+    /// An answer of the help chat asks to recover what it is about: its type folder shows, or the
+    /// folder of the format it named when the scan holds one.
+    /// </summary>
+    private void OnAIChecked(IntentMessage message)
+    {
+        FolderType type = SytaRel.Helper.Filter.FilterConverter.GetFolderType(message.IntentType);
+        DiskFolder folder = DataParseHelper.TypeFolderRoot.ChildFolderDic.Values.FirstOrDefault(f => f.FolderType == (type == (FolderType)3 ? FolderType.DocumentEx : type));
+        if (folder == null)
+        {
+            return;
+        }
+        if (message.HasFileFormat)
+        {
+            folder = folder.ChildFolderDic.Values.FirstOrDefault(new AiChatViewModel.FileFormatFilter { FileFormat = message.FileFormat.ToLowerInvariant() }.MatchesFormat) ?? folder;
+        }
+        SelectTypeFolder(folder);
+        QueueFolderLoad(dfz);
     }
 
     /// <summary>
@@ -454,6 +475,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             return;
         }
         DataParseHelper.IsCancelUpdated = true;
+        Messenger.Default.Unregister(this);
         DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
         DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
         ScanPipeClient.GetInstance().RemoveProgressHandler(OnScanProgress);

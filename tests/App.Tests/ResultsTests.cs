@@ -131,5 +131,23 @@ namespace App.Tests
             Assert.True(System.Threading.SpinWait.SpinUntil(() => vm.CheckedItemCount == files - 1, 5000));
             Assert.Equal(files > 1 ? (bool?)null : false, folder.IsChecked);
         }
+
+        [Fact]
+        public void HelpChatRecoveryOpensTheFormatFolderItNamed()
+        {
+            ScanBatch();
+            var vm = new DiskScanViewModel2();
+            vm.Activate();
+            try
+            {
+                DiskFile b = DataParseHelper.FileDic.Values.Single(f => f.FileName == "b.png");
+                TS.MvvmLight.Messaging.Messenger.Default.Send(new IntentMessage { IntentType = IntentType.Photo, HasFileFormat = true, FileFormat = "PNG" }, ViewAction.AIChecked);
+                Assert.True(DataParseHelper.TypeFolderDic[b.ParentTypeId].IsSelected);
+            }
+            finally
+            {
+                TS.MvvmLight.Messaging.Messenger.Default.Unregister(vm);
+            }
+        }
     }
 }

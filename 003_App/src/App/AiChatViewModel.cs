@@ -726,7 +726,7 @@ namespace App
             }
         }
 
-        private sealed partial class FileFormatFilter
+        internal sealed partial class FileFormatFilter
         {
             public string FileFormat;
 
