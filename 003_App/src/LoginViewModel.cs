@@ -29,6 +29,8 @@ public sealed class LoginViewModel : ViewModelBase
     {
         _isAddDisk = isAddDisk;
         CloudDisk = cloudDisk;
+        // A refused sign-in comes back under LoginResultKey: the form shows it and offers a retry.
+        Messenger.Default.Register<CloudDiskAuthViewModel.NASLoginStatus>(this, CloudDiskAuthViewModel.LoginResultKey, status => LoginFailed = true);
     }
 
     #region Commands
