@@ -304,11 +304,20 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
 
     /// <summary>
     /// Asks the scan engine to copy the partition into the image file; blocks until it replies
-    /// with its code, progress arriving meanwhile through OnMirrorProgress.
+    /// with its code, progress arriving meanwhile through OnMirrorProgress. The engine's job
+    /// counts as running meanwhile, so the scanner's pause and resume reach it.
     /// </summary>
     public int hhq()
     {
-      return ScanPipeClient.GetInstance().SendBufferRequest(DataParser.FileToProtoBuf(null, Owner.MirrorPartition, Owner.MirrorPath));
+      DiskScanner.SetGlobalSwitch(true);
+      try
+      {
+        return ScanPipeClient.GetInstance().SendBufferRequest(DataParser.FileToProtoBuf(null, Owner.MirrorPartition, Owner.MirrorPath));
+      }
+      finally
+      {
+        DiskScanner.SetGlobalSwitch(false);
+      }
     }
 
     /// <summary>
