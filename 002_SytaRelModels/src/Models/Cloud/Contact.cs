@@ -110,7 +110,21 @@ namespace SytaRel.Models.Cloud
 
     public class ICloudType : SelectedBindBase
     {
+        private int? number;
+
         public ICloudTypeNumber Type { get; set; }
-        public int? Number { get; set; }
+
+        /// <summary>
+        /// The item count the engine reported; the cloud page shows it beside the type.
+        /// </summary>
+        public int? Number
+        {
+            get { return number; }
+            set
+            {
+                number = value;
+                RaisePropertyChanged(nameof(Number));
+            }
+        }
     }
 }
