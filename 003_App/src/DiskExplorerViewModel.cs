@@ -57,26 +57,6 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			return new DelegateCommand(OnBuy);
 		}
 	}
-	public DelegateCommand ExecuteRecoverHighlightedItems {
-		get {
-			return new DelegateCommand(RecoverHighlightedItems);
-		}
-	}
-	public DelegateCommand ExecuteToggleHighlightedChecked {
-		get {
-			return new DelegateCommand(ToggleHighlightedChecked);
-		}
-	}
-	public DelegateCommand ExecuteCheckUnrecoveredItems {
-		get {
-			return new DelegateCommand(CheckUnrecoveredItems);
-		}
-	}
-	public DelegateCommand ExecuteToggleAllItems {
-		get {
-			return new DelegateCommand(ToggleAllItems);
-		}
-	}
 	/// <summary>
 	/// Always true, so the advanced menu is never switched off from here.
 	/// </summary>

@@ -2152,6 +2152,10 @@ public abstract class ScanViewModelBase : FileListViewModel
     private double _scanProgress;
     private double _scanItemSize;
 
+    public DelegateCommand ExecuteRecoverHighlightedItems => new DelegateCommand(RecoverHighlightedItems);
+    public DelegateCommand ExecuteToggleHighlightedChecked => new DelegateCommand(ToggleHighlightedChecked);
+    public DelegateCommand ExecuteCheckUnrecoveredItems => new DelegateCommand(CheckUnrecoveredItems);
+    public DelegateCommand ExecuteToggleAllItems => new DelegateCommand(ToggleAllItems);
     public DelegateCommand ExecuteScanPrompt => new DelegateCommand(OnScanPromptRequested);
     public DelegateCommand ExecuteStopScan => new DelegateCommand(OnStopScanRequested);
     public DelegateCommand ExecutePauseScan => new DelegateCommand(PauseScan);
@@ -2369,13 +2373,14 @@ public abstract class ScanViewModelBase : FileListViewModel
     }
 
     /// <summary>
-    /// The last step of leaving the results: the scan's partitions go and the session returns to
-    /// the home page.
+    /// The last step of leaving the results: the scan's filter, partitions and suggestions go and
+    /// the session returns to the home page.
     /// </summary>
     protected static void LeaveForHome()
     {
-        TaskbarProgress.SetProgressState(System.Windows.Shell.TaskbarItemProgressState.None);
+        DiskScanner.SetFileFilter(null);
         DiskScanner.Instance.ResetScanPartitions();
+        DiskScanner.Instance.ClearSearchSuggestions();
         TS.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, ViewAction.EnableMain);
         TS.MvvmLight.Messaging.Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
         MainViewModel.Instance.ResetSession(true);

@@ -56,14 +56,6 @@ public sealed class FileScanViewModel : ScanViewModelBase
     }
 
     /// <summary>
-    /// The list's menu on the highlighted rows, as on the other results pages.
-    /// </summary>
-    public DelegateCommand ExecuteRecoverHighlightedItems => new DelegateCommand(RecoverHighlightedItems);
-    public DelegateCommand ExecuteToggleHighlightedChecked => new DelegateCommand(ToggleHighlightedChecked);
-    public DelegateCommand ExecuteCheckUnrecoveredItems => new DelegateCommand(CheckUnrecoveredItems);
-    public DelegateCommand ExecuteToggleAllItems => new DelegateCommand(ToggleAllItems);
-
-    /// <summary>
     /// 按文件分组后全选,多个分组在一起选中
     /// </summary>
     public DelegateCommand<object> ExecuteGroupDataChecked
@@ -1041,12 +1033,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             Application.Current.MainWindow.Closing -= Window_Closing;
         }
         catch { }
-        DiskScanner.SetFileFilter(null);
-        DiskScanner.Instance.ResetScanPartitions();
-        DiskScanner.Instance.ClearSearchSuggestions();
-        Messenger.Default.Send<bool>(true, ViewAction.EnableMain);
-        Messenger.Default.Send<bool>(true, ViewAction.EnableHistory);
-        MainViewModel.Instance.ResetSession(true);
+        LeaveForHome();
     }
 
     private bool IsExitingApplication()

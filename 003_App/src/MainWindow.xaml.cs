@@ -58,10 +58,6 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     /// </summary>
     public DelegateCommand ExecuteBuy => new DelegateCommand(async () => await BuyActionAsync());
     public DelegateCommand ExecuteOpenAIScan => new DelegateCommand(ExecuteOpenAIScanAction);
-    public DelegateCommand ExecuteRecoverHighlightedItems => new DelegateCommand(RecoverHighlightedItems);
-    public DelegateCommand ExecuteToggleHighlightedChecked => new DelegateCommand(ToggleHighlightedChecked);
-    public DelegateCommand ExecuteCheckUnrecoveredItems => new DelegateCommand(CheckUnrecoveredItems);
-    public DelegateCommand ExecuteToggleAllItems => new DelegateCommand(ToggleAllItems);
 
     /// <summary>
     /// 获得/设置 是否是注册软件
@@ -406,8 +402,9 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     /// </summary>
     private void OnAIChecked(IntentMessage message)
     {
+        // As the chat's own lookup: the extension intent lives under the DocumentEx root folder.
         FolderType type = SytaRel.Helper.Filter.FilterConverter.GetFolderType(message.IntentType);
-        DiskFolder folder = DataParseHelper.TypeFolderRoot.ChildFolderDic.Values.FirstOrDefault(f => f.FolderType == (type == (FolderType)3 ? FolderType.DocumentEx : type));
+        DiskFolder folder = DataParseHelper.TypeFolderRoot.ChildFolderDic.Values.FirstOrDefault(f => f.FolderType == (type == AiChatViewModel.ExtensionFolderType ? FolderType.DocumentEx : type));
         if (folder == null)
         {
             return;
@@ -483,6 +480,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         _folderAutoEvent.Set();
         _filterTokenSource.Cancel();
         _filterAutoEvent.Set();
+        TaskbarProgress.SetProgressState(TaskbarItemProgressState.None);
         _ = StopScanAsync(LeaveForHome);
     }
 

@@ -23,7 +23,7 @@ namespace App
 {
     public sealed partial class AiChatViewModel : ViewModelBase
     {
-        private const FolderType ExtensionFolderType = (FolderType)3;
+        internal const FolderType ExtensionFolderType = (FolderType)3;
 
         private string askText;
         private ObservableCollection<IntentMessage> aiMsgs;
