@@ -436,6 +436,8 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             dfx = DateTime.UtcNow;
             // A partition with a saved scan shows it from its archive instead of scanning again.
             ScanHistory history = scanner.ScanPartitions[0].History;
+            // The file-type tip's low-memory choice: the results show only when the scan ends.
+            EnableSmallMemory = scanner.ScanPartitions[0].EnableSmallMemory;
             IsTextSearching = history == null && !EnableSmallMemory;
             RootTypeFolder = scanner.InitCloudFolder(history == null ? ScanHistoryStore.GetInstance().AppendEntry : (Action<byte[]>)null);
             RootFolder = DataParseHelper.FolderRoot;
@@ -459,6 +461,27 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         {
             ProcessHelper.LogError(ex);
         }
+    }
+
+    /// <summary>
+    /// Reload results: the saved scan (the one opened, else the scan's archive that just ended)
+    /// is read again into new trees.
+    /// </summary>
+    protected override void OnRefreshRequested()
+    {
+        ScanHistory history = DiskScanner.Instance.ScanPartitions?[0].History ?? ScanHistoryStore.GetInstance().GetCurrentHistory();
+        if (history == null || DiskScanner.Instance.IsScaning)
+        {
+            return;
+        }
+        EnableLoadResult = false;
+        DataParseHelper.ClearAllDic();
+        RootTypeFolder = DiskScanner.Instance.InitCloudFolder(null);
+        RootFolder = DataParseHelper.FolderRoot;
+        DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
+        SelectTypeFolder(RootTypeFolder);
+        QueueFolderLoad(dfz);
+        Task.Factory.StartNew(() => ScanHistoryStore.GetInstance().LoadArchive(history.SaveFilePath, false, OnScanFilesParsed, () => EnableLoadResult = true), TaskCreationOptions.LongRunning);
     }
 
     /// <summary>

@@ -212,7 +212,8 @@ public sealed partial class ScanHistoryStore
 				return;
 			}
 			string text = DateTime.Now.ToString("yyyy-MM-dd") ?? "";
-			zipFileName = Path.Combine(backupFolder, text + ".temp");
+			// One archive per source type, source and day, as the record's key names them.
+			zipFileName = Path.Combine(backupFolder, string.Format("{0}_{1}_{2}.temp", (byte)diskPartition.ScanPartitionType, zipUserName, text));
 			// ReadWrite sharing lets other readers open the archive while it is being written.
 			zipFileStream = new FileStream(zipFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
 			ZipWriterOptions zipWriterOptions = new ZipWriterOptions(CompressionType.Deflate);
@@ -417,7 +418,7 @@ public sealed partial class ScanHistoryStore
 				// The key is "/type/hash/date", and lookups list values under "/type/hash", so
 				// there is one record per source type, source and day. A second scan of the same
 				// source on the same day overwrites the record, just as FileMode.Create truncates
-				// that day's archive.
+				// that source's archive of the day.
 				this.scanHistory.Key = string.Format("/{0}/{1}/{2}", (byte)scanHistory.ScanPartitionType, zipUserName, DateTime.Now.ToString("yyyy-MM-dd"));
 				PersistHistory(this.scanHistory);
 			}
@@ -487,13 +488,13 @@ public sealed partial class ScanHistoryStore
 	}
 
 	/// <summary>
-	/// Every saved record, newest first. A record made of a source that is attached now is bound
-	/// to that live partition; the others keep the partition stored with them.
+	/// Every saved record but the deleted ones, newest first. A record made of a source that is
+	/// attached now is bound to that live partition; the others keep the partition stored with them.
 	/// </summary>
 	private static List<ScanHistory> CollectDiskHistories(List<Disk> disks)
 	{
 		List<DiskPartition> partitions = disks.Where((Disk d) => d?.Children != null).SelectMany((Disk d) => d.Children).ToList();
-		List<ScanHistory> list = LoadHistoriesByKey("/");
+		List<ScanHistory> list = LoadHistoriesByKey("/").Where((ScanHistory h) => !h.IsDeleted).ToList();
 		foreach (ScanHistory history in list)
 		{
 			DiskPartition partition = partitions.FirstOrDefault((DiskPartition p) => !string.IsNullOrWhiteSpace(history.Uuid) && GetPartitionUuid(p) == history.Uuid);

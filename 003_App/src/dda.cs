@@ -1563,6 +1563,7 @@ namespace App
             client.SetCompletedSteps(0);
             client.SetTotalSteps(parts.Count);
             client.SetLastProgress(0);
+            ScanHistoryStore.GetInstance().StartArchive(parts[0], parts[0].IsEnhancedVideoScan, false);
             DataParseHelper.InitThread();
             scanChanged?.Invoke(IsDeepScan ? ScanProgress2.DeepScaning : ScanProgress2.QuickScaning, 0);
             client.SendFrame(BuildScanRequest(parts, mode), FrameKind.Scan);
@@ -1621,8 +1622,9 @@ namespace App
         }
 
         /// <summary>
-        /// The engine's final result: the queued batches are parsed first, then the handlers hear
-        /// of the end (stopped or completed, with the code). Only the first end counts.
+        /// The engine's final result: the queued batches are parsed first and the scan's archive
+        /// is finished with its record, then the handlers hear of the end (stopped or completed,
+        /// with the code). Only the first end counts.
         /// </summary>
         private void OnScanCompleted(int code)
         {
@@ -1631,16 +1633,42 @@ namespace App
                 return;
             }
             bool stopped = ScanStatus == TaskState.Stop;
+            DiskPartition partition = CurrentScanPartition;
             ScanPipeClient client = ScanPipeClient.GetInstance();
             client.ScanCompleted -= OnScanCompleted;
             Task.Factory.StartNew(() => client.TryCompleteScan(), TaskCreationOptions.LongRunning);
             DataParseHelper.WaitQueueCompleted(() =>
             {
+                ScanHistoryStore.GetInstance().FinishArchive(CreateScanHistory(partition), code);
                 ScanStatus = stopped ? TaskState.Stop : TaskState.Complete;
                 isScaning = false;
                 ScanProgress2 phase = stopped ? ScanProgress2.QuickStop : ScanProgress2.QuickCompleted;
                 scanChanged?.Invoke(IsDeepScan ? phase + 3 : phase, code);
             });
+        }
+
+        /// <summary>
+        /// The record of a scan that ends: its source, what it found and the types it asked for.
+        /// </summary>
+        private static ScanHistory CreateScanHistory(DiskPartition partition)
+        {
+            return new ScanHistory
+            {
+                Uuid = ScanHistoryStore.GetPartitionUuid(partition),
+                VolumeName = partition.Name,
+                FilePath = partition.ScanFolder,
+                ScanFolderPath = partition.ScanFolder,
+                PartitionType = (int)partition.ScanPartitionType,
+                ScanPartitionType = partition.ScanPartitionType,
+                SystemType = partition.SystemType,
+                Partition = partition,
+                FileCount = DataParseHelper.ScanTotalFileCount,
+                FileSize = (ulong)DataParseHelper.ScanTotalFileSize,
+                ScanTime = DateTime.Now,
+                ScanDateTime = DateTime.Now,
+                IsEnhancedVideoScan = partition.IsEnhancedVideoScan,
+                FileTypeFilter = new Dictionary<FolderType, byte>(DataParseHelper.FileTypeFilterDic)
+            };
         }
 
         /// <summary>
@@ -1672,14 +1700,15 @@ namespace App
         }
 
         /// <summary>
-        /// The chosen file types as bits (1 &lt;&lt; type); 0 when all types are scanned.
+        /// The chosen file types as bits (1 &lt;&lt; type, 64 of them: Zip, Exe and Info are past 32);
+        /// 0 when all types are scanned.
         /// </summary>
-        public static int GetFileTypeFilterFlags()
+        public static long GetFileTypeFilterFlags()
         {
-            int flags = 0;
+            long flags = 0;
             foreach (FolderType type in DataParseHelper.FileTypeFilterDic.Keys)
             {
-                flags |= 1 << (int)type;
+                flags |= 1L << (int)type;
             }
             return flags;
         }
@@ -1704,7 +1733,7 @@ namespace App
         private sealed class ScanRequest
         {
             public int Mode { get; set; }
-            public int FilterType { get; set; }
+            public long FilterType { get; set; }
             public List<DiskPartition> Partitions { get; set; }
         }
     }
