@@ -128,6 +128,11 @@ namespace SytaRel.Helper
         /// 左侧根路径
         /// </summary>
         private static DiskFolder _rootFolder = null;
+        /// <summary>
+        /// The context the path tree was built on, the page's: the folders found later are added to
+        /// their parent's Children there.
+        /// </summary>
+        private static SynchronizationContext _treeContext;
         public static DiskFolder FolderRoot { get { return _rootFolder; } }
         public static int FolderRootId { get { return _rootFolder == null ? -1 : _rootFolder.Id; } }
         /// <summary>
@@ -583,6 +588,7 @@ namespace SytaRel.Helper
                 IsSelected = true
             };
             _rootFolder.CreateChilds();
+            _treeContext = SynchronizationContext.Current;
             switch (part.ScanPartitionType)
             {
                 case DiskPartitionType.Desktop:
@@ -1468,7 +1474,9 @@ namespace SytaRel.Helper
                                 Level = 1,
                                 PartitionType = part != null ? part.PartitionType : DiskPartitionType.External
                             };
+                            disk.CreateChilds();
                             _rootFolder.ChildFolderDic.TryAdd(disk.Id, disk);
+                            AddChildFolder(_rootFolder, disk);
                             _folderDic.TryAdd(disk.Id, disk);
                             parentFolder = disk;
                         }
@@ -1502,6 +1510,7 @@ namespace SytaRel.Helper
                                 MountPoint = mountPoint,
                                 Level = (ushort)(dirFolder.Level + 1)
                             };
+                            tempDirFolder.CreateChilds();
                             _folderDic.TryAdd(tempDirId, tempDirFolder);
                         }
 
@@ -1547,7 +1556,10 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_folderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
+                            {
+                                AddChildFolder(parentFolder2, temp);
+                            }
                             tempQue.Enqueue(parentFolder2);
                         }
 
@@ -1569,6 +1581,22 @@ namespace SytaRel.Helper
                 }
             }
         }
+        /// <summary>
+        /// A path folder found is shown under its parent, as the type tree's folders are; while the
+        /// tree is on the page, on the page's context.
+        /// </summary>
+        private static void AddChildFolder(DiskFolder parent, DiskFolder child)
+        {
+            if (_treeContext == null || _treeContext == SynchronizationContext.Current)
+            {
+                parent.AddChild(child);
+            }
+            else
+            {
+                _treeContext.Post(_ => parent.AddChild(child), null);
+            }
+        }
+
         private static void AddFilesToTypeFolderDic(List<DiskFile> files, bool isSystem)
         {
             if (files == null)

@@ -2440,7 +2440,9 @@ public abstract class ScanViewModelBase : FileListViewModel
             }
             if (item is DiskFile diskFile)
             {
-                ExpandingParentPath(diskFile);
+                // A file sits in both trees: its folder and their parents are updated in each.
+                ExpandingParentPath(diskFile, true);
+                ExpandingParentPath(diskFile, false);
                 if (diskFile.ScanType == FileScanType.GoogleCloud || diskFile.ScanType == FileScanType.OneDriveCloud)
                 {
                     DispatcherHelper.SyncRunOnUI(()=>NoteRelativeEvents.ShowCloudPreviewButton());
@@ -2543,8 +2545,10 @@ public abstract class ScanViewModelBase : FileListViewModel
                         });
                     }
                 }
-                // Recomputes the folders that hold changed files, and their ancestors, bottom-up.
-                ExpandingChangedFilesAll(changedFiles);
+                // Recomputes the folders that hold changed files, and their ancestors, bottom-up,
+                // in both trees.
+                ExpandingChangedFilesAll(changedFiles, true);
+                ExpandingChangedFilesAll(changedFiles, false);
                 if (changedFiles.Count > 0)
                 {
                     if (changedFiles[0].ScanType == FileScanType.GoogleCloud || changedFiles[0].ScanType == FileScanType.OneDriveCloud)
@@ -2553,17 +2557,18 @@ public abstract class ScanViewModelBase : FileListViewModel
                     }
                 }
             },
-            () => ExpandingTreeFolderParent(DataParseHelper.TypeFolderDic, targetFolder));
+            () => ExpandingTreeFolderParent(targetFolder.IsTypeFolder ? DataParseHelper.TypeFolderDic : DataParseHelper.FolderDic, targetFolder));
     }
 
     /// <summary>
     /// 文件勾选后更新其所在文件夹及父节点
     /// </summary>
     /// <param name="item"></param>
-    void ExpandingParentPath(DiskFile item)
+    /// <param name="isTypeTree">The type tree's folders (by ParentTypeId), else the path tree's (by ParentId).</param>
+    void ExpandingParentPath(DiskFile item, bool isTypeTree)
     {
-        SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
-        if (!rootPathFolderDic.TryGetValue(item.ParentTypeId, out DiskFolder parentFolder))
+        SafeDictionary<int, DiskFolder> rootPathFolderDic = isTypeTree ? DataParseHelper.TypeFolderDic : DataParseHelper.FolderDic;
+        if (!rootPathFolderDic.TryGetValue(isTypeTree ? item.ParentTypeId : item.ParentId, out DiskFolder parentFolder))
         {
             return;
         }
@@ -2660,13 +2665,14 @@ public abstract class ScanViewModelBase : FileListViewModel
     /// 更新为全部文件
     /// </summary>
     /// <param name="targetIds"></param>
-    void ExpandingChangedFilesAll(IEnumerable<DiskFile> targetIds)
+    /// <param name="isTypeTree">The type tree's folders (by ParentTypeId), else the path tree's (by ParentId).</param>
+    void ExpandingChangedFilesAll(IEnumerable<DiskFile> targetIds, bool isTypeTree)
     {
         try
         {
-            SafeDictionary<int, DiskFolder> rootPathFolderDic = DataParseHelper.TypeFolderDic;
+            SafeDictionary<int, DiskFolder> rootPathFolderDic = isTypeTree ? DataParseHelper.TypeFolderDic : DataParseHelper.FolderDic;
             var tempIds = targetIds
-                     .GroupBy(c => c.ParentTypeId)
+                     .GroupBy(c => isTypeTree ? c.ParentTypeId : c.ParentId)
                      .Where((c) => rootPathFolderDic.ContainsKey(c.Key))
                      .Select(c => rootPathFolderDic[c.Key])
                      .ToList();
