@@ -777,6 +777,8 @@ public static partial class DialogHelper
                 };
                 stateHandler = (_, __) => startupWindow.DialogResult = true;
                 diagnosisModel.AddStateChangedHandler(stateHandler);
+                // The load starts once the dialog is shown, so its state change closes it.
+                startupWindow.Loaded += (_, __) => diagnosisModel.BeginLoad();
                 CenterWindow(startupWindow);
                 return startupWindow.ShowDialog() == true;
             }
@@ -787,10 +789,8 @@ public static partial class DialogHelper
             }
             finally
             {
-                // BeginLoad runs after ShowDialog returns, even on error. The handler is removed
-                // afterwards, so any state change from this load no longer sets DialogResult on
-                // the closed window.
-                diagnosisModel.BeginLoad();
+                // The handler is removed once the dialog is closed, so a later state change no
+                // longer sets DialogResult on the closed window.
                 if (stateHandler != null)
                 {
                     diagnosisModel.RemoveStateChangedHandler(stateHandler);
