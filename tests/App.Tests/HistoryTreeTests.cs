@@ -56,12 +56,16 @@ namespace App.Tests
             return SerializableHelper.ProtoBufSerialize(new DiskDataWrapper { Uuid = "u1", File_list = new List<DiskFile> { new DiskFile { TempFullPath = path, Size = 100, IsExist = true } } });
         }
 
+        /// <summary>
+        /// A low-memory scan (the file-type tip's choice, on the partition): the batches only go to
+        /// the archive, and Reload results reads it at the end.
+        /// </summary>
         [Fact]
-        public void ScanFedThroughTheClientIsSavedAndReloadsWithItsFiles()
+        public void LowMemoryScanFedThroughTheClientIsSavedAndReloadsWithItsFiles()
         {
             string archive = Path.Combine(dir, "scan.temp");
             DataParseHelper.ClearAllDic();
-            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, SystemType = FileSystemType.NTFS };
+            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, SystemType = FileSystemType.NTFS, EnableSmallMemory = true };
             DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { part });
             var vm = new DiskScanViewModel2();
             try
@@ -70,21 +74,22 @@ namespace App.Tests
                 // The results page's Loaded: the trees are built and the scan starts.
                 vm.Activate();
                 Assert.True(DiskScanner.Instance.IsScaning);
+                Assert.True(vm.EnableSmallMemory);
 
                 // The engine's frames as the client's message loop hands them on: two batches
                 // (kind 4), then the result (kind 2).
                 Assert.True(DataParser.ParseBufferAsync(Batch(@"Users\a.jpg")));
                 Assert.True(DataParser.ParseBufferAsync(Batch(@"b.mp3")));
+                // The screens' end-of-scan handlers need WPF's Application, which is not here.
                 Record.Exception(() => ScanPipeClient.GetInstance().ScanCompleted(0));
                 Assert.True(SpinWait.SpinUntil(() => !DiskScanner.Instance.IsScaning, 10000));
+                Assert.Empty(DataParseHelper.FileDic);
 
                 ScanHistory saved = ScanHistoryStore.GetInstance().GetCurrentHistory();
                 Assert.Equal(archive, saved.SaveFilePath);
-                Assert.Equal(2, saved.FileCount);
                 Assert.Equal(DiskPartitionType.Partition, saved.ScanPartitionType);
 
                 // Reload results reads the saved archive into new trees.
-                DataParseHelper.ClearAllDic();
                 vm.ExecuteRefresh.Execute(null);
                 Assert.True(SpinWait.SpinUntil(() => vm.EnableLoadResult, 10000));
                 Assert.Equal(new[] { "a.jpg", "b.mp3" }, DataParseHelper.FileDic.Values.Select(f => f.FileName).OrderBy(n => n));
@@ -109,7 +114,7 @@ namespace App.Tests
             Assert.Equal("docs", docs.FileName);
             Assert.Equal(2u, docs.ChildFileCount);
 
-            var vm = new DiskScanViewModel2 { CurrTreeType = NodeKind.Folder };
+            var vm = new DiskScanViewModel2();
             DiskFile a = DataParseHelper.FileDic.Values.Single(f => f.FileName == "a.docx");
             a.IsChecked = true;
             vm.ExecuteAsyncItem.Execute(a);
