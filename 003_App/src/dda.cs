@@ -1072,6 +1072,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     Name = Path.GetFileName(this.FilePath),
                     DeviceId = this.FilePath,
                     Uuid = this.FilePath,
+                    HisUuid = this.FilePath,
                     PartitionType = DiskPartitionType.Mirror,
                     ScanPartitionType = DiskPartitionType.Mirror,
                     SystemType = result.Item2,
@@ -1307,6 +1308,7 @@ namespace App
                             {
                                 partition.Uuid = disk.Uuid + partition.DiskOffset;
                             }
+                            partition.HisUuid = partition.Uuid;
                             disk.IsBoot |= partition.IsSystemPartition;
                             disk.Children.Add(partition);
                         }
