@@ -281,8 +281,7 @@ namespace App
 					}
 					else
 					{
-						// An unknown folder is marked unusable until a refresh measures it.
-						// RecoverToLocal will then refuse it.
+						// An unknown folder is marked unusable until the refresh below measures it.
 						selectedItem.FreeSpace = 0UL;
 						selectedItem.PathStatus = SpaceIssue.NoEnoughSpace;
 						selectedItem.HasEnoughSpace = false;
@@ -290,6 +289,7 @@ namespace App
 					}
 					selectedItem.VolumeLabel = new DirectoryInfo(text).Name;
 					selectedItem.FolderPath = text;
+					this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 				}
 				this.LocalPathSelectedItem = selectedItem;
 			}
@@ -354,6 +354,7 @@ namespace App
 				}
 				lp.VolumeLabel = new DirectoryInfo(text).Name;
 				lp.FolderPath = text;
+				this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 			}
 			catch
 			{
