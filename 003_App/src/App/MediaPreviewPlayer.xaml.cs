@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ValbeRia.Controls;
@@ -68,6 +69,10 @@ namespace App
 		public MediaPreviewPlayer()
 		{
 			InitializeComponent();
+			// PreviewFile and Source are registered under hidden names, which a XAML Binding can't
+			// reach: they are bound here to the preview's file, PreviewFile first.
+			SetBinding(PreviewFileProperty, new Binding());
+			SetBinding(SourceProperty, new Binding(nameof(PreviewDiskFile.PreviewContent)));
 		}
 
 		private static void OnSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -4,6 +4,7 @@ using ValbeRia.Models;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using SytaRel;
@@ -17,6 +18,10 @@ namespace App
 		public PreviewPlayer3()
 		{
 			InitializeComponent();
+			// PreviewFile and Source are registered under hidden names, which a XAML Binding can't
+			// reach: they are bound here to the preview's file, PreviewFile first.
+			base.SetBinding(PreviewFileProperty, new Binding());
+			base.SetBinding(SourceProperty, new Binding(nameof(PreviewDiskFile.PreviewContent)));
 		}
 		public PreviewDiskFile PreviewFile
 		{
