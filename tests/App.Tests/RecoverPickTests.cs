@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using SytaRel.Models;
+using Xunit;
+
+namespace App.Tests
+{
+    [Collection("ScanState")]
+    public class RecoverPickTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "recover-pick-" + Guid.NewGuid().ToString("N"));
+
+        public RecoverPickTests()
+        {
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            DiskFileRecovery.ResetState();
+            Directory.Delete(dir, true);
+        }
+
+        /// <summary>
+        /// The free edition's copy asks the quota before each file (the progress window answers from
+        /// the quota left: 100 bytes here): a file over it is not copied, the copy waits for the
+        /// offer's answer and ends when the window cancels.
+        /// </summary>
+        [Fact]
+        public void UnpaidCopyOverItsFreeQuotaIsStopped()
+        {
+            PathManager.SetTargetFolder(dir);
+            DiskFileRecovery.ResetState();
+            var file = new DiskFile { Size = 500, FileName = "a.jpg" };
+            long quotaLeft = 100;
+
+            Task<FrameInfo> copy = Task.Run(() => DiskFileRecovery.RecoverFilesWithCallbacks(new List<DiskFile> { file }, -1, ExportMode.PathSave, false,
+                (size, recovered, unrecovered) => quotaLeft - size <= 0, size => quotaLeft -= size));
+
+            Assert.False(copy.Wait(1500));
+            DiskFileRecovery.StartRecovery();
+            Assert.True(copy.Wait(5000));
+            Assert.Equal(-2, copy.Result.GetIndex());
+            Assert.Equal(0, copy.Result.Count);
+            Assert.False(file.IsRecovered);
+            Assert.Equal(100, quotaLeft);
+        }
+    }
+}
