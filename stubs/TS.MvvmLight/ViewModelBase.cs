@@ -39,12 +39,21 @@ namespace TS.MvvmLight
             {
                 if (_isInDesignMode == null)
                 {
-                    _isInDesignMode = (bool)DependencyPropertyDescriptor
-                        .FromProperty(DesignerProperties.IsInDesignModeProperty, typeof(FrameworkElement))
-                        .Metadata.DefaultValue;
+                    _isInDesignMode = ReadDesignMode();
                 }
                 return _isInDesignMode.Value;
             }
+        }
+
+        /// <summary>
+        /// Asks WPF once; kept out of the getter so that only this method needs WPF loaded.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static bool ReadDesignMode()
+        {
+            return (bool)DependencyPropertyDescriptor
+                .FromProperty(DesignerProperties.IsInDesignModeProperty, typeof(FrameworkElement))
+                .Metadata.DefaultValue;
         }
 
         public bool IsInDesignMode => IsInDesignModeStatic;

@@ -44,11 +44,11 @@ namespace App
 
 		private static void RegisterRoutes()
 		{
-			MainViewModel.Instance.ConfigureRoute(ScanTask.Scan, new Uri(StringTable.Get(2051051815)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.ScanNAS, new Uri(StringTable.Get(2051051798)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.ScaniCloud, new Uri(StringTable.Get(2051053250)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.RepairFile, new Uri(StringTable.Get(2051053243)));
-			MainViewModel.Instance.ConfigureRoute(ScanTask.CreateMirror, new Uri(StringTable.Get(2051053168)));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.Scan, new Uri(StringTable.Get(2051051815), UriKind.RelativeOrAbsolute));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.ScanNAS, new Uri(StringTable.Get(2051051798), UriKind.RelativeOrAbsolute));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.ScaniCloud, new Uri(StringTable.Get(2051053250), UriKind.RelativeOrAbsolute));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.RepairFile, new Uri(StringTable.Get(2051053243), UriKind.RelativeOrAbsolute));
+			MainViewModel.Instance.ConfigureRoute(ScanTask.CreateMirror, new Uri(StringTable.Get(2051053168), UriKind.RelativeOrAbsolute));
 		}
 
 		public global::MainViewModel2 Main => _main ?? (_main = new global::MainViewModel2());
