@@ -24,7 +24,7 @@ namespace App
                     // assumes the work area starts at 0,0.
                     instance.Left = SystemParameters.WorkArea.Width - instance.Width;
                     instance.Top = SystemParameters.WorkArea.Height - instance.Height;
-                    instance.Closed += (s, e) => { };
+                    instance.Closed += (s, e) => { instance = null; };
                     instance.Show();
                 }
                 else
