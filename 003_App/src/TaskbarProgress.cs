@@ -22,13 +22,14 @@ using SytaRel.Utils;
 public static class TaskbarProgress
 {
 	/// <summary>
-	/// Stays null unless set elsewhere, in which case the taskbar updates below do nothing.
+	/// The main window's taskbar button, set when the panel is shown; null before that, when the
+	/// taskbar updates below do nothing.
 	/// </summary>
 	private static TaskbarItemInfo _taskbarItemInfo;
 
 	/// <summary>
-	/// UI context used to marshal tray and taskbar updates; when null, updates are silently
-	/// dropped.
+	/// UI context used to marshal tray and taskbar updates, set when the panel is shown; before
+	/// that, updates are dropped.
 	/// </summary>
 	private static SynchronizationContext _syncContext;
 
@@ -336,6 +337,8 @@ public static class TaskbarProgress
 			grid.Children.Remove(processBar);
 			processBar.trayIcon.Dispose();
 		}
+		_syncContext = new System.Windows.Threading.DispatcherSynchronizationContext(grid.Dispatcher);
+		_taskbarItemInfo = Application.Current.MainWindow.TaskbarItemInfo ?? (Application.Current.MainWindow.TaskbarItemInfo = new TaskbarItemInfo());
 		processBar = new TrayIconPanel();
 		processBar.DataContext = Application.Current.MainWindow.DataContext;
 		processBar.trayIcon.Text = GetTitle();
