@@ -1,5 +1,6 @@
 // Stand-in for the maker's language library (TS.Language), which no registry serves. Its string
-// tables are not in this repository: GetString returns its key. Cultures come from CultureInfo.
+// tables are not in this repository: GetString returns its key. Cultures come from CultureInfo;
+// the chosen one is kept in a file beside the program for the next start.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,12 +54,24 @@ namespace TS.Language
         public string RegLanName => CurrentLanguage.Culture.TwoLetterISOLanguageName.ToUpperInvariant();
 
         /// <summary>
-        /// Takes as languages the files under the folder whose names are culture names
-        /// ("de-DE.xaml"), and the culture of the system.
+        /// The file beside the program that keeps the chosen culture's name for the next start.
+        /// </summary>
+        private static readonly string ChoiceFile = Path.Combine(AppContext.BaseDirectory, "Language.txt");
+
+        /// <summary>
+        /// Takes as languages the language kept by ChangeLanguage (the current one), the culture
+        /// of the system and the files under the folder whose names are culture names ("de-DE.xaml").
         /// </summary>
         public void Init(string languageFolder, CultureInfo culture)
         {
             var cultures = new List<CultureInfo> { culture ?? CultureInfo.CurrentUICulture };
+            try
+            {
+                cultures.Insert(0, CultureInfo.GetCultureInfo(File.ReadAllText(ChoiceFile).Trim(), true));
+            }
+            catch (Exception)
+            {
+            }
             if (Directory.Exists(languageFolder))
             {
                 foreach (var file in Directory.GetFiles(languageFolder))
@@ -74,6 +87,8 @@ namespace TS.Language
             }
             Languages = cultures.Distinct().Select(c => new LanguageItemInfo(c)).ToList();
             CurrentLanguage = Languages[0];
+            Thread.CurrentThread.CurrentUICulture = CurrentLanguage.Culture;
+            CultureInfo.DefaultThreadCurrentUICulture = CurrentLanguage.Culture;
         }
 
         public void ChangeLanguage(CultureInfo culture)
@@ -82,6 +97,7 @@ namespace TS.Language
             CurrentLanguage = Languages.FirstOrDefault(l => l.Culture.LCID == culture.LCID) ?? new LanguageItemInfo(culture);
             Thread.CurrentThread.CurrentUICulture = culture;
             CultureInfo.DefaultThreadCurrentUICulture = culture;
+            File.WriteAllText(ChoiceFile, culture.Name);
             LanguageChanged?.Invoke(this, new LanguageChangedEventArgs(old, CurrentLanguage));
         }
 

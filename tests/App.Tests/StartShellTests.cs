@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using TS.Language;
 using Xunit;
 
 namespace App.Tests
@@ -17,6 +20,32 @@ namespace App.Tests
             typeof(TS.MvvmLight.ViewModelBase).GetField("_isInDesignMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, (bool?)false);
 
             RuntimeHelpers.RunClassConstructor(typeof(App.MainViewModel2).TypeHandle);
+        }
+
+        /// <summary>
+        /// The language chosen in the menu is the current one again after the next start's Init.
+        /// </summary>
+        [Fact]
+        public void LanguageChoice_IsReadBackAtNextInit()
+        {
+            CultureInfo before = LanguageService.Instance.CurrentLanguage.Culture;
+            CultureInfo chosen = new CultureInfo(before.Name == "de-DE" ? "fr-FR" : "de-DE");
+            try
+            {
+                LanguageSettings.Instance.SwitchLanguage(new LanguageItemInfo(chosen));
+                // The next start begins in the system language.
+                CultureInfo.CurrentUICulture = before;
+                LanguageSettings.Instance.InitLanguage();
+
+                Assert.Equal(chosen.Name, LanguageService.Instance.CurrentLanguage.Culture.Name);
+            }
+            finally
+            {
+                // The program's handler, subscribed by InitLanguage, needs WPF: later tests change
+                // the language without it.
+                LanguageService.Instance.LanguageChanged -= (EventHandler<LanguageChangedEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<LanguageChangedEventArgs>), LanguageSettings.Instance, "OnLanguageChanged");
+                LanguageService.Instance.ChangeLanguage(before);
+            }
         }
     }
 }
