@@ -227,12 +227,14 @@ namespace App {
         }
         
         /// <summary>
-        /// Sets up logging and crash handling and the embedded-assembly resolver, stops when the
-        /// deployed files fail their check, ends instances left behind, starts the settings
+        /// Reads the program's title and version, sets up logging and crash handling and the
+        /// embedded-assembly resolver, stops when the deployed files fail their check, ends
+        /// instances left behind, sets the working folder, starts the settings
         /// update and the analytics channel, then the UI dispatcher, language and theme before the main window shows.
         /// </summary>
         private void RunEntry(string[] args) {
             ScanState.StartTime = System.DateTime.UtcNow;
+            AppInfo.Instance.Initialize();
             this.RegisterExceptionHandlers();
             System.AppDomain.CurrentDomain.AssemblyResolve += this.ResolveEmbeddedAssembly;
             if (!ExceptionFilters.CheckDeployedFiles()) {
@@ -240,6 +242,7 @@ namespace App {
                 return;
             }
             this.KillOtherInstances();
+            StoragePaths.SetWorkingDirectory(null);
             ConfigManager.CheckForUpdates();
             AnalyticsReporter.InitializeChannel(TSCommon.PidProvider.Instance().GetPID().ToString(), System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
             TS.MvvmLight.Threading.DispatcherHelper.Initialize();
