@@ -14,7 +14,7 @@ namespace App
 		/// Parsed once at type initialisation; it must be assigned before ShadowColorProperty,
 		/// whose metadata reads it as the default.
 		/// </summary>
-		public static readonly Color DefaultShadowColor = (Color)ColorConverter.ConvertFromString(StringTable.Get(2051043842));
+		public static readonly Color DefaultShadowColor = new ColorConverter().IsValid(StringTable.Get(2051043842)) ? (Color)ColorConverter.ConvertFromString(StringTable.Get(2051043842)) : default(Color);
 
 		/// <summary>
 		/// Margin and shadow both default to true, so a plain instance shows them unless turned
