@@ -97,8 +97,8 @@ namespace TS.Language
             CurrentLanguage = Languages.FirstOrDefault(l => l.Culture.LCID == culture.LCID) ?? new LanguageItemInfo(culture);
             Thread.CurrentThread.CurrentUICulture = culture;
             CultureInfo.DefaultThreadCurrentUICulture = culture;
-            File.WriteAllText(ChoiceFile, culture.Name);
             LanguageChanged?.Invoke(this, new LanguageChangedEventArgs(old, CurrentLanguage));
+            File.WriteAllText(ChoiceFile, culture.Name);
         }
 
         public string GetString(string key)
