@@ -480,7 +480,6 @@ public sealed class CloudPipeClient2 : PipeClientBase2
 	private const sbyte CmdDownload = 7;
 	private static CloudPipeClient2 instance;
 	private static readonly object instanceLock = new object();
-	private event Action<double> scanProgress;
 	// Set once the two-step code is taken, or by Dispose when the code screen is cancelled.
 	private readonly ManualResetEventSlim codeTaken = new ManualResetEventSlim(false);
 
@@ -520,14 +519,18 @@ public sealed class CloudPipeClient2 : PipeClientBase2
 		return instance;
 	}
 
+	/// <summary>
+	/// The phone-cloud scan runs in the scan engine (DiskScanner.StartScan): its progress comes
+	/// from that engine's client.
+	/// </summary>
 	public void AddScanProgressHandler(Action<double> handler)
 	{
-		scanProgress += handler;
+		ScanPipeClient.GetInstance().AddProgressHandler(handler);
 	}
 
 	public void RemoveScanProgressHandler(Action<double> handler)
 	{
-		scanProgress -= handler;
+		ScanPipeClient.GetInstance().RemoveProgressHandler(handler);
 	}
 
 	/// <summary>

@@ -49,54 +49,11 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 		}
 	}
 	/// <summary>
-	/// Each read of a command property builds a new DelegateCommand, so a binding that reads it
-	/// twice receives two distinct instances.
-	/// </summary>
-	public DelegateCommand ExecuteBuy {
-		get {
-			return new DelegateCommand(OnBuy);
-		}
-	}
-	/// <summary>
 	/// Always true, so the advanced menu is never switched off from here.
 	/// </summary>
 	public bool EnableAdvancedContextMenu {
 		get {
 			return true;
-		}
-	}
-	/// <summary>
-	/// The localized format takes the highlighted count as argument {0}; for example, three
-	/// highlighted items put 3 into the header.
-	/// </summary>
-	public string RecoverHighlightedHeader {
-		get {
-			string format = LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056359));
-			return string.Format(format, _highligtedChecks.Count);
-		}
-	}
-	public string ToggleHighlightedCheckedHeader {
-		get {
-			// With nothing highlighted, or with any highlighted item unchecked, the toggle offers
-			// the same header; the other header appears only when every highlighted item is
-			// checked.
-			if ((_highligtedChecks.Count == 0)) {
-				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
-			}
-			// Reads IsChecked.Value, so any highlighted item whose IsChecked is null throws here
-			// instead of counting as unchecked.
-			if ((!(_highligtedChecks.All(item => item.IsChecked.Value)))) {
-				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
-			}
-			return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056346));
-		}
-	}
-	public string ToggleAllItemsHeader {
-		get {
-			if (IsAllChecked()) {
-				return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056274));
-			}
-			return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056319));
 		}
 	}
 	public List<int> FolderIndexs {
@@ -156,14 +113,16 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 				PartitionType = DiskPartitionType.NAS,
 				ScanPartitionType = DiskPartitionType.NAS
 			}).ToList();
+			// Recovery and preview find a found file's volume through these partitions.
+			DiskScanner.Instance.SetScanPartitions(partitions);
 			DataParseHelper.RemoveAllEvent();
 			this.RootTypeFolder = DataParseHelper.InitRootFolder(partitions, null, null).Item2;
 			DataParseHelper.InitThread();
 			DataParseHelper.ScanFileAction = OnScanFilesParsed;
 			Task.Factory.StartNew(() => RunFolderWorker(pendingFolders, folderEvent, folderCancellation), TaskCreationOptions.LongRunning);
 			this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
-			this.DiskTypeFolders[0].IsSelected = true;
-			this.SelectTypeFolder(this.DiskTypeFolders[0]);
+			// The type tree grows with the parsed files: the list starts at its root.
+			this.SelectTypeFolder(this.RootTypeFolder);
 			this.QueueFolderLoad(this.dfz);
 			this.ScanStatus = TaskState.Start;
 			this.ProgressStatus = ScanProgress2.QuickScaning;
@@ -198,6 +157,14 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 		if (this.ScanStatus == TaskState.Start || this.ScanStatus == TaskState.Pause) {
 			NasScanClient.GetInstance().StopScan();
 		}
+	}
+
+	protected override void OnPauseScanRequested() {
+		NasScanClient.GetInstance().PauseScan();
+	}
+
+	protected override void OnResumeScanRequested() {
+		NasScanClient.GetInstance().ResumeScan();
 	}
 
 	/// <summary>

@@ -2011,7 +2011,7 @@ public class FileListViewModel : ViewModelBase2
 /// <summary>
 /// Base of the scan results pages: the scan's state and progress, the type-folder tree, and the
 /// page's commands (back, pause, resume, stop, refresh, item clicks), whose hooks the pages
-/// override. Pause, resume and stop go to the scanner.
+/// override. Pause, resume and stop go to the scanner unless the page hands them to its own client.
 /// </summary>
 public abstract class ScanViewModelBase : FileListViewModel
 {
@@ -2062,6 +2062,50 @@ public abstract class ScanViewModelBase : FileListViewModel
     protected void OnBuy()
     {
         PurchaseFlow.ShowRegisterOrLogin();
+    }
+
+    /// <summary>
+    /// Each read of a command property builds a new DelegateCommand, so a binding that reads it
+    /// twice receives two distinct instances.
+    /// </summary>
+    public DelegateCommand ExecuteBuy {
+        get {
+            return new DelegateCommand(OnBuy);
+        }
+    }
+    /// <summary>
+    /// The localized format takes the highlighted count as argument {0}; for example, three
+    /// highlighted items put 3 into the header.
+    /// </summary>
+    public string RecoverHighlightedHeader {
+        get {
+            string format = LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056359));
+            return string.Format(format, _highligtedChecks.Count);
+        }
+    }
+    public string ToggleHighlightedCheckedHeader {
+        get {
+            // With nothing highlighted, or with any highlighted item unchecked, the toggle offers
+            // the same header; the other header appears only when every highlighted item is
+            // checked.
+            if ((_highligtedChecks.Count == 0)) {
+                return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
+            }
+            // Reads IsChecked.Value, so any highlighted item whose IsChecked is null throws here
+            // instead of counting as unchecked.
+            if ((!(_highligtedChecks.All(item => item.IsChecked.Value)))) {
+                return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056323));
+            }
+            return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056346));
+        }
+    }
+    public string ToggleAllItemsHeader {
+        get {
+            if (IsAllChecked()) {
+                return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056274));
+            }
+            return LanguageSettings.GetLocalizedString(RuntimeGuard.GetText(2051056319));
+        }
     }
 
     /// <summary>
@@ -2312,7 +2356,7 @@ public abstract class ScanViewModelBase : FileListViewModel
         {
             return;
         }
-        DiskScanner.Instance.PauseScan();
+        OnPauseScanRequested();
         ScanStatus = TaskState.Pause;
     }
 
@@ -2322,8 +2366,18 @@ public abstract class ScanViewModelBase : FileListViewModel
         {
             return;
         }
-        DiskScanner.Instance.ResumeScan();
+        OnResumeScanRequested();
         ScanStatus = TaskState.Start;
+    }
+
+    protected virtual void OnPauseScanRequested()
+    {
+        DiskScanner.Instance.PauseScan();
+    }
+
+    protected virtual void OnResumeScanRequested()
+    {
+        DiskScanner.Instance.ResumeScan();
     }
 
     /// <summary>

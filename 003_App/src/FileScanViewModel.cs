@@ -490,8 +490,13 @@ public sealed class FileScanViewModel : ScanViewModelBase
         DispatcherHelper.SyncRunOnUI(() =>
         {
             this.ProgressStatus = status;
-            ScanStatus = (TaskState)count;
+            ScanStatus = DiskScanner.Instance.ScanStatus;
         });
+        // A stopped or completed scan runs the end-of-scan handling with the engine's code.
+        if (status != ScanProgress2.QuickScaning && status != ScanProgress2.DeepScaning)
+        {
+            DispatcherHelper.AsyncRunOnUI(() => OnScanFinished(count));
+        }
 
     }
     /// <summary>

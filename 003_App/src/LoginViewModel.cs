@@ -114,8 +114,7 @@ public sealed class LoginViewModel : ViewModelBase
             () =>
             {
                 // This continuation resumes on the captured context, so the bound properties are
-                // set on the UI thread. Navigation happens whether the sign-in worked or not.
-                NavigationService.Instance.SetNavigation(DiskFilesManage.Instance.MyDisk);
+                // set on the UI thread.
                 IsLogining = false;
                 // The task has already completed here, so Result does not block; it rethrows if
                 // GetDisk threw.
@@ -132,6 +131,13 @@ public sealed class LoginViewModel : ViewModelBase
                         Error = message
                     };
                     Messenger.Default.Send(param, CloudDiskAuthViewModel.LoginResultKey);
+                }
+                else
+                {
+                    // Signed in: the drive is the scan's partition; the results page starts its scan.
+                    ScanState.SetPartitionType(DiskPartitionType.CloudDrive);
+                    DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { new DiskPartition { Name = GetDiskName(), MountPoint = GetDiskName(), PartitionType = DiskPartitionType.CloudDrive, ScanPartitionType = DiskPartitionType.CloudDrive } });
+                    NavigationService.Instance.SetNavigation(DiskFilesManage.Instance.MyDisk);
                 }
                 ProcessHelper.LogInfo(string.Concat(@"LoginDisk Finished! isCancled = ", IsCanceled, ", errorCode = ", errorCode, ", message = ", message));
             });

@@ -189,6 +189,9 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
     CompletedSize = 0.0;
     RemainSenconds = 0;
     ScanPipeClient.GetInstance().SetTwoPhase(false);
+    // The copy is one step: a disk scan's step counts would scale its percentage.
+    ScanPipeClient.GetInstance().SetCompletedSteps(0);
+    ScanPipeClient.GetInstance().SetTotalSteps(1);
     // Removing before adding keeps a single subscription when retry calls this again; without it
     // each retry would add another progress callback.
     ScanPipeClient.GetInstance().RemoveProgressHandler(OnMirrorProgress);

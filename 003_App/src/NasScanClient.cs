@@ -681,7 +681,7 @@ public sealed partial class NasScanClient : PipeClientBase2
 
         var filter = new UuidFilter
         {
-            TargetUuid = !string.IsNullOrWhiteSpace(f.ThumbnailUrl) ? f.ThumbnailUrl : f.MountPoint,
+            TargetUuid = !string.IsNullOrWhiteSpace(f.ThumbnailUrl) ? f.ThumbnailUrl : App.DiskScanner.Instance.FindPartitionByFile(f)?.Uuid,
         };
 
         List<NASVoume> volumes = GetVolumes();

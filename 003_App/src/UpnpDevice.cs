@@ -151,11 +151,11 @@ public sealed class UpnpDevice : SelectedBindBase
                             {
                                 break;
                             }
-                            // The reply is lowercased so the header checks below ignore case. The
-                            // extracted location value is lowercased as well.
-                            string ddRespData = Encoding.ASCII.GetString(requestData, 0, count).ToLower(); ;
+                            // The header checks below ignore case; the location is taken as
+                            // received, since its path may have capitals.
+                            string ddRespData = Encoding.ASCII.GetString(requestData, 0, count);
                             // Only root-device replies that carry a location header are recorded.
-                            if (ddRespData.Contains("upnp:rootdevice") && ddRespData.Contains("location"))
+                            if (ddRespData.ToLower().Contains("upnp:rootdevice") && ddRespData.ToLower().Contains("location"))
                             {
                                 responseAddr = remoteEndPoint.Address;
                                 descriptions.TryAdd(responseAddr.ToString(), GetLocation(ddRespData, "location"));

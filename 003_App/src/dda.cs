@@ -1388,7 +1388,8 @@ namespace App
                 return null;
             }
             DiskPartition partition;
-            if (TryFindScanPartition(file.MountPoint, out partition))
+            // A NAS file's mount point is empty: its path starts with its partition's mount point.
+            if (TryFindScanPartition(file.MountPoint, out partition) || TryFindScanPartition(file.FullPath?.Split('\\')[0], out partition))
             {
                 return partition;
             }
@@ -1565,6 +1566,15 @@ namespace App
             client.SetLastProgress(0);
             DataParseHelper.InitThread();
             scanChanged?.Invoke(IsDeepScan ? ScanProgress2.DeepScaning : ScanProgress2.QuickScaning, 0);
+            if (parts[0].PartitionType == DiskPartitionType.CloudDrive)
+            {
+                // A signed-in cloud drive is scanned by the cloud engine; its end ends the scan.
+                CloudPipeClient cloud = CloudPipeClient.GetInstance();
+                cloud.PruneScanHandlers();
+                cloud.ScanCompleted += code => { Task.Factory.StartNew(() => cloud.TryFinishScan(), TaskCreationOptions.LongRunning); OnScanCompleted(code); };
+                cloud.StartListening();
+                return;
+            }
             client.SendFrame(BuildScanRequest(parts, mode), FrameKind.Scan);
         }
 

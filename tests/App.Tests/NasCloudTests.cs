@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,8 +21,9 @@ namespace App.Tests
     public class NasCloudTests
     {
         /// <summary>
-        /// An SSDP reply from this machine names a description served here; the device it describes
-        /// is kept unless its maker is one of the skipped ones (TVs, cameras).
+        /// An SSDP reply from this machine names a description served here (its path as written,
+        /// capitals kept); the device it describes is kept unless its maker is one of the skipped
+        /// ones (TVs, cameras).
         /// </summary>
         [Theory]
         [InlineData("Synology Inc.", true)]
@@ -36,6 +40,13 @@ namespace App.Tests
             Task.Run(() =>
             {
                 var ctx = http.GetContext();
+                // The description is served only under the path as the reply wrote it.
+                if (ctx.Request.Url.AbsolutePath != "/ssdp/desc-DSM-eth0.xml")
+                {
+                    ctx.Response.StatusCode = 404;
+                    ctx.Response.Close();
+                    return;
+                }
                 var xml = Encoding.UTF8.GetBytes($"<?xml version=\"1.0\"?><root xmlns=\"urn:schemas-upnp-org:device-1-0\"><device><friendlyName>DS220</friendlyName><manufacturer>{maker}</manufacturer><modelName>DS220+</modelName></device></root>");
                 ctx.Response.OutputStream.Write(xml, 0, xml.Length);
                 ctx.Response.Close();
@@ -45,7 +56,7 @@ namespace App.Tests
             {
                 var from = new IPEndPoint(IPAddress.Any, 0);
                 responder.Receive(ref from);
-                var reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nUSN: uuid:1::upnp:rootdevice\r\nLOCATION: http://127.0.0.1:{httpPort}/desc.xml\r\n\r\n");
+                var reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nUSN: uuid:1::upnp:rootdevice\r\nLOCATION: http://127.0.0.1:{httpPort}/ssdp/desc-DSM-eth0.xml\r\n\r\n");
                 responder.Send(reply, reply.Length, from);
             });
             UpnpDevice.SearchEndPoint = (IPEndPoint)responder.Client.LocalEndPoint;
@@ -95,6 +106,89 @@ namespace App.Tests
             Assert.Equal("IMG_1.jpg", parsed.FileName);
             Assert.Equal($"{(int)FileScanType.ICLOUD_PHOTO_SCAN}:", parsed.MountPoint);
             Assert.Contains(DataParseHelper.TypeFolderDic.Values, f => f.ChildFileIds.Contains(parsed.Id));
+        }
+
+        /// <summary>
+        /// The NAS results page starts the scan of the chosen volumes only; a file the engine finds
+        /// on the second volume is recovered from that volume.
+        /// </summary>
+        [Fact]
+        public void NasScanStartsAndItsFileFindsItsVolume()
+        {
+            var client = NasScanClient.GetInstance();
+            var volumes = SytaRel.DataParser.ParseNASVoume(SerializableHelper.ProtoBufSerialize(new NASVoumeList { Volumes = new List<NASVoume>
+            {
+                new NASVoume { Uuid = "vol1", VolumeName = "Volume 1" },
+                new NASVoume { Uuid = "vol2", VolumeName = "Volume 2" },
+                new NASVoume { Uuid = "vol3", VolumeName = "Volume 3" },
+            } }));
+            volumes[0].IsSelected = volumes[1].IsSelected = true;
+            typeof(NasScanClient).GetMethod("SetNasVolumes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(client, new object[] { volumes });
+            var scanned = (List<string>)typeof(NasScanClient).GetField("_scanedFileList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
+            scanned.Clear();
+            DataParseHelper.ClearAllDic();
+            try
+            {
+                var page = new DiskExplorerViewModel();
+                Assert.True(SpinWait.SpinUntil(() => scanned.Count == 2, 5000));
+                Assert.Equal(new[] { "vol1", "vol2" }, scanned);
+
+                var file = new DiskFile { TempFullPath = "photos\\a.jpg", Size = 10, ScanType = FileScanType.NAS_SMB, IsExist = true };
+                DataParseHelper.ParseNASBuffer(SerializableHelper.ProtoBufSerialize(new NASCommon { Buffer = SerializableHelper.ProtoBufSerialize(new DiskDataWrapper { Uuid = "vol2", File_list = new List<DiskFile> { file } }) }));
+                Assert.True(SpinWait.SpinUntil(() => DataParseHelper.FileDic.Values.Any(), 5000));
+                DiskFile found = DataParseHelper.FileDic.Values.Single();
+
+                Assert.Equal("vol2", DiskScanner.Instance.FindPartitionByFile(found).Uuid);
+                Assert.Equal("vol2", client.GetVolumeUuid(found));
+            }
+            finally
+            {
+                typeof(NasScanClient).GetMethod("SetNasVolumes", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(client, new object[] { null });
+                DiskScanner.Instance.ResetScanPartitions();
+            }
+        }
+
+        /// <summary>
+        /// The phone-cloud page's progress handler is fed by the scan engine's client, which runs
+        /// the phone-cloud scan (the page's own handler and its end of scan use WPF's taskbar types,
+        /// which do not load here).
+        /// </summary>
+        [Fact]
+        public void PhoneCloudProgressComesFromTheScanEngine()
+        {
+            var seen = new List<double>();
+            Action<double> progress = seen.Add;
+            CloudPipeClient2.GetInstance().AddScanProgressHandler(progress);
+            try
+            {
+                ScanPipeClient.GetInstance().ReportProgress(45);
+            }
+            finally
+            {
+                CloudPipeClient2.GetInstance().RemoveScanProgressHandler(progress);
+            }
+            ScanPipeClient.GetInstance().ReportProgress(50);
+
+            Assert.Equal(new[] { 45.0 }, seen);
+        }
+
+        /// <summary>
+        /// A disk image's copy is one step: after a scan of three partitions, the engine's 50%
+        /// reads 50%, not (2 + 0.5) / 3.
+        /// </summary>
+        [Fact]
+        public void ImageCopyProgressIsItsOwnStep()
+        {
+            var scan = ScanPipeClient.GetInstance();
+            scan.SetCompletedSteps(2);
+            scan.SetTotalSteps(3);
+            var page = (MirrorScanViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MirrorScanViewModel));
+            page.MirrorPartition = new DiskPartition { Name = "D:", TotalSize = 100 };
+            page.MirrorPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".img");
+
+            typeof(MirrorScanViewModel).GetMethod("StartMirror", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, null);
+
+            Assert.Equal(50, (scan.GetCompletedSteps() + 0.5) / scan.GetTotalSteps() * 100);
         }
 
         /// <summary>
