@@ -947,7 +947,8 @@ public sealed class FileScanViewModel : ScanViewModelBase
     {
         try
         {
-            string groupName = sender as string;
+            // The group's name: the files' scan type the list is grouped by.
+            object groupName = sender;
             if (groupName == null)
             {
                 return;

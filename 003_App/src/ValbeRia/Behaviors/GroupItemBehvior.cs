@@ -141,7 +141,7 @@ namespace ValbeRia.Behaviors
             return groupItemMap[groupName].Tag as CollectionViewGroup;
         }
 
-        public static GroupItem GetGroupItem(string groupName)
+        public static GroupItem GetGroupItem(object groupName)
         {
             if (groupName == null)
                 return null;
