@@ -1390,7 +1390,8 @@ namespace App
                 return null;
             }
             DiskPartition partition;
-            if (TryFindScanPartition(file.MountPoint, out partition))
+            // A NAS file's mount point is empty: its path starts with its partition's mount point.
+            if (TryFindScanPartition(file.MountPoint, out partition) || TryFindScanPartition(file.FullPath?.Split('\\')[0], out partition))
             {
                 return partition;
             }
@@ -1568,6 +1569,15 @@ namespace App
             ScanHistoryStore.GetInstance().StartArchive(parts[0], parts[0].IsEnhancedVideoScan, false);
             DataParseHelper.InitThread();
             scanChanged?.Invoke(IsDeepScan ? ScanProgress2.DeepScaning : ScanProgress2.QuickScaning, 0);
+            if (parts[0].PartitionType == DiskPartitionType.CloudDrive)
+            {
+                // A signed-in cloud drive is scanned by the cloud engine; its end ends the scan.
+                CloudPipeClient cloud = CloudPipeClient.GetInstance();
+                cloud.PruneScanHandlers();
+                cloud.ScanCompleted += code => { Task.Factory.StartNew(() => cloud.TryFinishScan(), TaskCreationOptions.LongRunning); OnScanCompleted(code); };
+                cloud.StartListening();
+                return;
+            }
             client.SendFrame(BuildScanRequest(parts, mode), FrameKind.Scan);
         }
 
