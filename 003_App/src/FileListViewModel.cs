@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Threading;
 using App;
 using ValbeRia.Behaviors;
@@ -2015,6 +2016,62 @@ public class FileListViewModel : ViewModelBase2
 /// </summary>
 public abstract class ScanViewModelBase : FileListViewModel
 {
+    /// <summary>
+    /// 按文件分组后全选,多个分组在一起选中
+    /// </summary>
+    public DelegateCommand<object> ExecuteGroupDataChecked
+    {
+        // A new command is built on every get, so bindings that read the property more than once
+        // get different instances wrapping the same handler.
+        get
+        {
+            System.Action<object> actionMethod = OnGroupDataChecked;
+
+            DelegateCommand<object> actionCommand =
+                new DelegateCommand<object>(actionMethod);
+            return actionCommand;
+        }
+    }
+
+    /// <summary>
+    /// 分组后全选半选时后刷新对应状态
+    /// </summary>
+    /// <param name="sender"></param>
+    void OnGroupDataChecked(object sender)
+    {
+        try
+        {
+            // The group's name: the files' scan type the list is grouped by.
+            object groupName = sender;
+            if (groupName == null)
+            {
+                return;
+            }
+            GroupItem groupItem = GroupItemBehvior.GetGroupItem(groupName);
+            if (groupItem == null)
+            {
+                return;
+            }
+            CollectionViewGroup group = groupItem.Tag as CollectionViewGroup;
+            if (group == null || group.ItemCount <= 0)
+            {
+                return;
+            }
+            bool? isChecked = GroupItemBehvior.GetIsGroupChecked(groupItem);
+            // Sets every item in the group to the group's state, which may be null, then
+            // recomputes ancestors from the first item only.
+            foreach (DiskBaseWrapper item in group.Items)
+            {
+                item.DiskData.IsChecked = isChecked;
+            }
+            //点击后父目录的灰或者全选
+            ProcessPathExpanding((group.Items[0] as DiskBaseWrapper).DiskData as DiskFile);
+        }
+        catch
+        {
+        }
+    }
+
     protected void SelectTypeFolder(DiskFolder typeFolder)
     {
         if (dfz != null)

@@ -56,23 +56,6 @@ public sealed class FileScanViewModel : ScanViewModelBase
     }
 
     /// <summary>
-    /// 按文件分组后全选,多个分组在一起选中
-    /// </summary>
-    public DelegateCommand<object> ExecuteGroupDataChecked
-    {
-        // A new command is built on every get, so bindings that read the property more than once
-        // get different instances wrapping the same handler.
-        get
-        {
-            System.Action<object> actionMethod = OnGroupDataChecked;
-
-            DelegateCommand<object> actionCommand =
-                new DelegateCommand<object>(actionMethod);
-            return actionCommand;
-        }
-    }
-
-    /// <summary>
     /// 双击后预览笔记
     /// </summary>
     public DelegateCommand<object> ExecuteNotePreview
@@ -938,46 +921,6 @@ public sealed class FileScanViewModel : ScanViewModelBase
 
         }
     }
-
-    /// <summary>
-    /// 分组后全选半选时后刷新对应状态
-    /// </summary>
-    /// <param name="sender"></param>
-    void OnGroupDataChecked(object sender)
-    {
-        try
-        {
-            // The group's name: the files' scan type the list is grouped by.
-            object groupName = sender;
-            if (groupName == null)
-            {
-                return;
-            }
-            GroupItem groupItem = GroupItemBehvior.GetGroupItem(groupName);
-            if (groupItem == null)
-            {
-                return;
-            }
-            CollectionViewGroup group = groupItem.Tag as CollectionViewGroup;
-            if (group == null || group.ItemCount <= 0)
-            {
-                return;
-            }
-            bool? isChecked = GroupItemBehvior.GetIsGroupChecked(groupItem);
-            // Sets every item in the group to the group's state, which may be null, then
-            // recomputes ancestors from the first item only.
-            foreach (DiskBaseWrapper item in group.Items)
-            {
-                item.DiskData.IsChecked = isChecked;
-            }
-            //点击后父目录的灰或者全选
-            ProcessPathExpanding((group.Items[0] as DiskBaseWrapper).DiskData as DiskFile);
-        }
-        catch
-        {
-        }
-    }
-
 
     /// <summary>
     /// 双击之后预览该笔记文件

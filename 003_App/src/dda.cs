@@ -1594,6 +1594,12 @@ namespace App
             }));
         }
 
+        /// <summary>
+        /// A signed-in cloud drive is scanned by the cloud engine (StartScan): its pause, resume and
+        /// stop go there.
+        /// </summary>
+        private bool IsCloudDriveScan => scanPartitions?.FirstOrDefault()?.PartitionType == DiskPartitionType.CloudDrive;
+
         public void PauseScan()
         {
             if (!isScaning)
@@ -1602,6 +1608,11 @@ namespace App
             }
             ScanStatus = TaskState.Pause;
             DataParseHelper.PauseParseJson(true);
+            if (IsCloudDriveScan)
+            {
+                CloudPipeClient.GetInstance().SendStopCommand();
+                return;
+            }
             ScanPipeClient.GetInstance().SendStopRequest();
         }
 
@@ -1613,6 +1624,11 @@ namespace App
             }
             ScanStatus = TaskState.Start;
             DataParseHelper.PauseParseJson(false);
+            if (IsCloudDriveScan)
+            {
+                CloudPipeClient.GetInstance().SendStartCommand();
+                return;
+            }
             ScanPipeClient.GetInstance().SendRestartRequest();
         }
 
@@ -1628,6 +1644,16 @@ namespace App
             }
             ScanStatus = TaskState.Stop;
             DataParseHelper.PauseParseJson(false);
+            if (IsCloudDriveScan)
+            {
+                // The cloud engine is stopped and ended here, without a result (-99, as the scan
+                // engine's timeout); an end it sends later no longer counts.
+                CloudPipeClient cloud = CloudPipeClient.GetInstance();
+                cloud.SendStopCommand();
+                Task.Factory.StartNew(() => cloud.TryFinishScan(), TaskCreationOptions.LongRunning);
+                OnScanCompleted(-99);
+                return;
+            }
             ScanPipeClient client = ScanPipeClient.GetInstance();
             client.SendStopRequest();
             OnScanCompleted(client.RunScanWithTimeout());
