@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using SytaRel.Models;
 using Xunit;
@@ -46,6 +47,26 @@ namespace App.Tests
             Assert.Equal(0, copy.Result.Count);
             Assert.False(file.IsRecovered);
             Assert.Equal(100, quotaLeft);
+        }
+
+        /// <summary>
+        /// A folder picked in the save dialog is measured by the list's refresh, as the drives are:
+        /// accepted with room, refused (no space) when the recovery is larger than its drive's free
+        /// space. (The refresh then publishes the list through WPF's dispatcher, not here.)
+        /// </summary>
+        [Fact]
+        public void PickedFolderIsMeasured()
+        {
+            foreach (ulong size in new ulong[] { 1, ulong.MaxValue })
+            {
+                var picked = new DiskDriveInfo { PathType = LocationKind.Folder, FolderPath = dir, PathStatus = SpaceIssue.NoEnoughSpace };
+                var vm = new App.RecoveryViewModel2 { FileSize = size };
+                Record.Exception(() => typeof(App.RecoveryViewModel2).GetMethod("LoadLocalPaths", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(vm, new object[] { new List<DiskDriveInfo> { picked } }));
+
+                Assert.True(picked.CanReadWrite);
+                Assert.Equal(size == 1, picked.HasEnoughSpace);
+                Assert.Equal(size == 1 ? SpaceIssue.None : SpaceIssue.NoEnoughSpace, picked.PathStatus);
+            }
         }
     }
 }
