@@ -44,6 +44,7 @@ namespace App.Tests
             SetField("zipFileName", path);
             SetField("zipFileStream", stream);
             SetField("zipFile", new ZipWriter(stream, new ZipWriterOptions(CompressionType.Deflate)));
+            SetField("zipUserName", null);
         }
 
         private static void SetField(string name, object value)
@@ -65,7 +66,7 @@ namespace App.Tests
         {
             string archive = Path.Combine(dir, "scan.temp");
             DataParseHelper.ClearAllDic();
-            var part = new DiskPartition { Uuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, SystemType = FileSystemType.NTFS, EnableSmallMemory = true };
+            var part = new DiskPartition { Uuid = "u1", HisUuid = "u1", Name = "Local", MountPoint = "C:", ScanPartitionType = DiskPartitionType.Partition, SystemType = FileSystemType.NTFS, EnableSmallMemory = true };
             DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { part });
             var vm = new DiskScanViewModel2();
             try
@@ -74,6 +75,8 @@ namespace App.Tests
                 // The results page's Loaded: the trees are built and the scan starts.
                 vm.Activate();
                 Assert.True(DiskScanner.Instance.IsScaning);
+                // The scan started its archive: the source's key is taken.
+                Assert.NotNull(typeof(ScanHistoryStore).GetField("zipUserName", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ScanHistoryStore.GetInstance()));
                 Assert.True(vm.EnableSmallMemory);
 
                 // The engine's frames as the client's message loop hands them on: two batches

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace App.Tests
 {
+    [Collection("ScanState")]
     public class StartShellTests
     {
         /// <summary>
