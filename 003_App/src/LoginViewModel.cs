@@ -136,7 +136,8 @@ public sealed class LoginViewModel : ViewModelBase
                 {
                     // Signed in: the drive is the scan's partition; the results page starts its scan.
                     ScanState.SetPartitionType(DiskPartitionType.CloudDrive);
-                    DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { new DiskPartition { Name = GetDiskName(), MountPoint = GetDiskName(), HisUuid = GetDiskName(), PartitionType = DiskPartitionType.CloudDrive, ScanPartitionType = DiskPartitionType.CloudDrive } });
+                    string diskName = GetDiskName();
+                    DiskScanner.Instance.SetScanPartitions(new List<DiskPartition> { new DiskPartition { Name = diskName, MountPoint = diskName, HisUuid = diskName, PartitionType = DiskPartitionType.CloudDrive, ScanPartitionType = DiskPartitionType.CloudDrive } });
                     NavigationService.Instance.SetNavigation(DiskFilesManage.Instance.MyDisk);
                 }
                 ProcessHelper.LogInfo(string.Concat(@"LoginDisk Finished! isCancled = ", IsCanceled, ", errorCode = ", errorCode, ", message = ", message));

@@ -155,7 +155,7 @@ public sealed class UpnpDevice : SelectedBindBase
                             // received, since its path may have capitals.
                             string ddRespData = Encoding.ASCII.GetString(requestData, 0, count);
                             // Only root-device replies that carry a location header are recorded.
-                            if (ddRespData.ToLower().Contains("upnp:rootdevice") && ddRespData.ToLower().Contains("location"))
+                            if (ddRespData.Contains("upnp:rootdevice", StringComparison.OrdinalIgnoreCase) && ddRespData.Contains("location", StringComparison.OrdinalIgnoreCase))
                             {
                                 responseAddr = remoteEndPoint.Address;
                                 descriptions.TryAdd(responseAddr.ToString(), GetLocation(ddRespData, "location"));
