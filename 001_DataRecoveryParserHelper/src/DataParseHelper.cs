@@ -129,7 +129,7 @@ namespace SytaRel.Helper
         /// </summary>
         private static DiskFolder _rootFolder = null;
         /// <summary>
-        /// The context the path tree was built on, the page's: the folders found later are added to
+        /// The context the trees were built on, the page's: the folders found later are added to
         /// their parent's Children there.
         /// </summary>
         private static SynchronizationContext _treeContext;
@@ -656,6 +656,7 @@ namespace SytaRel.Helper
                 Level = 0
             };
             _typeRootFolder.CreateChilds();
+            _treeContext = SynchronizationContext.Current;
             _typeFolderDic.TryAdd(_typeRootFolder.Id, _typeRootFolder);
             // Each disk or attachment partition gets a fixed set of extension subfolders,
             // "AllType\<partition>\<type>". Later batches rely on these existing already.
@@ -1582,8 +1583,8 @@ namespace SytaRel.Helper
             }
         }
         /// <summary>
-        /// A path folder found is shown under its parent, as the type tree's folders are; while the
-        /// tree is on the page, on the page's context.
+        /// A folder found is shown under its parent, in the path and the type trees; while the tree
+        /// is on the page, on the page's context.
         /// </summary>
         private static void AddChildFolder(DiskFolder parent, DiskFolder child)
         {
@@ -1682,6 +1683,7 @@ namespace SytaRel.Helper
                                 IsTypeFolder = true
                             };
 
+                            tempFolder.CreateChilds();
                             _typeFolderDic.TryAdd(tempId, tempFolder);
                         }
 
@@ -1724,7 +1726,10 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
+                            {
+                                AddChildFolder(parentFolder2, temp);
+                            }
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1768,6 +1773,7 @@ namespace SytaRel.Helper
                                 IsTypeFolder = true
                             };
 
+                            tempFolder.CreateChilds();
                             _typeFolderDic.TryAdd(tempId, tempFolder);
                         }
 
@@ -1807,7 +1813,10 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
+                            {
+                                AddChildFolder(parentFolder2, temp);
+                            }
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1884,7 +1893,10 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
+                            {
+                                AddChildFolder(parentFolder2, temp);
+                            }
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1929,7 +1941,10 @@ namespace SytaRel.Helper
                     tempDic.Add(temp.Id, temp);
                     if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                     {
-                        parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                        if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
+                        {
+                            AddChildFolder(parentFolder2, temp);
+                        }
                         tempQue.Enqueue(parentFolder2);
                     }
                 }

@@ -16,8 +16,8 @@ using Xunit;
 namespace App.Tests
 {
     /// <summary>
-    /// A scan saved as it runs and read back, the path tree and its checks, the scan request's
-    /// type flags.
+    /// A scan saved as it runs and read back, the path and type trees, the path tree's checks, the
+    /// scan request's type flags.
     /// </summary>
     [Collection("ScanState")]
     public class HistoryTreeTests : IDisposable
@@ -131,6 +131,19 @@ namespace App.Tests
             Assert.True(SpinWait.SpinUntil(() => vm.CheckedItemCount == 2, 5000));
             Assert.True(users.IsChecked);
             Assert.True(existing.IsChecked);
+        }
+
+        [Fact]
+        public void TypeTreeShowsTheFoundTypeFolders()
+        {
+            ScanParseTests.ParseBatch(
+                new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = true },
+                new DiskFile { TempFullPath = @"b.mp3", Size = 200, IsExist = true });
+            DiskFolder types = DataParseHelper.TypeFolderRoot;
+            Assert.Equal(2, types.Children.Count);
+            Assert.Equal(types.ChildFolderDic.Values.OrderBy(f => f.Id), types.Children.OrderBy(f => f.Id));
+            DiskFolder photo = types.Children.Single(f => f.FolderType == FolderType.BPhoto);
+            Assert.Equal("jpg", photo.Children.Single().FileName);
         }
 
         [Fact]
