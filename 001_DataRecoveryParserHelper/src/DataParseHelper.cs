@@ -1476,8 +1476,7 @@ namespace SytaRel.Helper
                                 PartitionType = part != null ? part.PartitionType : DiskPartitionType.External
                             };
                             disk.CreateChilds();
-                            _rootFolder.ChildFolderDic.TryAdd(disk.Id, disk);
-                            AddChildFolder(_rootFolder, disk);
+                            LinkChildFolder(_rootFolder, disk);
                             _folderDic.TryAdd(disk.Id, disk);
                             parentFolder = disk;
                         }
@@ -1557,10 +1556,7 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_folderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
-                            {
-                                AddChildFolder(parentFolder2, temp);
-                            }
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
 
@@ -1583,11 +1579,15 @@ namespace SytaRel.Helper
             }
         }
         /// <summary>
-        /// A folder found is shown under its parent, in the path and the type trees; while the tree
-        /// is on the page, on the page's context.
+        /// A folder found is linked into its parent's ChildFolderDic and, the first time, shown under
+        /// it, in the path and the type trees; while the tree is on the page, on the page's context.
         /// </summary>
-        private static void AddChildFolder(DiskFolder parent, DiskFolder child)
+        private static void LinkChildFolder(DiskFolder parent, DiskFolder child)
         {
+            if (!parent.ChildFolderDic.TryAdd(child.Id, child))
+            {
+                return;
+            }
             if (_treeContext == null || _treeContext == SynchronizationContext.Current)
             {
                 parent.AddChild(child);
@@ -1726,10 +1726,7 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
-                            {
-                                AddChildFolder(parentFolder2, temp);
-                            }
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1813,10 +1810,7 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
-                            {
-                                AddChildFolder(parentFolder2, temp);
-                            }
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1893,10 +1887,7 @@ namespace SytaRel.Helper
                         tempDic.Add(temp.Id, temp);
                         if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                         {
-                            if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
-                            {
-                                AddChildFolder(parentFolder2, temp);
-                            }
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -1941,10 +1932,7 @@ namespace SytaRel.Helper
                     tempDic.Add(temp.Id, temp);
                     if (_typeFolderDic.TryGetValue(temp.ParentId, out var parentFolder2))
                     {
-                        if (parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp))
-                        {
-                            AddChildFolder(parentFolder2, temp);
-                        }
+                        LinkChildFolder(parentFolder2, temp);
                         tempQue.Enqueue(parentFolder2);
                     }
                 }
