@@ -1580,7 +1580,8 @@ namespace SytaRel.Helper
         }
         /// <summary>
         /// A folder found is linked into its parent's ChildFolderDic and, the first time, shown under
-        /// it, in the path and the type trees; while the tree is on the page, on the page's context.
+        /// it, in the path and the type trees and their filtered copies; while the tree is on the page,
+        /// on the page's context.
         /// </summary>
         private static void LinkChildFolder(DiskFolder parent, DiskFolder child)
         {
@@ -2106,7 +2107,7 @@ namespace SytaRel.Helper
                                 _filterFolderDic.TryAdd(parentFolder2.Id, parentFolder2);
                             }
 
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
                     }
@@ -2176,7 +2177,7 @@ namespace SytaRel.Helper
                                 _filterTypeFolderDic.TryAdd(parentFolder2.Id, parentFolder2);
                             }
 
-                            parentFolder2.ChildFolderDic.TryAdd(temp.Id, temp);
+                            LinkChildFolder(parentFolder2, temp);
                             tempQue.Enqueue(parentFolder2);
                         }
                     }

@@ -117,6 +117,13 @@ namespace App.Tests
             Assert.Equal(1u, trees.Item1.Count);
             Assert.Equal("d.JPG", DataParseHelper.FilterFileDic.Values.Single().FileName);
             Assert.Equal(5u, DataParseHelper.FolderRoot.Count);
+            // The filtered trees show the folders that hold it, below each root and further down.
+            foreach (var filterRoot in new[] { trees.Item1, trees.Item2 })
+            {
+                Assert.Equal(filterRoot.ChildFolderDic.Values, filterRoot.Children);
+                var below = filterRoot.Children.Single();
+                Assert.Equal(below.ChildFolderDic.Values.Single(), below.Children.Single());
+            }
 
             // A photo extension list narrows within the type; a tag name list within the tag.
             DataParseHelper.ResetFilter(null);
