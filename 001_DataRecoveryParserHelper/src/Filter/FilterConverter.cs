@@ -288,6 +288,7 @@ namespace SytaRel.Helper.Filter
             result.Add(new FileTagsFilter()
             {
                 Name = FileTagsType.NoneTag,
+                GroupId = groupId,
                 Count = totalCount - result.Where(p => p.Name != FileTagsType.All && p.Name != FileTagsType.NoneTag).Sum(p => p.Count)
             });
             return result;
