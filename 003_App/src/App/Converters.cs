@@ -404,6 +404,11 @@ namespace App
                 img.Source = null;
                 if (string.IsNullOrWhiteSpace(path))
                 {
+                    if (img.Uid != null && ulong.TryParse(img.Uid, out var u0))
+                    {
+                        pendingRequests.TryRemove(u0, out _);
+                    }
+                    img.Uid = null;
                     return Binding.DoNothing;
                 }
                 // Remove-then-add keeps exactly one handler however many times the binding
