@@ -61,6 +61,7 @@ namespace App
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			this.OnDetaching();
+			base.AssociatedObject.Loaded += new RoutedEventHandler(this.hxx);
 		}
 
 		/// <summary>
