@@ -159,6 +159,11 @@ namespace App
                 if (e.NewValue is ObservableCollection<string>)
                 {
                     box.SubscribeItems();
+                    box.HasItem = box.Items.Count > 0;
+                    foreach (var item in box.Items.ToList())
+                    {
+                        box.AddTag(item);
+                    }
                 }
             }
             catch
