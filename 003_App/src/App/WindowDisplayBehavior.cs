@@ -221,6 +221,17 @@ namespace App
                                 case DeviceEventType.DBT_DEVICEARRIVAL:
                                 case DeviceEventType.DBT_DEVICEREMOVECOMPLETE:
                                 case DeviceEventType.DBT_DEVNODES_CHANGED:
+                                    if ((DeviceEventType)(uint)wParam.ToInt32() == DeviceEventType.DBT_DEVNODES_CHANGED)
+                                    {
+                                        if (GetDeviceEvent() != DeviceEvent.DBT_DEVID_DISK_CHANGE)
+                                        {
+                                            SetDeviceEvent(DeviceEvent.DBT_DEVID_DISK_CHANGE);
+                                            deviceChangedSignal.Set();
+                                        }
+
+                                        break;
+                                    }
+
                                     var broadcastDevice =
                                         Marshal.PtrToStructure(lParam, typeof(GuidNameEntry)) as
                                             GuidNameEntry?;
