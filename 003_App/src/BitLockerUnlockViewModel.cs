@@ -576,10 +576,15 @@ public sealed class BitLockerUnlockViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Returns to manual entry without stopping any running task or timer.
+    /// Returns to manual entry and stops the password timer, without stopping any running task.
     /// </summary>
     private void SwitchToManual()
     {
+        if (this._timerPwd != null)
+        {
+            this._timerPwd.Stop();
+        }
+
         this.BitlockerStatus = DecryptState.None;
         this.LockPassword = string.Empty;
         IsDecryptFailed = false;
