@@ -747,7 +747,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
          var result = CloudLogin.Login(this.CurrentUser.UserName, this.CurrentUser.Pwd);
          if (result == 1)
          {
-            this.SaveCloudUser();
+            DispatcherHelper.SyncRunOnUI(() => this.SaveCloudUser());
          }
          return result;
       }, TaskCreationOptions.LongRunning);
