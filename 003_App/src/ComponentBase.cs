@@ -136,16 +136,27 @@ public abstract partial class ComponentBase : PipeClientBase2
             string[] files = Directory.GetFiles(directory);
             if (files != null && files.Length != 0)
             {
+                string[] targets = new string[files.Length];
                 for (int i = 0; i < files.Length; i++)
                 {
                     string extension = Path.GetExtension(files[i]);
                     string newPath = Path.Combine(directory, string.Format(RuntimeGuard.dpy(2051073197), i + 1, extension));
-                    // Skips files already carrying their target name; a name clash with a later
-                    // file makes Directory.Move throw.
+                    targets[i] = newPath;
+                    // Skips files already carrying their target name; others first move to a
+                    // temporary name so no target name is still held by a later file.
                     if (files[i] != newPath)
                     {
-                        Directory.Move(files[i], newPath);
-                        files[i] = newPath;
+                        string tempPath = Path.Combine(directory, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + extension);
+                        Directory.Move(files[i], tempPath);
+                        files[i] = tempPath;
+                    }
+                }
+                for (int i = 0; i < files.Length; i++)
+                {
+                    if (files[i] != targets[i])
+                    {
+                        Directory.Move(files[i], targets[i]);
+                        files[i] = targets[i];
                     }
                 }
                 // Reports the count and the first file's new path; empty or missing directories
