@@ -298,20 +298,20 @@ public static class ContactExporter
 				// The row is added to the table first and filled afterwards. Later cells are set
 				// by name, using the same formatted column names built above.
 				dataTable.Rows.Add(dataRow);
-				dataRow[0] = displayNames[contactIndex];
-				dataRow[1] = contactBase.FirstName;
-				dataRow[2] = contactBase.MiddleName;
-				dataRow[3] = contactBase.LastName;
-				dataRow[4] = contactBase.PhoneticFirstName;
+				dataRow[0] = ContactExporter.EscapeCsvValue(displayNames[contactIndex]);
+				dataRow[1] = ContactExporter.EscapeCsvValue(contactBase.FirstName);
+				dataRow[2] = ContactExporter.EscapeCsvValue(contactBase.MiddleName);
+				dataRow[3] = ContactExporter.EscapeCsvValue(contactBase.LastName);
+				dataRow[4] = ContactExporter.EscapeCsvValue(contactBase.PhoneticFirstName);
 				dataRow[5] = string.Empty;
-				dataRow[6] = contactBase.PhoneticLastName;
-				dataRow[7] = contactBase.Prefix;
-				dataRow[8] = contactBase.Suffix;
-				dataRow[9] = contactBase.NickName;
+				dataRow[6] = ContactExporter.EscapeCsvValue(contactBase.PhoneticLastName);
+				dataRow[7] = ContactExporter.EscapeCsvValue(contactBase.Prefix);
+				dataRow[8] = ContactExporter.EscapeCsvValue(contactBase.Suffix);
+				dataRow[9] = ContactExporter.EscapeCsvValue(contactBase.NickName);
 				dataRow[10] = RuntimeGuard.dpy(2051071040);
-				dataRow[11] = contactBase.CompanyName;
-				dataRow[12] = contactBase.JobTitle;
-				dataRow[13] = contactBase.Department;
+				dataRow[11] = ContactExporter.EscapeCsvValue(contactBase.CompanyName);
+				dataRow[12] = ContactExporter.EscapeCsvValue(contactBase.JobTitle);
+				dataRow[13] = ContactExporter.EscapeCsvValue(contactBase.Department);
 				if (contactBase.Phones != null)
 				{
 					// A contact with more items than the matching entry in columnCounts asks for a
@@ -440,9 +440,10 @@ public static class ContactExporter
 						dataRow[string.Format(RuntimeGuard.dpy(2051071166), profileColumn + 1)] = ContactExporter.EscapeCsvValue(contactBase.Profiles[profileIndex].Label?.ToLowerInvariant());
 						dataRow[string.Format(RuntimeGuard.dpy(2051071114), profileColumn + 1)] = dataRow[string.Format(RuntimeGuard.dpy(2051071166), profileColumn + 1)];
 						dataRow[string.Format(RuntimeGuard.dpy(2051071073), profileColumn + 1)] = ContactExporter.EscapeCsvValue(contactBase.Profiles[profileIndex].User);
+						profileColumn++;
 					}
 				}
-				dataRow[RuntimeGuard.dpy(2051071100)] = contactBase.Notes;
+				dataRow[RuntimeGuard.dpy(2051071100)] = ContactExporter.EscapeCsvValue(contactBase.Notes);
 			}
 			// Every header and every cell is followed by a comma, so the header line and each row
 			// contain the same number of separators.
