@@ -93,6 +93,7 @@ public sealed class ConversionHost : IDisposable
     private static bool? cachedFlag;
     private static readonly string HelperPath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), RuntimeGuard.GetString(2051028030));
     private static readonly object SyncRoot = new object();
+    private static readonly object PrimaryCheckLock = new object();
     private static ConversionHost instance;
     private ManagedProcess activeRunner;
     private static ManagedProcess primaryRunner;
@@ -332,6 +333,7 @@ public sealed class ConversionHost : IDisposable
 
     public static bool RunPrimaryCheck(string path, uint timeout)
     {
+        lock (PrimaryCheckLock)
         try
         {
             // Errors while killing a previous check are ignored so that a new check can still
