@@ -6,8 +6,8 @@ using System.Runtime.InteropServices;
 /// </summary>
 [UnmanagedFunctionPointer(CallingConvention.StdCall)]
 public delegate void EraseUpdateHandler([In, MarshalAs(UnmanagedType.IDispatch)] object sender,
-    [In, MarshalAs(UnmanagedType.IDispatch)] int elapsedTime,
-    [In, MarshalAs(UnmanagedType.IDispatch)] int estimatedTotalSeconds);
+    [In] int elapsedTime,
+    [In] int estimatedTotalSeconds);
 
 /// <summary>
 /// This mirrors DDiscFormat2DataEvents.Update, so both parameters arrive as IDispatch objects.
