@@ -16,8 +16,7 @@ internal sealed class DiscEventSink : IDataEvents, IDisposable
     {
         lock (_lockerSyncMain)
         {
-            // The connection point is static, so only the first instance looks it up and later
-            // instances share it, whatever object is passed to them.
+            // Each instance looks up its own connection point on the object passed to it.
             if (_connectionPoint == null)
             {
                 _cookieHashtable = new Hashtable();
@@ -87,8 +86,7 @@ internal sealed class DiscEventSink : IDataEvents, IDisposable
                     _connectionPoint.Unadvise(orderEvent.GetStatus());
                 }
                 _cookieHashtable.Clear();
-                // The released connection point stays in the static field, so instances created
-                // afterwards reuse a released object.
+                // Releases this instance's own connection point.
                 Marshal.ReleaseComObject(_connectionPoint);
             }
         }
@@ -99,6 +97,6 @@ internal sealed class DiscEventSink : IDataEvents, IDisposable
     }
 
     private readonly object _lockerSyncMain = new object();
-    private static IConnectionPoint _connectionPoint = null;
+    private IConnectionPoint _connectionPoint = null;
     private Hashtable _cookieHashtable;
 }
