@@ -107,7 +107,7 @@ public sealed class DiskPartitionProbe : PipeClientBase2
     {
         if (selectedPartition.ScanPartitionType == DiskPartitionType.Folder)
         {
-            return File.Exists(selectedPartition.DeviceId);
+            return Directory.Exists(selectedPartition.DeviceId);
         }
 
         var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
