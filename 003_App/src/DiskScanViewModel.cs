@@ -1018,8 +1018,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             if (history.ScanPartitionType == DiskPartitionType.Disk || history.ScanPartitionType == DiskPartitionType.SDCard)
             {
                 // Physical-disk and SD-card histories expand to every partition of the disk. A
-                // null disk throws into the silent catch, and StartScan then runs on the previous
-                // selection.
+                // null disk throws into the catch, which logs it and returns without scanning.
                 _selDiskPar = DiskScanner.Instance.FindDiskByIndex(history.Partition.DiskIndex).Children.ToList();
             }
             else if (history.ScanPartitionType == DiskPartitionType.ReycleBin)
@@ -1074,11 +1073,12 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                 });
             ProcessHelper.LogInfo(RuntimeGuard.GetString(2051063296));
         }
-        catch
+        catch (Exception ex)
         {
+            ProcessHelper.LogError(ex);
+            return;
         }
-        // Runs even when the block above failed silently, so StartScan may receive partitions only
-        // partly configured.
+        // Runs only when the block above completed.
         StartScan(_selDiskPar, history.ScanTime);
     }
 
