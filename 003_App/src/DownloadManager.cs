@@ -338,6 +338,8 @@ public sealed partial class DownloadManager : StaDispatcher
                 }
                 catch (Exception e)
                 {
+                    ProcessHelper.LogError(e);
+                    System.Threading.Thread.Sleep(100);
                 }
             }
         }
