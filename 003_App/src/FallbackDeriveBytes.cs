@@ -61,7 +61,10 @@ internal sealed class FallbackDeriveBytes : DeriveBytes
         {
             // The new deriver starts from zero, so its bytes do not continue any stream produced
             // earlier by this instance.
-            inner = new HmacKeyDeriver(password, salt, iterations);
+            if (!(inner is HmacKeyDeriver))
+            {
+                inner = new HmacKeyDeriver(password, salt, iterations);
+            }
             bytes = inner.GetBytes(cb);
         }
 
