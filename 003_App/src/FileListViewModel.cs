@@ -901,8 +901,14 @@ public class FileListViewModel : ViewModelBase2
             if (DiskScanner.Instance.TryFindScanPartition(diskFile.MountPoint, out dp))
             {
                 IsQuerying = true;
-                isRight = await Task.Factory.StartNew(() => DiskScanner.Instance.EnsurePartitionReady(dp), TaskCreationOptions.PreferFairness);
-                IsQuerying = false;
+                try
+                {
+                    isRight = await Task.Factory.StartNew(() => DiskScanner.Instance.EnsurePartitionReady(dp), TaskCreationOptions.PreferFairness);
+                }
+                finally
+                {
+                    IsQuerying = false;
+                }
             }
 
             if (isRight)
