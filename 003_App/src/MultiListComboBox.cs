@@ -158,6 +158,7 @@ public sealed class MultiListComboBox : ComboBox {
 		// Recounts directly, since SelectionChanged is not wired for list boxes that are not
 		// loaded.
 		OnListBoxSelectionChanged(null, null);
+		RaiseEvent(new RoutedEventArgs(SelectAllEvent));
 	}
 	private void OnUnselectAllExecuted(object sender, ExecutedRoutedEventArgs e) {
 		artistListBox?.UnselectAll();
