@@ -375,8 +375,8 @@ public sealed partial class NasScanClient : PipeClientBase2
             _scanedFileList.AddRange(uuids);
             ProcessHelper.LogInfo(RuntimeGuard.dpy(2051074282));
 
-            // The events and the reader thread are created once and reused by later scans until
-            // Dispose clears the handles.
+            // The events are created once and reused by later scans until Dispose clears the
+            // handles; a reader thread is started whenever none is running.
             if (_beginHandleValue == IntPtr.Zero)
             {
                 _beginHandleValue = NativeMethods2.fya(EventAllAccess, 0, RuntimeGuard.dpy(2051074242) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
@@ -389,13 +389,19 @@ public sealed partial class NasScanClient : PipeClientBase2
                     _scanStatusChangedAction?.Invoke(TaskState.Stop, (int)ErrorCode.ERROR_START_SERVER);
                     return;
                 }
+            }
 
-                _cancellationTokenSource = new CancellationTokenSource();
-                Task.Factory.StartNew(() =>
+            lock (_scanedListLock)
+            {
+                if (_cancellationTokenSource == null || _cancellationTokenSource.IsCancellationRequested)
                 {
-                    // 读取文件线程指令
-                    ReadMessageFunc();
-                }, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                    _cancellationTokenSource = new CancellationTokenSource();
+                    Task.Factory.StartNew(() =>
+                    {
+                        // 读取文件线程指令
+                        ReadMessageFunc();
+                    }, _cancellationTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+                }
             }
 
             // Every user-started scan begins with pass type 0; ScanProcessNotify switches it to 3
@@ -494,9 +500,10 @@ public sealed partial class NasScanClient : PipeClientBase2
     [SuppressUnmanagedCodeSecurity]
     private void ReadMessageFunc()
     {
+        var cts = _cancellationTokenSource;
         try
         {
-            while (!_cancellationTokenSource.IsCancellationRequested)
+            while (!cts.IsCancellationRequested)
             {
                 try
                 {
@@ -593,9 +600,9 @@ public sealed partial class NasScanClient : PipeClientBase2
                 // disposed while Dispose is calling Cancel on it.
                 lock (_scanedListLock)
                 {
-                    if (_cancellationTokenSource != null)
+                    cts.Dispose();
+                    if (_cancellationTokenSource == cts)
                     {
-                        _cancellationTokenSource.Dispose();
                         _cancellationTokenSource = null;
                     }
                 }
