@@ -53,7 +53,11 @@ public static class NetworkHelper {
    public static bool MatchesPrimaryPattern(this String input) {
       // The scheme is optional, so a bare host such as a dotted name with a two-letter or longer
       // ending matches; a null input throws.
-      return System.Text.RegularExpressions.Regex.IsMatch(input, @"^((http|ftp|https)://)?((([-_A-Za-z0-9]{1,}\.){1,}[A-Za-z]{2,})|(([\w-]+\.)+([a-z,A-Z][a-z,A-Z]+)))+((/{0,1})|([/#].+))$");
+      try {
+         return System.Text.RegularExpressions.Regex.IsMatch(input, @"^((http|ftp|https)://)?((([-_A-Za-z0-9]{1,}\.){1,}[A-Za-z]{2,})|(([\w-]+\.)+([a-z,A-Z][a-z,A-Z]+)))+((/{0,1})|([/#].+))$", RegexOptions.None, TimeSpan.FromSeconds(1));
+      } catch (RegexMatchTimeoutException) {
+         return false;
+      }
    }
 
    /// <summary>
@@ -64,6 +68,10 @@ public static class NetworkHelper {
    public static bool MatchesSecondaryPattern(this String input) {
       // Looser than the primary pattern: a port, a path and query characters may follow, and the
       // host part may be absent.
-      return System.Text.RegularExpressions.Regex.IsMatch(input, @"^((http|ftp|https)://)?((([-_A-Za-z0-9]{1,}\.){1,}[A-Za-z]{2,})|(([\w-]+\.)+([a-z,A-Z][a-z,A-Z]+)))*((:\d{1,})*[/\w \.-]*)*((\w|=|\?|&)*)((:\d{1,})*[/\w \.-]*)*$");
+      try {
+         return System.Text.RegularExpressions.Regex.IsMatch(input, @"^((http|ftp|https)://)?((([-_A-Za-z0-9]{1,}\.){1,}[A-Za-z]{2,})|(([\w-]+\.)+([a-z,A-Z][a-z,A-Z]+)))*((:\d{1,})*[/\w \.-]*)*((\w|=|\?|&)*)((:\d{1,})*[/\w \.-]*)*$", RegexOptions.None, TimeSpan.FromSeconds(1));
+      } catch (RegexMatchTimeoutException) {
+         return false;
+      }
    }
 }
