@@ -228,7 +228,7 @@ public static partial class ProcessHelper
 			}
 			// Matching by name alone is not enough: another process with the same name could be
 			// running, so the stored process id must be among them.
-			Process[] processes = Process.GetProcessesByName(reportLogName);
+			Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(globalExePath));
 			if (processes != null && processes.Length != 0)
 			{
 				Process[] array = processes;
@@ -486,7 +486,7 @@ public static partial class ProcessHelper
 						FileName = aiScanExePath,
 						WorkingDirectory = Path.GetDirectoryName(aiScanExePath),
 						CreateNoWindow = true,
-						Arguments = "-f \".\\$AIScanInput\\input.json\""
+						Arguments = "-f \"" + text3 + "\""
 					}, CreationFlags.NormalPriorityClass))
 					{
 						// The memory limit is applied only when a process id is available;
