@@ -211,8 +211,9 @@ public sealed partial class ScanHistoryStore
 			{
 				return;
 			}
-			string text = DateTime.Now.ToString("yyyy-MM-dd") ?? "";
-			// One archive per source type, source and day, as the record's key names them.
+			string text = DateTime.Now.ToString("yyyy-MM-dd") + (isEnhancedScanFlow ? "-deep" : "");
+			// One archive per source type, source and day, as the record's key names them; a deep
+			// pass gets its own, so it keeps the normal archive of the same day.
 			zipFileName = Path.Combine(backupFolder, string.Format("{0}_{1}_{2}.temp", (byte)diskPartition.ScanPartitionType, zipUserName, text));
 			// ReadWrite sharing lets other readers open the archive while it is being written.
 			zipFileStream = new FileStream(zipFileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
