@@ -379,13 +379,16 @@ public sealed class ScanPipeClient2 : PipeClientBase2
                     {
                         // Both events are signalled even when parsing fails, so the helper is
                         // never left waiting for this side to free the buffer.
-                        if (this.m_SendProgressFileMapping != IntPtr.Zero)
+                        lock (this.m_SyncForCancellationTokenSource)
                         {
-                            NativeMethods2.ResetEvent(this.m_SendProgressFileMapping);
-                        }
-                        if (this.m_SendProgressMutex != IntPtr.Zero)
-                        {
-                            NativeMethods2.SetEvent(this.m_SendProgressMutex);
+                            if (this.m_SendProgressFileMapping != IntPtr.Zero)
+                            {
+                                NativeMethods2.ResetEvent(this.m_SendProgressFileMapping);
+                            }
+                            if (this.m_SendProgressMutex != IntPtr.Zero)
+                            {
+                                NativeMethods2.SetEvent(this.m_SendProgressMutex);
+                            }
                         }
                     }
                     catch
@@ -481,16 +484,21 @@ public sealed class ScanPipeClient2 : PipeClientBase2
             base.Dispose();
             this.m_ScanReadStream?.Dispose();
             this.m_ScanMemoryMap?.Dispose();
-            if (this.m_SendProgressMutex != IntPtr.Zero)
+            lock (this.m_SyncForCancellationTokenSource)
             {
-                NativeMethods2.CloseHandle(this.m_SendProgressMutex);
-            }
-            if (this.m_SendProgressFileMapping != IntPtr.Zero)
-            {
-                // The event is signalled before its handle is closed so that a reader blocked on
-                // it wakes up and sees the cleared fields.
-                NativeMethods2.SetEvent(this.m_SendProgressFileMapping);
-                NativeMethods2.CloseHandle(this.m_SendProgressFileMapping);
+                if (this.m_SendProgressMutex != IntPtr.Zero)
+                {
+                    NativeMethods2.CloseHandle(this.m_SendProgressMutex);
+                    this.m_SendProgressMutex = IntPtr.Zero;
+                }
+                if (this.m_SendProgressFileMapping != IntPtr.Zero)
+                {
+                    // The event is signalled before its handle is closed so that a reader blocked on
+                    // it wakes up and sees the cleared fields.
+                    NativeMethods2.SetEvent(this.m_SendProgressFileMapping);
+                    NativeMethods2.CloseHandle(this.m_SendProgressFileMapping);
+                    this.m_SendProgressFileMapping = IntPtr.Zero;
+                }
             }
         }
         catch { }
