@@ -88,14 +88,25 @@ public sealed class ScanViewModel : ViewModelBase
                 // and the updater call happen on the UI thread.
                 taskscan.ConfigureAwait(true).GetAwaiter().OnCompleted(() =>
                 {
-                    //FhConfigs集合重新赋值，相应刷新的界面自动刷新
-                    this.FhConfigs = taskscan.Result;
+                    try
+                    {
+                        if (taskscan.IsFaulted)
+                            return;
 
-                    // Takes the first entry whose Name matches Defines.NAME_SOFTWARE and passes
-                    // its download URLs and size to the updater.
-                    var list = taskscan.Result.FirstOrDefault(fh => fh.Name == Defines.NAME_SOFTWARE);
+                        //FhConfigs集合重新赋值，相应刷新的界面自动刷新
+                        this.FhConfigs = taskscan.Result;
 
-                    LifecycleHost.Instance.AppMgr_Updater_Execute(list.DownloadUrls, list.Size);
+                        // Takes the first entry whose Name matches Defines.NAME_SOFTWARE and passes
+                        // its download URLs and size to the updater.
+                        var list = taskscan.Result.FirstOrDefault(fh => fh.Name == Defines.NAME_SOFTWARE);
+
+                        if (list != null)
+                            LifecycleHost.Instance.AppMgr_Updater_Execute(list.DownloadUrls, list.Size);
+                    }
+                    finally
+                    {
+                        IsRefreshing = false;
+                    }
                 });
             });
         }
