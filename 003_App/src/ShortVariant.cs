@@ -90,9 +90,8 @@ internal sealed class ShortVariant : CopyableBase
         switch (source.GetKind())
         {
             case ValueKind.Convertible:
-                // This goes through Convert.ToByte, so only 0 to 255 are accepted here and larger
-                // values throw, even though a short could hold them.
-                SetShort(Convert.ToByte(((ConvertibleValue)source).GetValue()));
+                // This goes through Convert.ToInt16, so values outside -32768 to 32767 throw.
+                SetShort(Convert.ToInt16(((ConvertibleValue)source).GetValue()));
                 break;
             case ValueKind.Byte:
                 SetShort(((ByteValueBox)source).GetValue());
