@@ -97,7 +97,7 @@ public sealed class SystemHelper {
       int exitCode = -1;
       try {
          string langName = TS.Language.LanguageService.Instance.RegLanName;
-         args = @"/ctl RAINPRESENTER ""{" + pName + @"}""" + @" /lan """ + langName;
+         args = @"/ctl RAINPRESENTER ""{" + pName + @"}""" + @" /lan """ + langName + @"""";
          if (!String.IsNullOrEmpty(path)) {
             // The status file lives in the shared temp folder, named from the path argument.
             string dlgStatusXMLFile = Path.Combine(SystemHelper.GetTempFolder(), @"DLGS" + path + ".xml");
