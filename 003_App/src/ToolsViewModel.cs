@@ -274,6 +274,10 @@ public sealed partial class ToolsViewModel : ViewModelBase
         catch (Exception ex)
         {
             ProcessHelper.LogError(ex);
+            if (toolDetail.Status == ToolStatus.Locked)
+            {
+                toolDetail.Status = ToolStatus.DownloadFailed;
+            }
             // The client is non-null only if an exception came after it was created. The job's
             // failure is then reported and the client is removed from the dictionary and disposed.
             if (client != null)
