@@ -50,6 +50,7 @@ namespace ValbeRia.Behaviors
         private bool isArrowKeyNavigation;
         private List<object> buttonClickSelection;
         private object pendingClickItem;
+        private object dragStartSelectedItem;
 
         protected override void OnAttached()
         {
@@ -339,6 +340,7 @@ namespace ValbeRia.Behaviors
             
             // Clearing the selection at drag start would otherwise raise SelectionChanged and be
             // reported as a keyboard or button change.
+            dragStartSelectedItem = AssociatedObject.SelectedItem;
             suppressSelectionChanged = true;
             try
             {
@@ -418,7 +420,12 @@ namespace ValbeRia.Behaviors
                     // entry enumerates last.
                     SyncSelection(SelectionOperation.Set, items, items, selectedItem: items.LastOrDefault());
                 }
+                else if (AssociatedObject != null)
+                {
+                    SyncSelectionToItems(new List<object> { dragStartSelectedItem });
+                }
             }
+            dragStartSelectedItem = null;
 
             dragStartPoint = new Point();
             currentPoint = new Point();
@@ -435,7 +442,7 @@ namespace ValbeRia.Behaviors
             if (!isDragging || scrollViewer == null) return;
 
             double mouseY = currentPoint.Y;
-            double viewportH = scrollViewer.ViewportHeight;
+            double viewportH = scrollViewer.ActualHeight;
             double scrollDelta = 0;
 
             // Within 24 of the top or bottom edge, the list scrolls by the depth into that band,
