@@ -132,6 +132,7 @@ namespace ValbeRia.Behaviors
                 {
                     item.MouseEnter -= new MouseEventHandler(element_MouseEnter);
                     item.Unloaded -= new RoutedEventHandler(element_Unloaded);
+                    item.Loaded -= new RoutedEventHandler(element_Loaded);
                 }
                 eventList.Clear();
             }
@@ -246,8 +247,7 @@ namespace ValbeRia.Behaviors
         /// <param name="e"></param>
         static void IsEnableMouseOverChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            // Any change of IsEnableMouseOver, including to false, hooks the element; the new
-            // value is not read.
+            // Setting IsEnableMouseOver to true hooks the element; setting it to false unhooks it.
             FrameworkElement element = null;
             //设计时不激活事件
             try
@@ -271,9 +271,17 @@ namespace ValbeRia.Behaviors
                 // many times.
                 element.MouseEnter -= new MouseEventHandler(element_MouseEnter);
                 element.Unloaded -= new RoutedEventHandler(element_Unloaded);
+                element.Loaded -= new RoutedEventHandler(element_Loaded);
+
+                if (!(bool)e.NewValue)
+                {
+                    eventList.Remove(element);
+                    return;
+                }
 
                 element.MouseEnter += new MouseEventHandler(element_MouseEnter);
                 element.Unloaded += new RoutedEventHandler(element_Unloaded);
+                element.Loaded += new RoutedEventHandler(element_Loaded);
             }
             catch
             {
@@ -294,11 +302,35 @@ namespace ValbeRia.Behaviors
                 if (element == null) return;
 
                 // Unhooking on unload lets a removed element be released; if it loads again it
-                // stays unhooked until IsEnableMouseOver changes once more.
+                // is hooked again by element_Loaded.
                 element.MouseEnter -= new MouseEventHandler(element_MouseEnter);
                 element.Unloaded -= new RoutedEventHandler(element_Unloaded);
 
                 eventList.Remove(element);
+            }
+            catch
+            {
+                //处于设计器时不需要做处理
+            }
+        }
+
+        private static void element_Loaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                FrameworkElement element = sender as FrameworkElement;
+                if (element == null || !GetIsEnableMouseOver(element)) return;
+
+                if (!eventList.Contains(element))
+                {
+                    eventList.Add(element);
+                }
+
+                element.MouseEnter -= new MouseEventHandler(element_MouseEnter);
+                element.Unloaded -= new RoutedEventHandler(element_Unloaded);
+
+                element.MouseEnter += new MouseEventHandler(element_MouseEnter);
+                element.Unloaded += new RoutedEventHandler(element_Unloaded);
             }
             catch
             {
