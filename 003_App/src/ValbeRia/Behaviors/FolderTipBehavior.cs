@@ -116,9 +116,11 @@ namespace ValbeRia.Behaviors
                         if (element == null) return;
 
                         // Remove-then-add keeps one pair of handlers per element. Setting the
-                        // value to false still hooks them, since the new value is not read.
+                        // value to false only removes them and closes a tip shown now.
                         element.MouseEnter -= new MouseEventHandler(element_MouseEnter);
                         element.MouseLeave -= new MouseEventHandler(element_MouseLeave);
+
+                        if (!(bool)e.NewValue) { element_MouseLeave(element, null); return; }
 
                         element.MouseEnter += new MouseEventHandler(element_MouseEnter);
                         element.MouseLeave += new MouseEventHandler(element_MouseLeave);
