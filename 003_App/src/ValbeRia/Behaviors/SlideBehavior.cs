@@ -142,12 +142,12 @@ namespace ValbeRia.Behaviors
             // The storyboard is created only once, and it is kept if Initialize runs again.
             if (_storyboard == null)
             {
-                // With FillBehavior.Stop, every animated property returns to its own value once
-                // the storyboard ends. Translate, opacity and visibility are not held at their
-                // final key frame values.
+                // With FillBehavior.HoldEnd, every animated property keeps its final key frame
+                // value once the storyboard ends. Translate, opacity and visibility are held
+                // until the storyboard is stopped.
                 _storyboard = new Storyboard
                 {
-                    FillBehavior = FillBehavior.Stop
+                    FillBehavior = FillBehavior.HoldEnd
                 };
             }
 
@@ -329,7 +329,10 @@ namespace ValbeRia.Behaviors
         private void Animation()
         {
             // The running storyboard is stopped before its animations are retargeted. This way, a
-            // transition that is still playing ends before the next one starts.
+            // transition that is still playing ends before the next one starts. Stop drops the
+            // held values, so the last transition's end visibility is kept as the items' own first.
+            (Storyboard.GetTarget(_oldHideAnimation) as UIElement)?.SetCurrentValue(UIElement.VisibilityProperty, Visibility.Collapsed);
+            (Storyboard.GetTarget(_newShowAnimation) as UIElement)?.SetCurrentValue(UIElement.VisibilityProperty, Visibility.Visible);
             _storyboard.Stop();
 
             if (OldItem == null || NewItem == null || OldItem.Uid == null || NewItem.Uid == null)
