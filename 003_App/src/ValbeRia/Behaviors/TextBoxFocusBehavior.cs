@@ -166,8 +166,8 @@ namespace ValbeRia.Behaviors
         }
 
         /// <summary>
-        /// Runs on attach, detach and the text box's Unloaded event, so after Unloaded no handler
-        /// stays hooked and IsClick stops updating until the behavior is attached again.
+        /// Runs on attach, detach and the text box's Unloaded event, so after Unloaded only Loaded
+        /// stays hooked and IsClick stops updating until the text box loads again.
         /// </summary>
         private void Setsource(object s, RoutedEventArgs e)
         {
@@ -192,6 +192,8 @@ namespace ValbeRia.Behaviors
                         mainWindow.PreviewTouchDown -= Setsource;
                     }
                 }
+                if (e != null)
+                    base.AssociatedObject.Loaded += AssociatedObject_Loaded;
             }
             catch (Exception)
             { }
@@ -286,6 +288,7 @@ namespace ValbeRia.Behaviors
         /// </summary>
         private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
         {
+            OnAttached();
             _isUnload = true;
             Trytofocus();
         }
