@@ -248,6 +248,7 @@ namespace ValbeRia.Behaviors
         private bool _isScaleBorder = false;
         private TranslateTransform _translateTransform;
         private Point _startPoint;
+        private Window _keyWindow;
 
         /// <summary>
         /// OnAttached 方法
@@ -296,6 +297,7 @@ namespace ValbeRia.Behaviors
                 // PreviewKeyDown on the window catches the shortcuts before any focused child
                 // control can handle them.
                 win.PreviewKeyDown += OnWindow_PreviewKeyDown;
+                _keyWindow = win;
             }
         }
 
@@ -311,10 +313,11 @@ namespace ValbeRia.Behaviors
                 parent.MouseLeave -= AssociatedObject_MouseLeave;
             }
 
-            Window win = Window.GetWindow(AssociatedObject);
+            Window win = _keyWindow;
             if (win != null)
             {
                 win.PreviewKeyDown -= OnWindow_PreviewKeyDown;
+                _keyWindow = null;
             }
         }
 
