@@ -148,6 +148,6 @@ namespace ValbeRia.Helper
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(0x200)]
-        void Update([In][MarshalAs(UnmanagedType.IDispatch)] object sender, [In][MarshalAs(UnmanagedType.IDispatch)] int elapsedTime, [In][MarshalAs(UnmanagedType.IDispatch)] int estimatedTotalSeconds);
+        void Update([In][MarshalAs(UnmanagedType.IDispatch)] object sender, [In] int elapsedTime, [In] int estimatedTotalSeconds);
     }
 }
