@@ -663,9 +663,14 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     [SuppressUnmanagedCodeSecurity]
     private void MessageLoop()
     {
+        CancellationTokenSource ownCancellation;
+        lock (this.loopLock)
+        {
+            ownCancellation = this.loopCancellation;
+        }
         try
         {
-            while (!this.loopCancellation.IsCancellationRequested)
+            while (ownCancellation != null && !ownCancellation.IsCancellationRequested)
             {
                 try
                 {
@@ -676,7 +681,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     {
                         break;
                     }
-                    bool flag2 = this.mappedFile == null || this.mappedView == null || this.dataReadyEvent == IntPtr.Zero;
+                    bool flag2 = this.mappedFile == null || this.mappedView == null || this.dataReadyEvent == IntPtr.Zero || ownCancellation.IsCancellationRequested;
                     if (flag2)
                     {
                         break;
@@ -890,11 +895,14 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             {
                 lock (this.loopLock)
                 {
-                    bool flag14 = this.loopCancellation != null;
+                    bool flag14 = ownCancellation != null;
                     if (flag14)
                     {
-                        this.loopCancellation.Dispose();
-                        this.loopCancellation = null;
+                        ownCancellation.Dispose();
+                        if (this.loopCancellation == ownCancellation)
+                        {
+                            this.loopCancellation = null;
+                        }
                     }
                 }
             }
