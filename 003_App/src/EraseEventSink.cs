@@ -35,7 +35,7 @@ public sealed class EraseEventSink : DDiscFormat2EraseEvents {
 	/// Passes each progress event on to the callback as it is; the percent field is not updated
 	/// here.
 	/// </summary>
-	public void Update([In] [MarshalAs(UnmanagedType.IDispatch)] object sender, [In] [MarshalAs(UnmanagedType.IDispatch)] int elapsedSeconds, [In] [MarshalAs(UnmanagedType.IDispatch)] int estimatedTotalSeconds) {
+	public void Update([In] [MarshalAs(UnmanagedType.IDispatch)] object sender, [In] int elapsedSeconds, [In] int estimatedTotalSeconds) {
 		updateHandler(sender, elapsedSeconds, estimatedTotalSeconds);
 	}
 
