@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using SytaRel;
 using SytaRel.Helper;
@@ -80,6 +82,42 @@ namespace App.Tests
         {
             Assert.Equal(-99, ScanPipeClient.GetInstance().RunScanWithTimeout());
             Assert.False(DiskScanner.Instance.IsScaning);
+        }
+
+        /// <summary>
+        /// The backup page's refresh, on a list without this software's entry: it ends, so a
+        /// later refresh runs, and nothing is thrown on the UI thread.
+        /// </summary>
+        [Fact]
+        public void BackupRefreshEndsWithoutTheSoftwaresEntry()
+        {
+            SynchronizationContext old = SynchronizationContext.Current;
+            var ui = new CatchingContext();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                var vm = new ScanViewModel();
+                vm.ExecuteRefresh.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => !vm.IsRefreshing, 5000));
+                Assert.Null(ui.Thrown);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(old);
+            }
+        }
+
+        /// <summary>
+        /// Runs posted work at once and keeps what it throws, as the UI thread would meet it.
+        /// </summary>
+        private sealed class CatchingContext : SynchronizationContext
+        {
+            public Exception Thrown;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { d(state); } catch (Exception ex) { Thrown = ex; }
+            }
         }
     }
 }
