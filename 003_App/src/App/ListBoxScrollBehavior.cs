@@ -27,13 +27,18 @@ public sealed partial class ListBoxScrollBehavior : Behavior<ListBox>
 
 	private void iez(object sender, RoutedEventArgs e)
 	{
+		// Hooks again after an unload; removing first keeps each handler once.
+		OnDetaching();
+		OnAttached();
 		scrollViewer = base.AssociatedObject.FindVisualDescendant<ScrollViewer>();
 	}
 
 	private void OnUnloaded(object sender, RoutedEventArgs e)
 	{
-		// Detaches on unload, so handlers do not keep the list alive after it leaves the tree.
+		// Detaches on unload, so handlers do not keep the list alive after it leaves the tree;
+		// Loaded attaches them again when the list comes back.
 		OnDetaching();
+		base.AssociatedObject.Loaded += iez;
 	}
 
 	private void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
