@@ -150,11 +150,8 @@ namespace ValbeRia.Behaviors
             {
                 if (sender is not Control ele)
                     return;
-                // Unloaded removes every handler, including double-click; a row loaded again keeps
-                // no handlers unless the attached properties change again.
-                ele.Loaded -= OnLoaded;
-                ele.Unloaded -= OnUnloaded;
-                ele.MouseDoubleClick -= OnMouseDoubleClick;
+                // The handlers stay hooked, so a row loaded again reports itself visible and keeps
+                // its double-click.
                 if (GetTag(ele) is SytaRel.Models.DiskBaseWrapper dbw)
                 {
                     // Uses the item saved in Tag, not the current DataContext, so the item that
