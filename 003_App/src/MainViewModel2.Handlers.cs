@@ -15,7 +15,7 @@ public sealed partial class MainViewModel2
 	/// The system partition holds the program's temporary files: they are deleted without being
 	/// overwritten there, so freed space the user may still recover stays as it is.
 	/// </summary>
-	private static bool doq(DiskPartition partition)
+	private static bool IsSystemPartition(DiskPartition partition)
 	{
 		return partition.IsSystemPartition;
 	}
@@ -23,12 +23,12 @@ public sealed partial class MainViewModel2
 	/// <summary>
 	/// Reads the disks again after a device change; false when they can't be read.
 	/// </summary>
-	private bool dor()
+	private bool ReloadDisks()
 	{
 		return DiskScanner.Instance.LoadDisks();
 	}
 
-	private void jxw()
+	private void ReloadDisksOrShowRaidFail()
 	{
 		if (!DiskScanner.Instance.LoadDisks())
 		{
@@ -39,7 +39,7 @@ public sealed partial class MainViewModel2
 	/// <summary>
 	/// The start-up load: the disk list.
 	/// </summary>
-	private bool jxt()
+	private bool LoadStartupDisks()
 	{
 		return DiskScanner.Instance.LoadDisks();
 	}
@@ -49,46 +49,46 @@ public sealed partial class MainViewModel2
 		Buy(null);
 	}
 
-	private sealed partial class LanguageRefreshContext
+	private sealed partial class MessageHandlerContext
 	{
-		internal void dma(TaskEvent eventKind) => owner.ShowTopTips(eventKind);
-		internal void dma(HelpTopic topic) => owner.SetTips(null, topic);
-		internal void dma(ProgressKind kind) => owner.SetSecondTips(null, kind);
-		internal void dma(DeviceEvent eventKind) => owner.OnDeviceChanged(eventKind);
+		internal void ShowTopTips(TaskEvent eventKind) => owner.ShowTopTips(eventKind);
+		internal void SetTipsType(HelpTopic topic) => owner.SetTips(null, topic);
+		internal void SetSecondTipsType(ProgressKind kind) => owner.SetSecondTips(null, kind);
+		internal void OnDeviceChanged(DeviceEvent eventKind) => owner.OnDeviceChanged(eventKind);
 
-		internal void dma(ScanGuideKind kind)
+		internal void SetGuideTipsType(ScanGuideKind kind)
 		{
 			owner.GuideTipsObject = null;
 			owner.GuideTipsType = kind;
 		}
 
-		internal void dma(bool enable) => owner.EnableMain = enable;
-		internal void dmb(bool enable) => owner.EnableHistory = enable;
-		internal void dmc(bool cover) => owner.IsCoverMenu = cover;
-		internal void dmd(bool refresh) => owner.DisplayRaidGuide();
-		internal void dme(bool isExpired) => owner.ResetICloud(isExpired);
+		internal void SetEnableMain(bool enable) => owner.EnableMain = enable;
+		internal void SetEnableHistory(bool enable) => owner.EnableHistory = enable;
+		internal void SetCoverMenu(bool cover) => owner.IsCoverMenu = cover;
+		internal void DisplayRaidGuide(bool refresh) => owner.DisplayRaidGuide();
+		internal void ResetICloud(bool isExpired) => owner.ResetICloud(isExpired);
 
-		internal void dma(ViewAction action) => owner.CancelTips();
-		internal void dmb(ViewAction action) => owner.CancelSecondTips();
-		internal void dmc(ViewAction action) => owner.CancelTopTips();
-		internal void dmd(ViewAction action) => owner.CancelGuideTips();
-		internal void dme(ViewAction action) => owner.ShowGuide(isArrival: false, reportDisk: false);
-		internal void dmf(ViewAction action) => owner.DisplayRaidGuide();
+		internal void CancelTips(ViewAction action) => owner.CancelTips();
+		internal void CancelSecondTips(ViewAction action) => owner.CancelSecondTips();
+		internal void CancelTopTips(ViewAction action) => owner.CancelTopTips();
+		internal void CancelGuideTips(ViewAction action) => owner.CancelGuideTips();
+		internal void RefreshPartGuide(ViewAction action) => owner.ShowGuide(isArrival: false, reportDisk: false);
+		internal void DisplayRaidGuide(ViewAction action) => owner.DisplayRaidGuide();
 
-		internal void dma(object tip) => owner.SetTips(tip, HelpTopic.ScanFileType);
-		internal void dmb(object tip) => owner.SetTips(tip, HelpTopic.ScanBackup);
-		internal void dmc(object tip) => owner.SetTips(tip, HelpTopic.SelectMirror);
-		internal void dmd(object tip) => owner.SetTips(tip, HelpTopic.OpenBitLock);
-		internal void dme(object tip) => owner.SetTips(tip, HelpTopic.OpenLastScan);
-		internal void dmf(object tip) => owner.SetTips(tip, HelpTopic.PreviewRepairFile);
-		internal void dmg(object tip) => owner.SetTips(tip, HelpTopic.AdvancedRepair);
-		internal void dmh(object tip) => owner.SetTips(tip, HelpTopic.CloudLogin);
-		internal void dmi(object tip) => owner.SetTips(tip, HelpTopic.ICloudCode);
-		internal void dmj(object tip) => owner.SetSecondTips(tip, ProgressKind.RepairProgress);
-		internal void dmk(object tip) => owner.SetSecondTips(tip, ProgressKind.HistoryProgress);
-		internal void dml(object tip) => owner.SetSecondTips(tip, ProgressKind.DiscountCodeExit);
-		internal void dmm(object tip) => owner.SetSecondTips(tip, ProgressKind.FreeBuy);
-		internal void dmn(object tip) => owner.SetTopTips(tip, TaskEvent.ScanComplete);
+		internal void ShowScanFileTypeTip(object tip) => owner.SetTips(tip, HelpTopic.ScanFileType);
+		internal void ShowScanBackupTip(object tip) => owner.SetTips(tip, HelpTopic.ScanBackup);
+		internal void ShowSelectMirrorTip(object tip) => owner.SetTips(tip, HelpTopic.SelectMirror);
+		internal void ShowOpenBitLockTip(object tip) => owner.SetTips(tip, HelpTopic.OpenBitLock);
+		internal void ShowOpenLastScanTip(object tip) => owner.SetTips(tip, HelpTopic.OpenLastScan);
+		internal void ShowPreviewRepairFileTip(object tip) => owner.SetTips(tip, HelpTopic.PreviewRepairFile);
+		internal void ShowAdvancedRepairTip(object tip) => owner.SetTips(tip, HelpTopic.AdvancedRepair);
+		internal void ShowCloudLoginTip(object tip) => owner.SetTips(tip, HelpTopic.CloudLogin);
+		internal void ShowICloudCodeTip(object tip) => owner.SetTips(tip, HelpTopic.ICloudCode);
+		internal void ShowRepairProgress(object tip) => owner.SetSecondTips(tip, ProgressKind.RepairProgress);
+		internal void ShowHistoryProgress(object tip) => owner.SetSecondTips(tip, ProgressKind.HistoryProgress);
+		internal void ShowDiscountCodeExitTip(object tip) => owner.SetSecondTips(tip, ProgressKind.DiscountCodeExit);
+		internal void ShowFreeBuyTip(object tip) => owner.SetSecondTips(tip, ProgressKind.FreeBuy);
+		internal void ShowScanCompleteTip(object tip) => owner.SetTopTips(tip, TaskEvent.ScanComplete);
 
 		/// <summary>
 		/// Whether the licence is in place, read off the UI thread after start-up.
@@ -112,7 +112,7 @@ public sealed partial class MainViewModel2
 
 	private sealed partial class TopTipsContext
 	{
-		internal void dmw() => owner.SetTopTips(null, eventKind);
+		internal void ShowTopTips() => owner.SetTopTips(null, eventKind);
 	}
 
 	private sealed partial class ConnectionStateTracker
@@ -121,7 +121,7 @@ public sealed partial class MainViewModel2
 		/// After a removal (isConnected) or an arrival the disks are read again: the scanned
 		/// partition's disk being there or not tells whether the device is connected.
 		/// </summary>
-		internal void dlt()
+		internal void CheckDeviceConnected()
 		{
 			Thread.Sleep(1000);
 			DiskScanner.Instance.LoadDisks();
@@ -129,7 +129,7 @@ public sealed partial class MainViewModel2
 			owner.IsDeviceDisconnected = partition == null || DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex) == null;
 		}
 
-		internal void dlu()
+		internal void ShowConnectionTips()
 		{
 			owner.IsDisconnected = false;
 			owner.ShowTopTips(owner.IsDeviceDisconnected ? TaskEvent.DeviceDisconnect : TaskEvent.DeviceReconnect);
@@ -138,15 +138,15 @@ public sealed partial class MainViewModel2
 
 	private sealed partial class LoginEventContext
 	{
-		internal void dpf() => owner.Logined = MainViewModel.Instance.IsLogined;
+		internal void UpdateLogined() => owner.Logined = MainViewModel.Instance.IsLogined;
 	}
 
-	private sealed partial class FreeShareStarter
+	private sealed partial class StartupProgressContext
 	{
 		/// <summary>
 		/// Moves the start-up progress to 40 while the disks load.
 		/// </summary>
-		internal void dnb()
+		internal void AdvanceStartupProgress()
 		{
 			while (!startTask.IsCompleted && owner.HotProgress < 40)
 			{

@@ -925,7 +925,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			ProcessHelper.LogInfo($"[Register] LoginStateChanged ResultCode:{e.ResultCode},Email:{e?.UserInfo?.Email}");
 			MainViewModel.Instance.IsLogined = e.ResultCode == RegisterResultCode.Success;
-			DispatcherHelper.AsyncRunOnUI(context.dpf);
+			DispatcherHelper.AsyncRunOnUI(context.UpdateLogined);
 			bool flag = PurchaseFlow.HasEntitlement();
 			// RegisterResult is left unchanged when login succeeds but no entitlement exists. This
 			// keeps the earlier registration outcome instead of overwriting it with a plain
@@ -1054,8 +1054,8 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_LibraryVer, AppInfo.GetFileVersion(), false);
 			DiskScanner diskScanner = DiskScanner.Instance;
-			// File-system tooling is disabled when any local partition matches doq.
-			if (diskScanner != null && diskScanner.LocalPartitons != null && diskScanner.LocalPartitons.Exists(doq))
+			// File-system tooling is disabled when any local partition is the system partition.
+			if (diskScanner != null && diskScanner.LocalPartitons != null && diskScanner.LocalPartitons.Exists(IsSystemPartition))
 			{
 				FileSystemTools.SetEnabled(false);
 			}
@@ -1070,42 +1070,42 @@ public sealed partial class MainViewModel2 : ViewModelBase
 
 	private void RegisterMessages(bool isEnabled)
 	{
-		LanguageRefreshContext context = new LanguageRefreshContext();
+		MessageHandlerContext context = new MessageHandlerContext();
 		context.owner = this;
 		context.isEnabled = isEnabled;
 		// All earlier registrations are dropped first so this method can run more than once
 		// without duplicate message handlers.
 		Messenger.Default.Unregister(this);
-		Messenger.Default.Register<TaskEvent>(this, context.dma, true);
-		Messenger.Default.Register<HelpTopic>(this, context.dma, true);
-		Messenger.Default.Register<ProgressKind>(this, context.dma, true);
-		Messenger.Default.Register<ScanGuideKind>(this, context.dma, true);
-		Messenger.Default.Register<bool>(this, ViewAction.EnableMain, context.dma, true);
-		Messenger.Default.Register<bool>(this, ViewAction.EnableHistory, context.dmb, true);
-		Messenger.Default.Register<bool>(this, ViewAction.CoverMenu, context.dmc, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelTipsType, context.dma, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelSecondTipsType, context.dmb, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelTopTipsType, context.dmc, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelGuideTipsType, context.dmd, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.RefreshPart, context.dme, true);
-		Messenger.Default.Register<bool>(this, ViewAction.RefreshNAS, context.dmd, true);
-		Messenger.Default.Register<ViewAction>(this, ViewAction.RefreshRaid, context.dmf, true);
-		Messenger.Default.Register<object>(this, ViewAction.ScanFileType, context.dma, true);
-		Messenger.Default.Register<object>(this, ViewAction.ScanBackup, context.dmb, true);
-		Messenger.Default.Register<object>(this, ViewAction.SelectMirror, context.dmc, true);
-		Messenger.Default.Register<object>(this, ViewAction.OpenBitLock, context.dmd, true);
-		Messenger.Default.Register<object>(this, ViewAction.OpenLastScan, context.dme, true);
-		Messenger.Default.Register<object>(this, ViewAction.PreviewRepairFile, context.dmf, true);
-		Messenger.Default.Register<object>(this, ViewAction.AdvancedRepair, context.dmg, true);
-		Messenger.Default.Register<object>(this, ViewAction.CloudLogin, context.dmh, true);
-		Messenger.Default.Register<object>(this, ViewAction.ICloudCode, context.dmi, true);
-		Messenger.Default.Register<object>(this, ViewAction.RepairProgress, context.dmj, true);
-		Messenger.Default.Register<object>(this, ViewAction.HistoryProgress, context.dmk, true);
-		Messenger.Default.Register<object>(this, ViewAction.DiscountCodeExit, context.dml, true);
-		Messenger.Default.Register<object>(this, ViewAction.FreeBuy, context.dmm, true);
-		Messenger.Default.Register<object>(this, ViewAction.ScanComplete, context.dmn, true);
-		Messenger.Default.Register<bool>(this, ViewAction.iCloudExpired, context.dme, true);
-		Messenger.Default.Register<DeviceEvent>(this, ViewAction.DeviceChanged, context.dma, true);
+		Messenger.Default.Register<TaskEvent>(this, context.ShowTopTips, true);
+		Messenger.Default.Register<HelpTopic>(this, context.SetTipsType, true);
+		Messenger.Default.Register<ProgressKind>(this, context.SetSecondTipsType, true);
+		Messenger.Default.Register<ScanGuideKind>(this, context.SetGuideTipsType, true);
+		Messenger.Default.Register<bool>(this, ViewAction.EnableMain, context.SetEnableMain, true);
+		Messenger.Default.Register<bool>(this, ViewAction.EnableHistory, context.SetEnableHistory, true);
+		Messenger.Default.Register<bool>(this, ViewAction.CoverMenu, context.SetCoverMenu, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelTipsType, context.CancelTips, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelSecondTipsType, context.CancelSecondTips, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelTopTipsType, context.CancelTopTips, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.CancelGuideTipsType, context.CancelGuideTips, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.RefreshPart, context.RefreshPartGuide, true);
+		Messenger.Default.Register<bool>(this, ViewAction.RefreshNAS, context.DisplayRaidGuide, true);
+		Messenger.Default.Register<ViewAction>(this, ViewAction.RefreshRaid, context.DisplayRaidGuide, true);
+		Messenger.Default.Register<object>(this, ViewAction.ScanFileType, context.ShowScanFileTypeTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.ScanBackup, context.ShowScanBackupTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.SelectMirror, context.ShowSelectMirrorTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.OpenBitLock, context.ShowOpenBitLockTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.OpenLastScan, context.ShowOpenLastScanTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.PreviewRepairFile, context.ShowPreviewRepairFileTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.AdvancedRepair, context.ShowAdvancedRepairTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.CloudLogin, context.ShowCloudLoginTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.ICloudCode, context.ShowICloudCodeTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.RepairProgress, context.ShowRepairProgress, true);
+		Messenger.Default.Register<object>(this, ViewAction.HistoryProgress, context.ShowHistoryProgress, true);
+		Messenger.Default.Register<object>(this, ViewAction.DiscountCodeExit, context.ShowDiscountCodeExitTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.FreeBuy, context.ShowFreeBuyTip, true);
+		Messenger.Default.Register<object>(this, ViewAction.ScanComplete, context.ShowScanCompleteTip, true);
+		Messenger.Default.Register<bool>(this, ViewAction.iCloudExpired, context.ResetICloud, true);
+		Messenger.Default.Register<DeviceEvent>(this, ViewAction.DeviceChanged, context.OnDeviceChanged, true);
 		IsFreeShared = AppInfo.Instance.IsFreeShared;
 		ProcessHelper.LogInfo(string.Format(RuntimeGuard.dpy(2051050042), context.isEnabled));
 		try
@@ -1139,7 +1139,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		{
 			return;
 		}
-		DispatcherHelper.AsyncRunOnUI(context.dmw);
+		DispatcherHelper.AsyncRunOnUI(context.ShowTopTips);
 	}
 
 	private void OnDeviceChanged(DeviceEvent eventKind)
@@ -1190,7 +1190,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		case DeviceEvent.ExtDiskInsert:
 		case DeviceEvent.DBT_DEVICEARRIVAL:
 			// The isConnected argument is the inverse of the event kind: an arrival passes false
-			// and a removal passes true. Keep this mapping in step with the tracker's dlt and dlu
+			// and a removal passes true. Keep this mapping in step with the tracker's CheckDeviceConnected and ShowConnectionTips
 			// handlers.
 			CheckConnection(isConnected: false);
 			break;
@@ -1213,7 +1213,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			return;
 		}
 		IsDisconnected = true;
-		Task.Factory.StartNew(new Action(tracker.dlt)).GetAwaiter().OnCompleted(tracker.dlu);
+		Task.Factory.StartNew(new Action(tracker.CheckDeviceConnected)).GetAwaiter().OnCompleted(tracker.ShowConnectionTips);
 	}
 
 	private void DisplayFailGuide()
@@ -1236,7 +1236,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			return;
 		}
 		IsDisplayGuide = true;
-		Task<bool> guideTask = Task.Factory.StartNew<bool>(dor, TaskCreationOptions.LongRunning);
+		Task<bool> guideTask = Task.Factory.StartNew<bool>(ReloadDisks, TaskCreationOptions.LongRunning);
 		guideTask.GetAwaiter().OnCompleted(delegate
 		{
 			NativeMethods2.fya(true, false);
@@ -1271,7 +1271,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 	private async void DisplayRaidGuide()
 	{
 		IsDisplayRaidGuide = true;
-		await Task.Factory.StartNew(new Action(jxw));
+		await Task.Factory.StartNew(new Action(ReloadDisksOrShowRaidFail));
 		IsDisplayRaidGuide = false;
 	}
 
@@ -2509,10 +2509,10 @@ public sealed partial class MainViewModel2 : ViewModelBase
 	{
 		try
 		{
-			FreeShareStarter starter = new FreeShareStarter();
+			StartupProgressContext starter = new StartupProgressContext();
 			starter.owner = this;
-			starter.startTask = Task.Factory.StartNew<bool>(jxt, TaskCreationOptions.LongRunning);
-			Task.Factory.StartNew(new Action(starter.dnb), TaskCreationOptions.LongRunning);
+			starter.startTask = Task.Factory.StartNew<bool>(LoadStartupDisks, TaskCreationOptions.LongRunning);
+			Task.Factory.StartNew(new Action(starter.AdvanceStartupProgress), TaskCreationOptions.LongRunning);
 			// Blocking here is expected: this method runs on a LongRunning task from StartupCheck,
 			// not on the UI thread.
 			starter.startTask.Wait();
@@ -2544,7 +2544,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		public MainViewModel2 owner;
 	}
 
-	private sealed partial class LanguageRefreshContext
+	private sealed partial class MessageHandlerContext
 	{
 		public MainViewModel2 owner;
 
@@ -2558,7 +2558,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		public TaskEvent eventKind;
 	}
 
-	private sealed partial class FreeShareStarter
+	private sealed partial class StartupProgressContext
 	{
 		public Task<bool> startTask;
 
@@ -2569,7 +2569,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 	{
 		public Task<bool> resultTask;
 
-		public LanguageRefreshContext owner;
+		public MessageHandlerContext owner;
 	}
 
 	private sealed partial class LoginEventContext
