@@ -839,26 +839,26 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			PurchaseFlow.InitializePayment();
 			ResourceDictionaryHelper.SetSuccessImagePath(RuntimeGuard.dpy(2051048677));
 			ResourceDictionaryHelper.SetErrorImagePath(RuntimeGuard.dpy(2051048658));
-			GradientStopCollection val = new GradientStopCollection();
-			val.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#F1F2F3"), 0.0));
-			val.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#FEFBF9"), 0.462));
-			val.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#FEFBF9"), 1.0));
-			string text = string.Empty;
+			GradientStopCollection bannerStops = new GradientStopCollection();
+			bannerStops.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#F1F2F3"), 0.0));
+			bannerStops.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#FEFBF9"), 0.462));
+			bannerStops.Add(new GradientStop((Color)ColorConverter.ConvertFromString("#FEFBF9"), 1.0));
+			string bannerUrl = string.Empty;
 			if (AppInfo.Instance.IsNXZ)
 			{
-				text = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/ultdata_pc_xunzhang.png";
+				bannerUrl = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/ultdata_pc_xunzhang.png";
 			}
 			else if (AppInfo.Instance.IsUltFone)
 			{
-				text = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/galtanix_pc_en.png";
+				bannerUrl = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/galtanix_pc_en.png";
 			}
 			else
 			{
-				text = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/ultdata_pc_en.png";
+				bannerUrl = "https://resources.peldabex.com/tsvideo/ultdatavideo/ult-built-in/ultdata_pc_en.png";
 			}
 			ResourceDictionaryHelper.SetLogonBanner(new Grid
 			{
-				Background = new LinearGradientBrush(val),
+				Background = new LinearGradientBrush(bannerStops),
 				SnapsToDevicePixels = true,
 				HorizontalAlignment = HorizontalAlignment.Stretch,
 				VerticalAlignment = VerticalAlignment.Stretch,
@@ -870,7 +870,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 						Height = 352.0,
 						HorizontalAlignment = HorizontalAlignment.Center,
 						VerticalAlignment = VerticalAlignment.Center,
-						Source = (ImageSource)new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute))
+						Source = (ImageSource)new BitmapImage(new Uri(bannerUrl, UriKind.RelativeOrAbsolute))
 					}
 				}
 			});
@@ -1830,8 +1830,8 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		if (IsOpenHistory)
 		{
 			List<Disk> allDisks = DiskScanner.Instance.AllDisks;
-			List<ScanHistory> list = await ScanHistoryStore.LoadHistoriesAsync((allDisks != null) ? allDisks.ToList() : null);
-			ScanHistorys = ((list != null) ? new ObservableCollection<ScanHistory>(list) : new ObservableCollection<ScanHistory>());
+			List<ScanHistory> histories = await ScanHistoryStore.LoadHistoriesAsync((allDisks != null) ? allDisks.ToList() : null);
+			ScanHistorys = ((histories != null) ? new ObservableCollection<ScanHistory>(histories) : new ObservableCollection<ScanHistory>());
 			Dictionary<string, string> labels = new Dictionary<string, string>
 			{
 				{
@@ -1839,7 +1839,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 					RuntimeGuard.dpy(2051047923)
 				}
 			};
-			labels.Add(RuntimeGuard.dpy(2051020861), (list == null) ? RuntimeGuard.dpy(2051036260) : (SizeFormatter.FormatInt(list.Count) ?? string.Empty));
+			labels.Add(RuntimeGuard.dpy(2051020861), (histories == null) ? RuntimeGuard.dpy(2051036260) : (SizeFormatter.FormatInt(histories.Count) ?? string.Empty));
 			AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.HistoryDetail, AnalyticsEvent.HistoryDetail_Show, labels);
 		}
 	}
@@ -1854,18 +1854,18 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		try
 		{
 			IsOpenHistory = false;
-			List<DiskPartition> list = new List<DiskPartition>();
+			List<DiskPartition> partitions = new List<DiskPartition>();
 			if (scanHistory.ScanPartitionType == DiskPartitionType.Raid || scanHistory.ScanPartitionType == DiskPartitionType.Disk || scanHistory.ScanPartitionType == DiskPartitionType.NAS || scanHistory.ScanPartitionType == DiskPartitionType.Mirror)
 			{
 				// Whole-disk kinds (Raid, Disk, Nas, Mirror) reopen every child partition of the
 				// recorded disk index. Other kinds reopen only the single recorded partition.
-				list.AddRange(DiskScanner.Instance.FindDiskByIndex(scanHistory.Partition.DiskIndex).Children);
+				partitions.AddRange(DiskScanner.Instance.FindDiskByIndex(scanHistory.Partition.DiskIndex).Children);
 			}
 			else
 			{
-				list.Add(scanHistory.Partition);
+				partitions.Add(scanHistory.Partition);
 			}
-			foreach (DiskPartition item in list)
+			foreach (DiskPartition item in partitions)
 			{
 				item.ScanPartitionType = scanHistory.ScanPartitionType;
 			}
@@ -1873,30 +1873,30 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			{
 				// With BitLocker records, only partitions whose lock state changed since the scan
 				// need an unlock. If none changed, the history opens directly.
-				List<DiskPartition> source = list.Where((DiskPartition x) => scanHistory.Bitlockers.ContainsKey(x.HisUuid) && scanHistory.Bitlockers[x.HisUuid] != x.BitLockerStatus).ToList();
-				if (source.Count == 0)
+				List<DiskPartition> changedPartitions = partitions.Where((DiskPartition x) => scanHistory.Bitlockers.ContainsKey(x.HisUuid) && scanHistory.Bitlockers[x.HisUuid] != x.BitLockerStatus).ToList();
+				if (changedPartitions.Count == 0)
 				{
 					Messenger.Default.Send<object>(scanHistory, ViewAction.ScanHistory);
 					return;
 				}
 				// Partitions in limited-access or hardware-encrypted state cannot be unlocked
 				// here, so the user is warned and the open is aborted.
-				if (source.Exists((DiskPartition p) => p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_LIMITEDACCESS || p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_HWENCRYPTED))
+				if (changedPartitions.Exists((DiskPartition p) => p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_LIMITEDACCESS || p.BitLockerStatus == BitLockerStatus.BITLOCKER_STATUS_HWENCRYPTED))
 				{
 					DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("LiteracyPowerAll5"), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 					return;
 				}
-				list = source;
+				partitions = changedPartitions;
 			}
 			else
 			{
-				list = list.Where((DiskPartition x) => x.IsValid).ToList();
+				partitions = partitions.Where((DiskPartition x) => x.IsValid).ToList();
 			}
-			if (list.Count > 0)
+			if (partitions.Count > 0)
 			{
-				ScanState.IsEnhancedVideoScan = list[0].IsEnhancedVideoScan;
-				ScanState.SetPartitionType(list[0].ScanPartitionType);
-				Messenger.Default.Send<object>(new BitLockerUnlockViewModel(list, false, scanHistory), ViewAction.OpenBitLock);
+				ScanState.IsEnhancedVideoScan = partitions[0].IsEnhancedVideoScan;
+				ScanState.SetPartitionType(partitions[0].ScanPartitionType);
+				Messenger.Default.Send<object>(new BitLockerUnlockViewModel(partitions, false, scanHistory), ViewAction.OpenBitLock);
 			}
 			else
 			{
