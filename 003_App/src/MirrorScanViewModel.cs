@@ -196,10 +196,10 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
     // each retry would add another progress callback.
     ScanPipeClient.GetInstance().RemoveProgressHandler(OnMirrorProgress);
     ScanPipeClient.GetInstance().AddProgressHandler(OnMirrorProgress);
-    context.ScanTask = Task.Factory.StartNew<int>(context.hhq, TaskCreationOptions.LongRunning);
+    context.ScanTask = Task.Factory.StartNew<int>(context.CreateMirror, TaskCreationOptions.LongRunning);
     // Completion is resumed on the captured context (ConfigureAwait true) so the completion
     // callback runs where the view model was driven from.
-    context.ScanTask.ConfigureAwait(true).GetAwaiter().OnCompleted(context.kkb);
+    context.ScanTask.ConfigureAwait(true).GetAwaiter().OnCompleted(context.OnMirrorCreated);
   }
 
   /// <summary>
@@ -218,8 +218,8 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
       CompletedSize = MirrorPartition.TotalSize * value / 100.0;
       // At 0% this divides by zero and yields infinity; the exceptions this handler raises are
       // swallowed, so a bad report leaves the screen unchanged.
-      double num = totalSeconds / (CompletedSize / MirrorPartition.TotalSize);
-      RemainSenconds = (int) (num - totalSeconds);
+      double projectedSeconds = totalSeconds / (CompletedSize / MirrorPartition.TotalSize);
+      RemainSenconds = (int) (projectedSeconds - totalSeconds);
     }
     catch
     {
@@ -310,7 +310,7 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
     /// with its code, progress arriving meanwhile through OnMirrorProgress. The engine's job
     /// counts as running meanwhile, so the scanner's pause and resume reach it.
     /// </summary>
-    public int hhq()
+    public int CreateMirror()
     {
       DiskScanner.SetGlobalSwitch(true);
       try
@@ -327,7 +327,7 @@ public sealed partial class MirrorScanViewModel : ViewModelBase2
     /// A cancel has already set Stop or Pause; only a job still marked Start takes the engine's
     /// code: 0 completes it, any other ends it as a cancel does.
     /// </summary>
-    public void kkb()
+    public void OnMirrorCreated()
     {
       ScanPipeClient.GetInstance().RemoveProgressHandler(Owner.OnMirrorProgress);
       if (Owner.CreateStatus != TaskState.Start)
