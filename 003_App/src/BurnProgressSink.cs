@@ -17,55 +17,55 @@ public sealed class BurnProgressSink : DDiscFormat2DataEvents
 {
     #region Fields
     /// <summary>
-    /// The type.
+    /// The status.
     /// </summary>
-    private int type;
+    private int status;
 
     /// <summary>
     /// The update handler.
     /// </summary>
-    private ProgressUpdateHandler delg1;
+    private ProgressUpdateHandler updateHandler;
     #endregion
 
     /// <summary>
     /// Initializes a new instance of the <see cref="BurnProgressSink"/> class.
     /// </summary>
-    /// <param name="delg1">
+    /// <param name="updateHandler">
     /// The update handler.
     /// </param>
     /// <exception cref="ArgumentNullException">
     /// Thrown if the supplied parameter is null.
     /// </exception>
-    public BurnProgressSink(ProgressUpdateHandler delg1)
+    public BurnProgressSink(ProgressUpdateHandler updateHandler)
     {
         // The handler is checked only here; SetUpdateHandler accepts null, and Update would then
         // throw.
-        if (null == delg1)
+        if (null == updateHandler)
         {
             throw new ArgumentNullException("client delegate");
         }
 
         // Status starts at 0 and changes only through SetStatus.
-        this.type = 0;
-        this.delg1= delg1;
+        this.status = 0;
+        this.updateHandler= updateHandler;
     }
     
     /// <summary>
     /// Forwards the update to the handler.
     /// </summary>
-    /// <param name="obj1">
-    /// The obj 1.
+    /// <param name="sender">
+    /// The disc format instance.
     /// </param>
-    /// <param name="obj2">
-    /// The obj 2.
+    /// <param name="progress">
+    /// The progress event arguments.
     /// </param>
     public void Update(
-        [In, MarshalAs(UnmanagedType.IDispatch)] object obj1,
-        [In, MarshalAs(UnmanagedType.IDispatch)] object obj2)
+        [In, MarshalAs(UnmanagedType.IDispatch)] object sender,
+        [In, MarshalAs(UnmanagedType.IDispatch)] object progress)
     {
         // Update passes both event arguments unchanged to the current handler, on whatever thread
         // raises the event.
-        this.delg1(obj1, obj2);
+        this.updateHandler(sender, progress);
     }
 
     /// <summary>
@@ -74,18 +74,18 @@ public sealed class BurnProgressSink : DDiscFormat2DataEvents
     /// <returns>The <see cref="int"/>.</returns>
     public int GetStatus()
     {
-        return this.type;
+        return this.status;
     }
 
     /// <summary>
     /// Sets the status.
     /// </summary>
-    /// <param name="type">
-    /// The type.
+    /// <param name="status">
+    /// The status.
     /// </param>
-    public void SetStatus(int type)
+    public void SetStatus(int status)
     {
-        this.type = type;
+        this.status = status;
     }
 
     /// <summary>
@@ -96,17 +96,17 @@ public sealed class BurnProgressSink : DDiscFormat2DataEvents
     /// </returns>
     public ProgressUpdateHandler GetUpdateHandler()
     {
-        return this.delg1;
+        return this.updateHandler;
     }
 
     /// <summary>
     /// The set update handler.
     /// </summary>
-    /// <param name="delg1">
+    /// <param name="updateHandler">
     /// The update handler.
     /// </param>
-    public void SetUpdateHandler(ProgressUpdateHandler delg1)
+    public void SetUpdateHandler(ProgressUpdateHandler updateHandler)
     {
-        this.delg1 = delg1;
+        this.updateHandler = updateHandler;
     }
 }
