@@ -59,9 +59,9 @@ public sealed class ConfigOptions
 	}
 
 	/// <summary>
-	/// This overload stores the minimum. The bool? overload with the same name stores enabled.
+	/// Stores the minimum.
 	/// </summary>
-	internal void SetEnabled(int? minimum)
+	internal void SetMinimum(int? minimum)
 	{
 		this.minimum = minimum;
 	}
