@@ -793,12 +793,12 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		// Handlers are removed before they are added, so loading the window again does not
 		// subscribe twice. The same pattern is used for CommonUrlAction, CommonAction and the
 		// updater events.
-		ScanHistoryStore.GetInstance().RemoveLoadStartedHandler(new Action(OnHistoryLoadStarted));
+		ScanHistoryStore.GetInstance().RemoveLoadStartedHandler(OnHistoryLoadStarted);
 		ScanHistoryStore.GetInstance().RemoveLoadProgressHandler(new Action<double>(OnHistoryLoadProgress));
-		ScanHistoryStore.GetInstance().RemoveLoadCompletedHandler(new Action(OnHistoryLoadCompleted));
-		ScanHistoryStore.GetInstance().AddLoadStartedHandler(new Action(OnHistoryLoadStarted));
+		ScanHistoryStore.GetInstance().RemoveLoadCompletedHandler(OnHistoryLoadCompleted);
+		ScanHistoryStore.GetInstance().AddLoadStartedHandler(OnHistoryLoadStarted);
 		ScanHistoryStore.GetInstance().AddLoadProgressHandler(new Action<double>(OnHistoryLoadProgress));
-		ScanHistoryStore.GetInstance().AddLoadCompletedHandler(new Action(OnHistoryLoadCompleted));
+		ScanHistoryStore.GetInstance().AddLoadCompletedHandler(OnHistoryLoadCompleted);
 		Application.Current.MainWindow.Closing -= OnMainWindowClosing;
 		Application.Current.MainWindow.Closing += OnMainWindowClosing;
 	}
@@ -864,13 +864,13 @@ public sealed partial class MainViewModel2 : ViewModelBase
 				VerticalAlignment = VerticalAlignment.Stretch,
 				Children = 
 				{
-					(UIElement)new Image
+					new Image
 					{
 						Stretch = Stretch.Uniform,
 						Height = 352.0,
 						HorizontalAlignment = HorizontalAlignment.Center,
 						VerticalAlignment = VerticalAlignment.Center,
-						Source = (ImageSource)new BitmapImage(new Uri(bannerUrl, UriKind.RelativeOrAbsolute))
+						Source = new BitmapImage(new Uri(bannerUrl, UriKind.RelativeOrAbsolute))
 					}
 				}
 			});
@@ -1213,7 +1213,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			return;
 		}
 		IsDisconnected = true;
-		Task.Factory.StartNew(new Action(tracker.CheckDeviceConnected)).GetAwaiter().OnCompleted(tracker.ShowConnectionTips);
+		Task.Factory.StartNew(tracker.CheckDeviceConnected).GetAwaiter().OnCompleted(tracker.ShowConnectionTips);
 	}
 
 	private void DisplayFailGuide()
@@ -1271,7 +1271,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 	private async void DisplayRaidGuide()
 	{
 		IsDisplayRaidGuide = true;
-		await Task.Factory.StartNew(new Action(ReloadDisksOrShowRaidFail));
+		await Task.Factory.StartNew(ReloadDisksOrShowRaidFail);
 		IsDisplayRaidGuide = false;
 	}
 
@@ -2512,7 +2512,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			StartupProgressContext starter = new StartupProgressContext();
 			starter.owner = this;
 			starter.startTask = Task.Factory.StartNew<bool>(LoadStartupDisks, TaskCreationOptions.LongRunning);
-			Task.Factory.StartNew(new Action(starter.AdvanceStartupProgress), TaskCreationOptions.LongRunning);
+			Task.Factory.StartNew(starter.AdvanceStartupProgress, TaskCreationOptions.LongRunning);
 			// Blocking here is expected: this method runs on a LongRunning task from StartupCheck,
 			// not on the UI thread.
 			starter.startTask.Wait();
