@@ -686,12 +686,12 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
 
     private void OnDisksChanged()
     {
-        DispatcherHelper.AsyncRunOnUI(new Action(RefreshDiskSource));
+        DispatcherHelper.AsyncRunOnUI(RefreshDiskSource);
     }
 
     private void OnConfigChanged()
     {
-        DispatcherHelper.AsyncRunOnUI(new Action(UpdateEnableDiskScan));
+        DispatcherHelper.AsyncRunOnUI(UpdateEnableDiskScan);
     }
     #endregion
 
@@ -765,9 +765,9 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                 if (!partition.IsSetVmemory)
                 {
                     partition.IsSetVmemory = true;
-                    Task.Factory.StartNew(new Action(SetVirtualMemory), TaskCreationOptions.PreferFairness);
+                    Task.Factory.StartNew(SetVirtualMemory, TaskCreationOptions.PreferFairness);
                 }
-                Messenger.Default.Send<object>(new MirrorViewModel() { MirrorAction = new Action(ShowMirrorDisks) }, ViewAction.SelectMirror);
+                Messenger.Default.Send<object>(new MirrorViewModel() { MirrorAction = ShowMirrorDisks }, ViewAction.SelectMirror);
                 AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.ImageRecovery, AnalyticsEvent.ImageRecovery_Click_ImageRecovery, null);
             }
             else
