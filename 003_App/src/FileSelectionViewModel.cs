@@ -68,7 +68,7 @@ public sealed partial class FileSelectionViewModel : ViewModelBase
 
     public int TotalCount => _buckets?.GetFiles().Count ?? 0;
 
-    public IEnumerable<DiskFile> AllFiles => (IEnumerable<DiskFile>)_buckets?.GetFiles() ?? Enumerable.Empty<DiskFile>();
+    public IEnumerable<DiskFile> AllFiles => _buckets?.GetFiles() ?? Enumerable.Empty<DiskFile>();
 
     public bool AnalysisFailed { get; private set; }
 
@@ -201,7 +201,7 @@ public sealed partial class FileSelectionViewModel : ViewModelBase
         {
             // Buckets are null before the first ApplyBuckets, which makes every group count as
             // unselected.
-            if ((object)bucket == null || !bucket.IsSelected)
+            if (bucket == null || !bucket.IsSelected)
             {
                 continue;
             }
@@ -326,7 +326,7 @@ public sealed partial class FileSelectionViewModel : ViewModelBase
     private void ToggleGroup(DiskFileBucket bucket)
     {
         // Empty groups cannot be toggled, so a group with no files never joins the selection.
-        if ((object)bucket == null || !bucket.HasFiles)
+        if (bucket == null || !bucket.HasFiles)
         {
             return;
         }
