@@ -323,7 +323,7 @@ public sealed class BitLockerUnlockViewModel : ViewModelBase
     private void OnSkipLockPartition()
     {
         AnalyticsReporter.ReportCoreEvent(AnalyticsReporter2.GetPartitionScanCategory(), EventLevel.Event, 0, EventCategory.BitLocker, AnalyticsEvent.BitLocker_Click_SkipUnlock, null);
-        SkiLockPartition();
+        SkipLockPartition();
     }
 
     /// <summary>
@@ -331,7 +331,7 @@ public sealed class BitLockerUnlockViewModel : ViewModelBase
     /// With more partitions left, the dialog moves to the next one. On the last partition, it
     /// resets, closes, and opens either the scan history or the BitLocker view.
     /// </summary>
-    private void SkiLockPartition()
+    private void SkipLockPartition()
     {
         this.IsDecryptFailed = false;
         this.LockerStatus = RefreshMode.Manual;
@@ -572,7 +572,7 @@ public sealed class BitLockerUnlockViewModel : ViewModelBase
     private void CheckLockPartitions()
     {
         this.LockPartition.BitLockerStatus = BitLockerStatus.None;
-        SkiLockPartition();
+        SkipLockPartition();
     }
 
     /// <summary>
