@@ -53,7 +53,7 @@ public sealed partial class NasViewModel : ViewModelBase2
     public DelegateCommand ExecuteConnect => new DelegateCommand(ExecuteConnectCommand);
     public DelegateCommand ExecuteCancelConnect => new DelegateCommand(ExecuteCancelConnectCommand);
     public DelegateCommand ExecuteRefreshVolume => new DelegateCommand(ExecuteRefreshVolumeCommand);
-    public DelegateCommand<object> ExecuteNASScan => new DelegateCommand<object>(ExecuteConnentCommand);
+    public DelegateCommand<object> ExecuteNASScan => new DelegateCommand<object>(ExecuteNasScanCommand);
     public ConcurrentCollection<UpnpDevice> NasDevices { get { return _nasDevices; } set { if (_nasDevices != value) { _nasDevices = value; RaisePropertyChanged(() => NasDevices); } } }
     public bool DisplayNasRaid { get { return _isDisplayNasRaid; } set { if (_isDisplayNasRaid != value) { _isDisplayNasRaid = value; RaisePropertyChanged(() => DisplayNasRaid); } } }
     public bool EnableNas { get { return _isNas; } set { if (_isNas != value) { _isNas = value; RaisePropertyChanged(() => EnableNas); } } }
@@ -440,7 +440,7 @@ public sealed partial class NasViewModel : ViewModelBase2
        });
     }
 
-    private void ExecuteConnentCommand(object parameter)
+    private void ExecuteNasScanCommand(object parameter)
     {
         if (!(parameter is NASVoume volume)) { return; }
         if (volume == null) { return; }
