@@ -426,9 +426,9 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
 
          // The main product id decides the provider list. For the four ids listed, iCloud is left
          // out and only WeChat and QQ are shown.
-         int trunID = TSCommon.PidProvider.Instance().GetMainPID();
+         int mainPid = TSCommon.PidProvider.Instance().GetMainPID();
          List<StorageProvider> providers;
-         if (trunID == 10314 || trunID == 10341 || trunID == 10330 || trunID == 10355)
+         if (mainPid == 10314 || mainPid == 10341 || mainPid == 10330 || mainPid == 10355)
          {
             providers = new List<StorageProvider>();
             providers.Add(StorageProvider.WeChat);
@@ -893,8 +893,7 @@ public sealed class CloudDiskViewModel : TS.MvvmLight.ViewModelBase
       {
          // A null (mixed) state counts as not selected, so with a mixed selection a click on
          // select-all clears every type.
-         bool name = this.IsSelectAllType == true ? true : false;
-         item.IsSelected = name;
+         item.IsSelected = this.IsSelectAllType == true;
       }
    }
    /// <summary>
