@@ -1326,13 +1326,13 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
                         DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
-                    var partition1 = DiskScanner.Instance.AllPartitons?.FirstOrDefault(p => p.MountPoint != null && p.MountPoint.StartsWith(partition.ScanFolder.Substring(0, 1), StringComparison.OrdinalIgnoreCase));
-                    if (partition1 == null)
+                    var folderPartition = DiskScanner.Instance.AllPartitons?.FirstOrDefault(p => p.MountPoint != null && p.MountPoint.StartsWith(partition.ScanFolder.Substring(0, 1), StringComparison.OrdinalIgnoreCase));
+                    if (folderPartition == null)
                     {
                         DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051030486)), LanguageSettings.GetLocalizedString(RuntimeGuard.GetString(2051032720)), null, NoticeType.Warn);
                         return partitons;
                     }
-                    partitons.Add(partition1);
+                    partitons.Add(folderPartition);
                     break;
                 case DiskPartitionType.ReycleBin: //回收站
                 // Recycle-bin and lost-files scans cover every local partition that passes
