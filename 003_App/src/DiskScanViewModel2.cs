@@ -43,7 +43,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     {
         // Sets up the filter worker state before any filter change can reach
         // OnFilterConditionChanged.
-        FilterIns();
+        StartFilterWorker();
     }
     #endregion
 
@@ -564,7 +564,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     /// Starts the filter worker: each filter change queues a condition, the worker applies only
     /// the newest one.
     /// </summary>
-    private void FilterIns()
+    private void StartFilterWorker()
     {
         _filterConditionQueue = new ConcurrentQueue<FilterCondition>();
         _filterAutoEvent = new AutoResetEvent(false);
