@@ -186,13 +186,13 @@ public sealed partial class ToolsViewModel : ViewModelBase
     private async void BuyTool(ToolDetail toolDetail)
     {
         // Ignores the click while a download or launch is already running for this tool, and when
-        // the tool lacks a product name, executable or URL. Only tools that StartResultTable knows
+        // the tool lacks a product name, executable or URL. Only tools that TryCreateDownloadJob knows
         // about get a download job, so any other tool stops here.
         if (toolDetail.Status == ToolStatus.Locked || toolDetail.Status == ToolStatus.Installing
             || string.IsNullOrWhiteSpace(toolDetail.ProductName)
             || string.IsNullOrWhiteSpace(toolDetail.ProductProcess)
             || string.IsNullOrWhiteSpace(toolDetail.ProductUrl)
-            || !StartResultTable(toolDetail, out DownloadJob toolResult))
+            || !TryCreateDownloadJob(toolDetail, out DownloadJob toolResult))
         {
             return;
         }
@@ -286,7 +286,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
             }
         }
     }
-    private static bool StartResultTable(ToolDetail toolDetail, out DownloadJob toolResult)
+    private static bool TryCreateDownloadJob(ToolDetail toolDetail, out DownloadJob toolResult)
     {
         toolResult = null;
         var name = toolDetail.Name;
@@ -439,12 +439,12 @@ public sealed partial class ToolsViewModel : ViewModelBase
         client.DownloadFileCompleted -= this.OnDownloadFileCompleted;
         if (toolResult != null)
         {
-            MultiDownloadClient tMultiDownloadClient;
-            if (concurrentDictionary.TryGetValue(toolResult.GetTool().Name, out tMultiDownloadClient))
+            MultiDownloadClient registeredClient;
+            if (concurrentDictionary.TryGetValue(toolResult.GetTool().Name, out registeredClient))
             {
                 // Removes the entry only when it still points to this client, so releasing an old
                 // client cannot drop the registration of a newer one.
-                if (tMultiDownloadClient == client)
+                if (registeredClient == client)
                 {
                     MultiDownloadClient outClient;
                     this.concurrentDictionary.TryRemove(toolResult.GetTool().Name, out outClient);
