@@ -243,7 +243,7 @@ public static partial class AnalyticsReporter2
 		};
 		// The report runs on a thread-pool task; nothing waits on it, and exceptions from it do
 		// not reach the caller.
-		Task.Factory.StartNew(new Action(task.gap), TaskCreationOptions.PreferFairness);
+		Task.Factory.StartNew(new Action(task.ReportRecovery), TaskCreationOptions.PreferFairness);
 	}
 
 	private static void SendFolderTypeReport()

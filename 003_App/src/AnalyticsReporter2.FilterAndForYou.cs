@@ -77,7 +77,7 @@ public static partial class AnalyticsReporter2
     int num1 = 8;
     int num2 = 0;
     int num3 = 0;
-    foreach (SytaRel.Models.Disk disk in Enumerable.Where<SytaRel.Models.Disk>((IEnumerable<SytaRel.Models.Disk>) DiskScanner.Instance.AllDisks, new Func<SytaRel.Models.Disk, bool>(AnalyticsReporter2.DelegateCache.Shared.MatchDisk)))
+    foreach (SytaRel.Models.Disk disk in Enumerable.Where<SytaRel.Models.Disk>((IEnumerable<SytaRel.Models.Disk>) DiskScanner.Instance.AllDisks, new Func<SytaRel.Models.Disk, bool>(AnalyticsReporter2.DelegateCache.Shared.HasScanPartition)))
     {
       // The count check comes before the append, so exactly val2 codes at most are written.
       if (num2 >= val2)
@@ -88,7 +88,7 @@ public static partial class AnalyticsReporter2
     str += RuntimeGuard.ResString(2051026372);
     // ScanPartitions is read here without a null check, unlike in GetDiskType. This path is
     // reached only after GetDiskType has confirmed a non-empty list.
-    List<SytaRel.Models.DiskPartition> diskPartitionList = DiskScanner.Instance.ScanPartitions.FindAll(new Predicate<SytaRel.Models.DiskPartition>(AnalyticsReporter2.DelegateCache.Shared.MatchPartition));
+    List<SytaRel.Models.DiskPartition> diskPartitionList = DiskScanner.Instance.ScanPartitions.FindAll(new Predicate<SytaRel.Models.DiskPartition>(AnalyticsReporter2.DelegateCache.Shared.IsLostForMergeSize));
     double num = 0.0;
     if (diskPartitionList != null && diskPartitionList.Count > 0)
     {

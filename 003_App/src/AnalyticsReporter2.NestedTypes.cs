@@ -333,8 +333,8 @@ public static partial class AnalyticsReporter2
 				dictionary.Add("IsEfi", (!IsCompact) ? "0" : "1");
 				AnalyticsReporter.ReportCoreEvent(OperationKind.Win64, EventLevel.Count, 0, EventCategory.Count, AnalyticsEvent.Count_Disk, dictionary);
 				StringBuilder partitionValues = new StringBuilder();
-				Func<DiskPartition, string> keySelector = DelegateCache.PartitionKeySelector ?? (DelegateCache.PartitionKeySelector = DelegateCache.Shared.kgn);
-				Func<IGrouping<string, DiskPartition>, string> groupKeySelector = DelegateCache.GroupKeySelector ?? (DelegateCache.GroupKeySelector = DelegateCache.Shared.gde);
+				Func<DiskPartition, string> keySelector = DelegateCache.PartitionFileTypeSelector ?? (DelegateCache.PartitionFileTypeSelector = DelegateCache.Shared.SelectPartitionFileType);
+				Func<IGrouping<string, DiskPartition>, string> groupKeySelector = DelegateCache.FileTypeGroupKeySelector ?? (DelegateCache.FileTypeGroupKeySelector = DelegateCache.Shared.SelectFileTypeKey);
 				// Partitions are grouped by the cached key and each group contributes one name, so
 				// duplicate names are reported once.
 				foreach (string name in Partitions.GroupBy(keySelector).Select(groupKeySelector).ToList())
@@ -342,12 +342,12 @@ public static partial class AnalyticsReporter2
 					partitionValues.Append(name + "/");
 				}
 				dictionary = new Dictionary<string, string>();
-				dictionary.Add("Count", string.Format(RuntimeGuard.dpy(2051023146), Partitions.Count, Partitions.Count(DelegateCache.PartitionPredicate3 ?? (DelegateCache.PartitionPredicate3 = DelegateCache.Shared.gdg)), Partitions.Count(DelegateCache.PartitionPredicate4 ?? (DelegateCache.PartitionPredicate4 = DelegateCache.Shared.gdh)), Partitions.Count(DelegateCache.PartitionPredicate5 ?? (DelegateCache.PartitionPredicate5 = DelegateCache.Shared.gdi)), Partitions.Count(DelegateCache.PartitionPredicate6 ?? (DelegateCache.PartitionPredicate6 = DelegateCache.Shared.gdj))));
-				dictionary.Add("IsPreDiskPart", Partitions.All(DelegateCache.PartitionPredicate7 ?? (DelegateCache.PartitionPredicate7 = DelegateCache.Shared.gdk)) ? RuntimeGuard.dpy(2051019523) : string.Format(RuntimeGuard.dpy(2051023132), Partitions.Count(DelegateCache.PartitionPredicate8 ?? (DelegateCache.PartitionPredicate8 = DelegateCache.Shared.gdl)), Partitions.Count(DelegateCache.PartitionPredicate9 ?? (DelegateCache.PartitionPredicate9 = DelegateCache.Shared.gdm))));
+				dictionary.Add("Count", string.Format(RuntimeGuard.dpy(2051023146), Partitions.Count, Partitions.Count(DelegateCache.InternalPartitionPredicate ?? (DelegateCache.InternalPartitionPredicate = DelegateCache.Shared.IsInternalPartition)), Partitions.Count(DelegateCache.ExternalPartitionPredicate ?? (DelegateCache.ExternalPartitionPredicate = DelegateCache.Shared.IsExternalPartition)), Partitions.Count(DelegateCache.LostPartitionPredicate ?? (DelegateCache.LostPartitionPredicate = DelegateCache.Shared.IsLostForSummaryCount)), Partitions.Count(DelegateCache.SystemPartitionPredicate ?? (DelegateCache.SystemPartitionPredicate = DelegateCache.Shared.IsSystemPartition))));
+				dictionary.Add("IsPreDiskPart", Partitions.All(DelegateCache.NotLostPartitionPredicate ?? (DelegateCache.NotLostPartitionPredicate = DelegateCache.Shared.IsNotLostForSummary)) ? RuntimeGuard.dpy(2051019523) : string.Format(RuntimeGuard.dpy(2051023132), Partitions.Count(DelegateCache.LostInternalPartitionPredicate ?? (DelegateCache.LostInternalPartitionPredicate = DelegateCache.Shared.IsLostInternalPartition)), Partitions.Count(DelegateCache.LostExternalPartitionPredicate ?? (DelegateCache.LostExternalPartitionPredicate = DelegateCache.Shared.IsLostExternalPartition))));
 				dictionary.Add("Partition_Value", partitionValues.ToString().TrimEnd('/'));
 				AnalyticsReporter.ReportCoreEvent(OperationKind.PartiEnum, EventLevel.Event, 0, EventCategory.AppAction, AnalyticsEvent.AppAction_InfoPartition, dictionary);
-				Func<DiskPartition, bool> lostPredicate = DelegateCache.PartitionPredicate10 ?? (DelegateCache.PartitionPredicate10 = DelegateCache.Shared.gdn);
-				Func<DiskPartition, int> diskIndexSelector = DelegateCache.PartitionDiskIndexSelector ?? (DelegateCache.PartitionDiskIndexSelector = DelegateCache.Shared.kgo);
+				Func<DiskPartition, bool> lostPredicate = DelegateCache.LostPartitionEventPredicate ?? (DelegateCache.LostPartitionEventPredicate = DelegateCache.Shared.IsLostForDiskEvents);
+				Func<DiskPartition, int> diskIndexSelector = DelegateCache.PartitionDiskIndexSelector ?? (DelegateCache.PartitionDiskIndexSelector = DelegateCache.Shared.SelectDiskIndex);
 				// Lost partitions are grouped per disk so each event can report that disk's size
 				// and its total partition count.
 				foreach (IGrouping<int, DiskPartition> group in Partitions.Where(lostPredicate).GroupBy(diskIndexSelector).ToList())
@@ -412,39 +412,39 @@ public static partial class AnalyticsReporter2
 
 		public static Func<DiskPartition, bool> PartitionPredicate2;
 
-		public static Func<DiskPartition, string> PartitionKeySelector;
+		public static Func<DiskPartition, string> PartitionFileTypeSelector;
 
-		public static Func<IGrouping<string, DiskPartition>, string> GroupKeySelector;
+		public static Func<IGrouping<string, DiskPartition>, string> FileTypeGroupKeySelector;
 
-		public static Func<DiskPartition, bool> PartitionPredicate3;
+		public static Func<DiskPartition, bool> InternalPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate4;
+		public static Func<DiskPartition, bool> ExternalPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate5;
+		public static Func<DiskPartition, bool> LostPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate6;
+		public static Func<DiskPartition, bool> SystemPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate7;
+		public static Func<DiskPartition, bool> NotLostPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate8;
+		public static Func<DiskPartition, bool> LostInternalPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate9;
+		public static Func<DiskPartition, bool> LostExternalPartitionPredicate;
 
-		public static Func<DiskPartition, bool> PartitionPredicate10;
+		public static Func<DiskPartition, bool> LostPartitionEventPredicate;
 
 		public static Func<DiskPartition, int> PartitionDiskIndexSelector;
 
-		public static Func<DiskPartition, bool> PartitionPredicate11;
+		public static Func<DiskPartition, bool> ExternalCountPredicate;
 
 		public static Func<DiskPartition, long> PartitionSizeSelector;
 
-		public static Func<SytaRel.Models.Disk, bool> DiskPredicate4;
+		public static Func<SytaRel.Models.Disk, bool> InternalDiskPredicate;
 
 		public static Func<SytaRel.Models.Disk, DiskType> DiskTypeSelector;
 
 		public static Func<IGrouping<DiskType, SytaRel.Models.Disk>, DiskType> DiskTypeGroupSelector;
 
-		public static Func<DiskPartition, bool> PartitionPredicate12;
+		public static Func<DiskPartition, bool> NonNullPartitionPredicate;
 
 		public static Func<CodeTextPair, string> FileItemKeySelector;
 
@@ -498,57 +498,57 @@ public static partial class AnalyticsReporter2
 
 		public static readonly DelegateCache Shared = new DelegateCache();
 
-		internal bool FilterPartition11(DiskPartition partition) => !partition.IsLostPartition;
+		internal bool IsNotLostForExternalCount(DiskPartition partition) => !partition.IsLostPartition;
 
 		internal long SelectPartitionSize(DiskPartition partition) => (long)partition.TotalSize;
 
-		internal bool FilterDisk4(SytaRel.Models.Disk disk) => !disk.IsExternal;
+		internal bool IsInternalDisk(SytaRel.Models.Disk disk) => !disk.IsExternal;
 
 		internal DiskType SelectDiskType(SytaRel.Models.Disk disk) => disk.DiskType;
 
-		internal DiskType SelectKey(IGrouping<DiskType, SytaRel.Models.Disk> group) => group.Key;
+		internal DiskType SelectDiskTypeKey(IGrouping<DiskType, SytaRel.Models.Disk> group) => group.Key;
 
-		internal string SelectKey(CodeTextPair item) => item.GetText();
+		internal string SelectPairText(CodeTextPair item) => item.GetText();
 
-		internal bool FilterPartition12(DiskPartition partition) => partition != null;
+		internal bool IsNotNull(DiskPartition partition) => partition != null;
 
-		internal bool MatchDisk(SytaRel.Models.Disk disk) => DiskScanner.Instance.ScanPartitions.Exists(p => p.DiskIndex == disk.Index);
+		internal bool HasScanPartition(SytaRel.Models.Disk disk) => DiskScanner.Instance.ScanPartitions.Exists(p => p.DiskIndex == disk.Index);
 
-		internal bool MatchPartition(DiskPartition partition) => partition.IsLostPartition;
+		internal bool IsLostForMergeSize(DiskPartition partition) => partition.IsLostPartition;
 
-		internal bool gds(DiskPartition partition) => partition.IsWorldProDrive;
+		internal bool IsWorldProDriveForAllCheck(DiskPartition partition) => partition.IsWorldProDrive;
 
-		internal bool gdt(DiskPartition partition) => partition.IsTsRaid;
+		internal bool IsTsRaidForAllCheck(DiskPartition partition) => partition.IsTsRaid;
 
-		internal bool gdu(DiskPartition partition) => partition.IsWorldProDrive;
+		internal bool IsWorldProDriveForMixedCheck(DiskPartition partition) => partition.IsWorldProDrive;
 
-		internal bool gdv(DiskPartition partition) => partition.IsTsRaid;
+		internal bool IsTsRaidForMixedCheck(DiskPartition partition) => partition.IsTsRaid;
 
-		internal bool gdw(DiskPartition partition) => partition.IsWorldProDrive;
+		internal bool IsWorldProDriveForAnyCheck(DiskPartition partition) => partition.IsWorldProDrive;
 
-		internal bool gdx(DiskPartition partition) => partition.IsTsRaid;
+		internal bool IsTsRaidForAnyCheck(DiskPartition partition) => partition.IsTsRaid;
 
-		internal string kgn(DiskPartition partition) => partition.PartitionFileType;
+		internal string SelectPartitionFileType(DiskPartition partition) => partition.PartitionFileType;
 
-		internal string gde(IGrouping<string, DiskPartition> group) => group.Key;
+		internal string SelectFileTypeKey(IGrouping<string, DiskPartition> group) => group.Key;
 
-		internal bool gdg(DiskPartition partition) => !partition.IsExternal;
+		internal bool IsInternalPartition(DiskPartition partition) => !partition.IsExternal;
 
-		internal bool gdh(DiskPartition partition) => partition.IsExternal;
+		internal bool IsExternalPartition(DiskPartition partition) => partition.IsExternal;
 
-		internal bool gdi(DiskPartition partition) => partition.IsLostPartition;
+		internal bool IsLostForSummaryCount(DiskPartition partition) => partition.IsLostPartition;
 
-		internal bool gdj(DiskPartition partition) => partition.IsSystemPartition;
+		internal bool IsSystemPartition(DiskPartition partition) => partition.IsSystemPartition;
 
-		internal bool gdk(DiskPartition partition) => !partition.IsLostPartition;
+		internal bool IsNotLostForSummary(DiskPartition partition) => !partition.IsLostPartition;
 
-		internal bool gdl(DiskPartition partition) => partition.IsLostPartition && !partition.IsExternal;
+		internal bool IsLostInternalPartition(DiskPartition partition) => partition.IsLostPartition && !partition.IsExternal;
 
-		internal bool gdm(DiskPartition partition) => partition.IsLostPartition && partition.IsExternal;
+		internal bool IsLostExternalPartition(DiskPartition partition) => partition.IsLostPartition && partition.IsExternal;
 
-		internal bool gdn(DiskPartition partition) => partition.IsLostPartition;
+		internal bool IsLostForDiskEvents(DiskPartition partition) => partition.IsLostPartition;
 
-		internal int kgo(DiskPartition partition) => partition.DiskIndex;
+		internal int SelectDiskIndex(DiskPartition partition) => partition.DiskIndex;
 	}
 
 	
@@ -722,7 +722,7 @@ public static partial class AnalyticsReporter2
 		/// Reports the files sent to recovery (count, size, kinds, whether they were recovered
 		/// before), then where they were chosen from.
 		/// </summary>
-		internal void gap()
+		internal void ReportRecovery()
 		{
 			try
 			{

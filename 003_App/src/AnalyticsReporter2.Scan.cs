@@ -272,23 +272,23 @@ public static partial class AnalyticsReporter2 {
                 return RuntimeGuard.dpy(2051019523);
             }
             var scanPartitions = App.DiskScanner.Instance.ScanPartitions;
-            if (scanPartitions.All(DelegateCache.Shared.gds)) {
+            if (scanPartitions.All(DelegateCache.Shared.IsWorldProDriveForAllCheck)) {
                 return RuntimeGuard.dpy(2051025813);
             }
-            if (scanPartitions.All(DelegateCache.Shared.gdt)) {
+            if (scanPartitions.All(DelegateCache.Shared.IsTsRaidForAllCheck)) {
                 return RuntimeGuard.dpy(2051025799);
             }
             // The third label needs both predicates to match on some partition. A partition list
             // with only one of them falls through to the single-predicate checks below.
-            if (scanPartitions.Exists(DelegateCache.Shared.gdu)) {
-                if (scanPartitions.Exists(DelegateCache.Shared.gdv)) {
+            if (scanPartitions.Exists(DelegateCache.Shared.IsWorldProDriveForMixedCheck)) {
+                if (scanPartitions.Exists(DelegateCache.Shared.IsTsRaidForMixedCheck)) {
                     return RuntimeGuard.dpy(2051025833);
                 }
             }
-            if (scanPartitions.Exists(DelegateCache.Shared.gdw)) {
+            if (scanPartitions.Exists(DelegateCache.Shared.IsWorldProDriveForAnyCheck)) {
                 return RuntimeGuard.dpy(2051025813);
             }
-            if (scanPartitions.Exists(DelegateCache.Shared.gdx)) {
+            if (scanPartitions.Exists(DelegateCache.Shared.IsTsRaidForAnyCheck)) {
                 return RuntimeGuard.dpy(2051025799);
             }
         }

@@ -130,7 +130,7 @@ public static partial class AnalyticsReporter2
    }
    // Counts only the external partitions that pass the cached filter, then reports every disk's
    // name, not just the external ones.
-   var num = DiskScanner.Instance.ExternalPartitons.Count(DelegateCache.PartitionPredicate11 ?? (DelegateCache.PartitionPredicate11 = DelegateCache.Shared.FilterPartition11));
+   var num = DiskScanner.Instance.ExternalPartitons.Count(DelegateCache.ExternalCountPredicate ?? (DelegateCache.ExternalCountPredicate = DelegateCache.Shared.IsNotLostForExternalCount));
    // Catches are empty here, so a failure in any report silently stops the remaining disk names.
    AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_ExternalDriveCount, num.ToString(), false);
    foreach (var data in DiskScanner.Instance.AllDisks)
@@ -218,9 +218,9 @@ public static partial class AnalyticsReporter2
     // otherwise the type of the first disk in the whole list is used, even if that disk was
     // filtered out.
     result = DiskScanner.Instance.AllDisks
-      .Where(DelegateCache.DiskPredicate4 ?? (DelegateCache.DiskPredicate4 = DelegateCache.Shared.FilterDisk4))
+      .Where(DelegateCache.InternalDiskPredicate ?? (DelegateCache.InternalDiskPredicate = DelegateCache.Shared.IsInternalDisk))
       .GroupBy(DelegateCache.DiskTypeSelector ?? (DelegateCache.DiskTypeSelector = DelegateCache.Shared.SelectDiskType))
-      .Select(DelegateCache.DiskTypeGroupSelector ?? (DelegateCache.DiskTypeGroupSelector = DelegateCache.Shared.SelectKey))
+      .Select(DelegateCache.DiskTypeGroupSelector ?? (DelegateCache.DiskTypeGroupSelector = DelegateCache.Shared.SelectDiskTypeKey))
       .Count() > 1 ? RuntimeGuard.GetString(2051024672) : DiskTypeName(DiskScanner.Instance.AllDisks[0].DiskType);
    }
    else
@@ -497,7 +497,7 @@ public static partial class AnalyticsReporter2
   {
    // Only partitions passing the cached filter count; the first survivor supplies the description
    // fields, while the warning text is built from all of them.
-   var list = ps?.Where(DelegateCache.PartitionPredicate12 ?? (DelegateCache.PartitionPredicate12 = DelegateCache.Shared.FilterPartition12)).ToList();
+   var list = ps?.Where(DelegateCache.NonNullPartitionPredicate ?? (DelegateCache.NonNullPartitionPredicate = DelegateCache.Shared.IsNotNull)).ToList();
    if (list == null || list.Count == 0)
    {
     return;
@@ -674,7 +674,7 @@ public static partial class AnalyticsReporter2
     {
      var text = RuntimeGuard.GetString(2051023308);
      var list = DiskHealthProbe.GetFindings(soFinishedInfo);
-     value3 = string.Join(text, list.Select(DelegateCache.FileItemKeySelector ?? (DelegateCache.FileItemKeySelector = DelegateCache.Shared.SelectKey)));
+     value3 = string.Join(text, list.Select(DelegateCache.FileItemKeySelector ?? (DelegateCache.FileItemKeySelector = DelegateCache.Shared.SelectPairText)));
     }
     dictionary.Add(key3, value3);
    }
