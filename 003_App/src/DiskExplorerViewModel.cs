@@ -123,7 +123,7 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 			this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
 			// The type tree grows with the parsed files: the list starts at its root.
 			this.SelectTypeFolder(this.RootTypeFolder);
-			this.QueueFolderLoad(this.dfz);
+			this.QueueFolderLoad(this.shownFolder);
 			this.ScanStatus = TaskState.Start;
 			this.ProgressStatus = ScanProgress2.QuickScaning;
 			List<string> uuids = volumes.Select(v => v.Uuid).ToList();
@@ -171,14 +171,14 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	/// A folder of the list was chosen: its list loads.
 	/// </summary>
 	public override void OnFolderSelected(DiskFolder folder) {
-		this.dfz = folder;
+		this.shownFolder = folder;
 		this.QueueFolderLoad(folder);
 	}
 
-	protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem) {
-		if (typeSelectedItem is DiskFolder typeFolder && typeFolder != this.dfz) {
+	protected override void OnTypeFolderSelected(object typeSelectedItem) {
+		if (typeSelectedItem is DiskFolder typeFolder && typeFolder != this.shownFolder) {
 			this.SelectTypeFolder(typeFolder);
-			this.QueueFolderLoad(this.dfz);
+			this.QueueFolderLoad(this.shownFolder);
 		}
 	}
 
@@ -191,8 +191,8 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 	/// Each batch the engine sends reloads the folder shown.
 	/// </summary>
 	private void OnScanFilesParsed(bool isLoadXml) {
-		if (this.dfz != null) {
-			this.QueueFolderLoad(this.dfz);
+		if (this.shownFolder != null) {
+			this.QueueFolderLoad(this.shownFolder);
 		}
 	}
 

@@ -414,7 +414,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             folder = folder.ChildFolderDic.Values.FirstOrDefault(new AiChatViewModel.FileFormatFilter { FileFormat = message.FileFormat.ToLowerInvariant() }.MatchesFormat) ?? folder;
         }
         SelectTypeFolder(folder);
-        QueueFolderLoad(dfz);
+        QueueFolderLoad(shownFolder);
     }
 
     /// <summary>
@@ -433,7 +433,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             CurrTreeType = NodeKind.TypeFolder;
             DataParseHelper.ScanFileAction = OnScanFilesParsed;
             Task.Factory.StartNew(() => RunFolderWorker(_folderQueue, _folderAutoEvent, _folderTokenSource), TaskCreationOptions.LongRunning);
-            dfx = DateTime.UtcNow;
+            scanStartTime = DateTime.UtcNow;
             // A partition with a saved scan shows it from its archive instead of scanning again.
             ScanHistory history = scanner.ScanPartitions[0].History;
             // The file-type tip's low-memory choice: the results show only when the scan ends.
@@ -444,7 +444,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
             DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
             // A disk's type tree grows with the parsed files: the list starts at its root.
             SelectTypeFolder(RootTypeFolder);
-            QueueFolderLoad(dfz);
+            QueueFolderLoad(shownFolder);
             if (history != null)
             {
                 ScanStatus = TaskState.Stop;
@@ -480,7 +480,7 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         RootFolder = DataParseHelper.FolderRoot;
         DiskTypeFolders = new List<DiskFolder>(RootTypeFolder.Children);
         SelectTypeFolder(RootTypeFolder);
-        QueueFolderLoad(dfz);
+        QueueFolderLoad(shownFolder);
         Task.Factory.StartNew(() => ScanHistoryStore.GetInstance().LoadArchive(history.SaveFilePath, false, OnScanFilesParsed, () => EnableLoadResult = true), TaskCreationOptions.LongRunning);
     }
 
@@ -512,16 +512,16 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
     /// </summary>
     public override void OnFolderSelected(DiskFolder folder)
     {
-        dfz = folder;
+        shownFolder = folder;
         QueueFolderLoad(folder);
     }
 
-    protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
+    protected override void OnTypeFolderSelected(object typeSelectedItem)
     {
-        if (typeSelectedItem is DiskFolder typeFolder && typeFolder != dfz)
+        if (typeSelectedItem is DiskFolder typeFolder && typeFolder != shownFolder)
         {
             SelectTypeFolder(typeFolder);
-            QueueFolderLoad(dfz);
+            QueueFolderLoad(shownFolder);
         }
     }
 
@@ -543,9 +543,9 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
 
     private void OnScanFilesParsed(bool isLoadXml)
     {
-        if (dfz != null)
+        if (shownFolder != null)
         {
-            QueueFolderLoad(dfz);
+            QueueFolderLoad(shownFolder);
         }
     }
 

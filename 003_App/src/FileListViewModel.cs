@@ -2080,24 +2080,24 @@ public abstract class ScanViewModelBase : FileListViewModel
 
     protected void SelectTypeFolder(DiskFolder typeFolder)
     {
-        if (dfz != null)
+        if (shownFolder != null)
         {
-            dfz.IsSelected = false;
+            shownFolder.IsSelected = false;
         }
         // A type folder with subfolders shows its first child. Otherwise it shows itself. Both
         // checks are needed because ChildFolderDic and Children are separate collections.
         if (typeFolder.ChildFolderDic.Count > 0 && typeFolder.Children != null && typeFolder.Children.Count > 0)
         {
-            dfz = typeFolder.Children[0];
+            shownFolder = typeFolder.Children[0];
         }
         else
         {
-            dfz = typeFolder;
+            shownFolder = typeFolder;
         }
         ListSortDirection sortDirection;
         SortMemberPath = GetDefaultSortingMethodAndReturnSortName(typeFolder, out sortDirection);
         SortDirection = sortDirection;
-        dfz.IsSelected = true;
+        shownFolder.IsSelected = true;
     }
 
     //获取排序和排序名
@@ -2235,15 +2235,15 @@ public abstract class ScanViewModelBase : FileListViewModel
     /// <summary>
     /// The folder whose list is shown.
     /// </summary>
-    protected DiskFolder dfz;
+    protected DiskFolder shownFolder;
     /// <summary>
     /// When the scan started (UTC).
     /// </summary>
-    protected DateTime dfx;
+    protected DateTime scanStartTime;
     /// <summary>
     /// The last-result event is still to be reported.
     /// </summary>
-    protected bool dgd = true;
+    protected bool lastResultPending = true;
 
     private NodeKind _currTreeType;
     private List<DiskFolder> _diskTypeFolders;
@@ -2270,7 +2270,7 @@ public abstract class ScanViewModelBase : FileListViewModel
     public DelegateCommand ExecuteRefresh => new DelegateCommand(OnRefreshRequested);
     public DelegateCommand<object> ExecuteFileItemSelected => new DelegateCommand<object>(OnFileItemSelected);
     public DelegateCommand<object> ExecuteFolderItemSelected => new DelegateCommand<object>(OnFolderItemSelected);
-    public DelegateCommand<object> ExecuteTypeFolderSelected => new DelegateCommand<object>(__n18e27e8a479dddbe149975e0);
+    public DelegateCommand<object> ExecuteTypeFolderSelected => new DelegateCommand<object>(OnTypeFolderSelected);
     public DelegateCommand<object> ExecuteAsyncItem => new DelegateCommand<object>(ExecuteAsyncItemAction);
 
     public NodeKind CurrTreeType
@@ -2603,11 +2603,11 @@ public abstract class ScanViewModelBase : FileListViewModel
             }));
         try
         {
-            if (dfz != null)
+            if (shownFolder != null)
             {
                 // Whether the list is a cloud group list is judged from the first file of the
                 // current folder only.
-                List<int> childFileIds = dfz.ChildFileIds;
+                List<int> childFileIds = shownFolder.ChildFileIds;
                 if (childFileIds != null && childFileIds.Count > 0 && DataParseHelper.FileDic.TryGetValue(childFileIds[0], out DiskFile firstFile))
                 {
                     if (firstFile.ScanType == FileScanType.GoogleCloud || firstFile.ScanType == FileScanType.OneDriveCloud)
@@ -2856,7 +2856,7 @@ public abstract class ScanViewModelBase : FileListViewModel
     /// <summary>
     /// A type folder was clicked: the pages load its list.
     /// </summary>
-    protected virtual void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
+    protected virtual void OnTypeFolderSelected(object typeSelectedItem)
     {
     }
 }

@@ -134,7 +134,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 RaisePropertyChanged("TypeSelectedItem");
                 // Also queues a list load for the new folder. Folder clicks therefore go through
                 // the same latest-wins dispatch as programmatic selection.
-                this.__n18e27e8a479dddbe149975e0(value);
+                this.OnTypeFolderSelected(value);
             }
         }
     }
@@ -196,7 +196,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             this.IsOnlyFastScan = DiskScanner.Instance.NeedsMultiPartitionScan();
             this.ScanType = scanner.GetRecommendedScanMode();
             this.IsLookFastScan = this.ScanType == ScanMode.FastScan;
-            this.dfx = DateTime.UtcNow;
+            this.scanStartTime = DateTime.UtcNow;
             // Only the first partition is used, both to tell history from a fresh scan and to load
             // history.
             DiskPartition partition = scanner.ScanPartitions[0];
@@ -232,7 +232,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             ScanState.SetRetryCount(ScanState.GetRetryCount() + 1);
             this.RootTypeFolder = scanner.InitCloudFolder(ScanHistoryStore.GetInstance().AppendEntry);
             // The first type folder is selected before the scan starts, so the first progress
-            // refresh already has a current folder (dfz). An empty Children list throws here, and
+            // refresh already has a current folder (shownFolder). An empty Children list throws here, and
             // the error is logged by the outer catch.
             this.DiskTypeFolders = new List<DiskFolder>(this.RootTypeFolder.Children);
             this.DiskTypeFolders[0].IsSelected = true;
@@ -585,9 +585,9 @@ public sealed class FileScanViewModel : ScanViewModelBase
     {
         try
         {
-            // Elapsed time since dfx was set in Initialize. For example, a 90 s scan reports 90000
+            // Elapsed time since scanStartTime was set in Initialize. For example, a 90 s scan reports 90000
             // ms.
-            TimeSpan elapsed = DateTime.UtcNow - dfx;
+            TimeSpan elapsed = DateTime.UtcNow - scanStartTime;
             long elapsedMilliseconds = (long)elapsed.TotalMilliseconds;
             AnalyticsReporter2.ScanDataOnCompleted(isCompleted, DataParseHelper.ScanTotalFileCount, DataParseHelper.ScanTotalFileSize, elapsedMilliseconds, ScanProgress);
         }
@@ -604,11 +604,11 @@ public sealed class FileScanViewModel : ScanViewModelBase
     private void OnHistoryScanComplete()
     {
         ProcessHelper.LogInfo(RuntimeGuard.dpy(2051057358));
-        // dgd is cleared once it is reported, so the last-result event is sent only once per
+        // lastResultPending is cleared once it is reported, so the last-result event is sent only once per
         // instance.
-        if (this.dgd)
+        if (this.lastResultPending)
         {
-            this.dgd = false;
+            this.lastResultPending = false;
             AnalyticsReporter.ReportActionWithExit(EventCategory.DeepScan, AnalyticsEvent.DeepScan_LastScanResult, RuntimeGuard.dpy(2051019523), false);
         }
 
@@ -682,7 +682,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         }
         // Queues the folder's list load, then marks it selected. SelectTypeFolder may already have
         // moved the selection to its first child.
-        __n18e27e8a479dddbe149975e0(item);
+        OnTypeFolderSelected(item);
         folder.IsSelected = true;
     }
 
@@ -690,27 +690,27 @@ public sealed class FileScanViewModel : ScanViewModelBase
     /// 重写父类的点击FileType Item的判断
     /// </summary>
     /// <param name="typeSelectedItem"></param>
-    protected override void __n18e27e8a479dddbe149975e0(object typeSelectedItem)
+    protected override void OnTypeFolderSelected(object typeSelectedItem)
     {
         DiskFolder typeFolder = typeSelectedItem as DiskFolder;
 
-        // Reselecting the folder that is already current (dfz) does nothing, to avoid reloading a
+        // Reselecting the folder that is already current (shownFolder) does nothing, to avoid reloading a
         // list that has not changed.
-        if (typeFolder == null || typeFolder == dfz)
+        if (typeFolder == null || typeFolder == shownFolder)
         {
             return;
         }
         try
         {
             SelectTypeFolder(typeFolder);
-            // Stale requests are dropped so the dispatcher loads only dfz, which may be a child of
+            // Stale requests are dropped so the dispatcher loads only shownFolder, which may be a child of
             // the clicked folder.
             while (!_targetFolders.IsEmpty)
             {
                 DiskFolder temp;
                 _targetFolders.TryDequeue(out temp);
             }
-            _targetFolders.Enqueue(dfz);
+            _targetFolders.Enqueue(shownFolder);
             _evtEvent.Set();
         }
         catch
@@ -887,7 +887,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             DataParseHelper.IsRefreshDataing = true;
             try
             {
-                DiskFolder currentFolder = dfz;
+                DiskFolder currentFolder = shownFolder;
                 if (currentFolder == null)
                 {
                     return;
