@@ -917,7 +917,7 @@ internal static class ThreadHelpers
     /// named instance mutex, which only the first instance gets; one left by an instance that
     /// ended without releasing it is taken over.
     /// </summary>
-    internal static bool jxx()
+    internal static bool IsRunningInstance()
     {
         try
         {

@@ -477,7 +477,7 @@ namespace App {
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         public static void Main() {
-            if (!ThreadHelpers.jxx())
+            if (!ThreadHelpers.IsRunningInstance())
             {
                 return;
             }
