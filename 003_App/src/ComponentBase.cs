@@ -86,7 +86,7 @@ public abstract partial class ComponentBase : PipeClientBase2
         context.owner = this;
         context.sourcePath = sourcePath;
         context.targetPath = targetPath;
-        Task<int> task = Task.Factory.StartNew<int>(new Func<int>(context.asg), TaskCreationOptions.PreferFairness);
+        Task<int> task = Task.Factory.StartNew<int>(new Func<int>(context.SendRepairCommand), TaskCreationOptions.PreferFairness);
         if (task.Wait(TimeSpan.FromSeconds(Priority)))
         {
             return task.Result;
@@ -231,7 +231,7 @@ public abstract partial class ComponentBase : PipeClientBase2
         /// Sends the engine the file to repair and where to write the result, and returns the
         /// code of its reply; -1 when the engine could not be started or did not answer.
         /// </summary>
-        public int asg()
+        public int SendRepairCommand()
         {
             return owner.SendCommand(RepairCommand, sourcePath, targetPath);
         }
