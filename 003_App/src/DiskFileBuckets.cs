@@ -95,7 +95,7 @@ public sealed class DiskFileBucket : TS.MvvmLight.ViewModelBase
         }
     }
 
-    internal void bty(DiskFile file, int groupIndex)
+    internal void AddFile(DiskFile file, int groupIndex)
     {
         if (groupIndex >= 0 && groupIndex < groupCounts.Length)
         {

@@ -43,20 +43,20 @@ internal static class FileScanner {
 		foreach (SytaRel.Models.DiskFile file in files) {
 			int typeIndex = GetTypeIndex(SytaRel.Helper.Filter.FilterConverter.GetFilterFileType(file));
 			if (typeIndex >= 0) {
-				buckets.GetFirstBucket().bty(file, typeIndex);
+				buckets.GetFirstBucket().AddFile(file, typeIndex);
 			}
 
 			int folderIndex = GetFolderIndex(file, folders);
 			if (folderIndex >= 0) {
-				buckets.GetSecondBucket().bty(file, folderIndex);
+				buckets.GetSecondBucket().AddFile(file, folderIndex);
 			}
 
 			if (SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) == SytaRel.Models.Filter.FilterFileStatusType.End) {
-				buckets.GetThirdBucket().bty(file, -1);
+				buckets.GetThirdBucket().AddFile(file, -1);
 			}
 
 			if (typeIndex < 0 && folderIndex < 0 && SytaRel.Helper.Filter.FilterConverter.GetFilterFileStatus(file) != SytaRel.Models.Filter.FilterFileStatusType.End) {
-				buckets.GetFourthBucket().bty(file, -1);
+				buckets.GetFourthBucket().AddFile(file, -1);
 			}
 		}
 		return buckets;
