@@ -356,7 +356,7 @@ public static class FileDialogs
                 BufferDescriptor browseInfo = default(BufferDescriptor);
                 browseInfo.Handle = IntPtr.Zero;
                 browseInfo.Flags = 1u;
-                IntPtr lpItemIDList = NativeMethods2.fya(ref browseInfo);
+                IntPtr lpItemIDList = NativeMethods2.SHBrowseForFolder(ref browseInfo);
                 if (lpItemIDList != IntPtr.Zero)
                 {
                     // The buffer holds MAX_PATH (260) wide characters and is freed right after it
@@ -399,5 +399,5 @@ public static partial class NativeMethods2
 {
     /// <summary>SHBrowseForFolder.</summary>
     [DllImport("shell32.dll", EntryPoint = "SHBrowseForFolderW", CharSet = CharSet.Unicode)]
-    public static extern IntPtr fya(ref BufferDescriptor lpbi);
+    public static extern IntPtr SHBrowseForFolder(ref BufferDescriptor lpbi);
 }
