@@ -40,59 +40,59 @@ public static partial class AnalyticsReporter2
 			// With selectedOnly the total covers only DiskFile items among the selected entries;
 			// otherwise it covers every file in the selection.
 			IEnumerable<DiskFile> enumerable = (selectedOnly ? Enumerable.OfType<DiskFile>(selection.GetSelectedItems()) : selection.AllFiles);
-			ulong num = 0uL;
+			ulong totalBytes = 0uL;
 			foreach (DiskFile item in enumerable)
 			{
 				// The running total is added as signed 64-bit and cast back, so a size above
 				// long.MaxValue wraps negative; a missing Size counts as zero.
-				ulong num2 = num;
+				ulong previousTotal = totalBytes;
 				DiskFile diskFile = item;
-				ulong? num3 = ((DiskBase)diskFile).Size;
-				long num4 = 0L;
-				if (num3.HasValue)
+				ulong? fileSize = ((DiskBase)diskFile).Size;
+				long addedBytes = 0L;
+				if (fileSize.HasValue)
 				{
-					num4 = (long)num3.GetValueOrDefault();
+					addedBytes = (long)fileSize.GetValueOrDefault();
 				}
-				num = (ulong)((long)num2 + num4);
+				totalBytes = (ulong)((long)previousTotal + addedBytes);
 			}
 			DiskFileBucket common = selection.Common;
 			DiskFileBucket lightSpeedIfEligible = selection.HighFrequency;
 			DiskFileBucket deleted = selection.Deleted;
 			// When selectedOnly is true, an unselected bucket reports zero count and zero bytes;
 			// with selectedOnly false every bucket is reported in full.
-			bool flag = !selectedOnly || common.IsSelected;
-			bool flag2 = !selectedOnly || lightSpeedIfEligible.IsSelected;
-			bool flag3 = !selectedOnly || deleted.IsSelected;
+			bool includeCommon = !selectedOnly || common.IsSelected;
+			bool includeHighFrequency = !selectedOnly || lightSpeedIfEligible.IsSelected;
+			bool includeDeleted = !selectedOnly || deleted.IsSelected;
 
 			return new Dictionary<string, string>
 			{
 				{
 					RuntimeGuard.dpy(2051041992),
-					AnalyticsReporter2.FormatByteSize(num)
+					AnalyticsReporter2.FormatByteSize(totalBytes)
 				},
 				{
 					RuntimeGuard.dpy(2051020861),
-					(flag ? common.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
+					(includeCommon ? common.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
 				},
 				{
 					RuntimeGuard.dpy(2051020800),
-					AnalyticsReporter2.FormatByteSize((ulong)(flag ? common.TotalBytes : 0L))
+					AnalyticsReporter2.FormatByteSize((ulong)(includeCommon ? common.TotalBytes : 0L))
 				},
 				{
 					RuntimeGuard.dpy(2051023494),
-					(flag2 ? lightSpeedIfEligible.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
+					(includeHighFrequency ? lightSpeedIfEligible.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
 				},
 				{
 					RuntimeGuard.dpy(2051023509),
-					AnalyticsReporter2.FormatByteSize((ulong)(flag2 ? lightSpeedIfEligible.TotalBytes : 0L))
+					AnalyticsReporter2.FormatByteSize((ulong)(includeHighFrequency ? lightSpeedIfEligible.TotalBytes : 0L))
 				},
 				{
 					RuntimeGuard.dpy(2051023471),
-					(flag3 ? deleted.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
+					(includeDeleted ? deleted.Count : 0).ToString(System.Globalization.CultureInfo.InvariantCulture)
 				},
 				{
 					RuntimeGuard.dpy(2051023367),
-					AnalyticsReporter2.FormatByteSize((ulong)(flag3 ? deleted.TotalBytes : 0L))
+					AnalyticsReporter2.FormatByteSize((ulong)(includeDeleted ? deleted.TotalBytes : 0L))
 				}
 			};
 		}
@@ -178,18 +178,18 @@ public static partial class AnalyticsReporter2
 		{
 			// Each Any call enumerates partitions separately, so a lazy sequence is evaluated
 			// twice.
-			bool flag = Enumerable.Any(partitions, (DiskPartition p) => p.IsWorldProDrive);
-			bool flag2 = Enumerable.Any(partitions, (DiskPartition p) => p.IsTsRaid);
+			bool hasWorldProDrive = Enumerable.Any(partitions, (DiskPartition p) => p.IsWorldProDrive);
+			bool hasTsRaid = Enumerable.Any(partitions, (DiskPartition p) => p.IsTsRaid);
 			// Both flags set gives a combined text, so the single-flag checks must come after it.
-			if (flag && flag2)
+			if (hasWorldProDrive && hasTsRaid)
 			{
 				return RuntimeGuard.dpy(2051025833);
 			}
-			if (flag)
+			if (hasWorldProDrive)
 			{
 				return RuntimeGuard.dpy(2051025813);
 			}
-			if (flag2)
+			if (hasTsRaid)
 			{
 				return RuntimeGuard.dpy(2051025799);
 			}
@@ -250,14 +250,14 @@ public static partial class AnalyticsReporter2
 	{
 		try
 		{
-			string text = RuntimeGuard.dpy(2051041784);
-			string text2 = RuntimeGuard.dpy(2051041784);
+			string selectionKind = RuntimeGuard.dpy(2051041784);
+			string selectionName = RuntimeGuard.dpy(2051041784);
 			FolderType? next = ScanState.GetSelectedFolderType();
 			if (next.HasValue)
 			{
 				if (ScanState.GetSelectedPath() == null)
 				{
-					text = RuntimeGuard.dpy(2051023202);
+					selectionKind = RuntimeGuard.dpy(2051023202);
 					// Folder-type texts are set only when a folder type is chosen and no path is
 					// selected; a folder type together with a path leaves both texts at their
 					// initial value.
@@ -267,68 +267,68 @@ public static partial class AnalyticsReporter2
 					// A folder type without a case here, or a null re-read, keeps the initial
 					// text.
 					case FolderType.History:
-						text2 = RuntimeGuard.dpy(2051025144);
+						selectionName = RuntimeGuard.dpy(2051025144);
 						break;
 					case FolderType.Desktop:
-						text2 = RuntimeGuard.dpy(2051025097);
+						selectionName = RuntimeGuard.dpy(2051025097);
 						break;
 					case FolderType.Downloads:
-						text2 = RuntimeGuard.dpy(2051025112);
+						selectionName = RuntimeGuard.dpy(2051025112);
 						break;
 					case FolderType.Photos:
-						text2 = RuntimeGuard.dpy(2051025067);
+						selectionName = RuntimeGuard.dpy(2051025067);
 						break;
 					case FolderType.Music:
-						text2 = RuntimeGuard.dpy(2051025031);
+						selectionName = RuntimeGuard.dpy(2051025031);
 						break;
 					case FolderType.Document:
-						text2 = RuntimeGuard.dpy(2051025040);
+						selectionName = RuntimeGuard.dpy(2051025040);
 						break;
 					case FolderType.Videos:
-						text2 = RuntimeGuard.dpy(2051024995);
+						selectionName = RuntimeGuard.dpy(2051024995);
 						break;
 					case FolderType.Checklist:
-						text2 = RuntimeGuard.dpy(2051025020);
+						selectionName = RuntimeGuard.dpy(2051025020);
 						break;
 					case FolderType.Mail:
-						text2 = RuntimeGuard.dpy(2051024975);
+						selectionName = RuntimeGuard.dpy(2051024975);
 						break;
 					case FolderType.Archive:
-						text2 = RuntimeGuard.dpy(2051024984);
+						selectionName = RuntimeGuard.dpy(2051024984);
 						break;
 					case FolderType.VoiceMessage:
-						text2 = RuntimeGuard.dpy(2051024939);
+						selectionName = RuntimeGuard.dpy(2051024939);
 						break;
 					}
 				}
 			}
 			else if (ScanState.GetSelectedPath() != null)
 			{
-				text = RuntimeGuard.dpy(2051024953);
+				selectionKind = RuntimeGuard.dpy(2051024953);
 				string selectedPath = ScanState.GetSelectedPath();
 				if (selectedPath == RuntimeGuard.dpy(2051046605))
 				{
-					text2 = RuntimeGuard.dpy(2051024898);
+					selectionName = RuntimeGuard.dpy(2051024898);
 				}
 				else if (selectedPath == RuntimeGuard.dpy(2051046539))
 				{
-					text2 = RuntimeGuard.dpy(2051025376);
+					selectionName = RuntimeGuard.dpy(2051025376);
 				}
 				else if (selectedPath == RuntimeGuard.dpy(2051046523))
 				{
-					text2 = RuntimeGuard.dpy(2051025404);
+					selectionName = RuntimeGuard.dpy(2051025404);
 				}
 				else
 				{
 					// Any selected path other than the three known ones falls into this single
 					// bucket.
-					text2 = RuntimeGuard.dpy(2051025367);
+					selectionName = RuntimeGuard.dpy(2051025367);
 				}
 			}
-			Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-			dictionary2.Add(RuntimeGuard.dpy(2051041992), text);
-			dictionary2.Add(RuntimeGuard.dpy(2051020861), text2);
-			AnalyticsReporter.ReportCoreEvent(AnalyticsReporter2.GetScanCategory(), EventLevel.CoreFuncEvent, 0, EventCategory.Recover, AnalyticsEvent.Recover_InfoLeftPage_Recover, dictionary2);
+			Dictionary<string, string> labels = new Dictionary<string, string>();
+			labels.Add(RuntimeGuard.dpy(2051041992), selectionKind);
+			labels.Add(RuntimeGuard.dpy(2051020861), selectionName);
+			AnalyticsReporter.ReportCoreEvent(AnalyticsReporter2.GetScanCategory(), EventLevel.CoreFuncEvent, 0, EventCategory.Recover, AnalyticsEvent.Recover_InfoLeftPage_Recover, labels);
 		}
 		catch
 		{
@@ -374,18 +374,18 @@ public static partial class AnalyticsReporter2
 		Dictionary<string, string> database2;
 		// Computed outside the try, so a null previewFile throws to the caller instead of being
 		// swallowed.
-		bool flag = previewFile.PreviewStatus == PreviewStatus.PreviewCompleted;
+		bool isPreviewCompleted = previewFile.PreviewStatus == PreviewStatus.PreviewCompleted;
 		try
 		{
 			Dictionary<string, string> database = new Dictionary<string, string>
 			{
 				{
 					RuntimeGuard.dpy(2051025322),
-					((!flag) ? RuntimeGuard.dpy(2051024168) : RuntimeGuard.dpy(2051024191))
+					((!isPreviewCompleted) ? RuntimeGuard.dpy(2051024168) : RuntimeGuard.dpy(2051024191))
 				},
 				{
 					RuntimeGuard.dpy(2051035873),
-					(!flag && previewFile.HasRepaired) ? RuntimeGuard.dpy(2051025295) : reason
+					(!isPreviewCompleted && previewFile.HasRepaired) ? RuntimeGuard.dpy(2051025295) : reason
 				},
 				{
 					RuntimeGuard.dpy(2051025304),
@@ -433,11 +433,11 @@ public static partial class AnalyticsReporter2
 			{
 				{
 					RuntimeGuard.dpy(2051041992),
-					((!flag) ? RuntimeGuard.dpy(2051024168) : RuntimeGuard.dpy(2051024191))
+					((!isPreviewCompleted) ? RuntimeGuard.dpy(2051024168) : RuntimeGuard.dpy(2051024191))
 				},
 				{
 					RuntimeGuard.dpy(2051020861),
-					(!flag && previewFile.HasRepaired) ? RuntimeGuard.dpy(2051025295) : reason
+					(!isPreviewCompleted && previewFile.HasRepaired) ? RuntimeGuard.dpy(2051025295) : reason
 				},
 				{
 					RuntimeGuard.dpy(2051020800),

@@ -26,17 +26,17 @@ public static partial class AnalyticsReporter2
       // supported. A normal completion always uses DataFromScanCompleted.
       AnalyticsEvent fileEvent = isCrash ? (DiskScanner.Instance.IsSupportMergeScan ? AnalyticsEvent.DataFromScanMergeCrashCompleted : AnalyticsEvent.DataFromScanCrashCompleted) : AnalyticsEvent.DataFromScanCompleted;
       string diskType = AnalyticsReporter2.GetDiskType();
-      string str1 = AnalyticsReporter2.GetPartitionTypeLabel();
+      string partitionLabel = AnalyticsReporter2.GetPartitionTypeLabel();
       // spend is taken as milliseconds and turned into minutes with two decimals. For example,
       // 90000 ms becomes 90000 / 1000 / 60 = 1.5.
       string spendString = SizeFormatter.FormatPlain(spend / 1000f / 60f, (byte) 2);
       // When no bytes were scanned, the percent is forced to 100 instead of the caller's value. An
       // empty source therefore reports as fully done.
-      double num = ScanState.GetScannedBytes() == 0L ? 100.0 : percent;
-      string str2 = SizeFormatter.FormatPlain(num, (byte) 2);
+      double scannedPercent = ScanState.GetScannedBytes() == 0L ? 100.0 : percent;
+      string percentText = SizeFormatter.FormatPlain(scannedPercent, (byte) 2);
       string totalScanSizeString = AnalyticsReporter2.FormatTotalSize((double) totalSize, false);
-      string str5 = SizeFormatter.FormatPlain((double) fileCount, (byte) 0);
-      AnalyticsReporter.ReportActionWithExit(EventCategory.DataFromScanCompleted, fileEvent, diskType + RuntimeGuard.ResString(2051021783) + str1 + RuntimeGuard.ResString(2051021783) + spendString + RuntimeGuard.ResString(2051021783) + str2 + RuntimeGuard.ResString(2051021783) + totalScanSizeString + RuntimeGuard.ResString(2051021783) + str5 + RuntimeGuard.ResString(2051025927), false);
+      string fileCountText = SizeFormatter.FormatPlain((double) fileCount, (byte) 0);
+      AnalyticsReporter.ReportActionWithExit(EventCategory.DataFromScanCompleted, fileEvent, diskType + RuntimeGuard.ResString(2051021783) + partitionLabel + RuntimeGuard.ResString(2051021783) + spendString + RuntimeGuard.ResString(2051021783) + percentText + RuntimeGuard.ResString(2051021783) + totalScanSizeString + RuntimeGuard.ResString(2051021783) + fileCountText + RuntimeGuard.ResString(2051025927), false);
     }
     catch
     {
@@ -70,42 +70,42 @@ public static partial class AnalyticsReporter2
   /// </summary>
   private static string GetMergeDiskType()
   {
-    string str = RuntimeGuard.ResString(2051026419);
+    string typeCodes = RuntimeGuard.ResString(2051026419);
     // Caps: at most 6 disk codes and at most 8 file-system names are appended, which keeps the
     // string bounded.
-    int val2 = 6;
-    int num1 = 8;
-    int num2 = 0;
-    int num3 = 0;
+    int maxDiskCodes = 6;
+    int maxPartitionNames = 8;
+    int diskCodeCount = 0;
+    int partitionCount = 0;
     foreach (SytaRel.Models.Disk disk in Enumerable.Where<SytaRel.Models.Disk>((IEnumerable<SytaRel.Models.Disk>) DiskScanner.Instance.AllDisks, new Func<SytaRel.Models.Disk, bool>(AnalyticsReporter2.DelegateCache.Shared.HasScanPartition)))
     {
-      // The count check comes before the append, so exactly val2 codes at most are written.
-      if (num2 >= val2)
+      // The count check comes before the append, so exactly maxDiskCodes codes at most are written.
+      if (diskCodeCount >= maxDiskCodes)
         break;
-      str += AnalyticsReporter2.GetDiskTypeCode(disk);
-      ++num2;
+      typeCodes += AnalyticsReporter2.GetDiskTypeCode(disk);
+      ++diskCodeCount;
     }
-    str += RuntimeGuard.ResString(2051026372);
+    typeCodes += RuntimeGuard.ResString(2051026372);
     // ScanPartitions is read here without a null check, unlike in GetDiskType. This path is
     // reached only after GetDiskType has confirmed a non-empty list.
     List<SytaRel.Models.DiskPartition> diskPartitionList = DiskScanner.Instance.ScanPartitions.FindAll(new Predicate<SytaRel.Models.DiskPartition>(AnalyticsReporter2.DelegateCache.Shared.IsLostForMergeSize));
-    double num = 0.0;
+    double totalPartitionSize = 0.0;
     if (diskPartitionList != null && diskPartitionList.Count > 0)
     {
       foreach (SytaRel.Models.DiskPartition partition in diskPartitionList)
       {
-        // Names stop after num1 partitions, but the size loop below still covers every partition.
+        // Names stop after maxPartitionNames partitions, but the size loop below still covers every partition.
         // The total size therefore includes partitions whose names were cut off.
-        if (num3 < num1)
-          str += AnalyticsReporter2.GetFileSystemName(partition);
+        if (partitionCount < maxPartitionNames)
+          typeCodes += AnalyticsReporter2.GetFileSystemName(partition);
         // A null entry adds nothing to the size but still counts toward the name cap. Its name
         // comes from the null branch of GetFileSystemName.
         if (partition != null)
-          num += partition.TotalSize;
-        ++num3;
+          totalPartitionSize += partition.TotalSize;
+        ++partitionCount;
       }
     }
-    return str + RuntimeGuard.ResString(2051021783) + SizeFormatter.FormatSize((object) num, (byte) 2, SizeUnit.MEGA, false);
+    return typeCodes + RuntimeGuard.ResString(2051021783) + SizeFormatter.FormatSize((object) totalPartitionSize, (byte) 2, SizeUnit.MEGA, false);
   }
 
   /// <summary>
@@ -403,24 +403,24 @@ public static partial class AnalyticsReporter2
     try
     {
       // Preview states not listed in the switch send an empty string as the value.
-      string str = string.Empty;
+      string stateText = string.Empty;
       switch (queDetail)
       {
         case App.PreviewState.CanRecovery:
-          str = RuntimeGuard.ResString(2051026219);
+          stateText = RuntimeGuard.ResString(2051026219);
           break;
         case App.PreviewState.UnablePreview:
-          str = RuntimeGuard.ResString(2051026182);
+          stateText = RuntimeGuard.ResString(2051026182);
           break;
         case App.PreviewState.NotOpen:
-          str = RuntimeGuard.ResString(2051026201);
+          stateText = RuntimeGuard.ResString(2051026201);
           break;
       }
       AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.Assistant, AnalyticsEvent.Assistant_Click_Question, new Dictionary<string, string>()
       {
         {
           RuntimeGuard.ResString(2051041992),
-          str
+          stateText
         }
       });
     }
@@ -436,24 +436,24 @@ public static partial class AnalyticsReporter2
   {
     try
     {
-      string str1 = string.Empty;
+      string tagText = string.Empty;
       switch (tagsType)
       {
         case SytaRel.Models.TagsType.Picture:
-          str1 = RuntimeGuard.ResString(2051026666);
+          tagText = RuntimeGuard.ResString(2051026666);
           break;
         case SytaRel.Models.TagsType.Video:
-          str1 = RuntimeGuard.ResString(2051025207);
+          tagText = RuntimeGuard.ResString(2051025207);
           break;
         case SytaRel.Models.TagsType.Music:
-          str1 = RuntimeGuard.ResString(2051025167);
+          tagText = RuntimeGuard.ResString(2051025167);
           break;
       }
       Dictionary<string, string> paraDict = new Dictionary<string, string>();
       paraDict.Add(RuntimeGuard.ResString(2051041992), functionName);
       paraDict.Add(RuntimeGuard.ResString(2051020861), string.Format(RuntimeGuard.ResString(2051039829), (object) sumCount));
-      // str1 is never null here; unknown tag types leave it as the empty string.
-      paraDict.Add(RuntimeGuard.ResString(2051020800), str1 ?? string.Empty);
+      // tagText is never null here; unknown tag types leave it as the empty string.
+      paraDict.Add(RuntimeGuard.ResString(2051020800), tagText ?? string.Empty);
       AnalyticsReporter.ReportCoreEvent(AnalyticsReporter2.GetScanCategory(), EventLevel.Event, 0, EventCategory.Search, AnalyticsEvent.Search_Click_Picks, paraDict);
     }
     catch
@@ -485,53 +485,52 @@ public static partial class AnalyticsReporter2
   {
     try
     {
-      string str1 = string.Empty;
-      string str2;
+      string folderTypeText;
       switch (folderType)
       {
         case FolderType.AllType:
-          str2 = RuntimeGuard.ResString(2051068655);
+          folderTypeText = RuntimeGuard.ResString(2051068655);
           break;
         case FolderType.Picture:
-          str2 = RuntimeGuard.ResString(2051026666);
+          folderTypeText = RuntimeGuard.ResString(2051026666);
           break;
         case FolderType.Mp4:
-          str2 = RuntimeGuard.ResString(2051025207);
+          folderTypeText = RuntimeGuard.ResString(2051025207);
           break;
         case FolderType.Movie:
-          str2 = RuntimeGuard.ResString(2051025211);
+          folderTypeText = RuntimeGuard.ResString(2051025211);
           break;
         case FolderType.Mp3:
-          str2 = RuntimeGuard.ResString(2051025167);
+          folderTypeText = RuntimeGuard.ResString(2051025167);
           break;
         case FolderType.OtherMedia:
-          str2 = RuntimeGuard.ResString(2051068658);
+          folderTypeText = RuntimeGuard.ResString(2051068658);
           break;
         case FolderType.Document:
-          str2 = RuntimeGuard.ResString(2051026598);
+          folderTypeText = RuntimeGuard.ResString(2051026598);
           break;
         case FolderType.Doc:
-          str2 = RuntimeGuard.ResString(2051068608);
+          folderTypeText = RuntimeGuard.ResString(2051068608);
           break;
         case FolderType.Xls:
-          str2 = RuntimeGuard.ResString(2051026636);
+          folderTypeText = RuntimeGuard.ResString(2051026636);
           break;
         case FolderType.Ppt:
-          str2 = RuntimeGuard.ResString(2051068618);
+          folderTypeText = RuntimeGuard.ResString(2051068618);
           break;
         case FolderType.Txt:
-          str2 = RuntimeGuard.ResString(2051025450);
+          folderTypeText = RuntimeGuard.ResString(2051025450);
           break;
         default:
           // Folder types not listed in the switch send an empty string as the value.
-          str2 = str1;
+          folderTypeText = string.Empty;
           break;
       }
       Dictionary<string, string> dictionary = new Dictionary<string, string>()
       {
         {
           RuntimeGuard.ResString(2051041992),
-          str2
+          folderTypeText
         },
         {
           RuntimeGuard.ResString(2051020861),
@@ -590,7 +589,7 @@ public static partial class AnalyticsReporter2
     DiskFile file,
     SuggestReason suggestReason)
   {
-    string str = string.Empty;
+    string tagText = string.Empty;
     try
     {
       if (btType != App.SuggestionKind.Suggest)
@@ -598,13 +597,13 @@ public static partial class AnalyticsReporter2
       switch (file.TagType)
       {
         case SytaRel.Models.TagsType.Picture:
-          str = RuntimeGuard.ResString(2051026666);
+          tagText = RuntimeGuard.ResString(2051026666);
           break;
         case SytaRel.Models.TagsType.Video:
-          str = RuntimeGuard.ResString(2051025207);
+          tagText = RuntimeGuard.ResString(2051025207);
           break;
         case SytaRel.Models.TagsType.Music:
-          str = RuntimeGuard.ResString(2051025167);
+          tagText = RuntimeGuard.ResString(2051025167);
           break;
       }
       AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.ForYou, AnalyticsEvent.ForYou_Cilck_GetPro, new Dictionary<string, string>()
@@ -623,7 +622,7 @@ public static partial class AnalyticsReporter2
         },
         {
           RuntimeGuard.ResString(2051023494),
-          str
+          tagText
         }
       });
     }
