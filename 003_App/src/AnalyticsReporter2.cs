@@ -130,9 +130,9 @@ public static partial class AnalyticsReporter2
    }
    // Counts only the external partitions that pass the cached filter, then reports every disk's
    // name, not just the external ones.
-   var num = DiskScanner.Instance.ExternalPartitons.Count(DelegateCache.ExternalCountPredicate ?? (DelegateCache.ExternalCountPredicate = DelegateCache.Shared.IsNotLostForExternalCount));
+   var notLostCount = DiskScanner.Instance.ExternalPartitons.Count(DelegateCache.ExternalCountPredicate ?? (DelegateCache.ExternalCountPredicate = DelegateCache.Shared.IsNotLostForExternalCount));
    // Catches are empty here, so a failure in any report silently stops the remaining disk names.
-   AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_ExternalDriveCount, num.ToString(), false);
+   AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_ExternalDriveCount, notLostCount.ToString(), false);
    foreach (var data in DiskScanner.Instance.AllDisks)
    {
     if (data != null)
@@ -395,9 +395,9 @@ public static partial class AnalyticsReporter2
       break;
      }
      description = description + RuntimeGuard.GetString(2051021783) + SizeFormatter.FormatSize(size, 2, SizeUnit.GIGA, false);
-     var num = Convert.ToUInt16(managementObject[RuntimeGuard.GetString(2051024299)]);
+     var typeCode = Convert.ToUInt16(managementObject[RuntimeGuard.GetString(2051024299)]);
      // Only code 7 is reported as external; every other value counts as an internal hard disk.
-     if (num == 7)
+     if (typeCode == 7)
      {
       AnalyticsReporter.ReportActionWithExit(EventCategory.PC, AnalyticsEvent.PC_PartitionExternalSize, description, false);
      }
@@ -423,39 +423,39 @@ public static partial class AnalyticsReporter2
    var dictionary = new Dictionary<string, int>();
    // Extensions are lowercased so ".JPG" and ".jpg" are counted together; paths with no extension
    // are dropped.
-   foreach (var list in from ks in filePaths
-    select PathHelper.GetExtension(ks)
-    into ki
-    where !string.IsNullOrWhiteSpace(ki)
-    select ki.ToLower())
+   foreach (var extension in from path in filePaths
+    select PathHelper.GetExtension(path)
+    into ext
+    where !string.IsNullOrWhiteSpace(ext)
+    select ext.ToLower())
    {
-    if (!dictionary.ContainsKey(list))
+    if (!dictionary.ContainsKey(extension))
     {
-     dictionary.Add(list, 1);
+     dictionary.Add(extension, 1);
     }
     else
     {
-     dictionary[list] = dictionary[list] + 1;
+     dictionary[extension] = dictionary[extension] + 1;
     }
    }
-   var list2 = (from dh in dictionary
-    select new FileExtensionCount(dh.Key)
+   var counts = (from entry in dictionary
+    select new FileExtensionCount(entry.Key)
     {
-     FileCount = dh.Value
+     FileCount = entry.Value
     }).ToList();
    // The sort relies on FileExtensionCount's own ordering. The code treats that ordering as
    // ascending by count, keeping the last limitCount entries and then reversing so the largest
    // comes first. Example: five extensions with limit 3 skip the first 2.
-   list2.Sort();
-   var num = list2.Count - limitCount;
+   counts.Sort();
+   var excess = counts.Count - limitCount;
    // A limitCount at or above the number of extensions keeps them all; zero or negative values
    // also keep all.
-   if (num > 0)
+   if (excess > 0)
    {
-    list2 = list2.Skip(num).ToList();
+    counts = counts.Skip(excess).ToList();
    }
-   list2.Reverse();
-   var text = list2.Aggregate(string.Empty, new Func<string, FileExtensionCount, string>(joiner.Join));
+   counts.Reverse();
+   var text = counts.Aggregate(string.Empty, new Func<string, FileExtensionCount, string>(joiner.Join));
    // Drops one trailing character; this removes the whole separator only when it is one character
    // long.
    if (text.EndsWith(joiner.LabelText))
@@ -585,10 +585,10 @@ public static partial class AnalyticsReporter2
  {
   try
   {
-   var empty = RuntimeGuard.GetString(2051019523);
-   var empty2 = RuntimeGuard.GetString(2051019523);
-   var empty3 = RuntimeGuard.GetString(2051019523);
-   ReportDiskSummary(empty, empty2, empty3);
+   var partitionFileType = RuntimeGuard.GetString(2051019523);
+   var diskType = RuntimeGuard.GetString(2051019523);
+   var diskLocation = RuntimeGuard.GetString(2051019523);
+   ReportDiskSummary(partitionFileType, diskType, diskLocation);
   }
   catch (Exception ex)
   {
@@ -626,57 +626,57 @@ public static partial class AnalyticsReporter2
    if (reportEvent != AnalyticsEvent.AIAssisted_Click_SmartCard)
    {
     // Partial completion counts as success in the report.
-    var flag = soFinishedInfo != null && (soFinishedInfo.Status == OperationResult.Success || soFinishedInfo.Status == OperationResult.Partial);
-    var key = RuntimeGuard.GetString(2051020800);
-    string value;
-    if (flag)
+    var succeeded = soFinishedInfo != null && (soFinishedInfo.Status == OperationResult.Success || soFinishedInfo.Status == OperationResult.Partial);
+    var resultKey = RuntimeGuard.GetString(2051020800);
+    string resultText;
+    if (succeeded)
     {
-     value = RuntimeGuard.GetString(2051024191);
+     resultText = RuntimeGuard.GetString(2051024191);
     }
     else
     {
-     value = RuntimeGuard.GetString(2051024168);
+     resultText = RuntimeGuard.GetString(2051024168);
     }
-    dictionary.Add(key, value);
-    var key2 = RuntimeGuard.GetString(2051023494);
-    string value2;
-    if (!flag)
+    dictionary.Add(resultKey, resultText);
+    var statusKey = RuntimeGuard.GetString(2051023494);
+    string statusText;
+    if (!succeeded)
     {
      // A failed result with no info falls back to the failure text; otherwise the status name is
      // sent, e.g. a failure status by its enum name.
      if (soFinishedInfo != null)
      {
       var status = soFinishedInfo.Status;
-      value2 = status.ToString();
+      statusText = status.ToString();
      }
      else
      {
-      value2 = null;
+      statusText = null;
      }
-     if (value2 == null)
+     if (statusText == null)
      {
-      value2 = RuntimeGuard.GetString(2051024168);
+      statusText = RuntimeGuard.GetString(2051024168);
      }
     }
     else
     {
-     value2 = RuntimeGuard.GetString(2051024142);
+     statusText = RuntimeGuard.GetString(2051024142);
     }
-    dictionary.Add(key2, value2);
-    var key3 = RuntimeGuard.GetString(2051023367);
-    string value3;
+    dictionary.Add(statusKey, statusText);
+    var findingsKey = RuntimeGuard.GetString(2051023367);
+    string findingsText;
     // Findings are only listed for success or partial results; otherwise the key is sent empty.
-    if (!flag)
+    if (!succeeded)
     {
-     value3 = string.Empty;
+     findingsText = string.Empty;
     }
     else
     {
-     var text = RuntimeGuard.GetString(2051023308);
+     var separator = RuntimeGuard.GetString(2051023308);
      var list = DiskHealthProbe.GetFindings(soFinishedInfo);
-     value3 = string.Join(text, list.Select(DelegateCache.FileItemKeySelector ?? (DelegateCache.FileItemKeySelector = DelegateCache.Shared.SelectPairText)));
+     findingsText = string.Join(separator, list.Select(DelegateCache.FileItemKeySelector ?? (DelegateCache.FileItemKeySelector = DelegateCache.Shared.SelectPairText)));
     }
-    dictionary.Add(key3, value3);
+    dictionary.Add(findingsKey, findingsText);
    }
    AnalyticsReporter.ReportCoreEvent(OperationKind.Null, EventLevel.Event, 0, EventCategory.AIAssisted, reportEvent, dictionary);
   }
