@@ -71,9 +71,9 @@ public static class AnalyticsReporter
         // leave it unchanged.
         ProductDimension = string.Empty;
         // 初始化产品ID
-        SetChannel(AppInfo.Instance.Trademark is { } pd && TrademarkToProductId.ContainsKey(pd) ? TrademarkToProductId[pd] : RuntimeGuard.dpy(2051018574));
+        SetChannel(AppInfo.Instance.Trademark is { } productTrademark && TrademarkToProductId.ContainsKey(productTrademark) ? TrademarkToProductId[productTrademark] : RuntimeGuard.dpy(2051018574));
         // 初始化埋点渠道
-        _market = AppInfo.Instance.Trademark is { } mk && TrademarkToMarket.ContainsKey(mk) ? TrademarkToMarket[mk] : RuntimeGuard.dpy(2051069485);
+        _market = AppInfo.Instance.Trademark is { } marketTrademark && TrademarkToMarket.ContainsKey(marketTrademark) ? TrademarkToMarket[marketTrademark] : RuntimeGuard.dpy(2051069485);
         // Fills the account, pid and common fields once at startup, so reports made before any
         // login change carry them.
         RefreshAccount();
@@ -125,13 +125,13 @@ public static class AnalyticsReporter
     public static void AddLoginHandler(Action<bool> action)
     {
         Action<bool> handler = AccountChangedEvent;
-        Action<bool> sh;
+        Action<bool> current;
         do
         {
-            sh = handler;
-            Action<bool> combined = (Action<bool>) Delegate.Combine(sh, action);
-            handler = Interlocked.CompareExchange(ref AccountChangedEvent, combined, sh);
-        } while (handler != sh);
+            current = handler;
+            Action<bool> combined = (Action<bool>) Delegate.Combine(current, action);
+            handler = Interlocked.CompareExchange(ref AccountChangedEvent, combined, current);
+        } while (handler != current);
     }
 
 
@@ -142,13 +142,13 @@ public static class AnalyticsReporter
     public static void RemoveLoginHandler(Action<bool> action)
     {
         Action<bool> handler = AccountChangedEvent;
-        Action<bool> sh;
+        Action<bool> current;
         do
         {
-            sh = handler;
-            Action<bool> remaining = (Action<bool>) Delegate.Remove(sh, action);
-            handler = Interlocked.CompareExchange(ref AccountChangedEvent, remaining, sh);
-        } while (handler != sh);
+            current = handler;
+            Action<bool> remaining = (Action<bool>) Delegate.Remove(current, action);
+            handler = Interlocked.CompareExchange(ref AccountChangedEvent, remaining, current);
+        } while (handler != current);
     }
 
     /// <summary>
@@ -216,13 +216,13 @@ public static class AnalyticsReporter
     {
         // The fields are written in place into the one shared dictionary. Every report passes this
         // same instance as CommonFields.
-        var dq= AppInfo.Instance;
+        var appInfo= AppInfo.Instance;
         try
         {
             // If any field getter throws, the empty catch leaves the dictionary partly updated.
             // ProductDimension then keeps its previous value, because it is assigned only after
             // all the writes succeed.
-            commonFieldsDictionary[RuntimeGuard.dpy(2051030334)] = dq.Version3;
+            commonFieldsDictionary[RuntimeGuard.dpy(2051030334)] = appInfo.Version3;
             // This may be null if no channel was ever set. Dictionary values accept null, and the
             // concatenation below treats null as empty.
             commonFieldsDictionary[RuntimeGuard.dpy(2051030272)] = GetChannel();

@@ -361,13 +361,13 @@ public static partial class AnalyticsReporter2
 					SytaRel.Models.Disk disk = DiskScanner.Instance.FindDiskByIndex(locals.PartitionGroup.Key);
 					// Counts every partition on the same disk, not just the lost ones; for a disk
 					// with 4 partitions of which 1 is lost, Count is "4".
-					int num2 = Partitions.Count(new Func<DiskPartition, bool>(locals.MatchesGroupKey));
+					int diskPartitionCount = Partitions.Count(new Func<DiskPartition, bool>(locals.MatchesGroupKey));
 					foreach (DiskPartition current in locals.PartitionGroup)
 					{
 						dictionary = new Dictionary<string, string>();
 						dictionary.Add("PartitionSize", SizeFormatter.FormatSize(current.TotalSize, 2, SizeUnit.GIGA, false));
 						dictionary.Add("DiskSize", (disk != null) ? SizeFormatter.FormatSize(disk.TotalSize, 2, SizeUnit.GIGA, false) : RuntimeGuard.dpy(2051019523));
-						dictionary.Add("Count", num2.ToString());
+						dictionary.Add("Count", diskPartitionCount.ToString());
 						// One synced event is sent for each lost partition, each carrying the same
 						// disk-wide count.
 						AnalyticsReporter.ReportCoreEventSynced(OperationKind.Null, EventLevel.Event, 0, EventCategory.PCInfo, AnalyticsEvent.PCInfo_LostPartitionInfo, dictionary, false, false);

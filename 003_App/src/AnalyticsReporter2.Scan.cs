@@ -16,8 +16,7 @@ public static partial class AnalyticsReporter2 {
             // The name depends on whether a disk scan is running or the NAS client is idle or
             // paused. The same choice appears in the click and finish reports.
             var eventName = App.DiskScanner.Instance.IsScaning || NasScanClient.GetInstance().IsIdleOrPaused() ? System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026545))) : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026588)));
-            var flag = familyData.Status.IsEnabled();
-            if (flag) {
+            if (familyData.Status.IsEnabled()) {
                 eventId = AnalyticsEvent.Scan_StartRecovery;
                 nodeType = 4;
             } else if (App.DiskScanner.Instance.IsSupportMergeScan) {
@@ -46,8 +45,7 @@ public static partial class AnalyticsReporter2 {
         AnalyticsEvent eventId;
         try {
             var eventName = App.DiskScanner.Instance.IsScaning || NasScanClient.GetInstance().IsIdleOrPaused() ? System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026545))) : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026588)));
-            var flag = familyData.Status.IsEnabled();
-            if (flag) {
+            if (familyData.Status.IsEnabled()) {
                 eventId = AnalyticsEvent.Scan_RecoveryClick;
                 nodeType = 3;
             } else if (App.DiskScanner.Instance.IsSupportMergeScan) {
@@ -125,8 +123,7 @@ public static partial class AnalyticsReporter2 {
         AnalyticsEvent eventId;
         try {
             var eventName = App.DiskScanner.Instance.IsScaning || NasScanClient.GetInstance().IsIdleOrPaused() ? System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026545))) : System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(RuntimeGuard.dpy(2051026588)));
-            var flag = familyData.Status.IsEnabled();
-            if (flag) {
+            if (familyData.Status.IsEnabled()) {
                 eventId = AnalyticsEvent.Scan_FinishRecover;
                 nodeType = 5;
             } else if (App.DiskScanner.Instance.IsSupportMergeScan) {
@@ -298,11 +295,11 @@ public static partial class AnalyticsReporter2 {
 
     public static void ReportPartitionDetails() {
         try {
-            var sp = App.DiskScanner.Instance.ScanPartitions;
-            var count = sp.Count;
+            var scanPartitions = App.DiskScanner.Instance.ScanPartitions;
+            var count = scanPartitions.Count;
             // ToList works on a snapshot, so changes to ScanPartitions while reporting do not
             // break the enumeration.
-            foreach (var partition in sp.ToList()) {
+            foreach (var partition in scanPartitions.ToList()) {
                 // Each partition has its own try, so an exception on one partition skips only that
                 // partition's remaining reports.
                 try {
@@ -318,19 +315,19 @@ public static partial class AnalyticsReporter2 {
                     // Both values start as the same placeholder. The used size stays the
                     // placeholder when the total is invalid, or when the partition is lost even
                     // though its total is valid.
-                    string ut = RuntimeGuard.dpy(2051023922),
-                           ft = RuntimeGuard.dpy(2051023922);
+                    string totalText = RuntimeGuard.dpy(2051023922),
+                           usedText = RuntimeGuard.dpy(2051023922);
                     if (!double.IsInfinity(totalSize) && !double.IsNaN(totalSize) && totalSize >= 0) {
-                        ut = SizeFormatter.FormatSize(totalSize, 2, SizeUnit.MEGA, false);
+                        totalText = SizeFormatter.FormatSize(totalSize, 2, SizeUnit.MEGA, false);
                         if (!isLostLocation && !double.IsInfinity(freeSize) && !double.IsNaN(freeSize) && freeSize >= 0) {
                             // Used space is the total minus the free space. For example, 500 MB
                             // total with 120 MB free reports 380 MB.
-                            ft = SizeFormatter.FormatSize(totalSize - freeSize, 2, SizeUnit.MEGA, false);
+                            usedText = SizeFormatter.FormatSize(totalSize - freeSize, 2, SizeUnit.MEGA, false);
                         }
                     }
-                    var usedLog = driveType + RuntimeGuard.dpy(2051021783) + ut + RuntimeGuard.dpy(2051021783) + ft;
+                    var usedLog = driveType + RuntimeGuard.dpy(2051021783) + totalText + RuntimeGuard.dpy(2051021783) + usedText;
                     AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_UsedSpace, usedLog, false);
-                    var fs = GetPartitionFileType(partition);
+                    var fileSystem = GetPartitionFileType(partition);
                     var disk = App.DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex);
                     if (disk == null) return;
                     var diskType = DiskTypeName(disk.DiskType);
@@ -338,7 +335,7 @@ public static partial class AnalyticsReporter2 {
                     // zero. A 0-byte partition therefore gets a formatted size in the used-space
                     // event but the placeholder here.
                     var totalLog = double.IsInfinity(partition.TotalSize) || double.IsNaN(partition.TotalSize) || partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MEGA, false);
-                    AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_FileSysPartition, driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fs + RuntimeGuard.dpy(2051021783) + totalLog, false);
+                    AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_FileSysPartition, driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fileSystem + RuntimeGuard.dpy(2051021783) + totalLog, false);
                     var programPath = SytaRel.Helper.PathHelper.GetPathRoot(AppDomain.CurrentDomain.SetupInformation.ApplicationBase);
                     // Keeps the drive letter and its colon, so "C:\" becomes "C:". If the root has
                     // no colon, IndexOf gives -1 and the result is an empty string.
@@ -364,14 +361,14 @@ public static partial class AnalyticsReporter2 {
             var driveType = partition.IsExternal ? RuntimeGuard.dpy(2051024106) : RuntimeGuard.dpy(2051024102);
             driveType = driveType + (partition.IsLostPartition ? RuntimeGuard.dpy(2051024645) : string.Empty);
             driveType = partition.IsSystemPartition ? RuntimeGuard.dpy(2051024657) : driveType;
-            var fs = GetPartitionFileType(partition);
+            var fileSystem = GetPartitionFileType(partition);
             var disk = App.DiskScanner.Instance.FindDiskByIndex(partition.DiskIndex);
             if (disk == null) return;
             var diskType = DiskTypeName(disk.DiskType);
             // Unlike the partition report, this check does not guard against NaN or infinity in
             // the total size.
             var totalLog = partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MEGA, false);
-            var crashLog = driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fs + RuntimeGuard.dpy(2051021783) + totalLog + RuntimeGuard.dpy(2051021783) + SizeFormatter.FormatPlain(SytaRel.Helper.DataParseHelper.ScanTotalFileCount, 0) + RuntimeGuard.dpy(2051021783)
+            var crashLog = driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fileSystem + RuntimeGuard.dpy(2051021783) + totalLog + RuntimeGuard.dpy(2051021783) + SizeFormatter.FormatPlain(SytaRel.Helper.DataParseHelper.ScanTotalFileCount, 0) + RuntimeGuard.dpy(2051021783)
                 + SizeFormatter.FormatSize(NativeMethods2.kfh(), 2, SizeUnit.GIGA, false);
             AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_ScanCrash, crashLog, false);
         }
