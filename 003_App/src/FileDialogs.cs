@@ -82,9 +82,7 @@ public static class FileDialogs
                 }
                 // ShowDialog returns bool?. Only an explicit true counts as OK, and both null and
                 // false fall through to the empty result.
-                bool? flag = openFileDialog.ShowDialog(Application.Current.MainWindow);
-                bool flag2 = true;
-                if (flag.GetValueOrDefault() == flag2 & flag != null)
+                if (openFileDialog.ShowDialog(Application.Current.MainWindow) == true)
                 {
                     return openFileDialog.FileName;
                 }
@@ -154,15 +152,15 @@ public static class FileDialogs
                 // The legacy dialog gets one filter string built by joining each entry with
                 // separators. The trailing '|' is then trimmed, because the filter syntax rejects
                 // an empty final segment.
-                using (IEnumerator<string> enumerator2 = (from key in dictionary.Keys
+                using (IEnumerator<string> sortedKeys = (from key in dictionary.Keys
                                                           orderby key
                                                           select key).GetEnumerator())
                 {
-                    string text;
-                    while (enumerator2.MoveNext())
+                    string filterKey;
+                    while (sortedKeys.MoveNext())
                     {
-                        text = enumerator2.Current;
-                        stringBuilder.Append(RuntimeGuard.dpy(2051038090) + dictionary[text] + RuntimeGuard.dpy(2051030509) + dictionary[text] + RuntimeGuard.dpy(2051030971));
+                        filterKey = sortedKeys.Current;
+                        stringBuilder.Append(RuntimeGuard.dpy(2051038090) + dictionary[filterKey] + RuntimeGuard.dpy(2051030509) + dictionary[filterKey] + RuntimeGuard.dpy(2051030971));
                     }
                 }
                 SaveFileDialog saveFileDialog = new SaveFileDialog();
@@ -174,21 +172,18 @@ public static class FileDialogs
                 saveFileDialog.CheckPathExists = true;
                 saveFileDialog.DefaultExt = extension;
                 saveFileDialog.FileName = defaultName;
-                SaveFileDialog saveFileDialog2 = saveFileDialog;
                 if (initialDirectory != null)
                 {
-                    saveFileDialog2.InitialDirectory = initialDirectory;
+                    saveFileDialog.InitialDirectory = initialDirectory;
                 }
                 else if (FileDialogs.firstPickSaveFile)
                 {
                     FileDialogs.firstPickSaveFile = false;
-                    saveFileDialog2.InitialDirectory = SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop);
+                    saveFileDialog.InitialDirectory = SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop);
                 }
-                bool? flag = saveFileDialog2.ShowDialog(Application.Current.MainWindow);
-                bool flag2 = true;
-                if (flag.GetValueOrDefault() == flag2 & flag != null)
+                if (saveFileDialog.ShowDialog(Application.Current.MainWindow) == true)
                 {
-                    return saveFileDialog2.FileName;
+                    return saveFileDialog.FileName;
                 }
             }
         }
@@ -250,9 +245,7 @@ public static class FileDialogs
                     FileDialogs.firstPickFiles = false;
                     openFileDialog.InitialDirectory = SystemInfo.GetSpecialFolderPath(Environment.SpecialFolder.Desktop);
                 }
-                bool? flag = openFileDialog.ShowDialog(Application.Current.MainWindow);
-                bool flag2 = true;
-                if (flag.GetValueOrDefault() == flag2 & flag != null)
+                if (openFileDialog.ShowDialog(Application.Current.MainWindow) == true)
                 {
                     return openFileDialog.FileNames;
                 }
@@ -322,15 +315,13 @@ public static class FileDialogs
                                 // named from the current time and deleting it straight away. If
                                 // either step throws, the user gets the warning below instead of
                                 // the path.
-                                string text = commonOpenFileDialog.FileName;
+                                string folder = commonOpenFileDialog.FileName;
                                 DateTime now = DateTime.Now;
-                                string dpy = RuntimeGuard.dpy(2051042881);
-                                startIn = now.ToString(dpy);
-                                string text2 = System.IO.Path.Combine(text, startIn);
-                                string text3 = text2;
-                                System.IO.Directory.CreateDirectory(text3);
-                                string text4 = text2;
-                                System.IO.Directory.Delete(text4);
+                                string timeFormat = RuntimeGuard.dpy(2051042881);
+                                startIn = now.ToString(timeFormat);
+                                string probeFolder = System.IO.Path.Combine(folder, startIn);
+                                System.IO.Directory.CreateDirectory(probeFolder);
+                                System.IO.Directory.Delete(probeFolder);
                                 return commonOpenFileDialog.FileName;
                             }
                         }
@@ -362,12 +353,12 @@ public static class FileDialogs
                     // The buffer holds MAX_PATH (260) wide characters and is freed right after it
                     // is read. The ID list comes from COM memory, so it is released with
                     // FreeCoTaskMem.
-                    IntPtr intPtr = Marshal.AllocHGlobal(260 * 2);
-                    NativeMethods2.fyb(lpItemIDList, intPtr);
-                    string result2 = Marshal.PtrToStringAuto(intPtr);
-                    Marshal.FreeHGlobal(intPtr);
+                    IntPtr pathBuffer = Marshal.AllocHGlobal(260 * 2);
+                    NativeMethods2.fyb(lpItemIDList, pathBuffer);
+                    string selectedPath = Marshal.PtrToStringAuto(pathBuffer);
+                    Marshal.FreeHGlobal(pathBuffer);
                     Marshal.FreeCoTaskMem(lpItemIDList);
-                    return result2;
+                    return selectedPath;
                 }
             }
         }
@@ -384,9 +375,9 @@ public static class FileDialogs
     /// </summary>
     private static CommonFileDialogResult ShowDialogOnActiveWindow(CommonFileDialog dialog)
     {
-        Window window = (from window2 in Application.Current.Windows.OfType<Window>()
-                         where window2.IsActive
-                         select window2).FirstOrDefault<Window>();
+        Window window = (from candidate in Application.Current.Windows.OfType<Window>()
+                         where candidate.IsActive
+                         select candidate).FirstOrDefault<Window>();
         if (window == null)
         {
             return dialog.ShowDialog();
