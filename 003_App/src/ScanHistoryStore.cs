@@ -90,79 +90,79 @@ public sealed partial class ScanHistoryStore
 		// This is a compare-and-swap loop, so handlers added or removed concurrently are never
 		// lost. It retries until no other thread changed the delegate in between.
 		Action action = loadStarted;
-		Action action2;
+		Action current;
 		do
 		{
-			action2 = action;
-			Action value2 = (Action)Delegate.Combine(action2, value);
-			action = Interlocked.CompareExchange(ref loadStarted, value2, action2);
+			current = action;
+			Action updated = (Action)Delegate.Combine(current, value);
+			action = Interlocked.CompareExchange(ref loadStarted, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public void RemoveLoadStartedHandler(Action value)
 	{
 		Action action = loadStarted;
-		Action action2;
+		Action current;
 		do
 		{
-			action2 = action;
-			Action value2 = (Action)Delegate.Remove(action2, value);
-			action = Interlocked.CompareExchange(ref loadStarted, value2, action2);
+			current = action;
+			Action updated = (Action)Delegate.Remove(current, value);
+			action = Interlocked.CompareExchange(ref loadStarted, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public void AddLoadProgressHandler(Action<double> value)
 	{
 		Action<double> action = loadProgress;
-		Action<double> action2;
+		Action<double> current;
 		do
 		{
-			action2 = action;
-			Action<double> value2 = (Action<double>)Delegate.Combine(action2, value);
-			action = Interlocked.CompareExchange(ref loadProgress, value2, action2);
+			current = action;
+			Action<double> updated = (Action<double>)Delegate.Combine(current, value);
+			action = Interlocked.CompareExchange(ref loadProgress, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public void RemoveLoadProgressHandler(Action<double> value)
 	{
 		Action<double> action = loadProgress;
-		Action<double> action2;
+		Action<double> current;
 		do
 		{
-			action2 = action;
-			Action<double> value2 = (Action<double>)Delegate.Remove(action2, value);
-			action = Interlocked.CompareExchange(ref loadProgress, value2, action2);
+			current = action;
+			Action<double> updated = (Action<double>)Delegate.Remove(current, value);
+			action = Interlocked.CompareExchange(ref loadProgress, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public void AddLoadCompletedHandler(Action value)
 	{
 		Action action = loadCompleted;
-		Action action2;
+		Action current;
 		do
 		{
-			action2 = action;
-			Action value2 = (Action)Delegate.Combine(action2, value);
-			action = Interlocked.CompareExchange(ref loadCompleted, value2, action2);
+			current = action;
+			Action updated = (Action)Delegate.Combine(current, value);
+			action = Interlocked.CompareExchange(ref loadCompleted, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public void RemoveLoadCompletedHandler(Action value)
 	{
 		Action action = loadCompleted;
-		Action action2;
+		Action current;
 		do
 		{
-			action2 = action;
-			Action value2 = (Action)Delegate.Remove(action2, value);
-			action = Interlocked.CompareExchange(ref loadCompleted, value2, action2);
+			current = action;
+			Action updated = (Action)Delegate.Remove(current, value);
+			action = Interlocked.CompareExchange(ref loadCompleted, updated, current);
 		}
-		while (action != action2);
+		while (action != current);
 	}
 
 	public static ScanHistoryStore GetInstance()
@@ -646,10 +646,10 @@ public sealed partial class ScanHistoryStore
 			{
 				return null;
 			}
-			ScanHistory result2 = null;
+			ScanHistory history = null;
 			if (diskPartition.IsEnhancedVideoScan)
 			{
-				result2 = (from x in list
+				history = (from x in list
 				orderby x.ScanDateTime descending
 				select x).FirstOrDefault((ScanHistory x) => !string.IsNullOrWhiteSpace(x.SaveFilePath) && File.Exists(x.SaveFilePath));
 			}
@@ -657,25 +657,25 @@ public sealed partial class ScanHistoryStore
 			{
 				// With a scan folder set, only a record made for that exact folder path qualifies,
 				// whether or not its archive exists.
-				result2 = (from x in list
+				history = (from x in list
 				orderby x.ScanDateTime descending
 				select x).FirstOrDefault((ScanHistory x) => x.FilePath == diskPartition.ScanFolder);
 			}
 			else
 			{
-				result2 = (from x in list
+				history = (from x in list
 				orderby x.ScanDateTime descending
 				select x).FirstOrDefault((ScanHistory x) => !string.IsNullOrWhiteSpace(x.SaveFilePath) && File.Exists(x.SaveFilePath));
 			}
 			// A match is only returned if it found at least one file and its archive still exists.
 			// It is then bound to the live partition and marked as the current source.
-			if (result2 != null && result2.FileCount > 0L && !string.IsNullOrWhiteSpace(result2.SaveFilePath) && File.Exists(result2.SaveFilePath))
+			if (history != null && history.FileCount > 0L && !string.IsNullOrWhiteSpace(history.SaveFilePath) && File.Exists(history.SaveFilePath))
 			{
-				result2.PartitionType = (int)diskPartition.ScanPartitionType;
-				result2.Partition = diskPartition;
-				result2.Uuid = GetPartitionUuid(diskPartition);
-				result2.Source = HisSource.Current;
-				return result2;
+				history.PartitionType = (int)diskPartition.ScanPartitionType;
+				history.Partition = diskPartition;
+				history.Uuid = GetPartitionUuid(diskPartition);
+				history.Source = HisSource.Current;
+				return history;
 			}
 		}
 		catch
