@@ -412,9 +412,9 @@ public static partial class DiskFileOperations
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            ProcessHelper.LogError(e1, "save test file error:" + outDir);
+            ProcessHelper.LogError(ex, "save test file error:" + outDir);
             return -1;
         }
 
@@ -448,27 +448,27 @@ public static partial class DiskFileOperations
                     // Takes only the last character of MountPoint and strips every occurrence of
                     // it from the built path. Both a null MountPoint and a null result collapse to
                     // an empty string.
-                    string result1 = file.MountPoint != null ? file.MountPoint.Substring(file.MountPoint.Length - 1) : string.Empty;
+                    string mountLetter = file.MountPoint != null ? file.MountPoint.Substring(file.MountPoint.Length - 1) : string.Empty;
 
-                    if (result1 == null)
+                    if (mountLetter == null)
                     {
-                        result1 = string.Empty;
+                        mountLetter = string.Empty;
                     }
                     // Replace also removes matches in the middle of the path, not just the one
                     // from the mount point.
-                    outDir = p.Replace(result1, string.Empty);
+                    outDir = p.Replace(mountLetter, string.Empty);
 
                     outDir = Path.Combine(PathManager.GetTargetFolder(), outDir);
                     break;
                 case ExportMode.PathSave:
                     string tempString = MountPathConverter.GetDisplayPath(file);
-                    string result2 = file.MountPoint != null ? file.MountPoint.Substring(file.MountPoint.Length - 1) : string.Empty;
+                    string pathMountLetter = file.MountPoint != null ? file.MountPoint.Substring(file.MountPoint.Length - 1) : string.Empty;
 
-                    if (result2 == null)
+                    if (pathMountLetter == null)
                     {
-                        result2 = string.Empty;
+                        pathMountLetter = string.Empty;
                     }
-                    outDir = tempString.Replace(result2, string.Empty);
+                    outDir = tempString.Replace(pathMountLetter, string.Empty);
                     outDir = Path.Combine(PathManager.GetTargetFolder(), outDir);
                     break;
             }
@@ -484,9 +484,9 @@ public static partial class DiskFileOperations
             ProcessHelper.LogError(e, "save test file error:" + outDir);
             result = -3;
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
-            ProcessHelper.LogError(e1, "save test file error:" + outDir);
+            ProcessHelper.LogError(ex, "save test file error:" + outDir);
             return -1;
         }
 
