@@ -395,20 +395,20 @@ public static partial class DialogHelper
     {
         if (uiContext == null)
         {
-            var wh = new AutoResetEvent(false);
+            var threadReady = new AutoResetEvent(false);
             var thread = new Thread(() =>
             {
                 try
                 {
-                    var sc = new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher);
-                    uiContext = sc;
+                    var dispatcherContext = new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher);
+                    uiContext = dispatcherContext;
                     SynchronizationContext.SetSynchronizationContext(uiContext);
                 }
                 finally
                 {
                     // Set in finally so the waiting caller is released even if creating the
                     // context throws.
-                    wh.Set();
+                    threadReady.Set();
                     Dispatcher.Run();
                 }
             })
@@ -417,8 +417,8 @@ public static partial class DialogHelper
             };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            wh.WaitOne();
-            wh.Dispose();
+            threadReady.WaitOne();
+            threadReady.Dispose();
         }
     }
     /// <summary>
@@ -730,9 +730,9 @@ public static partial class DialogHelper
             {
                 window.Close();
             }
-            catch (Exception ex1)
+            catch (Exception closeError)
             {
-                ProcessHelper.LogError(ex1, RuntimeGuard.dpy(2051018688));
+                ProcessHelper.LogError(closeError, RuntimeGuard.dpy(2051018688));
             }
 
             if (noticeWindow == window)
