@@ -753,8 +753,8 @@ public class FileListViewModel : ViewModelBase2
             if (string.IsNullOrWhiteSpace(searchText))
             {
                 TypeSearchText = string.Empty;
-                FilterItem fi = FilterItems.FirstOrDefault(a => a.FilterType == FilterType.Type);
-                ChildFilterCondition<FileTypeFilter> condition = fi?.Condition as ChildFilterCondition<FileTypeFilter>;
+                FilterItem typeFilterItem = FilterItems.FirstOrDefault(a => a.FilterType == FilterType.Type);
+                ChildFilterCondition<FileTypeFilter> condition = typeFilterItem?.Condition as ChildFilterCondition<FileTypeFilter>;
                 if (condition == null)
                 {
                     return;
@@ -894,16 +894,16 @@ public class FileListViewModel : ViewModelBase2
     {
         try
         {
-            DiskPartition dp;
+            DiskPartition partition;
             bool isRight = true;
             // The partition is prepared off the UI thread before the preview opens. If no scan
             // partition matches the mount point, the preview still opens without that preparation.
-            if (DiskScanner.Instance.TryFindScanPartition(diskFile.MountPoint, out dp))
+            if (DiskScanner.Instance.TryFindScanPartition(diskFile.MountPoint, out partition))
             {
                 IsQuerying = true;
                 try
                 {
-                    isRight = await Task.Factory.StartNew(() => DiskScanner.Instance.EnsurePartitionReady(dp), TaskCreationOptions.PreferFairness);
+                    isRight = await Task.Factory.StartNew(() => DiskScanner.Instance.EnsurePartitionReady(partition), TaskCreationOptions.PreferFairness);
                 }
                 finally
                 {
@@ -913,29 +913,29 @@ public class FileListViewModel : ViewModelBase2
 
             if (isRight)
             {
-                ObservableCollection<DiskFile> ds = null;
+                ObservableCollection<DiskFile> files = null;
                 // Deep and merge scans offer only type-file entries, grouped by signature so
                 // matching files sit next to each other. Other scans offer every non-folder entry.
                 if (diskFile.ScanType == FileScanType.DeepScan || diskFile.ScanType == FileScanType.MergeScan)
                 {
-                    ds = new ObservableCollection<DiskFile>(DataSource?.Source?
+                    files = new ObservableCollection<DiskFile>(DataSource?.Source?
                                                             .Where(a => a.DiskData is DiskFile)
                                                             .GroupBy(a => a.DiskData.Signature)
                                                             .SelectMany(a => a.Select(b => b.DiskData as DiskFile)));
                 }
                 else
                 {
-                    ds = new ObservableCollection<DiskFile>(DataSource?.Source?
+                    files = new ObservableCollection<DiskFile>(DataSource?.Source?
                                                             .Where(a => !a.DiskData.IsTypeFolder)
                                                             .Select(a => a.DiskData as DiskFile));
                 }
 
-                // ds is null only when DataSource or its Source is null, and then no selector is
+                // files is null only when DataSource or its Source is null, and then no selector is
                 // shown.
-                if (ds != null)
+                if (files != null)
                 {
                     ScanState.ListType = ListType;
-                    DialogHelper.ShowFileSelector(ds, diskFile, SuggestionKind.None);
+                    DialogHelper.ShowFileSelector(files, diskFile, SuggestionKind.None);
                 }
             }
         }
@@ -1972,10 +1972,10 @@ public class FileListViewModel : ViewModelBase2
         ScanState.ListType = ListType;
         if (MainViewModel.Instance.IsOpenSearch)
         {
-            SearchResultViewModel qr = MainViewModel.GetShellContext()?.LastScanSearch;
-            if (qr != null)
+            SearchResultViewModel lastSearch = MainViewModel.GetShellContext()?.LastScanSearch;
+            if (lastSearch != null)
             {
-                DiskFileOperations.ProcessSearchResults(qr.RecoverFromSearchResults);
+                DiskFileOperations.ProcessSearchResults(lastSearch.RecoverFromSearchResults);
                 return;
             }
         }
@@ -2473,17 +2473,17 @@ public abstract class ScanViewModelBase : FileListViewModel
     {
         // The prompt text depends on whether a scan is still running. Only the running-scan text
         // is formatted with the app title.
-        string mes;
+        string message;
         if (DiskScanner.Instance.IsScaning)
         {
-            mes = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056550)), AppInfo.Instance.Title);
+            message = string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056550)), AppInfo.Instance.Title);
         }
         else
         {
-            mes = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056585));
+            message = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051056585));
         }
 
-        bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), mes,
+        bool result = DialogHelper.ShowRepairPrompt(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051334)), message,
                 LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051051314)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051042342)), NoticeType.Warn);
         AnalyticsReporter2.FileTypeFilterCount(result);
         return result;
