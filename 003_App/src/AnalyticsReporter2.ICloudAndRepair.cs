@@ -578,14 +578,14 @@ public static partial class AnalyticsReporter2
         }
     }
 
-    public static void ReportRecoverEvent(AnalyticsEvent analyticsEvent, string first, string second, bool flag)
+    public static void ReportRecoverEvent(AnalyticsEvent analyticsEvent, string first, string second, bool isSimilar)
     {
         try
         {
             Dictionary<string, string> labels = new Dictionary<string, string>();
             labels.Add(RuntimeGuard.GetString(2051041992), first);
             labels.Add(RuntimeGuard.GetString(2051020861), second);
-            labels.Add(RuntimeGuard.GetString(2051020800), flag ? RuntimeGuard.GetString(2051030186) : RuntimeGuard.GetString(2051032361));
+            labels.Add(RuntimeGuard.GetString(2051020800), isSimilar ? RuntimeGuard.GetString(2051030186) : RuntimeGuard.GetString(2051032361));
             // Its callers send the preview page's steps (previous, next, zoom, rotate), so the
             // category is Preview, the prefix of those event names; unlike the partition and iCloud
             // events they carry the current scan category as their operation kind.

@@ -184,12 +184,12 @@ public static partial class AnalyticsReporter2
 		return empty;
 	}
 
-	public static void ReportToggleEvent(bool flag, bool option)
+	public static void ReportToggleEvent(bool isPE, bool option)
 	{
 		try
 		{
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add(RuntimeGuard.dpy(2051041992), flag ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
+			dictionary.Add(RuntimeGuard.dpy(2051041992), isPE ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
 			dictionary.Add(RuntimeGuard.dpy(2051020861), option ? RuntimeGuard.dpy(2051068424) : RuntimeGuard.dpy(2051023512));
 			// The synced variant is used for creation events. The two trailing false arguments are
 			// the same across all creation reports here.
@@ -200,12 +200,12 @@ public static partial class AnalyticsReporter2
 		}
 	}
 
-	public static void ReportLevelEvent(bool flag, FailureReason reason)
+	public static void ReportLevelEvent(bool isPE, FailureReason reason)
 	{
 		try
 		{
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add(RuntimeGuard.dpy(2051041992), flag ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
+			dictionary.Add(RuntimeGuard.dpy(2051041992), isPE ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
 			// The enum name of the reason is sent, so renaming a FailureReason member changes the
 			// reported value.
 			dictionary.Add(RuntimeGuard.dpy(2051020861), reason.ToString());
@@ -216,14 +216,14 @@ public static partial class AnalyticsReporter2
 		}
 	}
 
-	public static void ReportBurnResult(BurnResult result, bool flag)
+	public static void ReportBurnResult(BurnResult result, bool isPE)
 	{
 		try
 		{
-			// The same media text pair (flag true or false) is shared with ReportToggleEvent,
+			// The same media text pair (isPE true or false) is shared with ReportToggleEvent,
 			// ReportLevelEvent and ReportMessageEvent, so all creation events split on the same
 			// values.
-			string mediaText = ((!flag) ? RuntimeGuard.dpy(2051068422) : RuntimeGuard.dpy(2051024734));
+			string mediaText = ((!isPE) ? RuntimeGuard.dpy(2051068422) : RuntimeGuard.dpy(2051024734));
 			string text = RuntimeGuard.dpy(2051068446);
 			FailureReason reason = FailureReason.Succeed;
 			switch (result)
@@ -262,7 +262,7 @@ public static partial class AnalyticsReporter2
 			// FailureReason.Succeed even though that event is sent.
 			if (result != 0)
 			{
-				ReportLevelEvent(flag, reason);
+				ReportLevelEvent(isPE, reason);
 			}
 		}
 		catch
@@ -270,12 +270,12 @@ public static partial class AnalyticsReporter2
 		}
 	}
 
-	public static void ReportMessageEvent(bool flag, string message)
+	public static void ReportMessageEvent(bool isPE, string message)
 	{
 		try
 		{
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			dictionary.Add(RuntimeGuard.dpy(2051041992), flag ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
+			dictionary.Add(RuntimeGuard.dpy(2051041992), isPE ? RuntimeGuard.dpy(2051024734) : RuntimeGuard.dpy(2051068422));
 			dictionary.Add(RuntimeGuard.dpy(2051020861), message);
 			AnalyticsReporter.ReportCoreEventSynced(OperationKind.Creation, EventLevel.Event, 0, EventCategory.Creation, AnalyticsEvent.Creation_Result_Message, dictionary, false, false);
 		}
