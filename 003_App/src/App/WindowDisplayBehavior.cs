@@ -157,12 +157,12 @@ namespace App
             try
             {
                 // The header is copied to unmanaged memory and freed once the call returns.
-                size = Marshal.SizeOf(typeof(GuidNameRecord));
-                var header = default(GuidNameRecord);
-                header.Size = (uint)size;
-                header.Version = 5u;
-                header.Flags = 0u;
-                header.ClassId =
+                size = Marshal.SizeOf(typeof(DEV_BROADCAST_DEVICEINTERFACE));
+                var header = default(DEV_BROADCAST_DEVICEINTERFACE);
+                header.dbcc_size = (uint)size;
+                header.dbcc_devicetype = (uint)DeviceBroadcastType.DeviceInterface;
+                header.dbcc_reserved = 0u;
+                header.dbcc_classguid =
                     new Guid((uint)0x4d1e55b2, (ushort)0xf16f, (ushort)0x11cf, 0x88, 0xcb, 0x00, 0x11, 0x11, 0x00, 0x00,
                         0x30);
                 ptr = Marshal.AllocHGlobal(size);
@@ -233,16 +233,16 @@ namespace App
                                     }
 
                                     var broadcastDevice =
-                                        Marshal.PtrToStructure(lParam, typeof(GuidNameEntry)) as
-                                            GuidNameEntry?;
+                                        Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE)) as
+                                            DEV_BROADCAST_DEVICEINTERFACE?;
                                     // Only broadcasts whose title contains the configured text are
                                     // considered.
                                     if (broadcastDevice.HasValue &&
-                                        !string.IsNullOrWhiteSpace(broadcastDevice.Value.Title) &&
-                                        broadcastDevice.Value.Title.IndexOf(StringTable.Get(2051033820), StringComparison.OrdinalIgnoreCase) >=
+                                        !string.IsNullOrWhiteSpace(broadcastDevice.Value.dbcc_name) &&
+                                        broadcastDevice.Value.dbcc_name.IndexOf(StringTable.Get(2051033820), StringComparison.OrdinalIgnoreCase) >=
                                         0)
                                     {
-                                        var path = broadcastDevice.Value.Title;
+                                        var path = broadcastDevice.Value.dbcc_name;
                                         // A title seen less than a second ago refreshes its
                                         // timestamp and is dropped, collapsing bursts of identical
                                         // notifications.
