@@ -488,7 +488,7 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 		case RepairType.Photo:
 			// Photos get an image preview only when this check passes; otherwise they get no
 			// preview.
-			result = (FileTypeRegistry.IsTextOrDocumentFile(item.FileName) ? PreviewFormat.Image : PreviewFormat.None);
+			result = (FileTypeRegistry.IsDirectOrDocumentFile(item.FileName) ? PreviewFormat.Image : PreviewFormat.None);
 			break;
 		case RepairType.Video:
 			result = PreviewFormat.Video;

@@ -182,7 +182,7 @@ public static class FileTypeRegistry
         {RuntimeGuard.dpy(2051028471), 0}
     };
 
-    public static bool IsTextFile(this string filePath)
+    public static bool IsDirectHandleFile(this string filePath)
     {
         string Extension = SytaRel.Helper.PathHelper.GetExtension(filePath);
         return canDirectHandleDic.ContainsKey(Extension);
@@ -243,43 +243,43 @@ public static class FileTypeRegistry
         return documentTypeDic.ContainsKey(Extension);
     }
 
-    public static bool HasTextExtension(this string filePath)
+    public static bool HasDirectHandleExtension(this string filePath)
     {
         string Extension = SytaRel.Helper.PathHelper.GetExtension(filePath);
         return canDirectHandleDic.ContainsKey(Extension);
     }
 
-    public static bool IsTextOrDocumentFile(this string filePath)
+    public static bool IsDirectOrDocumentFile(this string filePath)
     {
         string Extension = SytaRel.Helper.PathHelper.GetExtension(filePath);
         return canDirectHandleDic.ContainsKey(Extension) || documentTypeDic.ContainsKey(Extension);
     }
 
-    public static bool IsTextOrDocumentExtension(this string extension)
+    public static bool IsDirectOrDocumentExtension(this string extension)
     {
         return canDirectHandleDic.ContainsKey(extension) || documentTypeDic.ContainsKey(extension);
     }
 
-    public static bool IsPairExtension(this string fileName)
+    public static bool IsGifFile(this string fileName)
     {
         var Extension = SytaRel.Helper.PathHelper.GetExtension(fileName);
         // Since the comparison already ignores case, the second test adds no match of its own.
         return Extension.Equals(".gif", StringComparison.OrdinalIgnoreCase) || Extension.Equals(".GIF", StringComparison.OrdinalIgnoreCase);
     }
-    public static bool IsSingleExtension(this string filePath)
+    public static bool IsTkFile(this string filePath)
     {
         var Extension = SytaRel.Helper.PathHelper.GetExtension(filePath);
         return Extension.Equals(".tk", StringComparison.OrdinalIgnoreCase);
     }
 
-    public static bool IsEditableFile(this string filePath)
+    public static bool IsReadableImageFile(this string filePath)
     {
         bool canOpen = false;
         try
         {
-            // A file with the pair extension is only accepted when CheckFile does not return 1. After
+            // A GIF file is only accepted when CheckFile does not return 1. After
             // that, the image check must also pass, and any exception means false.
-            canOpen = (!IsPairExtension(filePath) || NasModule.GetInstance().CheckFile(filePath) != 1) && ImageExtensions.IsValidImageFile(filePath);
+            canOpen = (!IsGifFile(filePath) || NasModule.GetInstance().CheckFile(filePath) != 1) && ImageExtensions.IsValidImageFile(filePath);
         }
         catch { }
         return canOpen;

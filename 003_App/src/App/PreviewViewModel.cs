@@ -1461,7 +1461,7 @@ namespace App
             switch (diskFile.FolderType)
             {
                 case FolderType.BPhoto:
-                    previewFormat = FileTypeRegistry.IsTextOrDocumentFile(diskFile.FileName) ? PreviewFormat.Image : PreviewFormat.None;
+                    previewFormat = FileTypeRegistry.IsDirectOrDocumentFile(diskFile.FileName) ? PreviewFormat.Image : PreviewFormat.None;
                     break;
                 case FolderType.CVideo:
                     previewFormat = PreviewFormat.Video;
@@ -1487,7 +1487,7 @@ namespace App
                     {
                         previewFormat = PreviewFormat.Text;
                     }
-                    else if (FileTypeRegistry.IsTextOrDocumentFile(diskFile.FileName))
+                    else if (FileTypeRegistry.IsDirectOrDocumentFile(diskFile.FileName))
                     {
                         previewFormat = PreviewFormat.Image;
                     }
@@ -1980,7 +1980,7 @@ namespace App
                     preview.RepairPath = pflm;
                     bitmapSource = ImageExtensions.LoadThumbnailFromPath(pflm, 100);
                 }
-                else if (!DiskScanner.Instance.IsRecoveryPartition() && FileTypeRegistry.IsScriptFile(preview.DiskFile.FileName) && !FileTypeRegistry.IsEditableFile(path))
+                else if (!DiskScanner.Instance.IsRecoveryPartition() && FileTypeRegistry.IsScriptFile(preview.DiskFile.FileName) && !FileTypeRegistry.IsReadableImageFile(path))
                 {
                     // Repair is slow, so it is not started after the window has closed.
                     if (this.IsClosed)

@@ -681,7 +681,7 @@ namespace App
 			{
 				if (file.FolderType == FolderType.BPhoto)
 				{
-					if (!FileTypeRegistry.IsEditableFile(tempPath))
+					if (!FileTypeRegistry.IsReadableImageFile(tempPath))
 					{
 						HasRepaired = true;
 						string repairFolder = StoragePaths.EnsureDirectory(Path.Combine(StoragePaths.GetRootFolder(), string.Format(StringTable.Get(2051020561), file.Id)));

@@ -735,7 +735,7 @@ namespace App
         private static bool HasSupportedExtension(DiskFile diskFile)
         {
             string item = SytaRel.Helper.PathHelper.GetExtension(diskFile.FileName) ?? string.Empty;
-            return FileTypeRegistry.IsTextOrDocumentExtension(item);
+            return FileTypeRegistry.IsDirectOrDocumentExtension(item);
         }
 
         private static void ProcessQueue()
