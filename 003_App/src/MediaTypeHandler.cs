@@ -93,8 +93,8 @@ public sealed class MediaTypeHandler : PipeClientBase2
                 // Only code 255 can pass through. It does so when the source is gone and the new
                 // file exists, and becomes -5 when both are missing. Every other result becomes
                 // -2.
-                int code = GetLiveTime(newpath, disk);
-                if (code == Convert.ToInt32("ff", 16))
+                int code = RequestFrame(newpath, disk);
+                if (code == 255)
                 {
                     if (!File.Exists(disk.AbsolutePath))
                     {
@@ -104,7 +104,7 @@ public sealed class MediaTypeHandler : PipeClientBase2
                         }
                         else
                         {
-                            return Convert.ToInt32("-5", 10); //文件找不到
+                            return -5; //文件找不到
                         }
                     }
                 }
@@ -130,10 +130,10 @@ public sealed class MediaTypeHandler : PipeClientBase2
     }
 
     /// <summary>
-    /// This works like ProcessDiskFile, but id is taken as the source path to check, and SourceInfo
-    /// is passed to GetLiveTime. There is no null or empty check on id.
+    /// This works like ProcessDiskFile, but sourcePath is the source path to check, and SourceInfo
+    /// is passed to RequestFrame. There is no null or empty check on sourcePath.
     /// </summary>
-    public int ProcessPath(string id, string fileLocation, string newpath, SourceInfo info, MediaType type)
+    public int ProcessPath(string sourcePath, string fileLocation, string newpath, SourceInfo info, MediaType type)
     {
         if (type == MediaType.Audio)
         {
@@ -147,12 +147,12 @@ public sealed class MediaTypeHandler : PipeClientBase2
         {
             try
             {
-                int code = GetLiveTime(newpath, info);
-                if (code == Convert.ToInt32("ff", 16))
+                int code = RequestFrame(newpath, info);
+                if (code == 255)
                 {
                     // A source path that still exists makes the result -2 even when the code is
                     // 255.
-                    if (!File.Exists(id))
+                    if (!File.Exists(sourcePath))
                     {
                         if (File.Exists(newpath))
                         {
@@ -160,7 +160,7 @@ public sealed class MediaTypeHandler : PipeClientBase2
                         }
                         else
                         {
-                            return Convert.ToInt32("-5", 10);//文件找不到
+                            return -5;//文件找不到
                         }
                     }
                 }
@@ -186,12 +186,12 @@ public sealed class MediaTypeHandler : PipeClientBase2
     /// Asks the engine to write a frame (video) or cover (audio) of the found file, read from the
     /// device through its storage runs, to newpath. Returns the engine's code; 255 means written.
     /// </summary>
-    private int GetLiveTime(string newpath, DiskFile disk)
+    private int RequestFrame(string newpath, DiskFile disk)
     {
         return SendFrameRequest(new FrameRequest { File_fullpath = disk.AbsolutePath, Storage = disk.Storage, Out_path = newpath });
     }
 
-    private int GetLiveTime(string newpath, SourceInfo info)
+    private int RequestFrame(string newpath, SourceInfo info)
     {
         return SendFrameRequest(new FrameRequest { Out_path = newpath, Source = info });
     }
