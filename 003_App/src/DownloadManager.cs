@@ -11,13 +11,13 @@ public sealed partial class DownloadManager : StaDispatcher
 {
     #region Private Fields
 
-    private Action<byte[]> _step1;
-    private Action<bool> _step2;
-    private Action<ulong> _step3;
-    private Action _step4;
-    private long _totalBytes;
-    private long _failureCount;
-    private long _retryCount;
+    private Action<byte[]> _frameListeners;
+    private Action<bool> _openedListeners;
+    private Action<ulong> _positionListeners;
+    private Action _completedListeners;
+    private long _duration;
+    private long _frameWidth;
+    private long _frameHeight;
     private static readonly object Locker = new object();
 
     #endregion
@@ -28,12 +28,12 @@ public sealed partial class DownloadManager : StaDispatcher
     /// 绑定数据事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void AddCompletedListener(Action<byte[]> step)
+    public void AddFrameListener(Action<byte[]> step)
     {
-        // Listeners are added without a lock: the combined delegate is published only if _step1
+        // Listeners are added without a lock: the combined delegate is published only if _frameListeners
         // still holds the value it was built from, otherwise the loop rebuilds it from the newer
         // value, so concurrent adds are never lost.
-        Action<byte[]> @base = _step1;
+        Action<byte[]> @base = _frameListeners;
         Action<byte[]> current;
         do
         {
@@ -41,16 +41,16 @@ public sealed partial class DownloadManager : StaDispatcher
             // Delegate.Combine with a null current yields step itself, so the first listener needs
             // no special case.
             Action<byte[]> comparand = (Action<byte[]>)Delegate.Combine(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step1, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _frameListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
     /// 解绑数据事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void RemoveCompletedListener(Action<byte[]> step)
+    public void RemoveFrameListener(Action<byte[]> step)
     {
-        Action<byte[]> @base = _step1;
+        Action<byte[]> @base = _frameListeners;
         Action<byte[]> current;
         do
         {
@@ -59,69 +59,69 @@ public sealed partial class DownloadManager : StaDispatcher
             // was never added leaves the list unchanged, and removing the last one leaves the
             // field null.
             Action<byte[]> comparand = (Action<byte[]>)Delegate.Remove(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step1, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _frameListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
     /// 绑定状态事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void AddCompletedListener(Action<bool> step)
+    public void AddOpenedListener(Action<bool> step)
     {
         // Same compare-and-swap loop as the byte[] listeners, applied to the status field.
-        Action<bool> @base = _step2;
+        Action<bool> @base = _openedListeners;
         Action<bool> current;
         do
         {
             current = @base;
             Action<bool> comparand = (Action<bool>)Delegate.Combine(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step2, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _openedListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
     /// 解绑状态事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void RemoveCompletedListener(Action<bool> step)
+    public void RemoveOpenedListener(Action<bool> step)
     {
-        Action<bool> @base = _step2;
+        Action<bool> @base = _openedListeners;
         Action<bool> current;
         do
         {
             current = @base;
             Action<bool> comparand = (Action<bool>)Delegate.Remove(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step2, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _openedListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
     /// 绑定进度事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void AddCompletedListener(Action<ulong> step)
+    public void AddPositionListener(Action<ulong> step)
     {
         // Same compare-and-swap loop, applied to the progress field.
-        Action<ulong> @base = _step3;
+        Action<ulong> @base = _positionListeners;
         Action<ulong> current;
         do
         {
             current = @base;
             Action<ulong> comparand = (Action<ulong>)Delegate.Combine(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step3, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _positionListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
     /// 解绑进度事件
     /// </summary>
     /// <param name="step">代理事件</param>
-    public void RemoveCompletedListener(Action<ulong> step)
+    public void RemovePositionListener(Action<ulong> step)
     {
-        Action<ulong> @base = _step3;
+        Action<ulong> @base = _positionListeners;
         Action<ulong> current;
         do
         {
             current = @base;
             Action<ulong> comparand = (Action<ulong>)Delegate.Remove(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step3, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _positionListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
@@ -131,13 +131,13 @@ public sealed partial class DownloadManager : StaDispatcher
     public void AddCompletedListener(Action step)
     {
         // Same compare-and-swap loop, applied to the end field.
-        Action @base = _step4;
+        Action @base = _completedListeners;
         Action current;
         do
         {
             current = @base;
             Action comparand = (Action)Delegate.Combine(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step4, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _completedListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
@@ -146,82 +146,82 @@ public sealed partial class DownloadManager : StaDispatcher
     /// <param name="step">代理事件</param>
     public void RemoveCompletedListener(Action step)
     {
-        Action @base = _step4;
+        Action @base = _completedListeners;
         Action current;
         do
         {
             current = @base;
             Action comparand = (Action)Delegate.Remove(current, step);
-            @base = System.Threading.Interlocked.CompareExchange(ref _step4, comparand, current);
+            @base = System.Threading.Interlocked.CompareExchange(ref _completedListeners, comparand, current);
         } while (@base != current);
     }
     /// <summary>
-    /// 获取总字节数
+    /// 获取时长(毫秒)
     /// </summary>
-    /// <returns>总字节数</returns>
-    public long GetTotalBytes()
+    /// <returns>时长(毫秒)</returns>
+    public long GetDuration()
     {
         // Interlocked.Read keeps the 64-bit read whole, even on a 32-bit process where a plain
         // long read can tear.
-        return System.Threading.Interlocked.Read(ref _totalBytes);
+        return System.Threading.Interlocked.Read(ref _duration);
     }
     /// <summary>
-    /// 设置总字节数
+    /// 设置时长(毫秒)
     /// </summary>
-    /// <param name="totalBytes">总字节数</param>
-    private void SetTotalBytes(long totalBytes)
+    /// <param name="duration">时长(毫秒)</param>
+    private void SetDuration(long duration)
     {
-        System.Threading.Interlocked.Exchange(ref _totalBytes, totalBytes);
+        System.Threading.Interlocked.Exchange(ref _duration, duration);
     }
     /// <summary>
-    /// 获取失败次数
+    /// 获取帧宽
     /// </summary>
-    /// <returns>失败次数</returns>
-    public int GetFailureCount()
+    /// <returns>帧宽</returns>
+    public int GetFrameWidth()
     {
         // The counter is stored as a long so Interlocked can act on it; values beyond int range
         // are truncated by this cast.
-        return (Int32)System.Threading.Interlocked.Read(ref _failureCount);
+        return (Int32)System.Threading.Interlocked.Read(ref _frameWidth);
     }
     /// <summary>
-    /// 设置失败次数
+    /// 设置帧宽
     /// </summary>
-    /// <param name="count">失败次数</param>
-    private void SetFailureCount(int count)
+    /// <param name="width">帧宽</param>
+    private void SetFrameWidth(int width)
     {
-        System.Threading.Interlocked.Exchange(ref _failureCount, count);
+        System.Threading.Interlocked.Exchange(ref _frameWidth, width);
     }
     /// <summary>
-    /// 获取重试次数
+    /// 获取帧高
     /// </summary>
-    /// <returns>重试次数</returns>
-    public int GetRetryCount()
+    /// <returns>帧高</returns>
+    public int GetFrameHeight()
     {
-        return (Int32)System.Threading.Interlocked.Read(ref _retryCount);
+        return (Int32)System.Threading.Interlocked.Read(ref _frameHeight);
     }
     /// <summary>
-    /// 设置重试次数
+    /// 设置帧高
     /// </summary>
-    /// <param name="count">重试次数</param>
-    private void SetRetryCount(int count)
+    /// <param name="height">帧高</param>
+    private void SetFrameHeight(int height)
     {
-        System.Threading.Interlocked.Exchange(ref _retryCount, count);
+        System.Threading.Interlocked.Exchange(ref _frameHeight, height);
     }
     /// <summary>
-    /// 投递下载请求
+    /// 投递打开请求
     /// </summary>
-    /// <param name="path">根目录</param>
+    /// <param name="deviceId">设备标识</param>
     /// <param name="storageInfos">存储信息</param>
-    /// <param name="url">url</param>
+    /// <param name="sourcePath">源文件路径</param>
     /// <param name="mediaType">媒体类型</param>
-    public void QueueDownload(string path, List<StorageInfo> storageInfos, string url, MediaType mediaType)
+    public void QueueOpen(string deviceId, List<StorageInfo> storageInfos, string sourcePath, MediaType mediaType)
     {
         // All inputs are captured in one object so the posted action carries them to the
         // dispatcher thread.
-        DownloadRequest request = new DownloadRequest();
-        request.Location = path;
+        OpenRequest request = new OpenRequest();
+        request.DeviceId = deviceId;
         request.Storages = storageInfos;
-        request.Token = url;
+        request.SourcePath = sourcePath;
         request.MediaKind = mediaType;
         request.Owner = this;
         Post(new Action(request.Execute));
@@ -244,53 +244,53 @@ public sealed partial class DownloadManager : StaDispatcher
         Post(step);
         // LongRunning gives the blocking read loop its own thread rather than holding a pool
         // thread.
-        Task.Factory.StartNew(new Action(SerializeAndCallbackImpl), TaskCreationOptions.LongRunning);
+        Task.Factory.StartNew(new Action(RunReadFrameLoop), TaskCreationOptions.LongRunning);
     }
     /// <summary>
-    /// 设置状态
+    /// 暂停/继续
     /// </summary>
-    /// <param name="bline">状态</param>
-    public void PostFlag(bool bline)
+    /// <param name="pause">true 暂停, false 继续</param>
+    public void PostPause(bool pause)
     {
         // The flag is boxed so the posted action carries its value to the dispatcher thread.
-        BoolBox box = new BoolBox();
-        box.Value = bline;
+        PauseRequest box = new PauseRequest();
+        box.Value = pause;
         Post(new Action(box.Apply));
     }
     /// <summary>
-    /// 通知结束
+    /// 通知停止
     /// </summary>
-    public void PostCompleted()
+    public void PostStop()
     {
-        Action step = CallbackCache.cachedCompletedHandler;
+        Action step = CallbackCache.cachedStopHandler;
         if (step == null)
         {
-            step = new Action(CallbackCache.Instance.HandleCompleted);
-            CallbackCache.cachedCompletedHandler = step;
+            step = new Action(CallbackCache.Instance.HandleStop);
+            CallbackCache.cachedStopHandler = step;
         }
         Post(step);
     }
     /// <summary>
-    /// 设置计数
+    /// 设置音量
     /// </summary>
-    /// <param name="bytesRecvd">计数</param>
-    public void PostCount(uint bytesRecvd)
+    /// <param name="volume">音量</param>
+    public void PostVolume(uint volume)
     {
         // The count is boxed for the same reason as the flag.
-        UintBox box = new UintBox();
-        box.Value = bytesRecvd;
+        VolumeRequest box = new VolumeRequest();
+        box.Value = volume;
         Post(new Action(box.Apply));
     }
     /// <summary>
     /// 设置进度
     /// </summary>
-    /// <param name="value">进度</param>
-    /// <param name="step">代理事件</param>
-    public void PostProgress(ulong value, Action step)
+    /// <param name="position">进度</param>
+    /// <param name="callback">代理事件</param>
+    public void PostSeek(ulong position, Action callback)
     {
-        ProgressBox box = new ProgressBox();
-        box.Value = value;
-        box.Callback = step;
+        SeekRequest box = new SeekRequest();
+        box.Value = position;
+        box.Callback = callback;
         Post(new Action(box.Apply));
     }
     #endregion
@@ -313,11 +313,10 @@ public sealed partial class DownloadManager : StaDispatcher
     /// <summary>
     /// 读取循环
     /// </summary>
-    private void PopoutQueueCfg()
+    private void ReadFrameLoop()
     {
         try
         {
-            byte[] value = null;
             // The loop runs until the shared handle becomes zero, so it ends only once the client
             // releases that handle.
             while (MediaPlayerClient.GetInstance().GetSharedHandle() != IntPtr.Zero)
@@ -329,12 +328,11 @@ public sealed partial class DownloadManager : StaDispatcher
                     // position is reported on every pass even when frame is null; last fires the
                     // end listeners after the data and progress listeners for that frame.
                     byte[] frame = MediaPlayerClient.GetInstance().ReadFrame(out position, out last);
-                    value = frame;
-                    if (null != value)
-                        _step1?.Invoke(value);
-                    _step3?.Invoke(position);
+                    if (null != frame)
+                        _frameListeners?.Invoke(frame);
+                    _positionListeners?.Invoke(position);
                     if (last)
-                        _step4?.Invoke();
+                        _completedListeners?.Invoke();
                 }
                 catch (Exception e)
                 {
@@ -350,9 +348,9 @@ public sealed partial class DownloadManager : StaDispatcher
     /// <summary>
     /// 读取循环入口
     /// </summary>
-    private void SerializeAndCallbackImpl()
+    private void RunReadFrameLoop()
     {
-        PopoutQueueCfg();
+        ReadFrameLoop();
     }
     #endregion
 
@@ -366,7 +364,7 @@ public sealed partial class DownloadManager : StaDispatcher
         /// the same cached actions.
         /// </summary>
         public static Action cachedStartHandler;
-        public static Action cachedCompletedHandler;
+        public static Action cachedStopHandler;
         public static readonly CallbackCache Instance = new CallbackCache();
 
         /// <summary>Starts playback in the media engine.</summary>
@@ -375,13 +373,13 @@ public sealed partial class DownloadManager : StaDispatcher
             MediaPlayerClient.GetInstance().SendControl(SytaRel.Models.PipeMsg.ControlCommand.Play);
         }
 
-        internal void HandleCompleted()
+        internal void HandleStop()
         {
             MediaPlayerClient.GetInstance().SendControl(SytaRel.Models.PipeMsg.ControlCommand.Stop);
         }
     }
 
-    private sealed partial class UintBox
+    private sealed partial class VolumeRequest
     {
         public uint Value;
 
@@ -392,7 +390,7 @@ public sealed partial class DownloadManager : StaDispatcher
         }
     }
 
-    private sealed partial class BoolBox
+    private sealed partial class PauseRequest
     {
         public bool Value;
 
@@ -403,7 +401,7 @@ public sealed partial class DownloadManager : StaDispatcher
         }
     }
 
-    private sealed partial class ProgressBox
+    private sealed partial class SeekRequest
     {
         public ulong Value;
         public Action Callback;
@@ -416,11 +414,11 @@ public sealed partial class DownloadManager : StaDispatcher
         }
     }
 
-    private sealed partial class DownloadRequest
+    private sealed partial class OpenRequest
     {
-        public string Location;
+        public string DeviceId;
         public List<StorageInfo> Storages;
-        public string Token;
+        public string SourcePath;
         public MediaType MediaKind;
         public DownloadManager Owner;
 
@@ -430,11 +428,11 @@ public sealed partial class DownloadManager : StaDispatcher
         /// </summary>
         internal void Execute()
         {
-            bool opened = MediaPlayerClient.GetInstance().TryOpenMedia(Location, Storages, Token, MediaKind, out ulong total, out int width, out int height);
-            Owner.SetTotalBytes((long)total);
-            Owner.SetFailureCount(width);
-            Owner.SetRetryCount(height);
-            Owner._step2?.Invoke(opened);
+            bool opened = MediaPlayerClient.GetInstance().TryOpenMedia(DeviceId, Storages, SourcePath, MediaKind, out ulong total, out int width, out int height);
+            Owner.SetDuration((long)total);
+            Owner.SetFrameWidth(width);
+            Owner.SetFrameHeight(height);
+            Owner._openedListeners?.Invoke(opened);
         }
     }
     #endregion

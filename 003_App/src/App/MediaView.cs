@@ -198,7 +198,7 @@ namespace App
                 // Volume is rounded before the unsigned cast, e.g. 49.6 becomes 50; a negative
                 // value would not fit UInt32, so callers keep it within 0 and up. Before Open
                 // there is no reader and the change is dropped.
-                view.downloadManager?.PostCount((UInt32)Math.Round((double)e.NewValue));
+                view.downloadManager?.PostVolume((UInt32)Math.Round((double)e.NewValue));
             }
         }
 
@@ -231,19 +231,17 @@ namespace App
 
             downloadManager = new DownloadManager();
 
-            // Each listener is registered by delegate type, so the reader picks the callback by
-            // signature.
-            downloadManager.AddCompletedListener(new Action<bool>(OnOpened));
+            downloadManager.AddOpenedListener(new Action<bool>(OnOpened));
 
-            downloadManager.AddCompletedListener(new Action<ulong>(OnPosition));
+            downloadManager.AddPositionListener(new Action<ulong>(OnPosition));
 
             // 播放完成事件
             downloadManager.AddCompletedListener(new Action(OnCompleted));
-            downloadManager.AddCompletedListener(new Action<byte[]>(OnFrame));
+            downloadManager.AddFrameListener(new Action<byte[]>(OnFrame));
 
             // Storage infos and source path must be set before DeviceId changes, since they are
             // read here at open time.
-            downloadManager.QueueDownload(uri, GetStorageInfos(), GetSourcePath(), MediaType);
+            downloadManager.QueueOpen(uri, GetStorageInfos(), GetSourcePath(), MediaType);
         }
 
         public void Play()
@@ -262,7 +260,7 @@ namespace App
             PlayState = pause ? ValbeRia.Controls.PlayState.Paused : ValbeRia.Controls.PlayState.Running;
 
             // True pauses, false resumes; PlayState is updated even when no reader exists.
-            downloadManager?.PostFlag(pause);
+            downloadManager?.PostPause(pause);
         }
 
         /// <summary>
@@ -273,13 +271,13 @@ namespace App
             PlayState = ValbeRia.Controls.PlayState.Stopped;
 
             // Stop only signals the reader; the session stays alive until Release.
-            downloadManager?.PostCompleted();
+            downloadManager?.PostStop();
         }
 
         public void SeekTo(ulong position, Action callback)
         {
             // The callback is handed to the reader, which decides when it runs.
-            downloadManager?.PostProgress(position, callback);
+            downloadManager?.PostSeek(position, callback);
         }
 
         /// <summary>
@@ -303,11 +301,11 @@ namespace App
                 {
                     // The frames are drawn into a bitmap of the size the engine reported, and
                     // the length it reported is the duration.
-                    int width = downloadManager?.GetFailureCount() ?? 0;
-                    int height = downloadManager?.GetRetryCount() ?? 0;
+                    int width = downloadManager?.GetFrameWidth() ?? 0;
+                    int height = downloadManager?.GetFrameHeight() ?? 0;
                     if (width > 0 && height > 0)
                         frameBitmap = new WriteableBitmap(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null);
-                    NaturalDuration = downloadManager?.GetTotalBytes() ?? 0;
+                    NaturalDuration = downloadManager?.GetDuration() ?? 0;
                     RaiseMediaOpened(true);
                     Play();
                 }, System.Windows.Threading.DispatcherPriority.Background);
@@ -366,9 +364,9 @@ namespace App
 
                 // New delegates over the same instance methods compare equal, so these remove the
                 // ones added in Open.
-                downloadManager.RemoveCompletedListener(new Action<byte[]>(OnFrame));
-                downloadManager.RemoveCompletedListener(new Action<bool>(OnOpened));
-                downloadManager.RemoveCompletedListener(new Action<ulong>(OnPosition));
+                downloadManager.RemoveFrameListener(new Action<byte[]>(OnFrame));
+                downloadManager.RemoveOpenedListener(new Action<bool>(OnOpened));
+                downloadManager.RemovePositionListener(new Action<ulong>(OnPosition));
                 downloadManager.RemoveCompletedListener(new Action(OnCompleted));
                 downloadManager.Dispose();
                 downloadManager = null;
