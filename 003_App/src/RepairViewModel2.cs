@@ -541,39 +541,39 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			{
 				return;
 			}
-			int num = 0;
-			string[] array = null;
+			int limit = 0;
+			string[] paths = null;
 			switch (RepairType)
 			{
 			case RepairType.Photo:
 				// Per-type limits: 3000 for photos and documents, 100 for video and audio. The
 				// limit covers files already listed plus new ones, so 95 videos listed plus 6
 				// dropped (101) are all refused.
-				num = 3000;
-				array = fileDragger.DropFilePaths.Where((string p) => p.IsImageFile()).ToArray();
+				limit = 3000;
+				paths = fileDragger.DropFilePaths.Where((string p) => p.IsImageFile()).ToArray();
 				break;
 			case RepairType.Video:
-				num = 100;
-				array = fileDragger.DropFilePaths.Where((string p) => p.IsVideoFile()).ToArray();
+				limit = 100;
+				paths = fileDragger.DropFilePaths.Where((string p) => p.IsVideoFile()).ToArray();
 				break;
 			case RepairType.Document:
-				num = 3000;
-				array = fileDragger.DropFilePaths.Where((string p) => p.IsArchiveFile()).ToArray();
+				limit = 3000;
+				paths = fileDragger.DropFilePaths.Where((string p) => p.IsArchiveFile()).ToArray();
 				break;
 			case RepairType.Audio:
-				num = 100;
-				array = fileDragger.DropFilePaths.Where((string p) => p.IsAudioFile()).ToArray();
+				limit = 100;
+				paths = fileDragger.DropFilePaths.Where((string p) => p.IsAudioFile()).ToArray();
 				break;
 			}
-			if (array != null && array.Length != 0)
+			if (paths != null && paths.Length != 0)
 			{
 				// Going over the limit rejects the whole batch and adds nothing.
-				if (array.Length + FileRepairs.Count > num)
+				if (paths.Length + FileRepairs.Count > limit)
 				{
-					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
+					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), limit), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 				}
 				else
-					AddFiles(array, RuntimeGuard.dpy(2051050551));
+					AddFiles(paths, RuntimeGuard.dpy(2051050551));
 			}
 		}
 		catch (Exception e2)
@@ -590,41 +590,41 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	{
 		try
 		{
-			int num = 0;
-			string text = string.Empty;
-			string text2 = string.Empty;
+			int limit = 0;
+			string filter = string.Empty;
+			string title = string.Empty;
 			switch (RepairType)
 			{
 			case RepairType.Photo:
-				num = 3000;
-				text = FileTypeRegistry.ImageExtensionFilter();
-				text2 = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050524));
+				limit = 3000;
+				filter = FileTypeRegistry.ImageExtensionFilter();
+				title = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050524));
 				break;
 			case RepairType.Video:
-				num = 100;
-				text = FileTypeRegistry.VideoExtensionFilter();
-				text2 = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050992));
+				limit = 100;
+				filter = FileTypeRegistry.VideoExtensionFilter();
+				title = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050992));
 				break;
 			case RepairType.Audio:
-				num = 100;
-				text = FileTypeRegistry.AudioExtensionFilter();
-				text2 = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050964));
+				limit = 100;
+				filter = FileTypeRegistry.AudioExtensionFilter();
+				title = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050964));
 				break;
 			case RepairType.Document:
-				num = 3000;
-				text = FileTypeRegistry.ArchiveExtensionFilter();
-				text2 = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050920));
+				limit = 3000;
+				filter = FileTypeRegistry.ArchiveExtensionFilter();
+				title = LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050920));
 				break;
 			}
-			string[] array = FileDialogs.PickFiles(text, text2);
-			if (array != null)
+			string[] paths = FileDialogs.PickFiles(filter, title);
+			if (paths != null)
 			{
-				if (array.Length + FileRepairs.Count > num)
+				if (paths.Length + FileRepairs.Count > limit)
 				{
-					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), num), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
+					DialogHelper.ConfirmRepairWithOptions(RepairType, string.Format(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051050590)), limit), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
 				}
 				else
-					AddFiles(array, param?.ToString());
+					AddFiles(paths, param?.ToString());
 			}
 		}
 		catch (Exception ex)
@@ -652,13 +652,13 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				{
 					Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931)));
 				}
-				foreach (string text in files)
+				foreach (string filePath in files)
 				{
-					if (text == null)
+					if (filePath == null)
 					{
 						continue;
 					}
-					FileRepair newRepair = new FileRepair(text, RepairType);
+					FileRepair newRepair = new FileRepair(filePath, RepairType);
 					// The Id is the UTC creation time of a freshly created per-file work folder,
 					// formatted and parsed as a long.
 					newRepair.Id = long.Parse(Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931), Guid.NewGuid().ToString())).CreationTimeUtc.ToString(RuntimeGuard.dpy(2051050930)));
@@ -668,7 +668,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					{
 						// The stream is opened with FileShare.ReadWrite so files held open by
 						// other programs can still be read.
-						FileImage fileImage = Task.Factory.StartNew<FileImage>(() => new FileImage(File.Open(text, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))).Result;
+						FileImage fileImage = Task.Factory.StartNew<FileImage>(() => new FileImage(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))).Result;
 						if (fileImage != null)
 						{
 							newRepair.extraParams = fileImage.extraParams;
@@ -693,7 +693,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					}
 					case RepairType.Video:
 					{
-						DataCache dataCache = Task.Factory.StartNew<DataCache>(() => new DataCache(text)).Result;
+						DataCache dataCache = Task.Factory.StartNew<DataCache>(() => new DataCache(filePath)).Result;
 						if (dataCache != null)
 						{
 							newRepair.extraParams = dataCache.extraParams;
@@ -712,11 +712,11 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					}
 					case RepairType.Audio:
 					{
-						DataCache dataCache2 = Task.Factory.StartNew<DataCache>(() => new DataCache(text)).Result;
-						if (dataCache2 != null)
+						DataCache dataCache = Task.Factory.StartNew<DataCache>(() => new DataCache(filePath)).Result;
+						if (dataCache != null)
 						{
-							newRepair.extraParams = dataCache2.extraParams;
-							newRepair.IsRepaired = dataCache2.IsRepaired;
+							newRepair.extraParams = dataCache.extraParams;
+							newRepair.IsRepaired = dataCache.IsRepaired;
 							if (!newRepair.IsRepaired)
 							{
 								ProcessHelper.LogInfo(RuntimeGuard.dpy(2051050589));
@@ -726,11 +726,11 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					}
 					case RepairType.Document:
 					{
-						DataCache dataCache3 = Task.Factory.StartNew<DataCache>(() => new DataCache(text)).Result;
-						if (dataCache3 != null)
+						DataCache dataCache = Task.Factory.StartNew<DataCache>(() => new DataCache(filePath)).Result;
+						if (dataCache != null)
 						{
-							newRepair.extraParams = dataCache3.extraParams;
-							newRepair.IsRepaired = dataCache3.IsRepaired;
+							newRepair.extraParams = dataCache.extraParams;
+							newRepair.IsRepaired = dataCache.IsRepaired;
 						}
 						break;
 					}
@@ -1053,22 +1053,22 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	{
 		if (FileRepairs != null)
 		{
-			int num = 0;
-			int num2 = 0;
+			int successCount = 0;
+			int checkedCount = 0;
 			// Only successfully repaired files can be checked; others are not counted.
 			foreach (FileRepair item in FileRepairs.Source.Where((FileRepair p) => p.Status == RepairStatus.Success))
 			{
 				if (item.IsChecked)
 				{
-					num2++;
+					checkedCount++;
 				}
-				num++;
+				successCount++;
 			}
-			if (num2 > 0)
+			if (checkedCount > 0)
 			{
 				// null puts the select-all box in its mixed state when only some files are
 				// checked.
-				IsCheckedAll = num != num2 ? new bool?() : new bool?(true);
+				IsCheckedAll = successCount != checkedCount ? new bool?() : new bool?(true);
 				HasCheckedItem = true;
 			}
 			else
@@ -1142,15 +1142,15 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 		}
 		SetState(RepairOptionKind.Retrieving);
 		PromoPlacement placement = PromoPlacement.Upgrade_Repair_Preview;
-		string text = RuntimeGuard.dpy(2051030225);
+		string source = RuntimeGuard.dpy(2051030225);
 		List<FileRepair> list = param as List<FileRepair>;
 		if (list == null)
 		{
 			list = FileRepairs.Source.Where((FileRepair p) => p.Status == RepairStatus.Success).ToList();
-			text = RuntimeGuard.dpy(2051059935);
+			source = RuntimeGuard.dpy(2051059935);
 			placement = PromoPlacement.Upgrade_Repair_BottomButton;
 		}
-		AnalyticsReporter2.ReportFileRepairSave(list, text);
+		AnalyticsReporter2.ReportFileRepairSave(list, source);
 		ProcessRepairs(list, placement);
 	}
 
@@ -1227,7 +1227,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 		{
 			int fileTotalCount = FileTotalCount;
 			AnalyticsReporter2.ReportFileRepairClick(fileTotalCount);
-			string text = StoragePaths.GetRootFolder();
+			string rootFolder = StoragePaths.GetRootFolder();
 			foreach (FileRepair itemRepair in FileRepairs.ToList())
 			{
 				// Files deleted since they were added are skipped and stay in Wait, so
@@ -1254,59 +1254,59 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				try
 				{
 					AnalyticsReporter2.ReportFileRepairPreview(itemRepair);
-					string text2 = StoragePaths.EnsureDirectory(Path.Combine(text, string.Format(RuntimeGuard.dpy(2051039829), itemRepair.Id)));
-					string text3 = itemRepair.Extension.ToLowerInvariant();
-					string text4 = Path.Combine(text2, RuntimeGuard.dpy(2051059903) + text3);
+					string workFolder = StoragePaths.EnsureDirectory(Path.Combine(rootFolder, string.Format(RuntimeGuard.dpy(2051039829), itemRepair.Id)));
+					string extension = itemRepair.Extension.ToLowerInvariant();
+					string outputPath = Path.Combine(workFolder, RuntimeGuard.dpy(2051059903) + extension);
 					switch (RepairType)
 					{
 					case RepairType.Photo:
 					{
-						result = NasModule.GetInstance().RunWithTimeout(itemRepair.FilePath, text4);
-						if (ComponentBase.RenameFiles(text2, out string file3, out count))
+						result = NasModule.GetInstance().RunWithTimeout(itemRepair.FilePath, outputPath);
+						if (ComponentBase.RenameFiles(workFolder, out string repairedFile, out count))
 						{
-							itemRepair.RepairPath = file3;
+							itemRepair.RepairPath = repairedFile;
 							status = RepairStatus.Success;
 						}
 						break;
 					}
 					case RepairType.Video:
 					{
-						result = ScanStrategyLong.GetInstance().RunWithTimeout(itemRepair.FilePath, text4);
-						if (ComponentBase.RenameFiles(text2, out string file2, out count))
+						result = ScanStrategyLong.GetInstance().RunWithTimeout(itemRepair.FilePath, outputPath);
+						if (ComponentBase.RenameFiles(workFolder, out string repairedFile, out count))
 						{
-							itemRepair.RepairPath = file2;
+							itemRepair.RepairPath = repairedFile;
 							status = RepairStatus.Success;
 						}
 						break;
 					}
 					case RepairType.Audio:
 					{
-						result = ScanStrategyMedium.GetInstance().RunWithTimeout(itemRepair.FilePath, text4);
-						if (ComponentBase.RenameFiles(text2, out string file5, out count))
+						result = ScanStrategyMedium.GetInstance().RunWithTimeout(itemRepair.FilePath, outputPath);
+						if (ComponentBase.RenameFiles(workFolder, out string repairedFile, out count))
 						{
-							itemRepair.RepairPath = file5;
+							itemRepair.RepairPath = repairedFile;
 							status = RepairStatus.Success;
 						}
 						break;
 					}
 					case RepairType.Document:
 					{
-						result = ScanStrategyShort.GetInstance().RunWithTimeout(itemRepair.FilePath, text4);
+						result = ScanStrategyShort.GetInstance().RunWithTimeout(itemRepair.FilePath, outputPath);
 						// For this extension, success means the engine output is found in the work
 						// folder and the output path is used directly.
-						if (text3.Equals(RuntimeGuard.dpy(2051039854), StringComparison.OrdinalIgnoreCase))
+						if (extension.Equals(RuntimeGuard.dpy(2051039854), StringComparison.OrdinalIgnoreCase))
 						{
-							if (ScanStrategyShort.GetInstance().TryFindSubdirectory(text2, text4, out count))
+							if (ScanStrategyShort.GetInstance().TryFindSubdirectory(workFolder, outputPath, out count))
 							{
-								itemRepair.RepairPath = text4;
+								itemRepair.RepairPath = outputPath;
 								status = RepairStatus.Success;
 							}
 						}
-						else if (ComponentBase.RenameFiles(text2, out string file4, out count))
+						else if (ComponentBase.RenameFiles(workFolder, out string repairedFile, out count))
 						{
-							itemRepair.RepairPath = file4;
+							itemRepair.RepairPath = repairedFile;
 							status = RepairStatus.Success;
-							string path = Path.Combine(text2, RuntimeGuard.dpy(2051021764));
+							string path = Path.Combine(workFolder, RuntimeGuard.dpy(2051021764));
 							if (Directory.Exists(path))
 							{
 								count += Directory.GetFiles(path).Length;
@@ -1317,12 +1317,12 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 							// If renaming fails but the side folder has files, the original is
 							// copied in as the result, and the count includes those files plus the
 							// copy.
-							string path2 = Path.Combine(text2, RuntimeGuard.dpy(2051021764));
+							string path2 = Path.Combine(workFolder, RuntimeGuard.dpy(2051021764));
 							if (Directory.Exists(path2))
 							{
-								string text5 = Path.Combine(text2, RuntimeGuard.dpy(2051059852) + text3);
-								File.Copy(itemRepair.FilePath, text5, overwrite: true);
-								itemRepair.RepairPath = text5;
+								string copyPath = Path.Combine(workFolder, RuntimeGuard.dpy(2051059852) + extension);
+								File.Copy(itemRepair.FilePath, copyPath, overwrite: true);
+								itemRepair.RepairPath = copyPath;
 								count = Directory.GetFiles(path2).Length + 1;
 								status = RepairStatus.Success;
 							}
@@ -1357,7 +1357,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	private void FinishRepair()
 	{
 		IsCompleted = true;
-		int num = 0;
+		int successCount = 0;
 		foreach (FileRepair item in FileRepairs.ToList())
 		{
 			switch (item.Status)
@@ -1367,12 +1367,12 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 				item.Status = RepairStatus.Failed;
 				break;
 			case RepairStatus.Success:
-				num++;
+				successCount++;
 				break;
 			}
 		}
-		RepairSuccessCount = num;
-		RepairFailedCount = FileRepairs.Count - num;
+		RepairSuccessCount = successCount;
+		RepairFailedCount = FileRepairs.Count - successCount;
 	}
 
 	#endregion
