@@ -347,7 +347,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	/// Removing the handler before adding it keeps only one Closing subscription even when this
 	/// runs more than once.
 	/// </summary>
-	protected override void __n37e5608b0bf7e3fcf38afe1e()
+	protected override void OnPageLoaded()
 	{
 		Application.Current.MainWindow.Closing -= OnMainWindowClosing;
 		Application.Current.MainWindow.Closing += OnMainWindowClosing;

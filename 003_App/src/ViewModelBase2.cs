@@ -21,7 +21,7 @@ public abstract class ViewModelBase2 : ViewModelBase
             OnInitialized();
         }
         OnActivated();
-        __n37e5608b0bf7e3fcf38afe1e();
+        OnPageLoaded();
     }
 
     protected virtual void OnInitialized()
@@ -35,7 +35,7 @@ public abstract class ViewModelBase2 : ViewModelBase
     /// <summary>
     /// The page's per-load hook, run after OnActivated.
     /// </summary>
-    protected virtual void __n37e5608b0bf7e3fcf38afe1e()
+    protected virtual void OnPageLoaded()
     {
     }
 
