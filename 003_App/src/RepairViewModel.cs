@@ -75,20 +75,20 @@ public sealed class RepairViewModel : ViewModelBase
 
         // The export runs on a long-running worker; the completion handler resumes on the captured
         // context so it can update bound properties.
-        Task.Factory.StartNew(ExecuteRecoverFun, TaskCreationOptions.LongRunning)
+        Task.Factory.StartNew(ExportFiles, TaskCreationOptions.LongRunning)
             .ConfigureAwait(true)
             .GetAwaiter()
-            .OnCompleted(ExecuteReRecoverResultFun);
+            .OnCompleted(OnExportCompleted);
     });
 
-    public DelegateCommand ExecuteUnLoaded => new DelegateCommand(ExecuteUnLoaded1);
+    public DelegateCommand ExecuteUnLoaded => new DelegateCommand(OnUnloaded);
 
 
-    public DelegateCommand ExecuteStop => new DelegateCommand(ExecuteStop1);
+    public DelegateCommand ExecuteStop => new DelegateCommand(OnStop);
 
-    public DelegateCommand ExecuteViewResult => new DelegateCommand(ExecuteViewResult1);
+    public DelegateCommand ExecuteViewResult => new DelegateCommand(OnViewResult);
 
-    public DelegateCommand ExecuteClose => new DelegateCommand(ExecuteClose1);
+    public DelegateCommand ExecuteClose => new DelegateCommand(OnClose);
 
     public RepairType RepairType
     {
@@ -236,18 +236,18 @@ public sealed class RepairViewModel : ViewModelBase
 
     #region method
 
-    private void ExecuteUnLoaded1()
+    private void OnUnloaded()
     {
         _completedAction?.Invoke();
     }
 
-    private void ExecuteStop1()
+    private void OnStop()
     {
         // Pausing first holds the worker at its next loop check while the confirmation dialog is
         // open.
         IsPause = true;
 
-        if (DialogHelper.ConfirmRepairWithOptions(RepairType, _countToStr(), LanguageSettings.GetLocalizedString($"30004"), LanguageSettings.GetLocalizedString($"30003"), NoticeType.Normal))
+        if (DialogHelper.ConfirmRepairWithOptions(RepairType, GetStopPrompt(), LanguageSettings.GetLocalizedString($"30004"), LanguageSettings.GetLocalizedString($"30003"), NoticeType.Normal))
         {
             // Draining the queue lets the worker loop end after its current file, because it only
             // continues while items remain.
@@ -267,7 +267,7 @@ public sealed class RepairViewModel : ViewModelBase
         _autoResetEvent.Set();
     }
 
-    private void ExecuteViewResult1()
+    private void OnViewResult()
     {
         try
         {
@@ -279,10 +279,10 @@ public sealed class RepairViewModel : ViewModelBase
             // ignored
         }
 
-        ExecuteClose1();
+        OnClose();
     }
 
-    private void ExecuteClose1()
+    private void OnClose()
     {
         Messenger.Default.Send(ViewAction.CancelSecondTipsType,
             ViewAction.CancelSecondTipsType);
@@ -291,7 +291,7 @@ public sealed class RepairViewModel : ViewModelBase
     /// <summary>
     /// Repair Completed Action
     /// </summary>
-    private void ExecuteReRecoverResultFun()
+    private void OnExportCompleted()
     {
         CompleteTitle = LanguageSettings.GetLocalizedString($"30005");
         CompleteText = string.Format(
@@ -352,9 +352,9 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
         }
     }
 
-    private string _countToStr()
+    private string GetStopPrompt()
     {
-        string valueToStr = string.Empty;
+        string prompt = string.Empty;
 
         // With an empty queue the prompt still counts one file, the one being exported.
         int count = _waitRepairFiles.Count > 0 ? _waitRepairFiles.Count : 1;
@@ -363,29 +363,29 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
         {
             case RepairType.Photo:
 
-                valueToStr = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30006" : $"30007"), count);
+                prompt = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30006" : $"30007"), count);
                 break;
             case RepairType.Video:
 
-                valueToStr = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
+                prompt = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
                 break;
             case RepairType.Audio:
 
-                valueToStr = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
+                prompt = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
                 break;
             case RepairType.Document:
 
-                valueToStr = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
+                prompt = string.Format(LanguageSettings.GetLocalizedString(count > 1 ? $"30008" : $"30009"), count);
                 break;
         }
 
-        return valueToStr;
+        return prompt;
     }
 
-    private void ExecuteRecoverFun()
+    private void ExportFiles()
     {
-        string valueTo = null;
-        int value;
+        string baseName = null;
+        int remaining;
         try
         {
             // Runs until the queue is empty; a stop empties it, which ends the loop.
@@ -401,11 +401,11 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
 
                 // The remaining count is read after the dequeue, so the progress below includes
                 // the current file: with 10 files and 7 left it gives 30.
-                value = _waitRepairFiles.Count;
+                remaining = _waitRepairFiles.Count;
 
                 try
                 {
-                    valueTo = string.Empty;
+                    baseName = string.Empty;
 
                     if (repairFile.IsPreviewFile)
                     {
@@ -430,13 +430,13 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
                         // Every file in the repair folder is exported with the source name as a
                         // prefix, not only the repaired file.
                         var files = Directory.GetFiles(directoryName);
-                        valueTo = Path.GetFileNameWithoutExtension(FileName);
+                        baseName = Path.GetFileNameWithoutExtension(FileName);
 
                         foreach (var file in files)
                         {
                             if (File.Exists(file))
                             {
-                                var tempFileName = $"{valueTo}_{Path.GetFileName(file)}";
+                                var tempFileName = $"{baseName}_{Path.GetFileName(file)}";
                                 CopyPreviewFile(file, Path.Combine(ExportDir, tempFileName),
                                     Path.GetFileNameWithoutExtension(tempFileName), 1);
                             }
@@ -452,7 +452,7 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
                             {
                                 // Judging that intact document Folders are available
                                 var exportCorrectPath = Path.Combine(ExportDir,
-                                    $"{valueTo}_{LanguageSettings.GetLocalizedString(Config.Value.DocumentCorrectFolder)}");
+                                    $"{baseName}_{LanguageSettings.GetLocalizedString(Config.Value.DocumentCorrectFolder)}");
 
                                 if (!Directory.Exists(exportCorrectPath))
                                 {
@@ -477,7 +477,7 @@ SizeFormatter.FormatSize(ExportSize, 2, SizeUnit.AUTO, true));
 
                 // Progress is a percentage from 0 to 100; _totalFilesCount is a double, so the
                 // division is not truncated.
-                Progress = ((_totalFilesCount - value) / _totalFilesCount) * 100;
+                Progress = ((_totalFilesCount - remaining) / _totalFilesCount) * 100;
             }
         }
         catch (Exception ex)

@@ -145,7 +145,7 @@ namespace App.Tests
 
             // The export worker that ExecuteLoaded starts, without its completion handler (it closes a WPF loader).
             typeof(RepairViewModel).GetField("_waitRepairFiles", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(export, new System.Collections.Concurrent.ConcurrentQueue<FileRepair>(queue));
-            typeof(RepairViewModel).GetMethod("ExecuteRecoverFun", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, null);
+            typeof(RepairViewModel).GetMethod("ExportFiles", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(export, null);
 
             Assert.Equal(1, export.ExportCount);
             Assert.Equal("repaired", File.ReadAllText(Path.Combine(exportFolder, "photo_1 2.jpg")));
