@@ -276,12 +276,12 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 	private void OnAllCheckChanged()
 	{
 		// A null (mixed) state is treated as unticking everything.
-		bool flag = IsAllChecked ?? false;
+		bool isChecked = IsAllChecked ?? false;
 		foreach (FileRepair fileRepair in FileRepairs)
 		{
-			fileRepair.IsChecked = flag;
+			fileRepair.IsChecked = isChecked;
 		}
-		if (flag)
+		if (isChecked)
 		{
 			CheckedItemCount = FileRepairs.Count;
 			CheckedItemSize = FileRepairs.Sum((FileRepair i) => i.FileSize);
@@ -314,9 +314,9 @@ public sealed partial class FileRepairViewModel : ViewModelBase
 				IsAllChecked = null;
 			}
 			// Lazy query that is enumerated twice, once for the count and once for the size.
-			var enumerable = FileRepairs.Where((FileRepair item) => item.IsChecked);
-			CheckedItemCount = enumerable.Count();
-			CheckedItemSize = enumerable.Sum((FileRepair i) => i.FileSize);
+			var checkedItems = FileRepairs.Where((FileRepair item) => item.IsChecked);
+			CheckedItemCount = checkedItems.Count();
+			CheckedItemSize = checkedItems.Sum((FileRepair i) => i.FileSize);
 		}
 		catch
 		{
