@@ -73,7 +73,7 @@ public sealed class MediaPlayerClient : PipeClientBase2
     out int VideoWidth,
     out int VideoHeight)
   {
-    bool flag1;
+    bool opened;
     Total_timestamp = 0UL;
     VideoWidth = 0;
     VideoHeight = 0;
@@ -94,8 +94,8 @@ public sealed class MediaPlayerClient : PipeClientBase2
         Height = 540,
         Type = (byte) Type
       });
-      SendRequest(Request, out string rt);
-      PipeMsg<MediaInfo> pipeMsg = rt == null ? (PipeMsg<MediaInfo>) null : SerializableHelper.JsonDerialize<PipeMsg<MediaInfo>>(rt);
+      SendRequest(Request, out string reply);
+      PipeMsg<MediaInfo> pipeMsg = reply == null ? null : SerializableHelper.JsonDerialize<PipeMsg<MediaInfo>>(reply);
       bool succeeded = pipeMsg != null && pipeMsg.Code == 0;
       if (succeeded && pipeMsg.Data != null && pipeMsg.Data.Total_timestamp > 0UL)
       {
@@ -117,13 +117,13 @@ public sealed class MediaPlayerClient : PipeClientBase2
       }
       // Any exception in connecting, parsing or opening the shared objects makes the method return
       // false.
-      flag1 = succeeded && Total_timestamp != 0UL;
+      opened = succeeded && Total_timestamp != 0UL;
     }
     catch
     {
       return false;
     }
-    return flag1;
+    return opened;
   }
 
   /// <summary>
@@ -183,7 +183,7 @@ public sealed class MediaPlayerClient : PipeClientBase2
   /// </summary>
   private void SendRequest(string Request, out string Response)
   {
-    Response = (string) null;
+    Response = null;
     lock (requestLock)
     {
       if (!IsProcessActive())
@@ -228,45 +228,45 @@ public sealed class MediaPlayerClient : PipeClientBase2
   [SecurityCritical]
   [SuppressUnmanagedCodeSecurity]
   [HandleProcessCorruptedStateExceptions]
-  public byte[] ReadFrame(out ulong key, out bool isError)
+  public byte[] ReadFrame(out ulong timestamp, out bool isError)
   {
     isError = false;
-    key = 0UL;
+    timestamp = 0UL;
     if (mappedFile == null || eventHandle == IntPtr.Zero)
-      return (byte[]) null;
+      return null;
     try
     {
       // The fields are checked again after the wait because Dispose may run on another thread
       // while this one is blocked.
       if (NativeMethods2.WaitForSingleObject(eventHandle, uint.MaxValue) != 0U || mappedFile == null || eventHandle == IntPtr.Zero)
-        return (byte[]) null;
+        return null;
       viewStream.Seek(0L, SeekOrigin.Begin);
-      // Header layout: byte 0 nonzero means error, bytes 8-15 are the frame key, bytes 16-23 the
+      // Header layout: byte 0 nonzero means error, bytes 8-15 are the frame timestamp, bytes 16-23 the
       // payload length.
       viewStream.Read(header, 0, header.Length);
-      key = BitConverter.ToUInt64(header, 8);
+      timestamp = BitConverter.ToUInt64(header, 8);
       if (header[0] != 0)
       {
         isError = true;
-        return (byte[]) null;
+        return null;
       }
       int length = (int) BitConverter.ToUInt64(header, 16);
       if (length <= 0)
-        return (byte[]) null;
+        return null;
       byte[] array = new byte[length];
       int read;
       // Reads in a loop because Read may return fewer bytes than asked.
       for (int index = 0; index < length; index += read)
       {
         if (viewStream == null)
-          return (byte[]) null;
+          return null;
         read = viewStream.Read(array, index, length - index);
       }
       return array;
     }
     catch (Exception)
     {
-      return (byte[]) null;
+      return null;
     }
     finally
     {
@@ -295,8 +295,8 @@ public sealed class MediaPlayerClient : PipeClientBase2
     {
       viewStream?.Dispose();
       mappedFile?.Dispose();
-      mappedFile = (MemoryMappedFile) null;
-      viewStream = (MemoryMappedViewStream) null;
+      mappedFile = null;
+      viewStream = null;
     }
     catch
     {
@@ -313,8 +313,8 @@ public sealed class MediaPlayerClient : PipeClientBase2
     catch
     {
     }
-    mappedFile = (MemoryMappedFile) null;
-    viewStream = (MemoryMappedViewStream) null;
+    mappedFile = null;
+    viewStream = null;
     eventHandle = IntPtr.Zero;
   }
 }
