@@ -231,10 +231,9 @@ public static partial class ProcessHelper
 			Process[] processes = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(globalExePath));
 			if (processes != null && processes.Length != 0)
 			{
-				Process[] array = processes;
 				// The null-conditional guards against the field being cleared on another thread
 				// while the list is scanned.
-				return array.Any((Process q) => q.Id == reportProcess?.Id);
+				return processes.Any((Process q) => q.Id == reportProcess?.Id);
 			}
 		}
 		catch
@@ -252,13 +251,13 @@ public static partial class ProcessHelper
 				logger.Error("" + reportLogName + ".exe is not exists.");
 				return false;
 			}
-			LogStartInfo val = new LogStartInfo
+			LogStartInfo startInfo = new LogStartInfo
 			{
 				UploadEn = 0,
 				TempPath = StoragePaths.GetWorkingDirectory(),
 				UploadType = new List<string>()
 			};
-			string text = SerializableHelper.JsonSerialize(val);
+			string json = SerializableHelper.JsonSerialize(startInfo);
 			// Releases the handle of any earlier helper before the field is overwritten.
 			reportProcess?.Dispose();
 			reportProcess = new Process
@@ -271,7 +270,7 @@ public static partial class ProcessHelper
 					UseShellExecute = false,
 					RedirectStandardOutput = true,
 					RedirectStandardInput = true,
-					Arguments = (Convert.ToBase64String(Encoding.UTF8.GetBytes(text)) ?? ""),
+					Arguments = (Convert.ToBase64String(Encoding.UTF8.GetBytes(json)) ?? ""),
 					Verb = "runas",
 					StandardOutputEncoding = Encoding.UTF8
 				}
@@ -342,13 +341,12 @@ public static partial class ProcessHelper
 	{
 		try
 		{
-			string[] array = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "*.eps");
-			if (array != null && array.Length != 0)
+			string[] epsFiles = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "*.eps");
+			if (epsFiles != null && epsFiles.Length != 0)
 			{
-				string[] array2 = array;
 				// Files can vanish between listing and deleting; a failed delete is skipped so the
 				// rest are still tried.
-				foreach (string item in array2.Where((string q) => File.Exists(q)))
+				foreach (string item in epsFiles.Where((string q) => File.Exists(q)))
 				{
 					try
 					{
@@ -369,19 +367,18 @@ public static partial class ProcessHelper
 			Regex pattern = new Regex("^stat\\.txt$");
 			// Only the two newest matching files in the agent folder are kept; with three, the
 			// oldest one is deleted.
-			if (Directory.GetFiles(Path.Combine(directoryName, "agent")) is { } source)
+			if (Directory.GetFiles(Path.Combine(directoryName, "agent")) is { } agentFiles)
 			{
-				if (source.Where((string q) => pattern.IsMatch(Path.GetFileName(q))).ToList() is { } source2 && source2.Count > 2)
+				if (agentFiles.Where((string q) => pattern.IsMatch(Path.GetFileName(q))).ToList() is { } statFiles && statFiles.Count > 2)
 				{
 					// Files are ordered oldest first by last write time, so Take drops all but the
 					// newest two.
-					string[] array3 = source2.OrderBy((string q) => new FileInfo(q).LastWriteTime).Take(source2.Count - 2).ToArray();
-					string[] array4 = array3;
-					foreach (string item2 in array4)
+					string[] oldFiles = statFiles.OrderBy((string q) => new FileInfo(q).LastWriteTime).Take(statFiles.Count - 2).ToArray();
+					foreach (string oldFile in oldFiles)
 					{
 						try
 						{
-							File.Delete(item2);
+							File.Delete(oldFile);
 						}
 						catch
 						{
@@ -453,8 +450,7 @@ public static partial class ProcessHelper
 			}
 			if (!File.Exists(aiScanExePath))
 			{
-				string text = Path.GetFileName(aiScanExePath) + " is not exists.";
-				LogError(text);
+				LogError(Path.GetFileName(aiScanExePath) + " is not exists.");
 				return;
 			}
 			// Any earlier scan process and its job limiter are stopped before a new one starts, so
@@ -466,7 +462,7 @@ public static partial class ProcessHelper
 				try
 				{
 					LogInfo("开始扫描分区");
-					string text3 = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "F4DDiG\\AIScan\\input.json");
+					string inputPath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "F4DDiG\\AIScan\\input.json");
 					SerializableHelper.JsonSerializeCaseNameToFile(new AIScanInfo
 					{
 						Task_id = 0,
@@ -477,7 +473,7 @@ public static partial class ProcessHelper
 						Device_type = partition.EnumDiskType,
 						File_system = partition.EnumSystemType,
 						Interface_type = partition.IsExternal
-					}, text3);
+					}, inputPath);
 					aiScanProcess = new ManagedProcess();
 					// The input file must be written before the process starts, because the
 					// process reads it on launch.
@@ -486,16 +482,16 @@ public static partial class ProcessHelper
 						FileName = aiScanExePath,
 						WorkingDirectory = Path.GetDirectoryName(aiScanExePath),
 						CreateNoWindow = true,
-						Arguments = "-f \"" + text3 + "\""
+						Arguments = "-f \"" + inputPath + "\""
 					}, CreationFlags.NormalPriorityClass))
 					{
 						// The memory limit is applied only when a process id is available;
 						// otherwise the scan runs without a job object.
-						if (aiScanProcess.GetProcessId() is { } value)
+						if (aiScanProcess.GetProcessId() is { } processId)
 						{
 							jobLimiter = new JobObjectLimiter();
-							jobLimiter.ApplyMemoryLimit((string)null);
-							jobLimiter.AssignProcess(value);
+							jobLimiter.ApplyMemoryLimit(null);
+							jobLimiter.AssignProcess(processId);
 						}
 					}
 				}
