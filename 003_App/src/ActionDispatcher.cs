@@ -23,8 +23,7 @@ internal sealed class ActionDispatcher
 
   private void SetStopped(bool value)
   {
-    int num = value ? 1 : 0;
-    Interlocked.Exchange(ref this.stopped, (long) num);
+    Interlocked.Exchange(ref this.stopped, value ? 1L : 0L);
   }
 
   public void Enqueue(Action action)
