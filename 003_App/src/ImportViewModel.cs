@@ -134,12 +134,12 @@ public sealed partial class ImportViewModel : ViewModelBase
     FileStream fileStream = new FileStream(str, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
     try
     {
-      int num = 0;
+      int count = 0;
       byte[] buffer = new byte[1048576];
-      while ((num = entryStream.Read(buffer, 0, buffer.Length)) > 0)
+      while ((count = entryStream.Read(buffer, 0, buffer.Length)) > 0)
       {
-        bytesRead += (long) num;
-        fileStream.Write(buffer, 0, num);
+        bytesRead += (long) count;
+        fileStream.Write(buffer, 0, count);
         try
         {
           // Example: 3 MiB read of a 12 MiB total gives 25.0; a zero total gives infinity or NaN
