@@ -253,16 +253,16 @@ public sealed class MediaPlayerClient : PipeClientBase2
       int length = (int) BitConverter.ToUInt64(header, 16);
       if (length <= 0)
         return null;
-      byte[] array = new byte[length];
+      byte[] frame = new byte[length];
       int read;
       // Reads in a loop because Read may return fewer bytes than asked.
       for (int index = 0; index < length; index += read)
       {
         if (viewStream == null)
           return null;
-        read = viewStream.Read(array, index, length - index);
+        read = viewStream.Read(frame, index, length - index);
       }
-      return array;
+      return frame;
     }
     catch (Exception)
     {
