@@ -16,7 +16,7 @@ namespace App
 		/// </summary>
 		protected override void OnAttached()
 		{
-			base.AssociatedObject.Loaded += new RoutedEventHandler(this.hxx);
+			base.AssociatedObject.Loaded += new RoutedEventHandler(this.OnLoaded);
 			base.AssociatedObject.Unloaded += new RoutedEventHandler(this.OnUnloaded);
 		}
 
@@ -26,24 +26,22 @@ namespace App
 		/// </summary>
 		protected override void OnDetaching()
 		{
-			bool flag = this.window != null;
-			if (flag)
+			if (this.window != null)
 			{
 				this.window.StateChanged -= new EventHandler(this.OnWindowStateChanged);
 			}
-			bool flag2 = this.folders != null;
-			if (flag2)
+			if (this.folders != null)
 			{
 				this.folders.CollectionChanged -= new NotifyCollectionChangedEventHandler(this.OnCollectionChanged);
 			}
-			base.AssociatedObject.Loaded -= new RoutedEventHandler(this.hxx);
+			base.AssociatedObject.Loaded -= new RoutedEventHandler(this.OnLoaded);
 		}
 
 		/// <summary>
 		/// Takes the window, the list's scroll viewer and its folder collection once the list is
 		/// in the tree.
 		/// </summary>
-		private void hxx(object sender, RoutedEventArgs e)
+		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
 			this.window = Window.GetWindow(base.AssociatedObject);
 			if (this.window != null)
@@ -61,7 +59,7 @@ namespace App
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{
 			this.OnDetaching();
-			base.AssociatedObject.Loaded += new RoutedEventHandler(this.hxx);
+			base.AssociatedObject.Loaded += new RoutedEventHandler(this.OnLoaded);
 		}
 
 		/// <summary>
@@ -72,8 +70,7 @@ namespace App
 		{
 			try
 			{
-				bool flag = this.scrollViewer != null;
-				if (flag)
+				if (this.scrollViewer != null)
 				{
 					this.scrollViewer.ScrollToRightEnd();
 				}
@@ -91,8 +88,7 @@ namespace App
 		{
 			try
 			{
-				bool flag = this.scrollViewer != null;
-				if (flag)
+				if (this.scrollViewer != null)
 				{
 					this.scrollViewer.ScrollToRightEnd();
 				}
