@@ -11,7 +11,7 @@ public sealed partial class ListBoxScrollBehavior : Behavior<ListBox>
 
 	protected override void OnAttached()
 	{
-		base.AssociatedObject.Loaded += iez;
+		base.AssociatedObject.Loaded += OnLoaded;
 		base.AssociatedObject.Unloaded += OnUnloaded;
 		base.AssociatedObject.PreviewMouseWheel += OnPreviewMouseWheel;
 		base.OnAttached();
@@ -19,13 +19,13 @@ public sealed partial class ListBoxScrollBehavior : Behavior<ListBox>
 
 	protected override void OnDetaching()
 	{
-		base.AssociatedObject.Loaded -= iez;
+		base.AssociatedObject.Loaded -= OnLoaded;
 		base.AssociatedObject.Unloaded -= OnUnloaded;
 		base.AssociatedObject.PreviewMouseWheel -= OnPreviewMouseWheel;
 		base.OnDetaching();
 	}
 
-	private void iez(object sender, RoutedEventArgs e)
+	private void OnLoaded(object sender, RoutedEventArgs e)
 	{
 		// Hooks again after an unload; removing first keeps each handler once.
 		OnDetaching();
@@ -38,7 +38,7 @@ public sealed partial class ListBoxScrollBehavior : Behavior<ListBox>
 		// Detaches on unload, so handlers do not keep the list alive after it leaves the tree;
 		// Loaded attaches them again when the list comes back.
 		OnDetaching();
-		base.AssociatedObject.Loaded += iez;
+		base.AssociatedObject.Loaded += OnLoaded;
 	}
 
 	private void OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
