@@ -10,18 +10,18 @@ namespace App
 		{
 			// The handler added here must be the same method removed in OnDetaching, or the
 			// element keeps a reference to this behavior.
-			base.AssociatedObject.MouseMove += new MouseEventHandler(this.hxt);
+			base.AssociatedObject.MouseMove += new MouseEventHandler(this.OnMouseMove);
 		}
 
 		protected override void OnDetaching()
 		{
-			base.AssociatedObject.MouseMove -= new MouseEventHandler(this.hxt);
+			base.AssociatedObject.MouseMove -= new MouseEventHandler(this.OnMouseMove);
 		}
 
 		/// <summary>
 		/// Dragging the element with the left button held moves its window.
 		/// </summary>
-		private void hxt(object sender, MouseEventArgs e)
+		private void OnMouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed)
 			{
