@@ -154,7 +154,7 @@ namespace App
       Func<ResourceDictionary, bool> func = ThemeCache.cachedPredicate;
       if (func == null)
       {
-        func = new Func<ResourceDictionary, bool>(ThemeCache.Instance.hif);
+        func = new Func<ResourceDictionary, bool>(ThemeCache.Instance.IsThemeDictionary);
         ThemeCache.cachedPredicate = func;
       }
       foreach (ResourceDictionary resourceDictionary in ((IEnumerable<ResourceDictionary>) dictionaries).Where<ResourceDictionary>(func).ToList<ResourceDictionary>())
@@ -250,7 +250,7 @@ namespace App
       /// <summary>
       /// A theme dictionary is one loaded from the themes' folder, as ApplyTheme loads them.
       /// </summary>
-      internal bool hif(ResourceDictionary dictionary)
+      internal bool IsThemeDictionary(ResourceDictionary dictionary)
       {
         return dictionary.Source != null && dictionary.Source.OriginalString.StartsWith(StringTable.dpy(2051079747), StringComparison.OrdinalIgnoreCase);
       }
