@@ -6,18 +6,18 @@ namespace App {
         
         
         #line 126 "..\..\TheBookOfSecretsV4\Resources\Resource.xaml"
-        private int ing;
+        private int multiplier;
         
         /// <summary>
         /// Margin
         /// </summary>
         public int Multiplier {
             get {
-                return this.ing;
+                return this.multiplier;
             }
             
             set {
-                this.ing = value;
+                this.multiplier = value;
             }
         }
         
@@ -373,7 +373,7 @@ namespace App {
                 string dir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "BugSplat");
                 if (System.IO.Directory.Exists(dir)) {
                     exs = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(System.IO.Directory.GetFiles(dir, "*.Exe", System.IO.SearchOption.AllDirectories), 
-                                App.App2.DelegateCache.cachedFilter ?? (App.App2.DelegateCache.cachedFilter = new System.Func<string, bool>(App.App2.DelegateCache.Instance.ioc))));
+                                App.App2.DelegateCache.cachedFilter ?? (App.App2.DelegateCache.cachedFilter = new System.Func<string, bool>(App.App2.DelegateCache.Instance.IsWrittenThisRun))));
                 }
                 BugSplat.CrashReporter.AdditionalFiles = exs;
                 DialogHelper.ShowMessageAsync(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032826)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032787)), null, NoticeType.Error);
@@ -408,7 +408,7 @@ namespace App {
                 DialogHelper.ShowMessageAsync(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032756)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Error);
                 return;
             }
-            TS.MvvmLight.Threading.DispatcherHelper.SyncRunOnUI(new System.Action(context.inz));
+            TS.MvvmLight.Threading.DispatcherHelper.SyncRunOnUI(new System.Action(context.LogDispatcherException));
         }
 
         [System.Security.SecurityCritical()]
@@ -429,7 +429,7 @@ namespace App {
                 DialogHelper.ShowMessageAsync(LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032756)), LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Error);
                 return;
             }
-            TS.MvvmLight.Threading.DispatcherHelper.SyncRunOnUI(new System.Action(context.iof));
+            TS.MvvmLight.Threading.DispatcherHelper.SyncRunOnUI(new System.Action(context.LogDomainException));
         }
 
         [System.Security.SecurityCritical()]
@@ -494,7 +494,7 @@ namespace App {
             /// <summary>
             /// The crash report takes the files written during this run.
             /// </summary>
-            internal bool ioc(string path) {
+            internal bool IsWrittenThisRun(string path) {
                 return System.IO.File.GetLastWriteTimeUtc(path) >= ScanState.StartTime;
             }
         }
@@ -503,7 +503,7 @@ namespace App {
             public object sender;
             public System.Windows.Threading.DispatcherUnhandledExceptionEventArgs args;
 
-            internal void inz() {
+            internal void LogDispatcherException() {
                 ProcessHelper.LogError(this.args.Exception);
                 App.App2.LogException(this.args.Exception);
             }
@@ -513,7 +513,7 @@ namespace App {
             public object sender;
             public System.UnhandledExceptionEventArgs args;
 
-            internal void iof() {
+            internal void LogDomainException() {
                 System.Exception ex = this.args.ExceptionObject as System.Exception;
                 ProcessHelper.LogFatal(ex);
                 App.App2.LogException(ex);
