@@ -65,7 +65,7 @@ public sealed partial class PathInputBehavior : Behavior<TextBox>
             DataObject dataObject = new DataObject();
             // Folds over each invalid character in turn, passing the text so far, so every one is
             // stripped in a single pass per character.
-            string str = this.invalidChars.Aggregate<char, string>(text, DelegateCache.stripInvalidCharsFunc ?? (DelegateCache.stripInvalidCharsFunc = new Func<string, char, string>(DelegateCache.Instance.bcc)));
+            string str = this.invalidChars.Aggregate<char, string>(text, DelegateCache.stripInvalidCharsFunc ?? (DelegateCache.stripInvalidCharsFunc = new Func<string, char, string>(DelegateCache.Instance.StripFromUnicodeText)));
             // Replacing the data object means only the cleaned text is pasted, stored as plain
             // Text whatever the source format was.
             dataObject.SetData(DataFormats.Text, str);
@@ -73,11 +73,11 @@ public sealed partial class PathInputBehavior : Behavior<TextBox>
         }
         else if (e.SourceDataObject.GetDataPresent(DataFormats.Text, true))
         {
-            string text2 = e.SourceDataObject.GetData(DataFormats.Text) as string;
-            DataObject dataObject2 = new DataObject();
-            text2 = this.invalidChars.Aggregate(text2, DelegateCache.pasteStripFunc ?? (DelegateCache.pasteStripFunc = new Func<string, char, string>(DelegateCache.Instance.bcd)));
-            dataObject2.SetData(DataFormats.Text, text2);
-            e.DataObject = dataObject2;
+            string plainText = e.SourceDataObject.GetData(DataFormats.Text) as string;
+            DataObject plainDataObject = new DataObject();
+            plainText = this.invalidChars.Aggregate(plainText, DelegateCache.pasteStripFunc ?? (DelegateCache.pasteStripFunc = new Func<string, char, string>(DelegateCache.Instance.StripFromText)));
+            plainDataObject.SetData(DataFormats.Text, plainText);
+            e.DataObject = plainDataObject;
         }
     }
 
@@ -91,8 +91,8 @@ public sealed partial class PathInputBehavior : Behavior<TextBox>
         public static Func<string, char, string> pasteStripFunc;
         public static readonly PathInputBehavior.DelegateCache Instance = new PathInputBehavior.DelegateCache();
 
-        internal string bcc(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
+        internal string StripFromUnicodeText(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
 
-        internal string bcd(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
+        internal string StripFromText(string text, char invalid) => text.Replace(invalid.ToString(), string.Empty);
     }
 }
