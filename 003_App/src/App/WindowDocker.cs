@@ -159,7 +159,7 @@ public sealed partial class WindowDocker : BindBase
 		}
 	}
 
-	private static void AlignToMainWindow(object kmm, EventArgs kmn)
+	private static void AlignToMainWindow(object sender, EventArgs e)
 	{
 		try
 		{
@@ -185,11 +185,11 @@ public sealed partial class WindowDocker : BindBase
 		}
 	}
 
-	public static void PostPosition(double klr, double kls)
+	public static void PostPosition(double x, double y)
 	{
 		PositionMessage message = new PositionMessage();
-		message.X = klr;
-		message.Y = kls;
+		message.X = x;
+		message.Y = y;
 		// Positions are dropped while the window is hidden.
 		if (Instance.IsShowed)
 		{
@@ -203,10 +203,10 @@ public sealed partial class WindowDocker : BindBase
 		}
 	}
 
-	public static void PostToUi(Action kmc)
+	public static void PostToUi(Action action)
 	{
 		ActionCallback callback = new ActionCallback();
-		callback.Callback = kmc;
+		callback.Callback = action;
 		try
 		{
 			// A call before the UI thread exists is silently dropped because uiContext is still
