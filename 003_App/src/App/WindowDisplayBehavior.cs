@@ -258,10 +258,10 @@ namespace App
                                             case DeviceEventType.DBT_DEVICEARRIVAL:
                                                 // Reads the device type field that follows the
                                                 // 4-byte size at the start of the broadcast header.
-                                                var dbp1 = Marshal.ReadInt32(lParam, 4);
-                                                if (Enum.TryParse(dbp1.ToString(), out DeviceBroadcastType type))
+                                                var arrivalDeviceType = Marshal.ReadInt32(lParam, 4);
+                                                if (Enum.TryParse(arrivalDeviceType.ToString(), out DeviceBroadcastType arrivalType))
                                                 {
-                                                    switch (type)
+                                                    switch (arrivalType)
                                                     {
                                                         case DeviceBroadcastType.Volume:
                                                         case DeviceBroadcastType.DeviceInterface:
@@ -291,10 +291,10 @@ namespace App
                                                 // same device through without the one-second
                                                 // suppression.
                                                 deviceTimestamps.TryRemove(path, out _);
-                                                var dbp = Marshal.ReadInt32(lParam, 4);
-                                                if (Enum.TryParse(dbp.ToString(), out DeviceBroadcastType type2))
+                                                var removalDeviceType = Marshal.ReadInt32(lParam, 4);
+                                                if (Enum.TryParse(removalDeviceType.ToString(), out DeviceBroadcastType removalType))
                                                 {
-                                                    switch (type2)
+                                                    switch (removalType)
                                                     {
                                                         case DeviceBroadcastType.Volume:
                                                         case DeviceBroadcastType.DeviceInterface:
