@@ -82,24 +82,21 @@ namespace App
 			{
 				// Double-checked lock: the outer test skips locking once the instance exists, and
 				// the inner test stops two threads from both creating one.
-				bool flag = LanguageSettings.instance == null;
-				if (flag)
+				if (LanguageSettings.instance == null)
 				{
 					object obj = LanguageSettings.syncRoot;
-					bool flag2 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(obj, ref flag2);
-						bool flag3 = LanguageSettings.instance == null;
-						if (flag3)
+						Monitor.Enter(obj, ref lockTaken);
+						if (LanguageSettings.instance == null)
 						{
 							LanguageSettings.instance = new LanguageSettings();
 						}
 					}
 					finally
 					{
-						bool flag4 = flag2;
-						if (flag4)
+						if (lockTaken)
 						{
 							Monitor.Exit(obj);
 						}
@@ -116,15 +113,13 @@ namespace App
 		public void InitLanguage()
 		{
 			string langHelperPath;
-			bool isUltdataAC = AppInfo.Instance.IsUltdataAC3;
-			if (isUltdataAC)
+			if (AppInfo.Instance.IsUltdataAC3)
 			{
 				langHelperPath = StringTable.dpy(2051064041);
 			}
 			else
 			{
-				bool isUltFone = AppInfo.Instance.IsUltFone;
-				if (isUltFone)
+				if (AppInfo.Instance.IsUltFone)
 				{
 					langHelperPath = StringTable.dpy(2051021210);
 				}
@@ -143,14 +138,12 @@ namespace App
 			try
 			{
 				// A null item or culture is ignored.
-				bool flag = mem == null || mem.Culture == null;
-				if (!flag)
+				if (mem != null && mem.Culture != null)
 				{
-					bool flag2 = LanguageService.Instance.CurrentLanguage == null || LanguageService.Instance.CurrentLanguage.Culture == null;
+					bool noCurrentCulture = LanguageService.Instance.CurrentLanguage == null || LanguageService.Instance.CurrentLanguage.Culture == null;
 					// Language changes only when the LCID differs or there is no current culture,
 					// so choosing the current language again does nothing.
-					bool flag3 = flag2 || mem.Culture.LCID != LanguageService.Instance.CurrentLanguage.Culture.LCID;
-					if (flag3)
+					if (noCurrentCulture || mem.Culture.LCID != LanguageService.Instance.CurrentLanguage.Culture.LCID)
 					{
 						LanguageService.Instance.ChangeLanguage(mem.Culture);
 					}
