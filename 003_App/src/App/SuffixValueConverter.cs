@@ -15,8 +15,7 @@ namespace App
 			object result;
 			try
 			{
-				bool flag = value == null;
-				if (flag)
+				if (value == null)
 				{
 					result = Binding.DoNothing;
 				}
@@ -28,8 +27,7 @@ namespace App
 						'-'
 					});
 					// Zero or several dashes are rejected, not only a missing one.
-					bool flag2 = arr.Length != 2;
-					if (flag2)
+					if (arr.Length != 2)
 					{
 						result = Binding.DoNothing;
 					}
