@@ -8,22 +8,22 @@ public sealed class NumericCompareConverter : IValueConverter
 {
 	public Object Convert(Object value, Type targetType, Object parameter, CultureInfo culture)
 	{
-		string value2 = null;
-		int result;
-		int result2;
+		string valueText = null;
+		int number;
+		int threshold;
 		if (value != null)
 		{
-			value2 = value.ToString();
+			valueText = value.ToString();
 		}
 		// A value that is null or not an integer falls through to the same string as "less than".
-		if (int.TryParse(value2, out result))
+		if (int.TryParse(valueText, out number))
 		{
-			string value3 = null;
+			string parameterText = null;
 			if (parameter != null)
 			{
-				value3 = parameter.ToString();
+				parameterText = parameter.ToString();
 			}
-			if (!int.TryParse(value3, out result2))
+			if (!int.TryParse(parameterText, out threshold))
 			{
 				// An unparsable parameter also gives that string, so bad input cannot be told
 				// apart from a smaller number.
@@ -31,11 +31,11 @@ public sealed class NumericCompareConverter : IValueConverter
 			}
 			// Three outcomes: greater, equal, or else; for example 5 with parameter 3 gives the
 			// first string.
-			if (result > result2)
+			if (number > threshold)
 			{
 				return StringTable.dpy(2051041712);
 			}
-			if (result == result2)
+			if (number == threshold)
 			{
 				return StringTable.dpy(2051041709);
 			}
