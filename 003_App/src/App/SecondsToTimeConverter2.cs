@@ -16,11 +16,11 @@ namespace App
 			}
 			// Fractions are truncated, and hours are not capped at 24. For example, 3725.9 gives 1
 			// hour, 2 minutes and 5 seconds.
-			int num = (int)totalSeconds;
-			int num2 = num / 60 / 60;
-			int num3 = num / 60 - num2 * 60;
-			int num4 = num - num3 * 60 - num2 * 60 * 60;
-			return string.Format(StringTable.Get(2051040922), num2, num3, num4);
+			int wholeSeconds = (int)totalSeconds;
+			int hours = wholeSeconds / 60 / 60;
+			int minutes = wholeSeconds / 60 - hours * 60;
+			int seconds = wholeSeconds - minutes * 60 - hours * 60 * 60;
+			return string.Format(StringTable.Get(2051040922), hours, minutes, seconds);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
