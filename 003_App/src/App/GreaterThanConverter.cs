@@ -20,9 +20,9 @@ public sealed class GreaterThanConverter : IValueConverter
 		{
 			// The invariant culture means a string parameter such as "0.5" must use a dot as its
 			// decimal separator.
-			double num = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
-			double num2 = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
-			return num > num2;
+			double number = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+			double threshold = System.Convert.ToDouble(parameter, CultureInfo.InvariantCulture);
+			return number > threshold;
 		}
 		catch (InvalidCastException)
 		{
