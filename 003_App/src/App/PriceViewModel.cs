@@ -251,29 +251,29 @@ public sealed partial class PriceViewModel : SytaRel.Models.BindBase
 						// best-price texts; other ids are ignored.
 						if (item.Id == 204 || item.Id == 206)
 						{
-							foreach (LangConfig item2 in item.Lang_configs)
+							foreach (LangConfig langConfig in item.Lang_configs)
 							{
 								// Overwrites an existing language or adds a new one, so fetched
 								// texts replace the defaults.
-								if (activityPrices.ContainsKey(item2.Lang_code))
+								if (activityPrices.ContainsKey(langConfig.Lang_code))
 								{
-									activityPrices[item2.Lang_code] = item2.Text;
+									activityPrices[langConfig.Lang_code] = langConfig.Text;
 									continue;
 								}
-								activityPrices.TryAdd(item2.Lang_code, item2.Text);
+								activityPrices.TryAdd(langConfig.Lang_code, langConfig.Text);
 							}
 						}
 						else if (item.Id == 205 || item.Id == 207)
 						{
-							foreach (LangConfig item3 in item.Lang_configs)
+							foreach (LangConfig langConfig in item.Lang_configs)
 							{
-								if (bestPrices.ContainsKey(item3.Lang_code))
+								if (bestPrices.ContainsKey(langConfig.Lang_code))
 								{
-									bestPrices[item3.Lang_code] = item3.Text;
+									bestPrices[langConfig.Lang_code] = langConfig.Text;
 								}
 								else
 								{
-									bestPrices.TryAdd(item3.Lang_code, item3.Text);
+									bestPrices.TryAdd(langConfig.Lang_code, langConfig.Text);
 								}
 							}
 						}
