@@ -258,27 +258,27 @@ namespace ValbeRia.Behaviors
 				ContentControl content = GetContent(item);
 				// Height grows by 32 per visible entry plus 54 for the frame, capped at MaxHeight;
 				// 3 visible entries give 32*3+54 = 150.
-				double num = 32.0 * (double)filter.VisiableCount + 54.0;
-				content.Height = ((num > content.MaxHeight) ? content.MaxHeight : num);
+				double popupHeight = 32.0 * (double)filter.VisiableCount + 54.0;
+				content.Height = ((popupHeight > content.MaxHeight) ? content.MaxHeight : popupHeight);
 				content.DataContext = listBox.DataContext;
 				content.Tag = listBox.Tag;
 				// Measured and arranged by hand because the content is placed in an adorner, not
 				// in the normal layout tree.
 				content.Measure(new Size(content.Width, content.Height));
 				content.Arrange(new Rect(new Size(content.Width, content.Height)));
-				double num2 = item.TranslatePoint(new Point(0.0, 0.0), listBox).Y;
+				double top = item.TranslatePoint(new Point(0.0, 0.0), listBox).Y;
                 FileTypeFilter fileTypeFilter = filter as FileTypeFilter;
                 if (fileTypeFilter != null && fileTypeFilter.Name == FolderType.IOther)
 				{
 					// The IOther entry is shifted up 60 units; the result is then clamped so
 					// the popup never starts above the list box.
-					num2 -= 60.0;
+					top -= 60.0;
 				}
-				if (num2 < 0.0)
+				if (top < 0.0)
 				{
-					num2 = 0.0;
+					top = 0.0;
 				}
-				_flyout = new ContentAdorner3(listBox, content, num2);
+				_flyout = new ContentAdorner3(listBox, content, top);
 				adornerLayer.Add(_flyout);
 			}
 		}
