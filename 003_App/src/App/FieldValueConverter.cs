@@ -289,12 +289,12 @@ public sealed partial class FieldValueConverter : IMultiValueConverter
 				return LanguageSettings.GetLocalizedString(labels[text]);
 			}
 
-			var text2 = StringTable.Get(2051043696);
+			var fallbackKey = StringTable.Get(2051043696);
 			// This key is checked only if the table contains it. The match ignores case and
 			// succeeds wherever the key appears inside the text.
-			if (labels.ContainsKey(text2) && matcher.Key.IndexOf(text2, StringComparison.OrdinalIgnoreCase) >= 0)
+			if (labels.ContainsKey(fallbackKey) && matcher.Key.IndexOf(fallbackKey, StringComparison.OrdinalIgnoreCase) >= 0)
 			{
-				return LanguageSettings.GetLocalizedString(labels[text2]);
+				return LanguageSettings.GetLocalizedString(labels[fallbackKey]);
 			}
 
 			// The result is the text after the first opening delimiter and before the last closing
