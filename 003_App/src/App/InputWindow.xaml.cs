@@ -5,7 +5,7 @@ using System.Windows.Controls;
 namespace App
 {
     /// <summary>
-    /// ucM3u8List.xaml 的交互逻辑
+    /// InputWindow.xaml 的交互逻辑
     /// </summary>
     public sealed partial class InputWindow : Window
     {
