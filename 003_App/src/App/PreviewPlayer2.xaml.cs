@@ -8,7 +8,7 @@ using System.Windows.Threading;
 namespace App
 {
     /// <summary>
-    /// Interaction logic for MediaPlayer.xaml
+    /// Interaction logic for PreviewPlayer2.xaml
     /// </summary>
     public sealed partial class PreviewPlayer2 : UserControl
     {
