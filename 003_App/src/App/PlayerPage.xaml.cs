@@ -8,7 +8,7 @@ using SytaRel.Helper;
 namespace App
 {
     /// <summary>
-    /// Interaction logic for QuickPlayer.xaml
+    /// Interaction logic for PlayerPage.xaml
     /// </summary>
     public sealed partial class PlayerPage : Page
     {
