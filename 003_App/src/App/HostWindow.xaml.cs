@@ -4,7 +4,7 @@ using System.Windows;
 namespace App
 {
   /// <summary>
-  /// RegisterAndPurchaseWindow.xaml 的交互逻辑
+  /// HostWindow.xaml 的交互逻辑
   /// </summary>
   // ReSharper disable RedundantCheckBeforeAssignment
   public sealed partial class HostWindow
