@@ -5,7 +5,7 @@ using System.Windows;
 namespace App
 {
   /// <summary>
-  /// PreviewSFWindow.xaml 的交互逻辑
+  /// PurchaseWindow.xaml 的交互逻辑
   /// </summary>
   // ReSharper disable RedundantCheckBeforeAssignment
   public sealed partial class PurchaseWindow : Window
