@@ -12,7 +12,7 @@ using TS.Media;
 namespace App
 {
   /// <summary>
-  /// MediaPlaybackControl.xaml 的交互逻辑
+  /// MediaPlayerControl.xaml 的交互逻辑
   /// </summary>
   public sealed partial class MediaPlayerControl
   {
