@@ -295,7 +295,7 @@ public static class TaskbarProgress
 			// queue it without waiting.
 			context?.Send(state =>
 			{
-				processBar.ApplyState(new PipeRead2CCCC());
+				processBar.ApplyState(new TrayStateMessage());
 			}, null);
 		}
 		catch
@@ -317,7 +317,7 @@ public static class TaskbarProgress
 			var context = _syncContext;
 			context?.Post(state =>
 			{
-				processBar.ApplyState(new PipeRead2CCCC
+				processBar.ApplyState(new TrayStateMessage
 				{
 					Ret = 2
 				});
@@ -361,7 +361,7 @@ public static class TaskbarProgress
 			var context = _syncContext;
 			context?.Post(state =>
 			{
-				processBar.ApplyState(new PipeRead2CCCC
+				processBar.ApplyState(new TrayStateMessage
 				{
 					Ret = ComponentInfo.Instance.Try_again
 				});

@@ -13,7 +13,7 @@ public sealed partial class TrayIconPanel : UserControl
 	/// A state message from TaskbarProgress: 0 (at exit) takes the icon out of the notification
 	/// area, any other refreshes its text.
 	/// </summary>
-	internal void ApplyState(PipeRead2CCCC message)
+	internal void ApplyState(TrayStateMessage message)
 	{
 		if (message.Ret == 0)
 		{
@@ -27,7 +27,7 @@ public sealed partial class TrayIconPanel : UserControl
 /// <summary>
 /// A state message for the tray panel.
 /// </summary>
-internal sealed class PipeRead2CCCC
+internal sealed class TrayStateMessage
 {
 	public int Ret { get; set; }
 }
