@@ -43,9 +43,9 @@ namespace App
         private ConcurrentQueue<PreviewDiskFile> FileQueue = new ConcurrentQueue<PreviewDiskFile>();
         private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         private AutoResetEvent eventWaitingPreviewedTask = new AutoResetEvent(false);
-        private CancellationTokenSource cancellationTokenSource1 = new CancellationTokenSource();
-        private ConcurrentQueue<PreviewDiskFile> FileQueue1 = new ConcurrentQueue<PreviewDiskFile>();
-        private AutoResetEvent eventWaitingPreviewedTask1 = new AutoResetEvent(false);
+        private CancellationTokenSource similarCancellationTokenSource = new CancellationTokenSource();
+        private ConcurrentQueue<PreviewDiskFile> SimilarFileQueue = new ConcurrentQueue<PreviewDiskFile>();
+        private AutoResetEvent eventWaitingSimilarTask = new AutoResetEvent(false);
 
         #endregion 常量
 
@@ -1402,8 +1402,8 @@ namespace App
                     {
                         this.SimilarFiles = null;
                         this.SimilarCount = 0;
-                        this.FileQueue1.Enqueue(this.PreviewFile);
-                        this.eventWaitingPreviewedTask1.Set();
+                        this.SimilarFileQueue.Enqueue(this.PreviewFile);
+                        this.eventWaitingSimilarTask.Set();
                     }
                 }
             }
@@ -1708,7 +1708,7 @@ namespace App
             // The similar-files worker follows the same queue/event/token pattern as the preview
             // worker. It processes items one at a time in order instead of draining to the last
             // one.
-            while (!this.cancellationTokenSource1.IsCancellationRequested)
+            while (!this.similarCancellationTokenSource.IsCancellationRequested)
             {
                 PreviewDiskFile preview = null;
                 try
@@ -1718,13 +1718,13 @@ namespace App
                         return;
                     }
 
-                    if (this.FileQueue1.IsEmpty)
+                    if (this.SimilarFileQueue.IsEmpty)
                     {
-                        this.eventWaitingPreviewedTask1.WaitOne();
+                        this.eventWaitingSimilarTask.WaitOne();
                         continue;
                     }
 
-                    this.FileQueue1.TryDequeue(out preview);
+                    this.SimilarFileQueue.TryDequeue(out preview);
                     if (preview == null || preview.IsCanceled)
                     {
                         continue;
@@ -1765,10 +1765,10 @@ namespace App
             //  释放相应文件
             try
             {
-                this.cancellationTokenSource1?.Dispose();
-                this.eventWaitingPreviewedTask1?.Dispose();
-                this.cancellationTokenSource1 = null;
-                this.eventWaitingPreviewedTask1 = null;
+                this.similarCancellationTokenSource?.Dispose();
+                this.eventWaitingSimilarTask?.Dispose();
+                this.similarCancellationTokenSource = null;
+                this.eventWaitingSimilarTask = null;
             }
             catch
             {
@@ -2578,13 +2578,13 @@ namespace App
 
                 try
                 {
-                    while (!this.FileQueue1.IsEmpty)
+                    while (!this.SimilarFileQueue.IsEmpty)
                     {
-                        this.FileQueue1.TryDequeue(out _);
+                        this.SimilarFileQueue.TryDequeue(out _);
                     }
 
-                    this.cancellationTokenSource1?.Cancel();
-                    this.eventWaitingPreviewedTask1?.Set();
+                    this.similarCancellationTokenSource?.Cancel();
+                    this.eventWaitingSimilarTask?.Set();
                 }
                 catch
                 {
