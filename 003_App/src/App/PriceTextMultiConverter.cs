@@ -15,8 +15,7 @@ namespace App
 			object result;
 			try
 			{
-				bool flag = values != null && values.Length == 2 && !values.Any(x => x == null);
-				if (flag)
+				if (values != null && values.Length == 2 && !values.Any(x => x == null))
 				{
 					delString = values[0].ToString();
 					// Values with this prefix are split on '-', and the second part, with trailing
