@@ -73,8 +73,8 @@ namespace App
       {
         object value = RegistryStore.ReadValue<string>(themeModeKey);
         // A non-numeric stored value throws here and the whole load is skipped by the catch below.
-        int num = value == null ? 0 : int.Parse(value.ToString());
-        CurrentMode = (ThemeMode) num;
+        int mode = value == null ? 0 : int.Parse(value.ToString());
+        CurrentMode = (ThemeMode) mode;
         ThemeType themeType;
         if (CurrentMode == ThemeMode.FollowSystem)
         {
@@ -169,9 +169,9 @@ namespace App
         {
           if (registryKey != null)
           {
-            object obj = registryKey.GetValue(StringTable.dpy(2051080156));
-            if (obj is int)
-              return (int) obj == 1 ? ThemeType.Light : ThemeType.Dark;
+            object lightThemeValue = registryKey.GetValue(StringTable.dpy(2051080156));
+            if (lightThemeValue is int)
+              return (int) lightThemeValue == 1 ? ThemeType.Light : ThemeType.Dark;
           }
         }
       }
