@@ -410,8 +410,8 @@ namespace App
             // BigThumb mode adds "Big" to the key, so every key in the tables needs a matching
             // "...Big" resource. SetResourceReference keeps the icon tied to the resource if the
             // resource changes later.
-            string text = (Mode != ViewContext.BigThumb) ? resourceKey : (resourceKey + "Big");
-            image.SetResourceReference(Image.SourceProperty, text);
+            string key = (Mode != ViewContext.BigThumb) ? resourceKey : (resourceKey + "Big");
+            image.SetResourceReference(Image.SourceProperty, key);
         }
 
         /// <summary>
