@@ -22,8 +22,8 @@ public sealed class MountPathConverter : IMultiValueConverter
 				SytaRel.Models.DiskBase diskBase = values[1] as SytaRel.Models.DiskBase;
 				if (diskBase != null)
 				{
-					string text = GetDisplayPath(diskBase);
-					return string.IsNullOrWhiteSpace(text) ? string.Empty : text;
+					string displayPath = GetDisplayPath(diskBase);
+					return string.IsNullOrWhiteSpace(displayPath) ? string.Empty : displayPath;
 				}
 			}
 			return string.Empty;
