@@ -18,20 +18,20 @@ public sealed class DriveLabelConverter : IMultiValueConverter
 			{
 				return System.Windows.Data.Binding.DoNothing;
 			}
-			string text = values[0].ToString();
+			string label = values[0].ToString();
 			// Labels over four characters are cut to four uppercase characters and a fixed suffix
 			// is added.
-			if (text.Length > 4)
+			if (label.Length > 4)
 			{
-				text = string.Concat(text.Substring(0, 4).ToUpperInvariant(), StringTable.dpy(2051047194));
+				label = string.Concat(label.Substring(0, 4).ToUpperInvariant(), StringTable.dpy(2051047194));
 			}
 			else
 			{
-				text = text.ToUpperInvariant();
+				label = label.ToUpperInvariant();
 			}
 			// A format string without a valid {0} slot throws FormatException, which ends in
 			// DoNothing.
-			return string.Format(values[1].ToString(), text);
+			return string.Format(values[1].ToString(), label);
 		}
 		catch
 		{
