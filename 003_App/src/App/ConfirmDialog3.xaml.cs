@@ -17,18 +17,18 @@ namespace App
         /// </summary>
         public static bool ShowModal()
         {
-            var xx = false;
+            var wasConfirmed = false;
             try
             {
                 var window = new ConfirmDialog3();
                 DialogHelper.CenterWindow(window);
                 window.ShowDialog();
-                xx = window.confirmed;
+                wasConfirmed = window.confirmed;
             }
 #pragma warning disable CC0004 // Catch block cannot be empty
             catch { }
 #pragma warning restore CC0004 // Catch block cannot be empty
-            return xx;
+            return wasConfirmed;
         }
 
         void OnCancelClick(object sender, RoutedEventArgs e)
