@@ -41,25 +41,25 @@ namespace App
                 }
                 // Each branch needs both the declared Type and the runtime list type to match, so
                 // a mismatched pair falls through to DoNothing.
-                if (p == typeof(FileStatusFilter) && values[3] is List<FileStatusFilter> lst1)
+                if (p == typeof(FileStatusFilter) && values[3] is List<FileStatusFilter> statusFilters)
                 {
-                    return JoinDateFilters(lst1, ',');
+                    return JoinDateFilters(statusFilters, ',');
                 }
-                if (p == typeof(FileSizeFilter) && values[3] is List<FileSizeFilter> lst2)
+                if (p == typeof(FileSizeFilter) && values[3] is List<FileSizeFilter> sizeFilters)
                 {
-                    return JoinDateFilters(lst2, ',');
+                    return JoinDateFilters(sizeFilters, ',');
                 }
-                if (p == typeof(DateTimeFilter) && values[3] is List<DateTimeFilter> lst3)
+                if (p == typeof(DateTimeFilter) && values[3] is List<DateTimeFilter> dateFilters)
                 {
-                    return JoinDateFilters(lst3, ',');
+                    return JoinDateFilters(dateFilters, ',');
                 }
-                if (p == typeof(FileTypeFilter) && values[3] is List<FileTypeFilter> lst4)
+                if (p == typeof(FileTypeFilter) && values[3] is List<FileTypeFilter> typeFilters)
                 {
-                    return JoinDateFilters(lst4, ',');
+                    return JoinDateFilters(typeFilters, ',');
                 }
-                if (p == typeof(FileTagsFilter) && values[3] is List<FileTagsFilter> lst5)
+                if (p == typeof(FileTagsFilter) && values[3] is List<FileTagsFilter> tagFilters)
                 {
-                    return JoinDateFilters(lst5, ',');
+                    return JoinDateFilters(tagFilters, ',');
                 }
 #pragma warning disable CC0004 // Catch block cannot be empty
             }
@@ -337,10 +337,10 @@ namespace App
                             }
                             // Takes the highest id, which is the most recent request. Items
                             // scrolled into view last load first.
-                            var ut = pendingRequests.Keys.Max();
+                            var requestId = pendingRequests.Keys.Max();
                             // The entry may have been removed by Convert, OnImageUnloaded or
                             // ResetRequests between Max and TryRemove.
-                            if (!pendingRequests.TryRemove(ut, out var item))
+                            if (!pendingRequests.TryRemove(requestId, out var item))
                             {
                                 continue;
                             }
@@ -349,7 +349,7 @@ namespace App
                                             : ImageExtensions.LoadThumbnailAsync(item.Item2, 600);
                             // The bitmap is applied on the Image's own dispatcher. If the Uid
                             // changed in the meantime, ApplyThumbnail discards it.
-                            item.Item3.Dispatcher?.InvokeAsync(() => { ApplyThumbnail(ut, item.Item3, thumbnail); }, System.Windows.Threading.DispatcherPriority.Background);
+                            item.Item3.Dispatcher?.InvokeAsync(() => { ApplyThumbnail(requestId, item.Item3, thumbnail); }, System.Windows.Threading.DispatcherPriority.Background);
                         }
 #pragma warning disable CC0004 // Catch block cannot be empty
                         catch { }
@@ -368,11 +368,11 @@ namespace App
         /// Applies the thumbnail only if the Image still carries the id of this request. Otherwise
         /// the Image was rebound or unloaded, so the unused thumbnail's stream is released instead.
         /// </summary>
-        private static void ApplyThumbnail(ulong ut, Image image, BitmapSource thumbnail)
+        private static void ApplyThumbnail(ulong requestId, Image image, BitmapSource thumbnail)
         {
             try
             {
-                if (!string.IsNullOrWhiteSpace(image.Uid) && ulong.TryParse(image.Uid, out var ut2) && ut == ut2)
+                if (!string.IsNullOrWhiteSpace(image.Uid) && ulong.TryParse(image.Uid, out var imageId) && requestId == imageId)
                 {
                     var oldSource = image.Source;
                     oldSource.ReleaseImageStream();
@@ -404,9 +404,9 @@ namespace App
                 img.Source = null;
                 if (string.IsNullOrWhiteSpace(path))
                 {
-                    if (img.Uid != null && ulong.TryParse(img.Uid, out var u0))
+                    if (img.Uid != null && ulong.TryParse(img.Uid, out var oldId))
                     {
-                        pendingRequests.TryRemove(u0, out _);
+                        pendingRequests.TryRemove(oldId, out _);
                     }
                     img.Uid = null;
                     return Binding.DoNothing;
