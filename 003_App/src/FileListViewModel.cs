@@ -1756,7 +1756,7 @@ public class FileListViewModel : ViewModelBase2
                 key = RuntimeGuard.dpy(2051033875);
                 value = !condition.HasCheckedItems || condition.Items == null
                     ? RuntimeGuard.dpy(2051023699)
-                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                    : FilterSummaryConverter.JoinFilters(condition.Items, '_');
             }
             else if (o is FileSizeFilter sizeFilter)
             {
@@ -1765,7 +1765,7 @@ public class FileListViewModel : ViewModelBase2
                 key = nameof(DiskFile.Length);
                 value = !condition.HasCheckedItems || condition.Items == null
                     ? RuntimeGuard.dpy(2051023699)
-                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                    : FilterSummaryConverter.JoinFilters(condition.Items, '_');
             }
             else if (o is DateTimeFilter dateFilter)
             {
@@ -1774,7 +1774,7 @@ public class FileListViewModel : ViewModelBase2
                 key = RuntimeGuard.dpy(2051061185);
                 value = !condition.HasCheckedItems || condition.Items == null
                     ? RuntimeGuard.dpy(2051023699)
-                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                    : FilterSummaryConverter.JoinFilters(condition.Items, '_');
             }
             else if (o is FileTypeFilter typeFilter)
             {
@@ -1783,7 +1783,7 @@ public class FileListViewModel : ViewModelBase2
                 key = RuntimeGuard.dpy(2051023202);
                 value = !condition.HasCheckedItems || condition.Items == null
                     ? RuntimeGuard.dpy(2051023699)
-                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                    : FilterSummaryConverter.JoinFilters(condition.Items, '_');
             }
             else if (o is FileTagsFilter tagsFilter)
             {
@@ -1792,7 +1792,7 @@ public class FileListViewModel : ViewModelBase2
                 key = RuntimeGuard.dpy(2051032941);
                 value = !condition.HasCheckedItems || condition.Items == null
                     ? RuntimeGuard.dpy(2051023699)
-                    : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                    : FilterSummaryConverter.JoinFilters(condition.Items, '_');
             }
             else if (o is NameFilter nameFilter)
             {
@@ -1805,7 +1805,7 @@ public class FileListViewModel : ViewModelBase2
                     key = RuntimeGuard.dpy(2051023202);
                     value = !condition.HasCheckedItems || condition.Items == null
                         ? RuntimeGuard.dpy(2051023699)
-                        : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                        : FilterSummaryConverter.JoinFilters(condition.Items, '_');
                 }
                 else if (nameFilter.Parent is FileTagsFilter)
                 {
@@ -1814,7 +1814,7 @@ public class FileListViewModel : ViewModelBase2
                     key = RuntimeGuard.dpy(2051032941);
                     value = !condition.HasCheckedItems || condition.Items == null
                         ? RuntimeGuard.dpy(2051023699)
-                        : FilterSummaryConverter.JoinDateFilters(condition.Items, '_');
+                        : FilterSummaryConverter.JoinFilters(condition.Items, '_');
                 }
             }
 

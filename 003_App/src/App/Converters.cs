@@ -43,23 +43,23 @@ namespace App
                 // a mismatched pair falls through to DoNothing.
                 if (p == typeof(FileStatusFilter) && values[3] is List<FileStatusFilter> statusFilters)
                 {
-                    return JoinDateFilters(statusFilters, ',');
+                    return JoinFilters(statusFilters, ',');
                 }
                 if (p == typeof(FileSizeFilter) && values[3] is List<FileSizeFilter> sizeFilters)
                 {
-                    return JoinDateFilters(sizeFilters, ',');
+                    return JoinFilters(sizeFilters, ',');
                 }
                 if (p == typeof(DateTimeFilter) && values[3] is List<DateTimeFilter> dateFilters)
                 {
-                    return JoinDateFilters(dateFilters, ',');
+                    return JoinFilters(dateFilters, ',');
                 }
                 if (p == typeof(FileTypeFilter) && values[3] is List<FileTypeFilter> typeFilters)
                 {
-                    return JoinDateFilters(typeFilters, ',');
+                    return JoinFilters(typeFilters, ',');
                 }
                 if (p == typeof(FileTagsFilter) && values[3] is List<FileTagsFilter> tagFilters)
                 {
-                    return JoinDateFilters(tagFilters, ',');
+                    return JoinFilters(tagFilters, ',');
                 }
 #pragma warning disable CC0004 // Catch block cannot be empty
             }
@@ -73,7 +73,7 @@ namespace App
         /// Returns the single "healthy" label only when every entry is named Healthy; otherwise it
         /// lists each checked entry. An empty list also satisfies All, so it yields that label.
         /// </summary>
-        public static string JoinDateFilters(List<FileStatusFilter> list, char splitter)
+        public static string JoinFilters(List<FileStatusFilter> list, char splitter)
         {
             var x = true;
             var sb = new StringBuilder();
@@ -112,7 +112,7 @@ namespace App
         /// Same scheme as the status overload: all entries named All, or an empty list, gives the
         /// all-sizes label.
         /// </summary>
-        public static string JoinDateFilters(List<FileSizeFilter> list, char splitter)
+        public static string JoinFilters(List<FileSizeFilter> list, char splitter)
         {
             var x = true;
             var sb = new StringBuilder();
@@ -155,7 +155,7 @@ namespace App
         /// Same scheme for dates: all entries named AllTime, or an empty list, gives the all-time
         /// label.
         /// </summary>
-        public static string JoinDateFilters(List<DateTimeFilter> list, char splitter)
+        public static string JoinFilters(List<DateTimeFilter> list, char splitter)
         {
             var x = true;
             var sb = new StringBuilder();
@@ -198,7 +198,7 @@ namespace App
         /// Unlike the overloads above, only an explicit false skips an entry, so a null IsChecked
         /// is listed.
         /// </summary>
-        public static string JoinDateFilters(List<FileTypeFilter> list, char splitter)
+        public static string JoinFilters(List<FileTypeFilter> list, char splitter)
         {
             var sb = new StringBuilder();
             if (list.All(i => i.Name == FolderType.AllType))
@@ -256,7 +256,7 @@ namespace App
         /// <summary>
         /// Null IsChecked is treated as checked here, as in the file-type overload.
         /// </summary>
-        public static string JoinDateFilters(List<FileTagsFilter> list, char splitter)
+        public static string JoinFilters(List<FileTagsFilter> list, char splitter)
         {
             var sb = new StringBuilder();
             if (list.All(i => i.Name == FileTagsType.AllItems))
