@@ -782,9 +782,9 @@ namespace App
                 // Checked similar files always count. The primary list is then counted as all or
                 // none, according to IsAllChecked. For example, 2 checked similar files plus 10
                 // primary files gives 12 when all are checked and 2 when none are.
-                foreach (var dpfid in this.checkedSimilarFiles.Values.SelectMany(n => n.Keys))
+                foreach (var fileId in this.checkedSimilarFiles.Values.SelectMany(n => n.Keys))
                 {
-                    var file = DataParseHelper.FileDic[dpfid];
+                    var file = DataParseHelper.FileDic[fileId];
                     selectCount += 1;
                     selectSize += file.Size.HasValue ? file.Size.Value : 0;
                 }
@@ -955,9 +955,9 @@ namespace App
                 }
                 this.SelectFileCount = selectCount;
 
-                foreach (var dpfid in this.checkedSimilarFiles.Values.SelectMany(n => n.Keys))
+                foreach (var fileId in this.checkedSimilarFiles.Values.SelectMany(n => n.Keys))
                 {
-                    var file = DataParseHelper.FileDic[dpfid];
+                    var file = DataParseHelper.FileDic[fileId];
                     selectCount += 1;
                     selectSize += file.Size.HasValue ? file.Size.Value : 0;
                 }
@@ -1741,8 +1741,8 @@ namespace App
                     // The checked similar ids of this parent are passed in so the returned list
                     // can reflect checks the user already made. checkedSimilarFiles is keyed by
                     // parent file id, and each value holds the checked child ids.
-                    var ssixs = this.checkedSimilarFiles.ContainsKey(preview.DiskFile.Id) ? this.checkedSimilarFiles[preview.DiskFile.Id] : null;
-                    var parentSimilarFiles = DuplicateFileFinder.FindSimilarFiles(preview, this.fileIds, ssixs);
+                    var checkedSimilarIds = this.checkedSimilarFiles.ContainsKey(preview.DiskFile.Id) ? this.checkedSimilarFiles[preview.DiskFile.Id] : null;
+                    var parentSimilarFiles = DuplicateFileFinder.FindSimilarFiles(preview, this.fileIds, checkedSimilarIds);
 
                     if (parentSimilarFiles == null || preview.IsCanceled)
                     {
@@ -1849,16 +1849,16 @@ namespace App
                 // The trailing separator matters. Without it, a base of "C:\a" would also accept
                 // "C:\ab\...".
                 var temp = Path.GetFullPath(StoragePaths.GetSharedFolder()).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-                var tpath = Path.GetFullPath(Path.Combine(temp, preview.DiskFile.Id.ToString()));
+                var targetPath = Path.GetFullPath(Path.Combine(temp, preview.DiskFile.Id.ToString()));
                 // 判断目标路径是否以指定路径开始
-                if (!tpath.StartsWith(temp, StringComparison.OrdinalIgnoreCase))
+                if (!targetPath.StartsWith(temp, StringComparison.OrdinalIgnoreCase))
                 {
                     return false;
                 }
 
-                if (Directory.Exists(tpath))
+                if (Directory.Exists(targetPath))
                 {
-                    Directory.Delete(tpath, true);
+                    Directory.Delete(targetPath, true);
                 }
 
                 if (preview.PreviewFormat == PreviewFormat.Office || preview.PreviewFormat == PreviewFormat.Pdf)
@@ -1973,12 +1973,12 @@ namespace App
             {
                 // Set before any attempt, so even a failed preview keeps the extracted path.
                 preview.PreviewContent = path;
-                var ssioi = Path.Combine(StoragePaths.GetSharedFolder(), string.Format(RuntimeGuard.dpy(2051020561), preview.DiskFile.Id));
-                if (ComponentBase.TryGetFirstFile(ssioi, out string pflm))
+                var repairFolder = Path.Combine(StoragePaths.GetSharedFolder(), string.Format(RuntimeGuard.dpy(2051020561), preview.DiskFile.Id));
+                if (ComponentBase.TryGetFirstFile(repairFolder, out string repairedFile))
                 {
                     preview.HasRepaired = true;
-                    preview.RepairPath = pflm;
-                    bitmapSource = ImageExtensions.LoadThumbnailFromPath(pflm, 100);
+                    preview.RepairPath = repairedFile;
+                    bitmapSource = ImageExtensions.LoadThumbnailFromPath(repairedFile, 100);
                 }
                 else if (!DiskScanner.Instance.IsRecoveryPartition() && FileTypeRegistry.IsScriptFile(preview.DiskFile.FileName) && !FileTypeRegistry.IsReadableImageFile(path))
                 {
@@ -1992,13 +1992,13 @@ namespace App
                     DispatcherHelper.AsyncRunOnUI(context.OnRepairStarting);
                     ProcessHelper.LogInfo(RuntimeGuard.dpy(2051020570));
 
-                    var hdrpath = Path.Combine(StoragePaths.EnsureDirectory(ssioi),
+                    var hdrpath = Path.Combine(StoragePaths.EnsureDirectory(repairFolder),
                         RuntimeGuard.dpy(2051020023) + preview.DiskFile.Extension);
 
                     var res = NasModule.GetInstance().RunWithTimeout(path, hdrpath);
                     // Success is judged by whether the repair folder now holds a file, not by the
                     // return code. The code is only reported.
-                    if (ComponentBase.TryGetFirstFile(ssioi, out string hdrfpath))
+                    if (ComponentBase.TryGetFirstFile(repairFolder, out string hdrfpath))
                     {
                         AnalyticsReporter2.SendPreviewRepairResult(true, res.ToString(), preview, false);
                         ProcessHelper.LogInfo(RuntimeGuard.dpy(2051019975));
