@@ -145,17 +145,17 @@ namespace App {
         /// <summary>
         /// ConfirmationDialog
         /// </summary>
-        public static bool Show(string config, string info, string cancelText, string submitText, System.Windows.Media.ImageSource image) {
+        public static bool Show(string message, string title, string okText, string cancelText, System.Windows.Media.ImageSource image) {
             try {
                 App.MessageDialog2 frm = new App.MessageDialog2();
                 DialogHelper.CenterWindow(frm);
                 frm.iconImage.Source = image;
-                frm.messageText.Text = config;
-                frm.titleText.Text = info;
-                frm.okButton.Content = cancelText;
-                frm.okButton.Visibility = (!string.IsNullOrEmpty(cancelText)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-                frm.cancelButton.Content = submitText;
-                frm.cancelButton.Visibility = string.IsNullOrEmpty(submitText) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                frm.messageText.Text = message;
+                frm.titleText.Text = title;
+                frm.okButton.Content = okText;
+                frm.okButton.Visibility = (!string.IsNullOrEmpty(okText)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                frm.cancelButton.Content = cancelText;
+                frm.cancelButton.Visibility = string.IsNullOrEmpty(cancelText) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
                 frm.ShowDialog();
                 return frm.result;
             }
@@ -167,16 +167,16 @@ namespace App {
         /// <summary>
         /// ConfirmationDialog
         /// </summary>
-        public static bool Show(string config, string info, string cancelText, string submitText, System.Windows.Media.ImageSource image, MessageDialog2 frm) {
+        public static bool Show(string message, string title, string okText, string cancelText, System.Windows.Media.ImageSource image, MessageDialog2 frm) {
             try {
                 DialogHelper.CenterWindow(frm);
                 frm.iconImage.Source = image;
-                frm.messageText.Text = config;
-                frm.titleText.Text = info;
-                frm.okButton.Content = cancelText;
-                frm.okButton.Visibility = (!string.IsNullOrEmpty(cancelText)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-                frm.cancelButton.Content = submitText;
-                frm.cancelButton.Visibility = string.IsNullOrEmpty(submitText) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                frm.messageText.Text = message;
+                frm.titleText.Text = title;
+                frm.okButton.Content = okText;
+                frm.okButton.Visibility = (!string.IsNullOrEmpty(okText)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                frm.cancelButton.Content = cancelText;
+                frm.cancelButton.Visibility = string.IsNullOrEmpty(cancelText) ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
                 frm.ShowDialog();
                 return frm.result;
             }
@@ -188,7 +188,7 @@ namespace App {
         /// <summary>
         /// Cancel
         /// </summary>
-        private void OnCancelClick(object obj, System.Windows.RoutedEventArgs sender) {
+        private void OnCancelClick(object sender, System.Windows.RoutedEventArgs e) {
             this.result = false;
             this.Close();
         }
@@ -196,7 +196,7 @@ namespace App {
         /// <summary>
         /// Submit
         /// </summary>
-        private void OnOkClick(object obj, System.Windows.RoutedEventArgs sender) {
+        private void OnOkClick(object sender, System.Windows.RoutedEventArgs e) {
             this.result = true;
             this.Close();
         }
