@@ -249,17 +249,17 @@ namespace App
 					{
 						return;
 					}
-					string text = string.Empty;
+					string folderPath = string.Empty;
 					this.isBrowsingFolder = true;
 					try
 					{
-						text = FileDialogs.PickFolder();
+						folderPath = FileDialogs.PickFolder();
 					}
 					finally
 					{
 						this.isBrowsingFolder = false;
 					}
-					if (string.IsNullOrWhiteSpace(text))
+					if (string.IsNullOrWhiteSpace(folderPath))
 					{
 						// The picker was cancelled, so the previous selection is re-marked. The
 						// list does not stay on the placeholder.
@@ -271,7 +271,7 @@ namespace App
 					}
 					// A folder that already appears in LocalPaths is matched without regard to
 					// case. Its space and access figures are reused.
-					DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo lp) => lp.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo lp) => string.Equals(lp.FolderPath, text, StringComparison.OrdinalIgnoreCase));
+					DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo lp) => lp.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo lp) => string.Equals(lp.FolderPath, folderPath, StringComparison.OrdinalIgnoreCase));
 					if (pathEntry != null)
 					{
 						selectedItem.FreeSpace = pathEntry.FreeSpace;
@@ -287,8 +287,8 @@ namespace App
 						selectedItem.HasEnoughSpace = false;
 						selectedItem.CanReadWrite = false;
 					}
-					selectedItem.VolumeLabel = new DirectoryInfo(text).Name;
-					selectedItem.FolderPath = text;
+					selectedItem.VolumeLabel = new DirectoryInfo(folderPath).Name;
+					selectedItem.FolderPath = folderPath;
 					this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 				}
 				this.LocalPathSelectedItem = selectedItem;
@@ -323,21 +323,21 @@ namespace App
 				{
 					return;
 				}
-				string text = string.Empty;
+				string folderPath = string.Empty;
 				this.isBrowsingFolder = true;
 				try
 				{
-					text = FileDialogs.PickFolder();
+					folderPath = FileDialogs.PickFolder();
 				}
 				finally
 				{
 					this.isBrowsingFolder = false;
 				}
-				if (string.IsNullOrWhiteSpace(text))
+				if (string.IsNullOrWhiteSpace(folderPath))
 				{
 					return;
 				}
-				DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo selectedItem) => selectedItem.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo item) => string.Equals(item.FolderPath, text, StringComparison.OrdinalIgnoreCase));
+				DiskDriveInfo pathEntry = this.LocalPaths.Where((DiskDriveInfo selectedItem) => selectedItem.PathType == LocationKind.Folder).FirstOrDefault((DiskDriveInfo item) => string.Equals(item.FolderPath, folderPath, StringComparison.OrdinalIgnoreCase));
 				if (pathEntry != null)
 				{
 					lp.FreeSpace = pathEntry.FreeSpace;
@@ -352,8 +352,8 @@ namespace App
 					lp.HasEnoughSpace = false;
 					lp.CanReadWrite = false;
 				}
-				lp.VolumeLabel = new DirectoryInfo(text).Name;
-				lp.FolderPath = text;
+				lp.VolumeLabel = new DirectoryInfo(folderPath).Name;
+				lp.FolderPath = folderPath;
 				this.OnDeviceChanged(DeviceEvent.DBT_DEVICEARRIVAL);
 			}
 			catch
@@ -475,7 +475,7 @@ namespace App
 
 		private void RecoverToLocal()
 		{
-			string text = null;
+			string targetPath = null;
 			try
 			{
 				// Saving onto the partition being recovered only warns. The user may go on, and
@@ -506,20 +506,20 @@ namespace App
 							return;
 						}
 					}
-					text = string.Empty;
+					targetPath = string.Empty;
 					// Desktop and Folder entries save to their folder path. Other entries save to
 					// the drive letter with a suffix appended.
 					if (this.LocalPathSelectedItem.PathType == LocationKind.DeskTop || this.LocalPathSelectedItem.PathType == LocationKind.Folder)
 					{
-						text = this.LocalPathSelectedItem.FolderPath;
+						targetPath = this.LocalPathSelectedItem.FolderPath;
 					}
 					else
 					{
-						text = this.LocalPathSelectedItem.Letter + StringTable.dpy(2051046531);
+						targetPath = this.LocalPathSelectedItem.Letter + StringTable.dpy(2051046531);
 					}
 					// SavePath and DialogResult must be set before Close. The caller reads them
 					// after the window closes.
-					this.SavePath = text;
+					this.SavePath = targetPath;
 					this.DialogResult = true;
 					if (this.window != null)
 					{
