@@ -185,22 +185,22 @@ public sealed partial class PriceViewModel : SytaRel.Models.BindBase
 	{
 		// Substring throws on names shorter than two characters; ApplyLocalizedPrices catches
 		// that.
-		string text = lang.ToLowerInvariant();
-		string key = text.Substring(0, 2);
-		string key2 = text.Substring(text.Length - 2);
+		string lowerName = lang.ToLowerInvariant();
+		string key = lowerName.Substring(0, 2);
+		string regionKey = lowerName.Substring(lowerName.Length - 2);
 		// Only activityPrices is checked; ApplyLocalizedPrices then indexes bestPrices with the
 		// same key, which throws if that table lacks it.
 		if (activityPrices.ContainsKey(key))
 		{
 			return key;
 		}
-		if (activityPrices.ContainsKey(text))
+		if (activityPrices.ContainsKey(lowerName))
 		{
-			return text;
+			return lowerName;
 		}
-		if (activityPrices.ContainsKey(key2))
+		if (activityPrices.ContainsKey(regionKey))
 		{
-			return key2;
+			return regionKey;
 		}
 		return StringTable.dpy(2051021947);
 	}
