@@ -38,7 +38,7 @@ namespace App
 
       // Probed once per process in the static constructor, so every instance shares one result and
       // later failures are not re-tested.
-      SetGifSupported(TestMethod1());
+      SetGifSupported(CanCreateGifImage());
     }
 
     public AnimatedGifControl()
@@ -113,7 +113,7 @@ namespace App
     [System.Security.SecurityCritical]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-    private static bool TestMethod1()
+    private static bool CanCreateGifImage()
     {
       try
       {
