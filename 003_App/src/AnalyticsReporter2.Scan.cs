@@ -369,7 +369,7 @@ public static partial class AnalyticsReporter2 {
             // the total size.
             var totalLog = partition.TotalSize <= 0 ? RuntimeGuard.dpy(2051023922) : SizeFormatter.FormatSize(partition.TotalSize, 2, SizeUnit.MEGA, false);
             var crashLog = driveType + RuntimeGuard.dpy(2051021783) + diskType + RuntimeGuard.dpy(2051021783) + fileSystem + RuntimeGuard.dpy(2051021783) + totalLog + RuntimeGuard.dpy(2051021783) + SizeFormatter.FormatPlain(SytaRel.Helper.DataParseHelper.ScanTotalFileCount, 0) + RuntimeGuard.dpy(2051021783)
-                + SizeFormatter.FormatSize(NativeMethods2.kfh(), 2, SizeUnit.GIGA, false);
+                + SizeFormatter.FormatSize(NativeMethods2.GetAvailableMemory(), 2, SizeUnit.GIGA, false);
             AnalyticsReporter.ReportActionWithExit(EventCategory.Scan, AnalyticsEvent.Scan_ScanCrash, crashLog, false);
         }
         catch { }

@@ -123,8 +123,8 @@ public sealed class CloudPipeClient : PipeClientBase2
 			mappedFile = MemoryMappedFile.OpenExisting(RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId, MemoryMappedFileRights.ReadWrite);
 			// The view is 94372352 bytes (90 MiB) from offset 0.
 			viewStream = mappedFile.CreateViewStream(0L, 94372352L, MemoryMappedFileAccess.ReadWrite);
-			dataReadyEvent = NativeMethods2.fya(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072667));
-			dataReadEvent = NativeMethods2.fya(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072616));
+			dataReadyEvent = NativeMethods2.OpenEvent(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072667));
+			dataReadEvent = NativeMethods2.OpenEvent(2031619u, 0, RuntimeGuard.dpy(2051072689) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051072616));
 			if (dataReadyEvent == IntPtr.Zero || dataReadEvent == IntPtr.Zero)
 			{
 				return Tuple.Create(-1, string.Empty);
@@ -183,11 +183,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 			// crash is reported to analytics instead. Dispose runs either way.
 			if (process != null)
 			{
-				process.jso();
+				process.WaitForever();
 				if (process != null)
 				{
-					ProcessHelper.LogInfo(string.Format(RuntimeGuard.dpy(2051072545), process.brv()));
-					if (NativeMethods2.fya(process.brv()))
+					ProcessHelper.LogInfo(string.Format(RuntimeGuard.dpy(2051072545), process.GetExitCode()));
+					if (NativeMethods2.IsCrashExitCode(process.GetExitCode()))
 					{
 						AnalyticsReporter2.ReportCrashScan();
 					}
@@ -251,7 +251,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 		}
 		try
 		{
-			process?.jsn();
+			process?.Kill();
 		}
 		catch
 		{
@@ -271,7 +271,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 				{
 					// Waits with uint.MaxValue as the timeout, so the wait never expires. Any
 					// nonzero result, or state already torn down by Dispose, ends the loop.
-					if (NativeMethods2.fya(dataReadyEvent, uint.MaxValue) != 0u || mappedFile == null || viewStream == null || dataReadyEvent == IntPtr.Zero)
+					if (NativeMethods2.WaitForSingleObject(dataReadyEvent, uint.MaxValue) != 0u || mappedFile == null || viewStream == null || dataReadyEvent == IntPtr.Zero)
 					{
 						return;
 					}
@@ -314,7 +314,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 					{
 						int code = SytaRel.DataParser.ParseScanResult(array).Code;
 						ScanCompleted?.Invoke(code);
-						process?.jsn();
+						process?.Kill();
 						return;
 					}
 				}
@@ -329,11 +329,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 					{
 						if (dataReadyEvent != IntPtr.Zero)
 						{
-							NativeMethods2.fyg(dataReadyEvent);
+							NativeMethods2.ResetEvent(dataReadyEvent);
 						}
 						if (dataReadEvent != IntPtr.Zero)
 						{
-							NativeMethods2.fyf(dataReadEvent);
+							NativeMethods2.SetEvent(dataReadEvent);
 						}
 					}
 					catch
@@ -429,12 +429,12 @@ public sealed class CloudPipeClient : PipeClientBase2
 				}
 				if (dataReadEvent != IntPtr.Zero)
 				{
-					NativeMethods2.fya(dataReadEvent);
+					NativeMethods2.CloseHandle(dataReadEvent);
 				}
 				if (dataReadyEvent != IntPtr.Zero)
 				{
-					NativeMethods2.fyf(dataReadyEvent);
-					NativeMethods2.fya(dataReadyEvent);
+					NativeMethods2.SetEvent(dataReadyEvent);
+					NativeMethods2.CloseHandle(dataReadyEvent);
 				}
 			}
 		}

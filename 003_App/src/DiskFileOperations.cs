@@ -833,7 +833,7 @@ public static partial class DiskFileOperations
             ulong usedSize, totalSize, freeSpace;
             // A false result means the disk figures could not be read. The user is warned and the
             // check fails.
-            bool result = NativeMethods2.GetDiskSpace(path, out usedSize, out totalSize, out freeSpace);
+            bool result = NativeMethods2.GetDiskFreeSpaceEx(path, out usedSize, out totalSize, out freeSpace);
             if (result == false)
             {
                 DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);

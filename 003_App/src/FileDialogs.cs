@@ -354,7 +354,7 @@ public static class FileDialogs
                     // is read. The ID list comes from COM memory, so it is released with
                     // FreeCoTaskMem.
                     IntPtr pathBuffer = Marshal.AllocHGlobal(260 * 2);
-                    NativeMethods2.fyb(lpItemIDList, pathBuffer);
+                    NativeMethods2.SHGetPathFromIDList(lpItemIDList, pathBuffer);
                     string selectedPath = Marshal.PtrToStringAuto(pathBuffer);
                     Marshal.FreeHGlobal(pathBuffer);
                     Marshal.FreeCoTaskMem(lpItemIDList);
@@ -388,7 +388,6 @@ public static class FileDialogs
 
 public static partial class NativeMethods2
 {
-    /// <summary>SHBrowseForFolder.</summary>
     [DllImport("shell32.dll", EntryPoint = "SHBrowseForFolderW", CharSet = CharSet.Unicode)]
     public static extern IntPtr SHBrowseForFolder(ref BufferDescriptor lpbi);
 }

@@ -1218,7 +1218,7 @@ public class FileListViewModel : ViewModelBase2
                 DataSource.AddRange(list);
             }), DispatcherPriority.Background);
 
-            NativeMethods2.fya(false, true);
+            NativeMethods2.SetKeepAwake(false, true);
         }
         catch (Exception e)
         {
@@ -1436,7 +1436,7 @@ public class FileListViewModel : ViewModelBase2
             DataSource.AddRange(list);
         }), DispatcherPriority.Background);
 
-        NativeMethods2.fya(false, true);
+        NativeMethods2.SetKeepAwake(false, true);
 
     }
 

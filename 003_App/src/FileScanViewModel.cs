@@ -175,7 +175,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
             }
             catch { }
 
-            DataParseHelper.GCAction = NativeMethods2.fya;
+            DataParseHelper.GCAction = NativeMethods2.SetKeepAwake;
             DataParseHelper.ErrorAction = ProcessHelper.LogError;
             DataParseHelper.ScanFileAction = UpdateScanFileList;
 
@@ -461,7 +461,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         this.ScanProgress = 0;
 
         this.ResetDataSource();
-        NativeMethods2.fya(false, true);
+        NativeMethods2.SetKeepAwake(false, true);
     }
     /// <summary>
     /// 报告进度状态

@@ -42,7 +42,7 @@ public sealed class JobObjectLimiter : IDisposable
         IntPtr infoPointer = IntPtr.Zero;
         try
         {
-            IntPtr handle = NativeMethods2.fya((NativeBlock)null, (string)null);
+            IntPtr handle = NativeMethods2.CreateJobObject(null, null);
             if (handle == IntPtr.Zero)
             {
                 return false;
@@ -100,7 +100,7 @@ public sealed class JobObjectLimiter : IDisposable
             // The structure holds no references, so freeing the unmanaged block in finally is
             // enough.
             Marshal.StructureToPtr(info, infoPointer, true);
-            bool result = NativeMethods2.fya(handle, JobInfoClass.ExtendedLimitInformation, infoPointer, (uint)size);
+            bool result = NativeMethods2.SetInformationJobObject(handle, JobInfoClass.ExtendedLimitInformation, infoPointer, (uint)size);
             // The handle is kept even if setting the limits failed, so Dispose still closes it.
             jobHandle = handle;
             return result;
@@ -131,7 +131,7 @@ public sealed class JobObjectLimiter : IDisposable
                 return false;
             }
             // Fails until ApplyMemoryLimit has stored a handle.
-            return NativeMethods2.fya(jobHandle, processHandle);
+            return NativeMethods2.AssignProcessToJobObject(jobHandle, processHandle);
         }
         catch
         {
@@ -150,8 +150,8 @@ public sealed class JobObjectLimiter : IDisposable
             {
                 // Terminates processes still in the job, then closes the handle; zeroing it makes
                 // repeat calls no-ops.
-                NativeMethods2.fyb(jobHandle, 0);
-                NativeMethods2.fya(jobHandle);
+                NativeMethods2.TerminateJobObject(jobHandle, 0);
+                NativeMethods2.CloseHandle(jobHandle);
                 jobHandle = IntPtr.Zero;
             }
         }

@@ -1239,7 +1239,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 		Task<bool> guideTask = Task.Factory.StartNew<bool>(ReloadDisks, TaskCreationOptions.LongRunning);
 		guideTask.GetAwaiter().OnCompleted(delegate
 		{
-			NativeMethods2.fya(true, false);
+			NativeMethods2.SetKeepAwake(true, false);
 			bool isFound = false;
 			// If the guide task faults, isFound stays false and the part-fail tip is shown instead
 			// of an exception escaping.
@@ -1361,7 +1361,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			ProcessHelper.DeleteTempFiles();
 			MainViewModel.DisposeCoreServices();
 			MainViewModel.DisposeDeviceServices(false);
-			NativeMethods2.kfe(RuntimeGuard.dpy(2051050471));
+			NativeMethods2.KillProcess(RuntimeGuard.dpy(2051050471));
 		}
 		catch
 		{
@@ -1776,7 +1776,7 @@ public sealed partial class MainViewModel2 : ViewModelBase
 			Messenger.Default.Send<object>(1, ViewAction.ScanComplete);
 			AnalyticsReporter.ReportActionWithExit(EventCategory.ChurnRate, AnalyticsEvent.ChurnRate_ScanHistoryFinish, "\"False\"", false);
 		}
-		NativeMethods2.fya(false, false);
+		NativeMethods2.SetKeepAwake(false, false);
 	}
 
 	private void RetryDevice()

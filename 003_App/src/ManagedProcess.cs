@@ -276,13 +276,6 @@ public sealed class ManagedProcess : IDisposable
 
     NativeHandlePair _cancellationProcessInfo = null;
 
-    /// <summary>The short names the pipe clients call.</summary>
-    public void jso() => WaitForever();
-
-    public long brv() => GetExitCode();
-
-    public void jsn() => Kill();
-
     public void Close() => Kill();
 
     public bool Refresh() => RefreshExitStatus();

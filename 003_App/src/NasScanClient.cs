@@ -379,8 +379,8 @@ public sealed partial class NasScanClient : PipeClientBase2
             // handles; a reader thread is started whenever none is running.
             if (_beginHandleValue == IntPtr.Zero)
             {
-                _beginHandleValue = NativeMethods2.fya(EventAllAccess, 0, RuntimeGuard.dpy(2051074242) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
-                _endHandleValue = NativeMethods2.fya(EventAllAccess, 0, RuntimeGuard.dpy(2051074220) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
+                _beginHandleValue = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074242) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
+                _endHandleValue = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074220) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
 
                 // Without both events the helper cannot signal this client, so the scan is
                 // reported as stopped before any command is sent.
@@ -508,7 +508,7 @@ public sealed partial class NasScanClient : PipeClientBase2
                 try
                 {
                     // 进度接收端
-                    if (NativeMethods2.fya(_beginHandleValue, uint.MaxValue) != 0 || _beginMappedFile == null || _beginStream == null || _beginHandleValue == IntPtr.Zero)
+                    if (NativeMethods2.WaitForSingleObject(_beginHandleValue, uint.MaxValue) != 0 || _beginMappedFile == null || _beginStream == null || _beginHandleValue == IntPtr.Zero)
                     {
                         return;
                     }
@@ -580,12 +580,12 @@ public sealed partial class NasScanClient : PipeClientBase2
                     {
                         if (_beginHandleValue != IntPtr.Zero)
                         {
-                            NativeMethods2.fyg(_beginHandleValue);
+                            NativeMethods2.ResetEvent(_beginHandleValue);
                         }
 
                         if (_endHandleValue != IntPtr.Zero)
                         {
-                            NativeMethods2.fyf(_endHandleValue);
+                            NativeMethods2.SetEvent(_endHandleValue);
                         }
                     }
                     catch { }
@@ -1029,15 +1029,15 @@ public sealed partial class NasScanClient : PipeClientBase2
             _beginMappedFile?.Dispose();
             if (_endHandleValue != IntPtr.Zero)
             {
-                NativeMethods2.fya(_endHandleValue);
+                NativeMethods2.CloseHandle(_endHandleValue);
             }
 
             if (_beginHandleValue != IntPtr.Zero)
             {
                 // The begin event is signalled before its handle is closed, so a reader blocked on
                 // it wakes, sees the cleared state and exits.
-                NativeMethods2.fyf(_beginHandleValue);
-                NativeMethods2.fya(_beginHandleValue);
+                NativeMethods2.SetEvent(_beginHandleValue);
+                NativeMethods2.CloseHandle(_beginHandleValue);
             }
         }
         catch { }

@@ -22,12 +22,12 @@ public sealed class NativeHandlePair
             // release it twice.
             if (this.firstHandle != IntPtr.Zero)
             {
-                NativeMethods2.fya(this.firstHandle);
+                NativeMethods2.CloseHandle(this.firstHandle);
                 this.firstHandle = IntPtr.Zero;
             }
             if (this.secondHandle != IntPtr.Zero)
             {
-                NativeMethods2.fya(this.secondHandle);
+                NativeMethods2.CloseHandle(this.secondHandle);
                 this.secondHandle = IntPtr.Zero;
             }
         }

@@ -14,7 +14,6 @@ public static partial class NativeMethods2
     [DllImport("kernel32.dll", EntryPoint = "CreateProcessW", CharSet = CharSet.Unicode, SetLastError = true)]
     public static extern bool CreateProcess(string lpApplicationName, StringBuilder lpCommandLine, NativeBlock lpProcessAttributes, NativeBlock lpThreadAttributes, bool bInheritHandles, CreationFlags dwCreationFlags, IntPtr lpEnvironment, string lpCurrentDirectory, ProcessInfo lpStartupInfo, [In, Out] NativeHandlePair lpProcessInformation);
 
-    /// <summary>CreateJobObjectW.</summary>
     [DllImport("kernel32.dll", EntryPoint = "CreateJobObjectW", CharSet = CharSet.Unicode, SetLastError = true)]
-    public static extern IntPtr fya(NativeBlock lpJobAttributes, string lpName);
+    public static extern IntPtr CreateJobObject(NativeBlock lpJobAttributes, string lpName);
 }

@@ -5,9 +5,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 
 /// <summary>
-/// kernel32/user32/shell32 calls of the program. The short names (fya, fyb, ...) are the
-/// obfuscated overloads its callers use; each says which call it is. The calls that take a
-/// <see cref="NativeBlock"/> (File.ice.cs) are in NativeMethods2.2.cs.
+/// kernel32/user32/shell32 calls of the program. The calls that take a
+/// <see cref="NativeBlock"/> (File.ice.cs) are in NativeMethods2.Process.cs.
 /// </summary>
 public static partial class NativeMethods2
 {
@@ -20,37 +19,17 @@ public static partial class NativeMethods2
     [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
     public static extern IntPtr OpenEvent(uint dwDesiredAccess, int bInheritHandle, string lpName);
 
-    /// <summary>OpenEvent.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "OpenEventW", CharSet = CharSet.Unicode, SetLastError = true)]
-    public static extern IntPtr fya(uint dwDesiredAccess, int bInheritHandle, string lpName);
-
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool SetEvent(IntPtr hEvent);
-
-    /// <summary>SetEvent.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "SetEvent", SetLastError = true)]
-    public static extern bool fyf(IntPtr hEvent);
 
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool ResetEvent(IntPtr hEvent);
 
-    /// <summary>ResetEvent.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "ResetEvent", SetLastError = true)]
-    public static extern bool fyg(IntPtr hEvent);
-
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern uint WaitForSingleObject(IntPtr hHandle, uint dwMilliseconds);
 
-    /// <summary>WaitForSingleObject.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "WaitForSingleObject", SetLastError = true)]
-    public static extern uint fya(IntPtr hHandle, uint dwMilliseconds);
-
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool CloseHandle(IntPtr hObject);
-
-    /// <summary>CloseHandle.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true)]
-    public static extern bool fya(IntPtr hObject);
 
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool GetExitCodeProcess(IntPtr hProcess, out int lpExitCode);
@@ -58,32 +37,20 @@ public static partial class NativeMethods2
     [DllImport("kernel32.dll", SetLastError = true)]
     public static extern bool TerminateProcess(IntPtr hProcess, int uExitCode);
 
-    /// <summary>SetInformationJobObject.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "SetInformationJobObject", SetLastError = true)]
-    public static extern bool fya(IntPtr hJob, JobInfoClass infoClass, IntPtr lpJobObjectInfo, uint cbJobObjectInfoLength);
+    [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern bool SetInformationJobObject(IntPtr hJob, JobInfoClass infoClass, IntPtr lpJobObjectInfo, uint cbJobObjectInfoLength);
 
-    /// <summary>AssignProcessToJobObject.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "AssignProcessToJobObject", SetLastError = true)]
-    public static extern bool fya(IntPtr hJob, IntPtr hProcess);
+    [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern bool AssignProcessToJobObject(IntPtr hJob, IntPtr hProcess);
 
-    /// <summary>TerminateJobObject.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "TerminateJobObject", SetLastError = true)]
-    public static extern bool fyb(IntPtr hJob, int uExitCode);
+    [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern bool TerminateJobObject(IntPtr hJob, int uExitCode);
 
     [DllImport("kernel32.dll", EntryPoint = "GetDiskFreeSpaceExW", CharSet = CharSet.Unicode, SetLastError = true)]
     public static extern bool GetDiskFreeSpaceEx(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
 
-    /// <summary>GetDiskFreeSpaceEx.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "GetDiskFreeSpaceExW", CharSet = CharSet.Unicode, SetLastError = true)]
-    public static extern bool GetDiskSpace(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
-
-    /// <summary>GetDiskFreeSpaceEx.</summary>
-    [DllImport("kernel32.dll", EntryPoint = "GetDiskFreeSpaceExW", CharSet = CharSet.Unicode, SetLastError = true)]
-    public static extern bool fya(string lpDirectoryName, out ulong lpFreeBytesAvailable, out ulong lpTotalNumberOfBytes, out ulong lpTotalNumberOfFreeBytes);
-
-    /// <summary>SetForegroundWindow.</summary>
-    [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
-    public static extern bool fyb(IntPtr hWnd);
+    [DllImport("user32.dll")]
+    public static extern bool SetForegroundWindow(IntPtr hWnd);
 
     [DllImport("user32.dll")]
     private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
@@ -91,9 +58,8 @@ public static partial class NativeMethods2
     [DllImport("user32.dll")]
     private static extern bool IsIconic(IntPtr hWnd);
 
-    /// <summary>SHGetPathFromIDListW.</summary>
     [DllImport("shell32.dll", EntryPoint = "SHGetPathFromIDListW", CharSet = CharSet.Unicode)]
-    public static extern bool fyb(IntPtr pidl, IntPtr pszPath);
+    public static extern bool SHGetPathFromIDList(IntPtr pidl, IntPtr pszPath);
 
     [DllImport("kernel32.dll")]
     private static extern uint SetThreadExecutionState(uint esFlags);
@@ -165,7 +131,7 @@ public static partial class NativeMethods2
     /// Whether a child's exit code is a crash: an NTSTATUS error (0xC0000000 and up, e.g. an access
     /// violation), not the -1 that Kill records.
     /// </summary>
-    public static bool fya(long exitCode)
+    public static bool IsCrashExitCode(long exitCode)
     {
         uint code = unchecked((uint)exitCode);
         return code != uint.MaxValue && code >= 0xC0000000u;
@@ -175,7 +141,7 @@ public static partial class NativeMethods2
     /// SetThreadExecutionState: keepAwake keeps the machine (and, with keepDisplay, the screen)
     /// awake while work runs; keepAwake false hands sleep back to the system.
     /// </summary>
-    public static void fya(bool keepAwake, bool keepDisplay)
+    public static void SetKeepAwake(bool keepAwake, bool keepDisplay)
     {
         const uint esContinuous = 0x80000000u, esSystemRequired = 0x1u, esDisplayRequired = 0x2u;
         uint flags = esContinuous;
@@ -185,18 +151,18 @@ public static partial class NativeMethods2
     }
 
     /// <summary>Brings the main window of a running process to the front (ShowWindow, SetForegroundWindow).</summary>
-    public static void fya(Process process)
+    public static void ShowProcessWindow(Process process)
     {
         IntPtr handle = process.MainWindowHandle;
         if (handle == IntPtr.Zero)
             return;
         if (IsIconic(handle))
             ShowWindow(handle, 9); // SW_RESTORE
-        fyb(handle);
+        SetForegroundWindow(handle);
     }
 
     /// <summary>Available physical memory in bytes (GlobalMemoryStatusEx).</summary>
-    public static ulong kfh()
+    public static ulong GetAvailableMemory()
     {
         return GetMemoryStatus().AvailPhys;
     }
@@ -223,19 +189,19 @@ public static partial class NativeMethods2
     }
 
     /// <summary>Trims this process's working set after a heavy job (SetProcessWorkingSetSize -1, -1).</summary>
-    public static void kfi()
+    public static void TrimWorkingSet()
     {
         SetProcessWorkingSetSize(GetCurrentProcess(), new IntPtr(-1), new IntPtr(-1));
     }
 
-    /// <summary>Same as <see cref="kfi"/>.</summary>
+    /// <summary>Same as <see cref="TrimWorkingSet"/>.</summary>
     public static void Cleanup()
     {
-        kfi();
+        TrimWorkingSet();
     }
 
     /// <summary>Whether a downloaded file carries a valid Authenticode signature (WinVerifyTrust).</summary>
-    public static bool kff(string filePath)
+    public static bool HasValidSignature(string filePath)
     {
         if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
             return false;
@@ -280,9 +246,6 @@ public static partial class NativeMethods2
             }
         }
     }
-
-    /// <summary>Same as <see cref="KillProcess"/>.</summary>
-    public static void kfe(string processName) => KillProcess(processName);
 
     /// <summary>Same as <see cref="KillProcess"/>.</summary>
     public static void CloseByName(string processName) => KillProcess(processName);

@@ -475,7 +475,7 @@ public abstract class PipeClientBase2 : IDisposable
 				{
 					// When the exit code passes this check, a ProcessCrash outcome is scheduled
 					// under this client's Name.
-					if (NativeMethods2.fya(GetExitCode().Value))
+					if (NativeMethods2.IsCrashExitCode(GetExitCode().Value))
 					{
 						ProcessHelper.ScheduleOnce(ScanOutcome.ProcessCrash, Name);
 					}

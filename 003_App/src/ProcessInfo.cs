@@ -65,17 +65,17 @@ public sealed class ProcessInfo
 		{
 			if (this.ProcessHandle != IntPtr.Zero)
 			{
-				NativeMethods2.fya(this.ProcessHandle);
+				NativeMethods2.CloseHandle(this.ProcessHandle);
 				this.ProcessHandle = IntPtr.Zero;
 			}
 			if (this.ThreadHandle != IntPtr.Zero)
 			{
-				NativeMethods2.fya(this.ThreadHandle);
+				NativeMethods2.CloseHandle(this.ThreadHandle);
 				this.ThreadHandle = IntPtr.Zero;
 			}
 			if (this.ReadHandle != IntPtr.Zero)
 			{
-				NativeMethods2.fya(this.ReadHandle);
+				NativeMethods2.CloseHandle(this.ReadHandle);
 				this.ReadHandle = IntPtr.Zero;
 			}
 		}

@@ -1044,7 +1044,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 			break;
 		case RepairType.Document:
 			ScanStrategyShort.GetInstance().Dispose();
-			NativeMethods2.kfi();
+			NativeMethods2.TrimWorkingSet();
 			break;
 		}
 	}

@@ -365,7 +365,7 @@ public static partial class SystemInfo
 									ulong freeBytes;
 									ulong totalNumberOfBytes;
 									ulong totalNumberOfFreeBytes;
-									if (NativeMethods2.fya(path, out freeBytes, out totalNumberOfBytes, out totalNumberOfFreeBytes))
+									if (NativeMethods2.GetDiskFreeSpaceEx(path, out freeBytes, out totalNumberOfBytes, out totalNumberOfFreeBytes))
 									{
 										item.SetFreeSpace(freeBytes);
 										item.SetUsedSpace(totalNumberOfFreeBytes);
@@ -379,7 +379,7 @@ public static partial class SystemInfo
 									ulong free;
 									ulong total;
 									ulong totalFree;
-									if (NativeMethods2.fya(path, out free, out total, out totalFree))
+									if (NativeMethods2.GetDiskFreeSpaceEx(path, out free, out total, out totalFree))
 									{
 										item.SetFreeSpace(free);
 										item.SetUsedSpace(totalFree);

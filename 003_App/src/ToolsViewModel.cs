@@ -212,7 +212,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
                 // the front instead of starting a second copy.
                 if (TryCloseProcess(toolResult.GetProcessName(), productRootPath, out Process toolProcess))
                 {
-                    NativeMethods2.fya(toolProcess);
+                    NativeMethods2.ShowProcessWindow(toolProcess);
                     return;
                 }
                 var toolTimerCTS = CreateTimerCTS(toolDetail);
@@ -234,7 +234,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
             ulong freeBytes;
             ulong totalBytes;
             ulong totalFreeBytes;
-            NativeMethods2.fya(Path.GetPathRoot(productRootPath), out freeBytes, out totalBytes, out totalFreeBytes);
+            NativeMethods2.GetDiskFreeSpaceEx(Path.GetPathRoot(productRootPath), out freeBytes, out totalBytes, out totalFreeBytes);
             // Refuses the download unless free space on the product's drive exceeds five times the
             // reported download size, leaving room for the archive plus its unpacked contents.
             // Example: a 200 MB package needs more than 1,000 MB free. A content length of 0 makes
@@ -354,7 +354,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
             {
                 // The downloaded package fails this check: the failure is reported, the "new"
                 // badge is hidden and the file is deleted without being unpacked.
-                if (!NativeMethods2.kff(updateToolFile))
+                if (!NativeMethods2.HasValidSignature(updateToolFile))
                 {
                     UploadToolResult(toolResult, false, RuntimeGuard.dpy(2051056774));
                     DispatcherHelper.AsyncRunOnUI(() =>
@@ -474,7 +474,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
                 process.Refresh();
                 // A process that has no main window, or whose window the native call rejects,
                 // counts as not found, so the caller starts a new instance.
-                if (process.MainWindowHandle == IntPtr.Zero || !NativeMethods2.fyb(process.MainWindowHandle))
+                if (process.MainWindowHandle == IntPtr.Zero || !NativeMethods2.SetForegroundWindow(process.MainWindowHandle))
                 {
                     return false;
                 }
@@ -518,7 +518,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
                     {
                         ProcessHelper.LogInfo(RuntimeGuard.dpy(2051056838) + localFile);
                         UploadInstallResult(toolResult, false, RuntimeGuard.dpy(2051026735));
-                        NativeMethods2.kfe(toolResult.GetProcessName());
+                        NativeMethods2.KillProcess(toolResult.GetProcessName());
                         return -1;
                     }
                 }
@@ -529,7 +529,7 @@ public sealed partial class ToolsViewModel : ViewModelBase
             {
                 ProcessHelper.LogError(ex, string.Format(RuntimeGuard.dpy(2051056811), ex));
                 UploadInstallResult(toolResult, false, RuntimeGuard.dpy(2051026735));
-                NativeMethods2.kfe(toolResult.GetProcessName());
+                NativeMethods2.KillProcess(toolResult.GetProcessName());
                 return -1;
             }
         }, TaskCreationOptions.PreferFairness);

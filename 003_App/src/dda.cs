@@ -400,8 +400,8 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             bool flag6 = this.dataReadyEvent == IntPtr.Zero;
             if (flag6)
             {
-                this.dataReadyEvent = NativeMethods2.fya(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072667)));
-                this.ackEvent = NativeMethods2.fya(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072616)));
+                this.dataReadyEvent = NativeMethods2.OpenEvent(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072667)));
+                this.ackEvent = NativeMethods2.OpenEvent(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072616)));
                 bool flag7 = this.dataReadyEvent == IntPtr.Zero || this.ackEvent == IntPtr.Zero;
                 if (flag7)
                 {
@@ -419,7 +419,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
 
     /// <summary>
     /// Dispose always runs, whatever the outcome. The result is true only when the process existed
-    /// and the fya check on its brv value returned false. When that check returns true, a crash
+    /// and the IsCrashExitCode check on its exit code returned false. When that check returns true, a crash
     /// report is sent instead.
     /// </summary>
     public bool TryCompleteScan()
@@ -430,13 +430,13 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             bool flag = this.process != null;
             if (flag)
             {
-                this.process.jso();
+                this.process.WaitForever();
                 bool flag2 = this.process != null;
                 if (flag2)
                 {
-                    string message = string.Format(RuntimeGuard.dpy(2051072545), this.process.brv());
+                    string message = string.Format(RuntimeGuard.dpy(2051072545), this.process.GetExitCode());
                     ProcessHelper.LogInfo(message);
-                    bool flag3 = NativeMethods2.fya(this.process.brv());
+                    bool flag3 = NativeMethods2.IsCrashExitCode(this.process.GetExitCode());
                     if (flag3)
                     {
                         AnalyticsReporter2.ReportCrashScan();
@@ -512,7 +512,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         }
         try
         {
-            this.process?.jsn();
+            this.process?.Kill();
         }
         catch (Exception)
         {
@@ -676,7 +676,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 {
                     // uint.MaxValue is passed as the timeout, so the wait only returns when the
                     // event fires or the wait fails. Any nonzero result ends the loop.
-                    bool flag = NativeMethods2.fya(this.dataReadyEvent, uint.MaxValue) != 0u;
+                    bool flag = NativeMethods2.WaitForSingleObject(this.dataReadyEvent, uint.MaxValue) != 0u;
                     if (flag)
                     {
                         break;
@@ -794,10 +794,10 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                         case 2:
                         {
                             // Frame kind 2 is the final result. After notifying listeners and
-                            // calling jsn on the process, the loop returns for good.
+                            // calling Kill on the process, the loop returns for good.
                             int code = DataParser.ParseScanResult(array).Code;
                             this.ScanCompleted?.Invoke(code);
-                            this.process?.jsn();
+                            this.process?.Kill();
                             return;
                         }
                         case 4:
@@ -873,12 +873,12 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                         bool flag12 = this.dataReadyEvent != IntPtr.Zero;
                         if (flag12)
                         {
-                            NativeMethods2.fyg(this.dataReadyEvent);
+                            NativeMethods2.ResetEvent(this.dataReadyEvent);
                         }
                         bool flag13 = this.ackEvent != IntPtr.Zero;
                         if (flag13)
                         {
-                            NativeMethods2.fyf(this.ackEvent);
+                            NativeMethods2.SetEvent(this.ackEvent);
                         }
                     }
                     catch
@@ -988,15 +988,15 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 bool flag3 = this.ackEvent != IntPtr.Zero;
                 if (flag3)
                 {
-                    NativeMethods2.fya(this.ackEvent);
+                    NativeMethods2.CloseHandle(this.ackEvent);
                 }
                 bool flag4 = this.dataReadyEvent != IntPtr.Zero;
                 if (flag4)
                 {
                     // The data event is signalled before its handle is closed. This wakes the loop
                     // if it is blocked in its infinite wait, so it can observe the cancellation.
-                    NativeMethods2.fyf(this.dataReadyEvent);
-                    NativeMethods2.fya(this.dataReadyEvent);
+                    NativeMethods2.SetEvent(this.dataReadyEvent);
+                    NativeMethods2.CloseHandle(this.dataReadyEvent);
                 }
             }
         }

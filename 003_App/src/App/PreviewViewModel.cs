@@ -1367,9 +1367,9 @@ namespace App
                         return;
                     }
 
-                    // Video preview also needs at least the configured minimum from kfh().
+                    // Video preview also needs at least the configured minimum from GetAvailableMemory().
                     // Otherwise it fails as NotSupport.
-                    var diskSize = NativeMethods2.kfh();
+                    var diskSize = NativeMethods2.GetAvailableMemory();
                     if (diskSize < (ulong)ConfigManager.GetInstance().GetVideoScanPreviewMinSize())
                     {
                         ProcessHelper.LogInfo($"fileid:{file.Id}: " + $"  diskSize:{diskSize}; IsRepairSuccessed:{file.IsRepairSuccessed}");
@@ -2524,8 +2524,8 @@ namespace App
                 {
                     if (this.DiskFiles.Any(m => m.IsPreviewChecked))
                     {
-                        // kfi() is called only when at least one file is checked.
-                        NativeMethods2.kfi();
+                        // TrimWorkingSet() is called only when at least one file is checked.
+                        NativeMethods2.TrimWorkingSet();
                     }
                 }
                 MediaPlayerClient.GetInstance().Dispose();
