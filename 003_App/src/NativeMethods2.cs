@@ -6,7 +6,7 @@ using System.Text;
 
 /// <summary>
 /// kernel32/user32/shell32 calls of the program. The calls that take a
-/// <see cref="NativeBlock"/> (File.ice.cs) are in NativeMethods2.Process.cs.
+/// <see cref="NativeBlock"/> (NativeMethods.cs) are in NativeMethods2.Process.cs.
 /// </summary>
 public static partial class NativeMethods2
 {
