@@ -699,7 +699,7 @@ public sealed partial class NasScanClient : PipeClientBase2
 
         // FirstOrDefault returns null when no volume matches, so reading Uuid then throws. Callers
         // catch this and report logoff or preview failure.
-        return volumes.FirstOrDefault(filter.dhz).Uuid;
+        return volumes.FirstOrDefault(filter.MatchesUuid).Uuid;
     }
 
     /// <summary>
@@ -1102,7 +1102,7 @@ public sealed partial class NasScanClient : PipeClientBase2
     {
         public string TargetUuid;
 
-        public bool dhz(NASVoume volume)
+        public bool MatchesUuid(NASVoume volume)
         {
             return volume.Uuid == TargetUuid;
         }

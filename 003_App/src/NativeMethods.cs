@@ -28,7 +28,7 @@ public static class NativeMethods
     /// Hands sleep back to the system when the program closes (ES_CONTINUOUS alone clears what
     /// NativeMethods2 asked for).
     /// </summary>
-    public static void eho()
+    public static void ReleaseKeepAwake()
     {
         SetThreadExecutionState(0x80000000u);
     }

@@ -54,7 +54,7 @@ public abstract class PipeClientBase2 : IDisposable
 
 	protected ManagedProcess process;
 
-	protected JobObjectLimiter log;
+	protected JobObjectLimiter jobLimiter;
 
 	protected NamedPipeClientStream inPipe;
 
@@ -334,10 +334,10 @@ public abstract class PipeClientBase2 : IDisposable
 				{
 					// Each started child gets a fresh job object with a memory limit; the previous
 					// one is released first.
-					log?.Dispose();
-					log = new JobObjectLimiter();
-					log.ApplyMemoryLimit(Name);
-					log.AssignProcess(process.GetProcessId().Value);
+					jobLimiter?.Dispose();
+					jobLimiter = new JobObjectLimiter();
+					jobLimiter.ApplyMemoryLimit(Name);
+					jobLimiter.AssignProcess(process.GetProcessId().Value);
 				}
 				return true;
 			}
@@ -497,10 +497,10 @@ public abstract class PipeClientBase2 : IDisposable
 				inPipe = null;
 				outPipe = null;
 				process = null;
-				if (log != null)
+				if (jobLimiter != null)
 				{
-					log.Dispose();
-					log = null;
+					jobLimiter.Dispose();
+					jobLimiter = null;
 				}
 			}
 			catch

@@ -612,10 +612,10 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 // Busy is set before the task starts, so a second call in between sees it and
                 // returns.
                 this.SetBusy(true);
-                operation.Task = Task.Factory.StartNew<Tuple<int, FileSystemType>>(new Func<Tuple<int, FileSystemType>>(operation.bls), TaskCreationOptions.LongRunning);
-                // ConfigureAwait(true) runs the completion on the captured context, so jrc can
+                operation.Task = Task.Factory.StartNew<Tuple<int, FileSystemType>>(new Func<Tuple<int, FileSystemType>>(operation.RequestFileSystem), TaskCreationOptions.LongRunning);
+                // ConfigureAwait(true) runs the completion on the captured context, so ScanImageOrWarn can
                 // touch UI-bound state.
-                operation.Task.ConfigureAwait(true).GetAwaiter().OnCompleted(new Action(operation.jrc));
+                operation.Task.ConfigureAwait(true).GetAwaiter().OnCompleted(new Action(operation.ScanImageOrWarn));
             }
         }
     }
@@ -1060,7 +1060,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         /// <summary>
         /// Asks the engine which file system the image file holds.
         /// </summary>
-        public Tuple<int, FileSystemType> bls()
+        public Tuple<int, FileSystemType> RequestFileSystem()
         {
             return this.Owner.RequestFileSystem(this.FilePath);
         }
@@ -1069,7 +1069,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         /// Frees the client; an image the engine read (code 0) is scanned as one partition,
         /// anything else shows a warning.
         /// </summary>
-        public void jrc()
+        public void ScanImageOrWarn()
         {
             this.Owner.SetBusy(false);
             Tuple<int, FileSystemType> result = this.Task.Result;
@@ -1793,15 +1793,5 @@ namespace App
         public ListLayout ListType { get; set; }
         public FilterCondition Condition { get; set; } = new FilterCondition();
         public bool IsEnhancedVideoScan { get; set; }
-
-        public FilterCondition fjj()
-        {
-            return Condition;
-        }
-
-        public bool kdp()
-        {
-            return IsEnhancedVideoScan;
-        }
     }
 }

@@ -62,8 +62,8 @@ public sealed partial class SearchResultViewModel : FileListViewModel
         {
             IsSupportMergeScan = DiskScanner.Instance.IsSupportMergeScan;
             ScanType = DiskScanner.GetFileFilter().ScanType;
-            SearchText = DiskScanner.GetFileFilter().fjj().Text;
-            IsEnhancedVideoScan = DiskScanner.GetFileFilter().kdp();
+            SearchText = DiskScanner.GetFileFilter().Condition.Text;
+            IsEnhancedVideoScan = DiskScanner.GetFileFilter().IsEnhancedVideoScan;
             ListType = DiskScanner.GetFileFilter().ListType;
             RootTypeFolder = DataParseHelper.TypeFolderRoot;
             IsTextSearching = true;
@@ -78,7 +78,7 @@ public sealed partial class SearchResultViewModel : FileListViewModel
             // LongRunning gives the queue loop its own thread rather than a pool thread. It is
             // started before the first search is run below.
             Task.Factory.StartNew(ProcessSearchQueue, TaskCreationOptions.LongRunning);
-            RunFastSearch(DiskScanner.GetFileFilter().fjj());
+            RunFastSearch(DiskScanner.GetFileFilter().Condition);
             // Unregistering first means this instance never holds a second registration for the
             // same message.
             Messenger.Default.Unregister(this);

@@ -310,7 +310,7 @@ namespace App {
                 AnalyticsReporter2.ReportCorePublicModule(false);
                 ProcessHelper.LogInfo(AppInfo.Instance.Title + " 已关闭");
                 System.Threading.Thread.Sleep(2000);
-                NativeMethods.eho();
+                NativeMethods.ReleaseKeepAwake();
                 StoragePaths.ClearAllFolders();
                 MainViewModel.DisposeCoreServices();
                 MainViewModel.DisposeDeviceServices(false);
