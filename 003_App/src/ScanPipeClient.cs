@@ -105,8 +105,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         {
             lock (ScanPipeClient.instanceLock)
             {
-                bool flag = ScanPipeClient.instance == null;
-                if (flag)
+                if (ScanPipeClient.instance == null)
                 {
                     ScanPipeClient.instance = new ScanPipeClient();
                 }
@@ -267,47 +266,41 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     {
         try
         {
-            bool flag = this.progressHandlers != null;
-            if (flag)
+            if (this.progressHandlers != null)
             {
                 Delegate[] invocationList = this.progressHandlers.GetInvocationList();
                 for (int i = 0; i < invocationList.Length; i++)
                 {
                     Action<double> action = invocationList[i] as Action<double>;
-                    bool flag2 = action != null;
-                    if (flag2)
+                    if (action != null)
                     {
                         this.RemoveProgressHandler(action);
                     }
                 }
             }
-            bool flag3 = this.ScanCompleted != null;
-            if (flag3)
+            if (this.ScanCompleted != null)
             {
                 IEnumerator enumerator = this.ScanCompleted.GetInvocationList().GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    object obj = enumerator.Current;
-                    Action<int> action2 = obj as Action<int>;
-                    bool flag4 = action2 != null;
-                    if (flag4)
+                    object current = enumerator.Current;
+                    Action<int> completedHandler = current as Action<int>;
+                    if (completedHandler != null)
                     {
-                        this.ScanCompleted -= action2;
+                        this.ScanCompleted -= completedHandler;
                     }
                 }
             }
-            bool flag5 = this.scanResultHandlers != null;
-            if (flag5)
+            if (this.scanResultHandlers != null)
             {
                 IEnumerator enumerator = this.scanResultHandlers.GetInvocationList().GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    object obj2 = enumerator.Current;
-                    Action<ulong, ulong> action3 = obj2 as Action<ulong, ulong>;
-                    bool flag6 = action3 != null;
-                    if (flag6)
+                    object current = enumerator.Current;
+                    Action<ulong, ulong> resultHandler = current as Action<ulong, ulong>;
+                    if (resultHandler != null)
                     {
-                        this.RemoveProgressHandler(action3);
+                        this.RemoveProgressHandler(resultHandler);
                     }
                 }
             }
@@ -326,8 +319,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         {
             // If the connection fails, everything is torn down so the next call starts again from
             // scratch instead of reusing half-opened pipes or mappings.
-            bool flag = !this.EnsureConnected();
-            if (flag)
+            if (!this.EnsureConnected())
             {
                 this.Dispose();
                 return;
@@ -362,48 +354,42 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     /// </summary>
     private bool EnsureConnected()
     {
-        bool flag = !this.Connect();
+        bool connectFailed = !this.Connect();
         bool result;
-        if (flag)
+        if (connectFailed)
         {
             result = false;
         }
         else
         {
-            bool flag2 = this.inPipe == null;
-            if (flag2)
+            if (this.inPipe == null)
             {
                 this.inPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), this.InPipeName(), PipeDirection.InOut);
                 this.outPipe = new NamedPipeClientStream(RuntimeGuard.dpy(2051038082), this.OutPipeName(), PipeDirection.InOut);
                 // Both pipes must connect within the timeout. If either one fails, the attempt
                 // fails, even though the pipe objects have already been assigned.
-                bool flag3 = !base.WaitForConnection(this.inPipe, this.GetTimeout()) || !base.WaitForConnection(this.outPipe, this.GetTimeout());
-                if (flag3)
+                if (!base.WaitForConnection(this.inPipe, this.GetTimeout()) || !base.WaitForConnection(this.outPipe, this.GetTimeout()))
                 {
                     return false;
                 }
             }
-            bool flag4 = this.mappedFile == null;
-            if (flag4)
+            if (this.mappedFile == null)
             {
                 this.mappedFile = MemoryMappedFile.OpenExisting(string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId), MemoryMappedFileRights.ReadWrite);
                 // The view spans 94372352 bytes, that is 90 MiB (94371840) plus 512 bytes. Every
                 // frame header and payload written here or read by the message loop must fit
                 // inside it.
                 this.mappedView = this.mappedFile.CreateViewStream(0L, 94372352L, MemoryMappedFileAccess.ReadWrite);
-                bool flag5 = this.mappedFile == null || this.mappedView == null;
-                if (flag5)
+                if (this.mappedFile == null || this.mappedView == null)
                 {
                     return false;
                 }
             }
-            bool flag6 = this.dataReadyEvent == IntPtr.Zero;
-            if (flag6)
+            if (this.dataReadyEvent == IntPtr.Zero)
             {
                 this.dataReadyEvent = NativeMethods2.OpenEvent(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072667)));
                 this.ackEvent = NativeMethods2.OpenEvent(2031619u, 0, string.Concat(RuntimeGuard.dpy(2051073664), NativeMethods2.InstanceId, RuntimeGuard.dpy(2051072616)));
-                bool flag7 = this.dataReadyEvent == IntPtr.Zero || this.ackEvent == IntPtr.Zero;
-                if (flag7)
+                if (this.dataReadyEvent == IntPtr.Zero || this.ackEvent == IntPtr.Zero)
                 {
                     return false;
                 }
@@ -427,17 +413,14 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         bool result = false;
         try
         {
-            bool flag = this.process != null;
-            if (flag)
+            if (this.process != null)
             {
                 this.process.WaitForever();
-                bool flag2 = this.process != null;
-                if (flag2)
+                if (this.process != null)
                 {
                     string message = string.Format(RuntimeGuard.dpy(2051072545), this.process.GetExitCode());
                     ProcessHelper.LogInfo(message);
-                    bool flag3 = NativeMethods2.IsCrashExitCode(this.process.GetExitCode());
-                    if (flag3)
+                    if (NativeMethods2.IsCrashExitCode(this.process.GetExitCode()))
                     {
                         AnalyticsReporter2.ReportCrashScan();
                     }
@@ -478,8 +461,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     /// </summary>
     public void SendRestartRequest()
     {
-        bool flag = !this.IsProcessActive();
-        if (!flag)
+        if (this.IsProcessActive())
         {
             string json = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
             {
@@ -527,9 +509,9 @@ public sealed partial class ScanPipeClient : PipeClientBase2
     public int RunScanWithTimeout()
     {
         Task<int> task = Task.Factory.StartNew<int>(new Func<int>(this.QueryScanResult), TaskCreationOptions.LongRunning);
-        bool flag = task.Wait(TimeSpan.FromSeconds(15.0));
+        bool finished = task.Wait(TimeSpan.FromSeconds(15.0));
         int result;
-        if (flag)
+        if (finished)
         {
             result = task.Result;
         }
@@ -548,8 +530,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             // Each buffer request starts from a fresh connection. The buffer goes into shared
             // memory as frame kind 9 and is announced with command 6.
             this.Dispose();
-            bool flag = !this.EnsureConnected();
-            if (flag)
+            if (!this.EnsureConnected())
             {
                 this.Dispose();
                 return -99;
@@ -566,9 +547,9 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             });
             this.SendRequest<string>(json, out PipeMsg<string> response);
             // -99 is the shared failure code for no reply, no connection, or an exception.
-            bool flag2 = response == null;
+            bool noResponse = response == null;
             int result;
-            if (flag2)
+            if (noResponse)
             {
                 result = -99;
             }
@@ -598,16 +579,14 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         operation.Overwrite = overwrite;
         operation.CompletionCallback = onComplete;
         this.SetRunning(operation.Overwrite);
-        bool flag = !File.Exists(operation.FilePath);
-        if (flag)
+        if (!File.Exists(operation.FilePath))
         {
             DialogHelper.ShowRepairPrompt(App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073572)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051073597)), App.LanguageSettings.GetLocalizedString(RuntimeGuard.dpy(2051032720)), null, NoticeType.Warn);
             operation.CompletionCallback?.Invoke();
         }
         else
         {
-            bool flag2 = this.IsBusy();
-            if (!flag2)
+            if (!this.IsBusy())
             {
                 // Busy is set before the task starts, so a second call in between sees it and
                 // returns.
@@ -627,8 +606,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             // Also starts from a fresh connection. The path travels in the Data field of command
             // 7, not through shared memory.
             this.Dispose();
-            bool flag = !this.EnsureConnected();
-            if (flag)
+            if (!this.EnsureConnected())
             {
                 this.Dispose();
                 return Tuple.Create<int, FileSystemType>(-99, default(FileSystemType));
@@ -639,9 +617,9 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 Data = path
             });
             this.SendRequest<FileSystemType>(json, out PipeMsg<FileSystemType> pipeMsg);
-            bool flag2 = pipeMsg == null;
+            bool noResponse = pipeMsg == null;
             Tuple<int, FileSystemType> result;
-            if (flag2)
+            if (noResponse)
             {
                 result = Tuple.Create<int, FileSystemType>(-99, default(FileSystemType));
             }
@@ -676,13 +654,11 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 {
                     // uint.MaxValue is passed as the timeout, so the wait only returns when the
                     // event fires or the wait fails. Any nonzero result ends the loop.
-                    bool flag = NativeMethods2.WaitForSingleObject(this.dataReadyEvent, uint.MaxValue) != 0u;
-                    if (flag)
+                    if (NativeMethods2.WaitForSingleObject(this.dataReadyEvent, uint.MaxValue) != 0u)
                     {
                         break;
                     }
-                    bool flag2 = this.mappedFile == null || this.mappedView == null || this.dataReadyEvent == IntPtr.Zero || ownCancellation.IsCancellationRequested;
-                    if (flag2)
+                    if (this.mappedFile == null || this.mappedView == null || this.dataReadyEvent == IntPtr.Zero || ownCancellation.IsCancellationRequested)
                     {
                         break;
                     }
@@ -691,95 +667,88 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     this.mappedView.Seek(0L, SeekOrigin.Begin);
                     byte[] buffer = new byte[4];
                     this.mappedView.Read(buffer, 0, buffer.Length);
-                    int num = BitConverter.ToInt32(buffer, 0);
+                    int kind = BitConverter.ToInt32(buffer, 0);
                     this.mappedView.Read(buffer, 0, buffer.Length);
-                    int num2 = BitConverter.ToInt32(buffer, 0);
-                    byte[] array = new byte[num2];
-                    int num3 = 0;
+                    int length = BitConverter.ToInt32(buffer, 0);
+                    byte[] payload = new byte[length];
+                    int received = 0;
                     // Read may return fewer bytes than requested, so it keeps reading until the
                     // whole declared length has arrived.
-                    while (num3 < num2)
+                    while (received < length)
                     {
-                        int num4 = this.mappedView.Read(array, num3, num2 - num3);
-                        num3 += num4;
+                        int count = this.mappedView.Read(payload, received, length - received);
+                        received += count;
                     }
-                    switch (num)
+                    switch (kind)
                     {
                         case 3:
                         {
                             try
                             {
-                                ProgressInfo progressInfo = DataParser.ParseProgress(array);
-                                double num6;
+                                ProgressInfo progressInfo = DataParser.ParseProgress(payload);
+                                double stepFraction;
                                 // A zero Total counts as no progress within the current step,
                                 // which avoids dividing by zero.
                                 if (progressInfo.Total == 0)
                                 {
-                                    num6 = 0.0;
+                                    stepFraction = 0.0;
                                 }
                                 else
                                 {
-                                    num6 = (double)progressInfo.Progress / (double)progressInfo.Total;
+                                    stepFraction = (double)progressInfo.Progress / (double)progressInfo.Total;
                                 }
-                                double num7 = num6;
-                                bool flag3 = progressInfo.Sub_type == ProgressSubType.NeedFullPackAndRefillEmptyDirs;
+                                bool isRefillStep = progressInfo.Sub_type == ProgressSubType.NeedFullPackAndRefillEmptyDirs;
                                 double percent;
-                                if (flag3)
+                                if (isRefillStep)
                                 {
                                     // Overall percent comes from the finished steps plus the
                                     // fraction of the current step. For example, 1 step done, 4
                                     // steps in total, and a fraction of 0.5 gives (1 + 0.5) / 4 *
                                     // 100 = 37.5.
-                                    percent = (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 100.0;
+                                    percent = (this.GetCompletedSteps() + stepFraction) / this.GetTotalSteps() * 100.0;
                                 }
                                 else
                                 {
-                                    bool isTwoPhase = this.IsTwoPhase();
-                                    if (isTwoPhase)
+                                    if (this.IsTwoPhase())
                                     {
                                         // In two-phase mode the first 10 percent is reserved and
                                         // the steps fill the remaining 90. The same inputs give 10
                                         // + 1.5 / 4 * 90 = 43.75.
-                                        percent = 10.0 + (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 90.0;
+                                        percent = 10.0 + (this.GetCompletedSteps() + stepFraction) / this.GetTotalSteps() * 90.0;
                                     }
                                     else
                                     {
-                                        percent = (this.GetCompletedSteps() + num7) / this.GetTotalSteps() * 100.0;
+                                        percent = (this.GetCompletedSteps() + stepFraction) / this.GetTotalSteps() * 100.0;
                                     }
                                 }
-                                double num8 = percent;
                                 // Unchanged values are never re-reported, so handlers only see
                                 // changes.
-                                bool flag4 = this.GetLastProgress() != num8;
-                                if (flag4)
+                                if (this.GetLastProgress() != percent)
                                 {
-                                    this.SetLastProgress(num8);
+                                    this.SetLastProgress(percent);
                                     // A size update during the first step is always reported at
                                     // once and restarts the throttle clock.
-                                    bool flag5 = progressInfo.Type == ProgressType.Size && this.GetCompletedSteps() == 0;
-                                    if (flag5)
+                                    if (progressInfo.Type == ProgressType.Size && this.GetCompletedSteps() == 0)
                                     {
                                         this.lastReportTime = DateTime.UtcNow;
-                                        this.ReportProgress(num8);
+                                        this.ReportProgress(percent);
                                     }
                                     else
                                     {
                                         // A program update in the last step bypasses the throttle,
                                         // so the final values are not held back.
-                                        bool flag6 = progressInfo.Type == ProgressType.Program && (double)this.GetCompletedSteps() == this.GetTotalSteps() - 1.0;
-                                        if (flag6)
+                                        if (progressInfo.Type == ProgressType.Program && (double)this.GetCompletedSteps() == this.GetTotalSteps() - 1.0)
                                         {
-                                            this.ReportProgress(num8);
+                                            this.ReportProgress(percent);
                                         }
                                         else
                                         {
                                             // All other updates are limited to one report per 300
                                             // ms.
-                                            bool flag7 = (DateTime.UtcNow - this.lastReportTime).TotalMilliseconds >= 300.0;
-                                            if (flag7)
+                                            if ((DateTime.UtcNow - this.lastReportTime).TotalMilliseconds >= 300.0)
                                             {
                                                 this.lastReportTime = DateTime.UtcNow;
-                                                this.ReportProgress(num8);
+                                                this.ReportProgress(percent);
                                             }
                                         }
                                     }
@@ -795,22 +764,21 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                         {
                             // Frame kind 2 is the final result. After notifying listeners and
                             // calling Kill on the process, the loop returns for good.
-                            int code = DataParser.ParseScanResult(array).Code;
+                            int code = DataParser.ParseScanResult(payload).Code;
                             this.ScanCompleted?.Invoke(code);
                             this.process?.Kill();
                             return;
                         }
                         case 4:
-                            DataParser.ParseBufferAsync(array);
+                            DataParser.ParseBufferAsync(payload);
                             break;
                         case 6:
                         {
                             // Frame kind 6 is only decoded while small-memory mode is on.
                             // Otherwise it is read and dropped.
-                            bool enableSmallMemory = this.EnableSmallMemory;
-                            if (enableSmallMemory)
+                            if (this.EnableSmallMemory)
                             {
-                                SmallMemoryInfo smallMemoryInfo = DataParser.ParseSmallMemoryInfo(array);
+                                SmallMemoryInfo smallMemoryInfo = DataParser.ParseSmallMemoryInfo(payload);
                                 this.scanResultHandlers?.Invoke((ulong)smallMemoryInfo.FileCount, (ulong)smallMemoryInfo.TotalFileSize);
                             }
                             break;
@@ -820,21 +788,18 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                             break;
                         case 7:
                         {
-                            GAHighCluster cluster = SerializableHelper.JsonDerialize<GAHighCluster>(Encoding.UTF8.GetString(array));
-                            bool flag8 = cluster != null;
-                            if (flag8)
+                            GAHighCluster cluster = SerializableHelper.JsonDerialize<GAHighCluster>(Encoding.UTF8.GetString(payload));
+                            if (cluster != null)
                             {
                                 // Status 0 clusters are held until a later cluster arrives. That
                                 // later cluster is then reported with the held entries merged in.
-                                bool flag9 = cluster.Status == 0;
-                                if (flag9)
+                                if (cluster.Status == 0)
                                 {
                                     this.pendingCluster = cluster;
                                 }
                                 else
                                 {
-                                    bool flag10 = this.pendingCluster != null && this.pendingCluster.Dict != null && cluster.Dict != null;
-                                    if (flag10)
+                                    if (this.pendingCluster != null && this.pendingCluster.Dict != null && cluster.Dict != null)
                                     {
                                         IEnumerator<string> enumerator = this.pendingCluster.Dict.Keys.GetEnumerator();
                                         while (enumerator.MoveNext())
@@ -843,8 +808,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                                             // Keys already present in the newer cluster keep their
                                             // newer values. Only missing keys are copied from the
                                             // held cluster.
-                                            bool flag11 = !cluster.Dict.ContainsKey(key);
-                                            if (flag11)
+                                            if (!cluster.Dict.ContainsKey(key))
                                             {
                                                 cluster.Dict.Add(key, this.pendingCluster.Dict[key]);
                                             }
@@ -870,13 +834,11 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     // acknowledgement that never comes.
                     try
                     {
-                        bool flag12 = this.dataReadyEvent != IntPtr.Zero;
-                        if (flag12)
+                        if (this.dataReadyEvent != IntPtr.Zero)
                         {
                             NativeMethods2.ResetEvent(this.dataReadyEvent);
                         }
-                        bool flag13 = this.ackEvent != IntPtr.Zero;
-                        if (flag13)
+                        if (this.ackEvent != IntPtr.Zero)
                         {
                             NativeMethods2.SetEvent(this.ackEvent);
                         }
@@ -895,8 +857,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             {
                 lock (this.loopLock)
                 {
-                    bool flag14 = ownCancellation != null;
-                    if (flag14)
+                    if (ownCancellation != null)
                     {
                         ownCancellation.Dispose();
                         if (this.loopCancellation == ownCancellation)
@@ -923,8 +884,7 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         {
             try
             {
-                bool flag = this.inPipe != null && this.inPipe.IsConnected && this.outPipe != null && this.outPipe.IsConnected;
-                if (flag)
+                if (this.inPipe != null && this.inPipe.IsConnected && this.outPipe != null && this.outPipe.IsConnected)
                 {
                     // On the wire, the JSON is UTF-8 encoded, then Base64 encoded, then UTF-8
                     // encoded again.
@@ -939,8 +899,8 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                     // MiB). The response stays null when the pipes are not connected or an
                     // exception is logged.
                     int count = this.outPipe.Read(buffer, 0, buffer.Length);
-                    string text = Encoding.UTF8.GetString(buffer, 0, count);
-                    response = text != null ? SerializableHelper.JsonDerialize<PipeMsg<T>>(text) : null;
+                    string reply = Encoding.UTF8.GetString(buffer, 0, count);
+                    response = reply != null ? SerializableHelper.JsonDerialize<PipeMsg<T>>(reply) : null;
                 }
             }
             catch (Exception ex)
@@ -964,11 +924,9 @@ public sealed partial class ScanPipeClient : PipeClientBase2
         {
             lock (this.loopLock)
             {
-                bool flag = this.loopCancellation != null;
-                if (flag)
+                if (this.loopCancellation != null)
                 {
-                    bool flag2 = !this.loopCancellation.IsCancellationRequested;
-                    if (flag2)
+                    if (!this.loopCancellation.IsCancellationRequested)
                     {
                         this.loopCancellation.Cancel();
                     }
@@ -985,13 +943,11 @@ public sealed partial class ScanPipeClient : PipeClientBase2
             {
                 this.mappedView?.Dispose();
                 this.mappedFile?.Dispose();
-                bool flag3 = this.ackEvent != IntPtr.Zero;
-                if (flag3)
+                if (this.ackEvent != IntPtr.Zero)
                 {
                     NativeMethods2.CloseHandle(this.ackEvent);
                 }
-                bool flag4 = this.dataReadyEvent != IntPtr.Zero;
-                if (flag4)
+                if (this.dataReadyEvent != IntPtr.Zero)
                 {
                     // The data event is signalled before its handle is closed. This wakes the loop
                     // if it is blocked in its infinite wait, so it can observe the cancellation.
@@ -1025,9 +981,9 @@ public sealed partial class ScanPipeClient : PipeClientBase2
                 Cmd = 5
             });
             this.SendRequest<string>(json, out PipeMsg<string> response);
-            bool flag = response == null;
+            bool noResponse = response == null;
             int result;
-            if (flag)
+            if (noResponse)
             {
                 result = -99;
             }
@@ -1125,15 +1081,14 @@ public sealed class SelectionItem : SelectedBindBase
     /// </summary>
     public static List<SelectionItem> CreateDefaultItems()
     {
-        string[] array = RuntimeGuard.dpy(2051051933).Split(new char[]
+        string[] names = RuntimeGuard.dpy(2051051933).Split(new char[]
         {
             ','
         });
         List<SelectionItem> result = new List<SelectionItem>();
-        string[] array2 = array;
-        for (int i = 0; i < array2.Length; i++)
+        for (int i = 0; i < names.Length; i++)
         {
-            string itemName = array2[i];
+            string itemName = names[i];
             result.Add(new SelectionItem
             {
                 Name = itemName
@@ -1149,9 +1104,9 @@ public sealed class SelectionItem : SelectedBindBase
     /// </summary>
     public static string JoinNames(IEnumerable<SelectionItem> items)
     {
-        bool flag = items == null;
+        bool noItems = items == null;
         string result;
-        if (flag)
+        if (noItems)
         {
             result = string.Empty;
         }
@@ -1162,8 +1117,7 @@ public sealed class SelectionItem : SelectedBindBase
             {
                 stringBuilder.Append(current.Name + RuntimeGuard.dpy(2051027607));
             }
-            bool flag2 = stringBuilder.Length <= 0;
-            if (flag2)
+            if (stringBuilder.Length <= 0)
             {
                 result = string.Empty;
             }
