@@ -11,39 +11,39 @@ public sealed class ProcessInfo
 {
 	public int Size;
 
-	public IntPtr Reserved1;
+	public IntPtr Reserved;
 
-	public IntPtr Reserved2;
+	public IntPtr Desktop;
 
-	public IntPtr Reserved3;
+	public IntPtr Title;
 
-	public int Reserved4;
+	public int X;
 
-	public int Reserved5;
+	public int Y;
 
-	public int Reserved6;
+	public int XSize;
 
-	public int Reserved7;
+	public int YSize;
 
-	public int Reserved8;
+	public int XCountChars;
 
-	public int Reserved9;
+	public int YCountChars;
 
-	public int Reserved10;
+	public int FillAttribute;
 
-	public int Reserved11;
+	public int Flags;
 
-	public short Reserved12;
+	public short ShowWindow;
 
-	public short Reserved13;
+	public short Reserved2Size;
 
-	public IntPtr Reserved14 = IntPtr.Zero;
+	public IntPtr Reserved2 = IntPtr.Zero;
 
-	public IntPtr ProcessHandle;
+	public IntPtr StdInput;
 
-	public IntPtr ThreadHandle;
+	public IntPtr StdOutput;
 
-	public IntPtr ReadHandle;
+	public IntPtr StdError;
 
 	public ProcessInfo()
 	{
@@ -63,20 +63,20 @@ public sealed class ProcessInfo
 	{
 		try
 		{
-			if (this.ProcessHandle != IntPtr.Zero)
+			if (this.StdInput != IntPtr.Zero)
 			{
-				NativeMethods2.CloseHandle(this.ProcessHandle);
-				this.ProcessHandle = IntPtr.Zero;
+				NativeMethods2.CloseHandle(this.StdInput);
+				this.StdInput = IntPtr.Zero;
 			}
-			if (this.ThreadHandle != IntPtr.Zero)
+			if (this.StdOutput != IntPtr.Zero)
 			{
-				NativeMethods2.CloseHandle(this.ThreadHandle);
-				this.ThreadHandle = IntPtr.Zero;
+				NativeMethods2.CloseHandle(this.StdOutput);
+				this.StdOutput = IntPtr.Zero;
 			}
-			if (this.ReadHandle != IntPtr.Zero)
+			if (this.StdError != IntPtr.Zero)
 			{
-				NativeMethods2.CloseHandle(this.ReadHandle);
-				this.ReadHandle = IntPtr.Zero;
+				NativeMethods2.CloseHandle(this.StdError);
+				this.StdError = IntPtr.Zero;
 			}
 		}
 		catch
