@@ -10,7 +10,7 @@ using System.Threading;
 /// </summary>
 public sealed class ManagedProcess : IDisposable
 {
-    private readonly object _readLocker = new object();
+    private readonly object _syncRoot = new object();
 
     public ManagedProcess()
     {
@@ -21,7 +21,7 @@ public sealed class ManagedProcess : IDisposable
     /// </summary>
     public long GetExitCode()
     {
-        long res = Interlocked.Read(ref _burningProcessResult);
+        long res = Interlocked.Read(ref _exitCode);
         return res;
     }
 
@@ -29,21 +29,21 @@ public sealed class ManagedProcess : IDisposable
     /// internal method for setting result
     /// </summary>
     /// <param name="value"></param>
-    private void SetBurningProcessResult(long value)
+    private void SetExitCode(long value)
     {
-        Interlocked.Exchange(ref _burningProcessResult, value);
+        Interlocked.Exchange(ref _exitCode, value);
     }
     /// <summary>
     /// Holds the exit code once the process is seen to finish, or -1 after Kill.
     /// </summary>
-    long _burningProcessResult = 0;
+    long _exitCode = 0;
 
     /// <summary>
     /// Gets indication whether the process completed
     /// </summary>
     public bool HasExited()
     {
-        long res = Interlocked.Read(ref _writeCompleted);
+        long res = Interlocked.Read(ref _hasExited);
         return res == 1;
     }
 
@@ -51,36 +51,36 @@ public sealed class ManagedProcess : IDisposable
     /// internal method to set completed
     /// </summary>
     /// <param name="value"></param>
-    private void SetWriteCompleted(bool value)
+    private void SetHasExited(bool value)
     {
-        Interlocked.Exchange(ref _writeCompleted, value ? 1 : 0);
+        Interlocked.Exchange(ref _hasExited, value ? 1 : 0);
     }
     /// <summary>
     /// Holds 1 once the process is known to have ended and 0 otherwise. It is a long so
     /// Interlocked.Read can be used on it.
     /// </summary>
-    long _writeCompleted = 0;
+    long _hasExited = 0;
 
     public IntPtr? GetProcessId()
     {
         // Copies the field into a local first so a concurrent Kill or Dispose that nulls it cannot
         // cause a null dereference between the check and the read.
-        var writing = _cancellationProcessInfo;
-        return writing == null ? (IntPtr?)null : writing.firstHandle;
+        var handles = _processHandles;
+        return handles == null ? (IntPtr?)null : handles.ProcessHandle;
     }
 
     [System.Security.SecurityCritical]
     [System.Security.SuppressUnmanagedCodeSecurity]
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-    public bool Start(ProcessStartInfo burningBatFile, CreationFlags createProcessDwCreationFlags)
+    public bool Start(ProcessStartInfo startInfo, CreationFlags creationFlags)
     {
-        lock (_readLocker)
+        lock (_syncRoot)
         {
 
-            ProcessInfo newBurningBatFile = null;
+            ProcessInfo startupInfo = null;
             // Clears the completed flag before the new launch so HasExited never reports the
             // previous run.
-            SetWriteCompleted(false);
+            SetHasExited(false);
 
 
 
@@ -88,35 +88,35 @@ public sealed class ManagedProcess : IDisposable
             {
                 // Releases the handles of any earlier run before replacing the pair, so a second
                 // Start does not leak them.
-                if (_cancellationProcessInfo != null)
-                    _cancellationProcessInfo.ReleaseHandles();
+                if (_processHandles != null)
+                    _processHandles.ReleaseHandles();
 
-                _cancellationProcessInfo = new NativeHandlePair();
+                _processHandles = new NativeHandlePair();
 
-                newBurningBatFile = new ProcessInfo();
+                startupInfo = new ProcessInfo();
 
-                StringBuilder batBuilder = new StringBuilder();
+                StringBuilder commandLine = new StringBuilder();
                 // Quotes the program path so a path with spaces is parsed as a single token on the
                 // command line.
-                batBuilder.Append("\"" + burningBatFile.FileName.Trim() + "\"");
-                if (!string.IsNullOrWhiteSpace(burningBatFile.Arguments))
+                commandLine.Append("\"" + startInfo.FileName.Trim() + "\"");
+                if (!string.IsNullOrWhiteSpace(startInfo.Arguments))
                 {
-                    batBuilder.Append(' ');
-                    batBuilder.Append(burningBatFile.Arguments);
+                    commandLine.Append(' ');
+                    commandLine.Append(startInfo.Arguments);
                 }
 
-                CreationFlags dwCreationFlags = createProcessDwCreationFlags | CreationFlags.CREATE_DEFAULT_ERROR_MODE;
-                if (burningBatFile.CreateNoWindow)
+                CreationFlags dwCreationFlags = creationFlags | CreationFlags.CREATE_DEFAULT_ERROR_MODE;
+                if (startInfo.CreateNoWindow)
                     dwCreationFlags |= CreationFlags.CREATE_NO_WINDOW;
                 // An empty working directory falls back to the current directory. Note that this
                 // writes back into the caller's ProcessStartInfo.
-                if (string.IsNullOrWhiteSpace(burningBatFile.WorkingDirectory))
-                    burningBatFile.WorkingDirectory=Environment.CurrentDirectory;
-                return NativeMethods2.CreateProcess(null, batBuilder, null, null
+                if (string.IsNullOrWhiteSpace(startInfo.WorkingDirectory))
+                    startInfo.WorkingDirectory=Environment.CurrentDirectory;
+                return NativeMethods2.CreateProcess(null, commandLine, null, null
                 , false,
                      dwCreationFlags,
                     IntPtr.Zero,
-                    burningBatFile.WorkingDirectory, newBurningBatFile, _cancellationProcessInfo);
+                    startInfo.WorkingDirectory, startupInfo, _processHandles);
             }
             catch (Exception ex)
             {
@@ -127,10 +127,10 @@ public sealed class ManagedProcess : IDisposable
             finally
             {
                 // The per-call process info is always closed here, whether or not the launch
-                // succeeded. Only _cancellationProcessInfo keeps a handle alive for later waits
+                // succeeded. Only _processHandles keeps a handle alive for later waits
                 // and kills.
-                if (newBurningBatFile != null)
-                    newBurningBatFile.CloseHandles();
+                if (startupInfo != null)
+                    startupInfo.CloseHandles();
             }
         }
     }
@@ -140,27 +140,27 @@ public sealed class ManagedProcess : IDisposable
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
     public bool RefreshExitStatus()
     {
-        lock (_readLocker)
+        lock (_syncRoot)
         {
             try
             {
                 // Returns true, meaning nothing is left running, when no process was started, its
                 // exit is already recorded or its handle is zero.
                 if
-                (_cancellationProcessInfo == null
+                (_processHandles == null
                 || HasExited()
-                || _cancellationProcessInfo.firstHandle == IntPtr.Zero)
+                || _processHandles.ProcessHandle == IntPtr.Zero)
                     return true;
 
                 int processResult;
-                if (NativeMethods2.GetExitCodeProcess(_cancellationProcessInfo.firstHandle, out processResult))
+                if (NativeMethods2.GetExitCodeProcess(_processHandles.ProcessHandle, out processResult))
                 {
                     // 259 is the value GetExitCodeProcess reports while the process is still
                     // running, so any other value is taken as a real exit code.
                     if (processResult != 259)
                     {
-                        SetBurningProcessResult((long)processResult);
-                        SetWriteCompleted(true);
+                        SetExitCode((long)processResult);
+                        SetHasExited(true);
                         return true;
                     }
                 }
@@ -181,25 +181,25 @@ public sealed class ManagedProcess : IDisposable
     {
         try
         {
-            lock (_readLocker)
+            lock (_syncRoot)
             {
-                if (_cancellationProcessInfo == null || HasExited())
+                if (_processHandles == null || HasExited())
                     return false;
             }
 
             // The wait runs outside the lock so other callers, including Kill, are not blocked for
             // the whole timeout.
-            uint waitResult = NativeMethods2.WaitForSingleObject(_cancellationProcessInfo.firstHandle, waitMilliseconds);
-            lock (_readLocker)
+            uint waitResult = NativeMethods2.WaitForSingleObject(_processHandles.ProcessHandle, waitMilliseconds);
+            lock (_syncRoot)
             {
                 // Zero means the handle became signalled. The field is checked again because Kill
                 // may have released and cleared it during the wait.
-                if (waitResult == 0 && _cancellationProcessInfo != null)
+                if (waitResult == 0 && _processHandles != null)
                 {
                     int processResult;
-                    NativeMethods2.GetExitCodeProcess(_cancellationProcessInfo.firstHandle, out processResult);
-                    SetBurningProcessResult(processResult);
-                    SetWriteCompleted(true);
+                    NativeMethods2.GetExitCodeProcess(_processHandles.ProcessHandle, out processResult);
+                    SetExitCode(processResult);
+                    SetHasExited(true);
                     return true;
                 }
             }
@@ -232,22 +232,22 @@ public sealed class ManagedProcess : IDisposable
     {
         try
         {
-            lock (_readLocker)
+            lock (_syncRoot)
             {
-                if (_cancellationProcessInfo == null || HasExited() || _cancellationProcessInfo.firstHandle == IntPtr.Zero)
+                if (_processHandles == null || HasExited() || _processHandles.ProcessHandle == IntPtr.Zero)
                     return;
 
                 int processResult;
                 // If the process has already ended, the real exit code is kept and the process is
                 // not terminated.
-                if (NativeMethods2.GetExitCodeProcess(_cancellationProcessInfo.firstHandle, out processResult) && processResult != 259)
+                if (NativeMethods2.GetExitCodeProcess(_processHandles.ProcessHandle, out processResult) && processResult != 259)
                 {
-                    SetBurningProcessResult((long)processResult);
-                    SetWriteCompleted(true);
+                    SetExitCode((long)processResult);
+                    SetHasExited(true);
                     return;
                 }
                 // Terminates the process with exit code -1.
-                NativeMethods2.TerminateProcess(_cancellationProcessInfo.firstHandle, -1);
+                NativeMethods2.TerminateProcess(_processHandles.ProcessHandle, -1);
             }
         }
         catch
@@ -256,25 +256,25 @@ public sealed class ManagedProcess : IDisposable
         {
             // Handles are released even when terminating throws, and the field is nulled so later
             // calls see no process.
-            lock (_readLocker)
+            lock (_syncRoot)
             {
-                if (_cancellationProcessInfo != null)
+                if (_processHandles != null)
                 {
-                    _cancellationProcessInfo.ReleaseHandles();
-                    _cancellationProcessInfo = null;
+                    _processHandles.ReleaseHandles();
+                    _processHandles = null;
                 }
             }
         }
 
         // Runs even on the early return at the already-exited check, so a real exit code recorded
         // there is overwritten with -1.
-        this.SetBurningProcessResult(-1);
+        this.SetExitCode(-1);
         //Always set anyway
-        SetWriteCompleted(true);
+        SetHasExited(true);
 
     }
 
-    NativeHandlePair _cancellationProcessInfo = null;
+    NativeHandlePair _processHandles = null;
 
     public void Close() => Kill();
 
@@ -284,12 +284,12 @@ public sealed class ManagedProcess : IDisposable
 
     public void Dispose()
     {
-        lock (_readLocker)
+        lock (_syncRoot)
         {
-            if (_cancellationProcessInfo != null)
+            if (_processHandles != null)
             {
-                _cancellationProcessInfo.ReleaseHandles();
-                _cancellationProcessInfo = null;
+                _processHandles.ReleaseHandles();
+                _processHandles = null;
             }
         }
     }

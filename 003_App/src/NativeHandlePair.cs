@@ -20,15 +20,15 @@ public sealed class NativeHandlePair
         {
             // Each handle is cleared right after release, so a repeat call skips it and does not
             // release it twice.
-            if (this.firstHandle != IntPtr.Zero)
+            if (this.ProcessHandle != IntPtr.Zero)
             {
-                NativeMethods2.CloseHandle(this.firstHandle);
-                this.firstHandle = IntPtr.Zero;
+                NativeMethods2.CloseHandle(this.ProcessHandle);
+                this.ProcessHandle = IntPtr.Zero;
             }
-            if (this.secondHandle != IntPtr.Zero)
+            if (this.ThreadHandle != IntPtr.Zero)
             {
-                NativeMethods2.CloseHandle(this.secondHandle);
-                this.secondHandle = IntPtr.Zero;
+                NativeMethods2.CloseHandle(this.ThreadHandle);
+                this.ThreadHandle = IntPtr.Zero;
             }
         }
         catch
@@ -36,11 +36,11 @@ public sealed class NativeHandlePair
         }
     }
 
-    public IntPtr firstHandle;
+    public IntPtr ProcessHandle;
 
-    public IntPtr secondHandle;
+    public IntPtr ThreadHandle;
 
-    public int firstFlags;
+    public int ProcessId;
 
-    public int secondFlags;
+    public int ThreadId;
 }
