@@ -297,11 +297,10 @@ public static partial class SystemInfo
 			// next.
 			for (var b = Encoding.ASCII.GetBytes(RuntimeGuard.dpy(2051016176))[0]; b <= Encoding.ASCII.GetBytes(RuntimeGuard.dpy(2051016131))[0]; b += 1)
 			{
-				var text = Encoding.ASCII.GetString(new byte[]
+				var letter = Encoding.ASCII.GetString(new byte[]
 				{
 					b
 				});
-				var letter = text;
 				try
 				{
 					var path = letter + RuntimeGuard.dpy(2051016184);
@@ -456,12 +455,12 @@ public static partial class SystemInfo
 			var stringBuilder = new StringBuilder();
 			using (FileStream fileStream = File.OpenRead(filePath))
 			{
-				using (var mD = MD5.Create())
+				using (var md5 = MD5.Create())
 				{
-					var array = mD.ComputeHash(fileStream);
-					for (var i = 0; i < array.Length; i++)
+					var hash = md5.ComputeHash(fileStream);
+					for (var i = 0; i < hash.Length; i++)
 					{
-						stringBuilder.Append(array[i].ToString(RuntimeGuard.dpy(2051016139), NumberFormatInfo.InvariantInfo));
+						stringBuilder.Append(hash[i].ToString(RuntimeGuard.dpy(2051016139), NumberFormatInfo.InvariantInfo));
 					}
 				}
 			}
@@ -492,13 +491,13 @@ public static partial class SystemInfo
 		try
 		{
 			var stringBuilder = new StringBuilder();
-			using (var mD = MD5.Create())
+			using (var md5 = MD5.Create())
 			{
 				var bytes = Encoding.UTF8.GetBytes(str);
-				var array = mD.ComputeHash(bytes, 0, bytes.Length);
-				for (var i = 0; i < array.Length; i++)
+				var hash = md5.ComputeHash(bytes, 0, bytes.Length);
+				for (var i = 0; i < hash.Length; i++)
 				{
-					stringBuilder.Append(array[i].ToString(RuntimeGuard.dpy(2051016139), NumberFormatInfo.InvariantInfo));
+					stringBuilder.Append(hash[i].ToString(RuntimeGuard.dpy(2051016139), NumberFormatInfo.InvariantInfo));
 				}
 			}
 			return stringBuilder.ToString().ToLowerInvariant();
@@ -582,12 +581,12 @@ public static partial class SystemInfo
 	/// <returns></returns>
 	public static string GetPlatformDescription()
 	{
-		var text = SystemInfo.GetOsVersionString();
+		var version = SystemInfo.GetOsVersionString();
 		// An empty version string is replaced by a fixed fallback text before the description is
 		// built.
-		text = ((string.IsNullOrWhiteSpace(text) ? RuntimeGuard.dpy(2051016066) : text));
-		var text2 = (Environment.Is64BitOperatingSystem ? RuntimeGuard.dpy(2051016087) : string.Empty);
-		return RuntimeGuard.dpy(2051016032) + text + text2 + RuntimeGuard.dpy(2051016001);
+		version = ((string.IsNullOrWhiteSpace(version) ? RuntimeGuard.dpy(2051016066) : version));
+		var bitness = (Environment.Is64BitOperatingSystem ? RuntimeGuard.dpy(2051016087) : string.Empty);
+		return RuntimeGuard.dpy(2051016032) + version + bitness + RuntimeGuard.dpy(2051016001);
 	}
 
 	public static string GetOsVersionString()
@@ -706,11 +705,11 @@ public static partial class SystemInfo
 	{
 		try
 		{
-			var text = Environment.GetFolderPath(folder);
+			var path = Environment.GetFolderPath(folder);
 			// The registry is consulted only when the framework returns a blank path.
-			if (!string.IsNullOrWhiteSpace(text))
+			if (!string.IsNullOrWhiteSpace(path))
 			{
-				return text;
+				return path;
 			}
 			using (var registryKey = Registry.CurrentUser.OpenSubKey(RuntimeGuard.dpy(2051017404), false))
 			{
@@ -719,23 +718,23 @@ public static partial class SystemInfo
 				switch (folder)
 				{
 				case Environment.SpecialFolder.LocalApplicationData:
-					text = (registryKey?.GetValue(RuntimeGuard.dpy(2051017285))?.ToString());
+					path = (registryKey?.GetValue(RuntimeGuard.dpy(2051017285))?.ToString());
 					break;
 				case Environment.SpecialFolder.Desktop:
-					text = (registryKey?.GetValue(RuntimeGuard.dpy(2051017297))?.ToString());
+					path = (registryKey?.GetValue(RuntimeGuard.dpy(2051017297))?.ToString());
 					break;
 				case Environment.SpecialFolder.Personal:
-					text = (registryKey?.GetValue(RuntimeGuard.dpy(2051017255))?.ToString());
+					path = (registryKey?.GetValue(RuntimeGuard.dpy(2051017255))?.ToString());
 					break;
 				case Environment.SpecialFolder.Fonts:
-					text = (registryKey?.GetValue(RuntimeGuard.dpy(2051017268))?.ToString());
+					path = (registryKey?.GetValue(RuntimeGuard.dpy(2051017268))?.ToString());
 					break;
 				case Environment.SpecialFolder.ApplicationData:
-					text = (registryKey?.GetValue(RuntimeGuard.dpy(2051017272))?.ToString());
+					path = (registryKey?.GetValue(RuntimeGuard.dpy(2051017272))?.ToString());
 					break;
 				}
 			}
-			return text;
+			return path;
 		}
 		catch
 		{
@@ -751,28 +750,28 @@ public static partial class SystemInfo
 	/// <returns></returns>
 	public static string GetPlatformName()
 	{
-		var text = string.Empty;
+		var name = string.Empty;
 		// Every PlatformVersion set by DetectPlatform has a case here. Any other value yields
 		// string.Empty.
 		switch (SystemInfo.GetPlatform())
 		{
 		case PlatformVersion.Win7:
-			text = RuntimeGuard.dpy(2051017230);
+			name = RuntimeGuard.dpy(2051017230);
 			break;
 		case PlatformVersion.Win8:
-			text = RuntimeGuard.dpy(2051017696);
+			name = RuntimeGuard.dpy(2051017696);
 			break;
 		case PlatformVersion.Win8_1:
-			text = RuntimeGuard.dpy(2051017722);
+			name = RuntimeGuard.dpy(2051017722);
 			break;
 		case PlatformVersion.Win10:
-			text = RuntimeGuard.dpy(2051017694);
+			name = RuntimeGuard.dpy(2051017694);
 			break;
 		case PlatformVersion.Win11:
-			text = RuntimeGuard.dpy(2051017651);
+			name = RuntimeGuard.dpy(2051017651);
 			break;
 		}
-		return text;
+		return name;
 	}
 	#endregion
 
@@ -783,26 +782,26 @@ public static partial class SystemInfo
 	/// <returns></returns>
 	public static string GetPlatformCode()
 	{
-		var text = string.Empty;
+		var code = string.Empty;
 		switch (SystemInfo.GetPlatform())
 		{
 		case PlatformVersion.Win7:
-			text = RuntimeGuard.dpy(2051017620);
+			code = RuntimeGuard.dpy(2051017620);
 			break;
 		case PlatformVersion.Win8:
-			text = RuntimeGuard.dpy(2051017572);
+			code = RuntimeGuard.dpy(2051017572);
 			break;
 		case PlatformVersion.Win8_1:
-			text = RuntimeGuard.dpy(2051017588);
+			code = RuntimeGuard.dpy(2051017588);
 			break;
 		case PlatformVersion.Win10:
-			text = RuntimeGuard.dpy(2051017542);
+			code = RuntimeGuard.dpy(2051017542);
 			break;
 		case PlatformVersion.Win11:
-			text = RuntimeGuard.dpy(2051017553);
+			code = RuntimeGuard.dpy(2051017553);
 			break;
 		}
-		return text;
+		return code;
 	}
 	#endregion
 }

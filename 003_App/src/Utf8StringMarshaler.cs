@@ -23,7 +23,7 @@ public sealed class Utf8StringMarshaler : ICustomMarshaler
   {
     try
     {
-      if (!(pNativeData != IntPtr.Zero))
+      if (pNativeData == IntPtr.Zero)
         return;
       Marshal.FreeHGlobal(pNativeData);
     }
@@ -48,29 +48,29 @@ public sealed class Utf8StringMarshaler : ICustomMarshaler
     // in all.
     nint ptr = Marshal.AllocHGlobal(bytes.Length + 1);
     Marshal.Copy(bytes, 0, ptr, bytes.Length);
-    Marshal.WriteByte(ptr, bytes.Length, (byte) 0);
+    Marshal.WriteByte(ptr, bytes.Length, 0);
     return ptr;
   }
 
   public object MarshalNativeToManaged(nint pNativeData)
   {
     if (pNativeData == IntPtr.Zero)
-      return (object) null;
+      return null;
     // Scans byte by byte up to the first zero, so the native buffer must be terminated.
     List<byte> byteList = new();
     int index = 0;
     while (true)
     {
-      byte num = Marshal.ReadByte(pNativeData, index);
-      if (num != (byte) 0)
+      byte value = Marshal.ReadByte(pNativeData, index);
+      if (value != 0)
       {
-        byteList.Add(num);
+        byteList.Add(value);
         ++index;
       }
       else
         break;
     }
-    return (object) Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
+    return Encoding.UTF8.GetString(byteList.ToArray(), 0, byteList.Count);
   }
 
   /// <summary>
@@ -78,6 +78,6 @@ public sealed class Utf8StringMarshaler : ICustomMarshaler
   /// </summary>
   public static ICustomMarshaler GetInstance(string pstrCookie)
   {
-    return (ICustomMarshaler) Utf8StringMarshaler.instance;
+    return Utf8StringMarshaler.instance;
   }
 }
