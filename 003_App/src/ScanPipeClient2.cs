@@ -33,8 +33,8 @@ public sealed class ScanPipeClient2 : PipeClientBase2
     private double m_Speed;
     private MemoryMappedFile m_ScanMemoryMap;
     private MemoryMappedViewStream m_ScanReadStream;
-    private volatile IntPtr m_SendProgressFileMapping = IntPtr.Zero;
-    private volatile IntPtr m_SendProgressMutex = IntPtr.Zero;
+    private volatile IntPtr m_DataReadyEvent = IntPtr.Zero;
+    private volatile IntPtr m_DataReadEvent = IntPtr.Zero;
     private readonly object m_SyncForCancellationTokenSource = new object();
     private CancellationTokenSource m_CancellationTokenSource;
 
@@ -174,11 +174,11 @@ public sealed class ScanPipeClient2 : PipeClientBase2
 
             this.m_ScanReadStream = this.m_ScanMemoryMap.CreateViewStream(0, ScanBufferSize, MemoryMappedFileAccess.ReadWrite);
 
-            this.m_SendProgressFileMapping = NativeMethods2.OpenEvent(EVENT_ALL_ACCESS, 0, RuntimeGuard.Decrypt(2051073433) + NativeMethods2.InstanceId + RuntimeGuard.Decrypt(2051072667));
+            this.m_DataReadyEvent = NativeMethods2.OpenEvent(EVENT_ALL_ACCESS, 0, RuntimeGuard.Decrypt(2051073433) + NativeMethods2.InstanceId + RuntimeGuard.Decrypt(2051072667));
 
-            this.m_SendProgressMutex = NativeMethods2.OpenEvent(EVENT_ALL_ACCESS, 0, RuntimeGuard.Decrypt(2051073433) + NativeMethods2.InstanceId + RuntimeGuard.Decrypt(2051072616));
+            this.m_DataReadEvent = NativeMethods2.OpenEvent(EVENT_ALL_ACCESS, 0, RuntimeGuard.Decrypt(2051073433) + NativeMethods2.InstanceId + RuntimeGuard.Decrypt(2051072616));
 
-            if (this.m_SendProgressFileMapping == IntPtr.Zero || this.m_SendProgressMutex == IntPtr.Zero)
+            if (this.m_DataReadyEvent == IntPtr.Zero || this.m_DataReadEvent == IntPtr.Zero)
             {
                 return;
             }
@@ -321,8 +321,8 @@ public sealed class ScanPipeClient2 : PipeClientBase2
                     // Blocks until the helper signals that a block is ready in shared memory; any
                     // result other than signalled, or a handle or stream cleared by Dispose, ends
                     // the thread.
-                    var wait_ret = NativeMethods2.WaitForSingleObject(this.m_SendProgressFileMapping, INFINITE);
-                    if (wait_ret != 0 || this.m_ScanMemoryMap == null || this.m_ScanReadStream == null || this.m_SendProgressFileMapping == IntPtr.Zero)
+                    var wait_ret = NativeMethods2.WaitForSingleObject(this.m_DataReadyEvent, INFINITE);
+                    if (wait_ret != 0 || this.m_ScanMemoryMap == null || this.m_ScanReadStream == null || this.m_DataReadyEvent == IntPtr.Zero)
                     {
                         return;
                     }
@@ -381,13 +381,13 @@ public sealed class ScanPipeClient2 : PipeClientBase2
                         // never left waiting for this side to free the buffer.
                         lock (this.m_SyncForCancellationTokenSource)
                         {
-                            if (this.m_SendProgressFileMapping != IntPtr.Zero)
+                            if (this.m_DataReadyEvent != IntPtr.Zero)
                             {
-                                NativeMethods2.ResetEvent(this.m_SendProgressFileMapping);
+                                NativeMethods2.ResetEvent(this.m_DataReadyEvent);
                             }
-                            if (this.m_SendProgressMutex != IntPtr.Zero)
+                            if (this.m_DataReadEvent != IntPtr.Zero)
                             {
-                                NativeMethods2.SetEvent(this.m_SendProgressMutex);
+                                NativeMethods2.SetEvent(this.m_DataReadEvent);
                             }
                         }
                     }
@@ -486,18 +486,18 @@ public sealed class ScanPipeClient2 : PipeClientBase2
             this.m_ScanMemoryMap?.Dispose();
             lock (this.m_SyncForCancellationTokenSource)
             {
-                if (this.m_SendProgressMutex != IntPtr.Zero)
+                if (this.m_DataReadEvent != IntPtr.Zero)
                 {
-                    NativeMethods2.CloseHandle(this.m_SendProgressMutex);
-                    this.m_SendProgressMutex = IntPtr.Zero;
+                    NativeMethods2.CloseHandle(this.m_DataReadEvent);
+                    this.m_DataReadEvent = IntPtr.Zero;
                 }
-                if (this.m_SendProgressFileMapping != IntPtr.Zero)
+                if (this.m_DataReadyEvent != IntPtr.Zero)
                 {
                     // The event is signalled before its handle is closed so that a reader blocked on
                     // it wakes up and sees the cleared fields.
-                    NativeMethods2.SetEvent(this.m_SendProgressFileMapping);
-                    NativeMethods2.CloseHandle(this.m_SendProgressFileMapping);
-                    this.m_SendProgressFileMapping = IntPtr.Zero;
+                    NativeMethods2.SetEvent(this.m_DataReadyEvent);
+                    NativeMethods2.CloseHandle(this.m_DataReadyEvent);
+                    this.m_DataReadyEvent = IntPtr.Zero;
                 }
             }
         }
@@ -505,8 +505,8 @@ public sealed class ScanPipeClient2 : PipeClientBase2
 
         // Fields are cleared even when cleanup throws, so the reader and later calls never reuse a
         // closed handle.
-        this.m_SendProgressMutex = IntPtr.Zero;
-        this.m_SendProgressFileMapping = IntPtr.Zero;
+        this.m_DataReadEvent = IntPtr.Zero;
+        this.m_DataReadyEvent = IntPtr.Zero;
         this.m_ScanMemoryMap = null;
         this.m_ScanReadStream = null;
     }
