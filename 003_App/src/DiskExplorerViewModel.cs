@@ -98,12 +98,12 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 				return;
 			}
 			// Each listener is removed before it is added, so a page built again keeps one each.
-			client.RemoveFinishedListener((Action<double>)OnNasProgress);
-			client.RemoveFinishedListener((Action<TaskState, int>)OnNasStatus);
-			client.RemoveFinishedListener((Action)OnNasScanEnd);
-			client.AddFinishedListener((Action<double>)OnNasProgress);
-			client.AddFinishedListener((Action<TaskState, int>)OnNasStatus);
-			client.AddFinishedListener((Action)OnNasScanEnd);
+			client.RemoveProgressListener(OnNasProgress);
+			client.RemoveStatusListener(OnNasStatus);
+			client.RemoveScanEndListener(OnNasScanEnd);
+			client.AddProgressListener(OnNasProgress);
+			client.AddStatusListener(OnNasStatus);
+			client.AddScanEndListener(OnNasScanEnd);
 			List<DiskPartition> partitions = volumes.Select(v => new DiskPartition {
 				Uuid = v.Uuid,
 				Name = v.Name,
@@ -145,9 +145,9 @@ public sealed partial class DiskExplorerViewModel : ScanViewModelBase {
 		DataParseHelper.IsCancelUpdated = true;
 		this.OnStopScanRequested();
 		NasScanClient client = NasScanClient.GetInstance();
-		client.RemoveFinishedListener((Action<double>)OnNasProgress);
-		client.RemoveFinishedListener((Action<TaskState, int>)OnNasStatus);
-		client.RemoveFinishedListener((Action)OnNasScanEnd);
+		client.RemoveProgressListener(OnNasProgress);
+		client.RemoveStatusListener(OnNasStatus);
+		client.RemoveScanEndListener(OnNasScanEnd);
 		folderCancellation.Cancel();
 		folderEvent.Set();
 		LeaveForHome();

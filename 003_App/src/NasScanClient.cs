@@ -64,12 +64,12 @@ public sealed partial class NasScanClient : PipeClientBase2
     private static NasScanClient _instance;
     private static readonly object _instanceLock = new object();
 
-    private readonly object _Object = new object();
-    private readonly object _Client = new object();
+    private readonly object _contentLock = new object();
+    private readonly object _recoveryLock = new object();
     // IPC 事件句柄的值
-    private volatile IntPtr _beginHandleValue = IntPtr.Zero;
+    private volatile IntPtr _dataReadyEvent = IntPtr.Zero;
     // IPC 事件句柄的值
-    private IntPtr _endHandleValue = IntPtr.Zero;
+    private IntPtr _dataReadEvent = IntPtr.Zero;
 
     // 扫描文件列表
     private readonly object _scanedListLock = new object();
@@ -100,32 +100,32 @@ public sealed partial class NasScanClient : PipeClientBase2
     {
     }
 
-    public void AddFinishedListener(Action<double> action)
+    public void AddProgressListener(Action<double> action)
     {
         _scanProgressChangedAction += action;
     }
 
-    public void RemoveFinishedListener(Action<double> action)
+    public void RemoveProgressListener(Action<double> action)
     {
         _scanProgressChangedAction -= action;
     }
 
-    public void AddFinishedListener(Action<TaskState, int> action)
+    public void AddStatusListener(Action<TaskState, int> action)
     {
         _scanStatusChangedAction += action;
     }
 
-    public void RemoveFinishedListener(Action<TaskState, int> action)
+    public void RemoveStatusListener(Action<TaskState, int> action)
     {
         _scanStatusChangedAction -= action;
     }
 
-    public void AddFinishedListener(Action action)
+    public void AddScanEndListener(Action action)
     {
         _scanEndAction += action;
     }
 
-    public void RemoveFinishedListener(Action action)
+    public void RemoveScanEndListener(Action action)
     {
         _scanEndAction -= action;
     }
@@ -377,14 +377,14 @@ public sealed partial class NasScanClient : PipeClientBase2
 
             // The events are created once and reused by later scans until Dispose clears the
             // handles; a reader thread is started whenever none is running.
-            if (_beginHandleValue == IntPtr.Zero)
+            if (_dataReadyEvent == IntPtr.Zero)
             {
-                _beginHandleValue = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074242) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
-                _endHandleValue = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074220) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
+                _dataReadyEvent = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074242) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
+                _dataReadEvent = NativeMethods2.OpenEvent(EventAllAccess, 0, RuntimeGuard.dpy(2051074220) + NativeMethods2.InstanceId + RuntimeGuard.dpy(2051074265));
 
                 // Without both events the helper cannot signal this client, so the scan is
                 // reported as stopped before any command is sent.
-                if (_beginHandleValue == IntPtr.Zero || _endHandleValue == IntPtr.Zero)
+                if (_dataReadyEvent == IntPtr.Zero || _dataReadEvent == IntPtr.Zero)
                 {
                     _scanStatusChangedAction?.Invoke(TaskState.Stop, (int)ErrorCode.ERROR_START_SERVER);
                     return;
@@ -508,7 +508,7 @@ public sealed partial class NasScanClient : PipeClientBase2
                 try
                 {
                     // 进度接收端
-                    if (NativeMethods2.WaitForSingleObject(_beginHandleValue, uint.MaxValue) != 0 || _beginMappedFile == null || _beginStream == null || _beginHandleValue == IntPtr.Zero)
+                    if (NativeMethods2.WaitForSingleObject(_dataReadyEvent, uint.MaxValue) != 0 || _beginMappedFile == null || _beginStream == null || _dataReadyEvent == IntPtr.Zero)
                     {
                         return;
                     }
@@ -578,14 +578,14 @@ public sealed partial class NasScanClient : PipeClientBase2
                     // and signals the end event so the helper knows the view may be reused.
                     try
                     {
-                        if (_beginHandleValue != IntPtr.Zero)
+                        if (_dataReadyEvent != IntPtr.Zero)
                         {
-                            NativeMethods2.ResetEvent(_beginHandleValue);
+                            NativeMethods2.ResetEvent(_dataReadyEvent);
                         }
 
-                        if (_endHandleValue != IntPtr.Zero)
+                        if (_dataReadEvent != IntPtr.Zero)
                         {
-                            NativeMethods2.SetEvent(_endHandleValue);
+                            NativeMethods2.SetEvent(_dataReadEvent);
                         }
                     }
                     catch { }
@@ -714,7 +714,7 @@ public sealed partial class NasScanClient : PipeClientBase2
     {
         // Recovery and preview use separate locks and separate shared views, so one of each can
         // run at the same time without sharing a buffer.
-        lock (_Client)
+        lock (_recoveryLock)
         {
             try
             {
@@ -800,7 +800,7 @@ public sealed partial class NasScanClient : PipeClientBase2
     [SecuritySafeCritical]
     public int RequestFileContent(DiskFile f, out byte[] content)
     {
-        lock (_Object)
+        lock (_contentLock)
         {
             content = null;
             try
@@ -1027,17 +1027,17 @@ public sealed partial class NasScanClient : PipeClientBase2
             base.Dispose();
             _beginStream?.Dispose();
             _beginMappedFile?.Dispose();
-            if (_endHandleValue != IntPtr.Zero)
+            if (_dataReadEvent != IntPtr.Zero)
             {
-                NativeMethods2.CloseHandle(_endHandleValue);
+                NativeMethods2.CloseHandle(_dataReadEvent);
             }
 
-            if (_beginHandleValue != IntPtr.Zero)
+            if (_dataReadyEvent != IntPtr.Zero)
             {
                 // The begin event is signalled before its handle is closed, so a reader blocked on
                 // it wakes, sees the cleared state and exits.
-                NativeMethods2.SetEvent(_beginHandleValue);
-                NativeMethods2.CloseHandle(_beginHandleValue);
+                NativeMethods2.SetEvent(_dataReadyEvent);
+                NativeMethods2.CloseHandle(_dataReadyEvent);
             }
         }
         catch { }
@@ -1062,8 +1062,8 @@ public sealed partial class NasScanClient : PipeClientBase2
         }
         catch { }
 
-        _endHandleValue = IntPtr.Zero;
-        _beginHandleValue = IntPtr.Zero;
+        _dataReadEvent = IntPtr.Zero;
+        _dataReadyEvent = IntPtr.Zero;
         _beginMappedFile = null;
         _endMappedFile = null;
         PrimaryPipe = null;
