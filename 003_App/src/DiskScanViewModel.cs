@@ -602,8 +602,8 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
             MainViewModel.Instance.ResetSession(false);
             // Each handler is removed before it is added, so activating the screen again never
             // subscribes it twice.
-            DiskScanner.Instance.RemoveFinishedHandler(OnDisksChanged);
-            DiskScanner.Instance.AddFinishedHandler(OnDisksChanged);
+            DiskScanner.Instance.RemoveDisksChangedHandler(OnDisksChanged);
+            DiskScanner.Instance.AddDisksChangedHandler(OnDisksChanged);
             EnableDiskScan = ConfigManager.GetInstance().GetDiskScan();
             ConfigManager.GetInstance().RemoveChangedHandler(OnConfigChanged);
             ConfigManager.GetInstance().AddChangedHandler(OnConfigChanged);
@@ -681,7 +681,7 @@ public sealed partial class DiskScanViewModel : ViewModelBase2
     {
         ProcessHelper.LogInfo(RuntimeGuard.GetString(2051062022));
         Messenger.Default.Unregister(this);
-        DiskScanner.Instance.RemoveFinishedHandler(OnDisksChanged);
+        DiskScanner.Instance.RemoveDisksChangedHandler(OnDisksChanged);
     }
 
     private void OnDisksChanged()

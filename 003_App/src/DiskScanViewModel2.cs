@@ -388,10 +388,10 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
 
     protected override void OnInitialized()
     {
-        DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
-        DiskScanner.Instance.AddFinishedHandler(SetProgressBar);
-        DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
-        DiskScanner.Instance.AddFinishedHandler(OnScanFinished);
+        DiskScanner.Instance.RemoveScanChangedHandler(SetProgressBar);
+        DiskScanner.Instance.AddScanChangedHandler(SetProgressBar);
+        DiskScanner.Instance.RemoveScanChangedHandler(OnScanFinished);
+        DiskScanner.Instance.AddScanChangedHandler(OnScanFinished);
         Messenger.Default.Register<IntentMessage>(this, ViewAction.AIChecked, OnAIChecked, true);
         StartScanResults();
     }
@@ -496,8 +496,8 @@ public sealed partial class DiskScanViewModel2 : ScanViewModelBase
         }
         DataParseHelper.IsCancelUpdated = true;
         Messenger.Default.Unregister(this);
-        DiskScanner.Instance.RemoveFinishedHandler(SetProgressBar);
-        DiskScanner.Instance.RemoveFinishedHandler(OnScanFinished);
+        DiskScanner.Instance.RemoveScanChangedHandler(SetProgressBar);
+        DiskScanner.Instance.RemoveScanChangedHandler(OnScanFinished);
         ScanPipeClient.GetInstance().RemoveProgressHandler(OnScanProgress);
         _folderTokenSource.Cancel();
         _folderAutoEvent.Set();

@@ -183,11 +183,11 @@ public sealed class FileScanViewModel : ScanViewModelBase
             // exactly one subscription on each source.
             Application.Current.MainWindow.Closing -= Window_Closing;
             CloudPipeClient2.GetInstance().RemoveScanProgressHandler(ReportCloudProgress);
-            DiskScanner.Instance.RemoveFinishedHandler(ReportScanStatus);
+            DiskScanner.Instance.RemoveScanChangedHandler(ReportScanStatus);
 
             Application.Current.MainWindow.Closing += Window_Closing;
             CloudPipeClient2.GetInstance().AddScanProgressHandler(ReportCloudProgress);
-            DiskScanner.Instance.AddFinishedHandler(ReportScanStatus);
+            DiskScanner.Instance.AddScanChangedHandler(ReportScanStatus);
 
             // The dispatcher loop blocks on _evtEvent, so it runs as a long-running task to avoid
             // holding a pool thread.
@@ -978,7 +978,7 @@ public sealed class FileScanViewModel : ScanViewModelBase
         {
             DataParseHelper.RemoveAllEvent();
             CloudPipeClient2.GetInstance().RemoveScanProgressHandler(ReportCloudProgress);
-            DiskScanner.Instance.RemoveFinishedHandler(ReportScanStatus);
+            DiskScanner.Instance.RemoveScanChangedHandler(ReportScanStatus);
             Application.Current.MainWindow.Closing -= Window_Closing;
         }
         catch { }

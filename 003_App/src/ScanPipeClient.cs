@@ -1396,12 +1396,12 @@ namespace App
             return (partition?.Uuid ?? file.MountPoint) + "|" + file.FullPath;
         }
 
-        public void AddFinishedHandler(Action handler)
+        public void AddDisksChangedHandler(Action handler)
         {
             disksChanged += handler;
         }
 
-        public void RemoveFinishedHandler(Action handler)
+        public void RemoveDisksChangedHandler(Action handler)
         {
             disksChanged -= handler;
         }
@@ -1483,12 +1483,12 @@ namespace App
             return DataParseHelper.InitRootFolder(parts, FindDiskByIndex(parts[0].DiskIndex) ?? new Disk(), zipFileAction)?.Item2;
         }
 
-        public void AddFinishedHandler(Action<ScanProgress2, int> handler)
+        public void AddScanChangedHandler(Action<ScanProgress2, int> handler)
         {
             scanChanged += handler;
         }
 
-        public void RemoveFinishedHandler(Action<ScanProgress2, int> handler)
+        public void RemoveScanChangedHandler(Action<ScanProgress2, int> handler)
         {
             scanChanged -= handler;
         }
