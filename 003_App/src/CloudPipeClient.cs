@@ -84,13 +84,12 @@ public sealed class CloudPipeClient : PipeClientBase2
 	{
 		try
 		{
-			Delegate[] array = (ScanCompleted != null) ? ScanCompleted.GetInvocationList() : null;
-			if (array != null)
+			Delegate[] handlers = (ScanCompleted != null) ? ScanCompleted.GetInvocationList() : null;
+			if (handlers != null)
 			{
-				Delegate[] array2 = array;
-				for (int i = 0; i < array2.Length; i++)
+				for (int i = 0; i < handlers.Length; i++)
 				{
-					Action<int> action = array2[i] as Action<int>;
+					Action<int> action = handlers[i] as Action<int>;
 					if (action != null)
 						ScanCompleted -= action;
 				}
@@ -102,11 +101,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 	}
 
 	[SecurityCritical, HandleProcessCorruptedStateExceptions, SuppressUnmanagedCodeSecurity]
-	public Tuple<int, string> OpenCloudSession(int what, string success_text, PipeCommand cmdType)
+	public Tuple<int, string> OpenCloudSession(int cloudType, string successText, PipeCommand cmdType)
 	{
 		try
 		{
-			CloudType = what;
+			CloudType = cloudType;
 			if (!Connect())
 			{
 				return Tuple.Create(-1, string.Empty);
@@ -129,17 +128,17 @@ public sealed class CloudPipeClient : PipeClientBase2
 			{
 				return Tuple.Create(-1, string.Empty);
 			}
-			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<SytaRel.Models.PipeMsg.CloudLogin>
+			string request = SerializableHelper.JsonSerializeCaseName(new PipeMsg<SytaRel.Models.PipeMsg.CloudLogin>
 			{
 				Cmd = (sbyte)cmdType,
 				Data = new SytaRel.Models.PipeMsg.CloudLogin
 				{
-					Cloud_type = what,
-					Success_text = success_text
+					Cloud_type = cloudType,
+					Success_text = successText
 				}
 			});
 			PipeMsg<string> pipeMsg;
-			SendRequest(exp, out pipeMsg);
+			SendRequest(request, out pipeMsg);
 			if (pipeMsg != null)
 			{
 				// Returns the helper's code and text on a reply. Every failure path yields (-1,
@@ -162,11 +161,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 			// The read loop starts before command 3 is sent, so data written right after the
 			// helper starts is not missed.
 			Task.Factory.StartNew(new Action(RunReadLoop), cancellationSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
-			string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+			string request = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
 			{
 				Cmd = 3
 			});
-			SendRequest(exp, out PipeMsg<string> _);
+			SendRequest(request, out PipeMsg<string> _);
 		}
 		catch (Exception exc)
 		{
@@ -211,11 +210,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 		{
 			return;
 		}
-		string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+		string request = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
 		{
 			Cmd = 4
 		});
-		SendRequest(exp, out PipeMsg<string> _);
+		SendRequest(request, out PipeMsg<string> _);
 		ProcessHelper.LogInfo(RuntimeGuard.dpy(2051072568));
 	}
 
@@ -225,11 +224,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 		{
 			return;
 		}
-		string exp = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
+		string request = SerializableHelper.JsonSerializeCaseName(new PipeMsg<string>
 		{
 			Cmd = 5
 		});
-		SendRequest(exp, out PipeMsg<string> _);
+		SendRequest(request, out PipeMsg<string> _);
 		ProcessHelper.LogInfo(RuntimeGuard.dpy(2051072529));
 	}
 
@@ -262,7 +261,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 	[SecurityCritical, HandleProcessCorruptedStateExceptions, SuppressUnmanagedCodeSecurity]
 	private void ReadLoop()
 	{
-		byte[] array;
+		byte[] buffer;
 		try
 		{
 			while (!cancellationSource.IsCancellationRequested)
@@ -276,11 +275,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 						return;
 					}
 					viewStream.Seek(0L, SeekOrigin.Begin);
-					array = new byte[4];
-					viewStream.Read(array, 0, array.Length);
-					int type = BitConverter.ToInt32(array, 0);
-					viewStream.Read(array, 0, array.Length);
-					int length = BitConverter.ToInt32(array, 0);
+					buffer = new byte[4];
+					viewStream.Read(buffer, 0, buffer.Length);
+					int type = BitConverter.ToInt32(buffer, 0);
+					viewStream.Read(buffer, 0, buffer.Length);
+					int length = BitConverter.ToInt32(buffer, 0);
 					// A negative or oversized length would read past the mapped view, so the frame
 					// is skipped. The finally block still signals the event, so the writer is not
 					// left waiting.
@@ -288,13 +287,13 @@ public sealed class CloudPipeClient : PipeClientBase2
 					{
 						continue;
 					}
-					array = new byte[length];
+					buffer = new byte[length];
 					int offset = 0;
 					// A single Read may return fewer bytes than asked, so this keeps reading until
 					// the whole payload is in or the stream returns nothing.
 					while (offset < length)
 					{
-						int read = viewStream.Read(array, offset, length - offset);
+						int read = viewStream.Read(buffer, offset, length - offset);
 						if (read <= 0)
 						{
 							break;
@@ -308,11 +307,11 @@ public sealed class CloudPipeClient : PipeClientBase2
 					}
 					if (type == 1)
 					{
-						SytaRel.DataParser.ParseBufferAsync(array);
+						SytaRel.DataParser.ParseBufferAsync(buffer);
 					}
 					else if (type == 2)
 					{
-						int code = SytaRel.DataParser.ParseScanResult(array).Code;
+						int code = SytaRel.DataParser.ParseScanResult(buffer).Code;
 						ScanCompleted?.Invoke(code);
 						process?.Kill();
 						return;
@@ -366,7 +365,7 @@ public sealed class CloudPipeClient : PipeClientBase2
 	private void SendRequest<T>(string req, out PipeMsg<T> rsp)
 	{
 		rsp = null;
-		byte[] array;
+		byte[] buffer;
 		// requestLock serialises each write/read pair so replies are not swapped between callers.
 		// Each request is sent as Base64 of its UTF-8 text.
 		lock (requestLock)
@@ -375,15 +374,15 @@ public sealed class CloudPipeClient : PipeClientBase2
 			{
 				if (inPipe != null && inPipe.IsConnected && outPipe != null && outPipe.IsConnected)
 				{
-					array = Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(req)));
-					inPipe.Write(array, 0, array.Length);
+					buffer = Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(req)));
+					inPipe.Write(buffer, 0, buffer.Length);
 					inPipe.Flush();
 					inPipe.WaitForPipeDrain();
-					array = new byte[GetBufferSize()];
+					buffer = new byte[GetBufferSize()];
 					// One Read of up to 1 MiB is taken as the whole reply.
-					int count = outPipe.Read(array, 0, array.Length);
-					string @string = Encoding.UTF8.GetString(array, 0, count);
-					rsp = ((@string != null) ? SerializableHelper.JsonDerialize<PipeMsg<T>>(@string) : null);
+					int count = outPipe.Read(buffer, 0, buffer.Length);
+					string reply = Encoding.UTF8.GetString(buffer, 0, count);
+					rsp = ((reply != null) ? SerializableHelper.JsonDerialize<PipeMsg<T>>(reply) : null);
 				}
 			}
 			catch (Exception ex)
