@@ -1,5 +1,5 @@
 // Stand-in for the maker's TS.Reg library (register by QQ/WeChat), which only the
-// TS.Check.Beta_* forms import; they call none of its members.
+// TagInputBox and LayoutPage forms import; they call none of its members.
 namespace TS.Reg
 {
     internal static class NamespaceMarker

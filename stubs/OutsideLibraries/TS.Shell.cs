@@ -1,4 +1,4 @@
-// Stand-in for the maker's TS.Shell library, which only the TS.Check.Beta_* forms import; they call
+// Stand-in for the maker's TS.Shell library, which only the TagInputBox and LayoutPage forms import; they call
 // none of its members.
 namespace TS.Shell
 {
