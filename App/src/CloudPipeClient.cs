@@ -567,12 +567,7 @@ public sealed class CloudPipeClient2 : PipeClientBase2
 
 	public int SubmitVerificationCode(bool isPhone, int phoneId, string code)
 	{
-		int result = Request(CmdSubmitCode, new { IsPhone = isPhone, PhoneId = phoneId, Code = code }, out string _);
-		if (result == 0)
-		{
-			codeTaken.Set();
-		}
-		return result;
+		return Request(CmdSubmitCode, new { IsPhone = isPhone, PhoneId = phoneId, Code = code }, out string _);
 	}
 
 	/// <summary>

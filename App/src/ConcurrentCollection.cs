@@ -41,6 +41,8 @@ public class ConcurrentCollection<T> : IEnumerable<T>
 
     public void Add(T item) => Run(() => Source.Add(item));
 
+    public void Insert(int index, T item) => Run(() => Source.Insert(index, item));
+
     public void AddRange(IEnumerable<T> items) => Run(() => { foreach (T item in items) Source.Add(item); });
 
     public bool Remove(T item)

@@ -830,20 +830,20 @@ public static partial class DiskFileOperations
     {
         try
         {
-            ulong usedSize, totalSize, freeSpace;
+            ulong freeBytesAvailable, totalSize, freeSpace;
             // A false result means the disk figures could not be read. The user is warned and the
             // check fails.
-            bool result = NativeMethods2.GetDiskFreeSpaceEx(path, out usedSize, out totalSize, out freeSpace);
+            bool result = NativeMethods2.GetDiskFreeSpaceEx(path, out freeBytesAvailable, out totalSize, out freeSpace);
             if (result == false)
             {
                 DialogHelper.ShowImageMessage(LanguageSettings.GetLocalizedString("TSF40003040"), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
-            if (size > usedSize)
+            if (size > freeBytesAvailable)
             {
-                // The amount reported is the shortfall, size minus the compared value. Example: 5
-                // GB requested against 3 GB gives 2 GB.
-                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - usedSize), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
+                // The amount reported is the shortfall, size minus the free space available to
+                // this user. Example: 5 GB requested against 3 GB free gives 2 GB.
+                DialogHelper.ShowImageMessage(string.Format(LanguageSettings.GetLocalizedString("TSF4DDIG6021"), SizeFormatter.FormatSize((object)(size - freeBytesAvailable), (byte)2, SizeUnit.AUTO, true)), LanguageSettings.GetLocalizedString("TSF4DDIG8014"), null, NoticeType.Warn);
                 return false;
             }
         }

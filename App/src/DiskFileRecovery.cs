@@ -902,7 +902,7 @@ public static class DiskFileRecovery
 
         List<List<string>> values = new List<List<string>>();
 
-        // The status, creation-time, location and key columns are written empty, and the
+        // The import-time, thumbnail, location and key columns are written empty, and the
         // description column takes the raw Key text. Rows are newest first.
         foreach (var disk in diskFiles.OrderByDescending(k => k.Create_time))
         {
@@ -910,11 +910,11 @@ public static class DiskFileRecovery
             value.Add(disk.FileName);
             value.Add(disk.TagName);
             value.Add(disk.IsExist ? LanguageSettings.GetLocalizedString("Tip_ExistingFile") : LanguageSettings.GetLocalizedString("Tip_DeletedFile"));
-            value.Add(string.Empty);
             value.Add((DataParseHelper.TimestampToDataTime(disk.Create_time).Value.ToString("yyyy-MM-dd HH:mm")));
             value.Add(string.Empty);
-            value.Add((disk.ThumbnailUrl ?? string.Empty));
             value.Add(string.Empty);
+            value.Add(string.Empty);
+            value.Add((disk.ThumbnailUrl ?? string.Empty));
             value.Add(disk.Key);
             value.Add(string.Empty);
             values.Add(value);

@@ -1442,7 +1442,8 @@ public class FileListViewModel : ViewModelBase2
 
     /// <summary>
     /// This adds rows straight into DataSource without clearing it or the id sets. An id already
-    /// present from an earlier pass is skipped, so repeated calls only append new items. Unlike
+    /// present from an earlier pass is skipped, so repeated calls only add new items, each at the
+    /// end of its own block (files or folders), so the blocks stay whole. Unlike
     /// RebuildItemList, it writes to the source on the calling thread, with no dispatcher hop.
     /// </summary>
     public void RebuildItemsInPlace(DiskFolder folder, string sortMemberPath, ListSortDirection direction)
@@ -1550,7 +1551,7 @@ public class FileListViewModel : ViewModelBase2
                         continue;
                     }
 
-                    DataSource.Add(new DiskBaseWrapper()
+                    DataSource.Insert(fileIdSet.Count - 1, new DiskBaseWrapper()
                     {
                         DiskData = v
                     });
@@ -1585,7 +1586,7 @@ public class FileListViewModel : ViewModelBase2
                     continue;
                 }
 
-                DataSource.Add(new DiskBaseWrapper()
+                DataSource.Insert(folderIdSet.Count - 1, new DiskBaseWrapper()
                 {
                     DiskData = v
                 });

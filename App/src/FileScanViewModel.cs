@@ -751,14 +751,21 @@ public sealed class FileScanViewModel : ScanViewModelBase
                 if (ScanStatus == TaskState.Start)
                 {
                     // The refresh timer is paused during a scan so it does not reload the list
-                    // under this load. UpdateScanFileList or UpdateFileList starts it again.
+                    // under this load. It starts again once the load is done, if the scan runs.
                     scanTimer?.Stop();
                 }
 
                 string name = this.SortMemberPath;
                 // A null SortDirection defaults to ascending.
                 ListSortDirection sortea = this.SortDirection == null ? ListSortDirection.Ascending : (ListSortDirection)this.SortDirection;
-                dispatchTask = Task.Factory.StartNew(() => this.LoadFolderList(targetFolder, name, sortea),
+                dispatchTask = Task.Factory.StartNew(() =>
+                            {
+                                this.LoadFolderList(targetFolder, name, sortea);
+                                if (ScanStatus == TaskState.Start)
+                                {
+                                    scanTimer?.Start();
+                                }
+                            },
                             TaskCreationOptions.PreferFairness);
 
             }

@@ -49,6 +49,11 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 	/// </summary>
 	private static long busyFlag;
 
+	/// <summary>
+	/// The Id given to the last file added; the next one is at least one more.
+	/// </summary>
+	private static long lastRepairId;
+
 	private string currentRepairName;
 
 	/// <summary>
@@ -660,15 +665,24 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 					}
 					FileRepair newRepair = new FileRepair(filePath, RepairType);
 					// The Id is the UTC creation time of a freshly created per-file work folder,
-					// formatted and parsed as a long.
-					newRepair.Id = long.Parse(Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931), Guid.NewGuid().ToString())).CreationTimeUtc.ToString(RuntimeGuard.dpy(2051050930)));
+					// formatted and parsed as a long; one past the last Id when that time repeats,
+					// so each file keeps its own work folder.
+					newRepair.Id = lastRepairId = Math.Max(lastRepairId + 1, long.Parse(Directory.CreateDirectory(Path.Combine(StoragePaths.GetRootFolder(), RuntimeGuard.dpy(2051050931), Guid.NewGuid().ToString())).CreationTimeUtc.ToString(RuntimeGuard.dpy(2051050930))));
 					switch (RepairType)
 					{
 					case RepairType.Photo:
 					{
 						// The stream is opened with FileShare.ReadWrite so files held open by
-						// other programs can still be read.
-						FileImage fileImage = Task.Factory.StartNew<FileImage>(() => new FileImage(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))).Result;
+						// other programs can still be read. A file that can't be opened is listed
+						// without its header, as DataCache does for the other kinds.
+						FileImage fileImage = null;
+						try
+						{
+							fileImage = Task.Factory.StartNew<FileImage>(() => new FileImage(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))).Result;
+						}
+						catch (AggregateException)
+						{
+						}
 						if (fileImage != null)
 						{
 							newRepair.extraParams = fileImage.extraParams;
@@ -682,7 +696,7 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 							// Failed.
 							if (string.Compare(newRepair.extraParams, RuntimeGuard.dpy(2051050891), StringComparison.OrdinalIgnoreCase) == 0)
 							{
-								if (!extra.Equals(RuntimeGuard.dpy(2051050904)))
+								if (!string.Equals(extra, RuntimeGuard.dpy(2051050904)))
 								{
 									continue;
 								}
@@ -791,15 +805,15 @@ public sealed class RepairViewModel2 : ViewModelBase2 {
 						}
 					}
 				}
-				// If nothing new was added, the page resets to its empty state and core services
-				// are disposed.
+				// If nothing new was added and the list is empty, the page resets to its empty
+				// state and core services are disposed; files already listed stay as they were.
 				if (FileRepairs.Count > count)
 				{
 					RepairAction = ItemAction.Added;
 					EnableRepair = true;
 					FileTotalCount = FileRepairs.Count;
 				}
-				else
+				else if (FileRepairs.Count == 0)
 				{
 					RepairAction = ItemAction.None;
 					EnableRepair = false;

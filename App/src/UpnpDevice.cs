@@ -135,7 +135,8 @@ public sealed class UpnpDevice : SelectedBindBase
                     socket.ReceiveTimeout = 3000;
                     socket.SendTo(Encoding.ASCII.GetBytes(searchRequest), SocketFlags.None, upnpEndPoint);
 
-                    byte[] requestData = new byte[512];
+                    // A datagram holds at most 65,507 bytes of data, so no reply is cut short.
+                    byte[] requestData = new byte[65507];
 
 
                     while (true)
@@ -204,14 +205,16 @@ public sealed class UpnpDevice : SelectedBindBase
                     UpnpDevice ssdpObj = new UpnpDevice();
                     string content = descriptions[upnp];
                     // GetLocation returns an empty string when the reply had no location line, so
-                    // such entries are skipped here.
+                    // such entries are skipped here, as is a location that is not an http address
+                    // on the device that replied.
                     if (string.IsNullOrWhiteSpace(content)) continue;
+                    if (!Uri.TryCreate(content, UriKind.Absolute, out Uri location) || location.Scheme != Uri.UriSchemeHttp || location.Host != upnp) continue;
 
                     ssdpObj.IP = upnp;
 
                     XmlReaderSettings readerSettings = new XmlReaderSettings();
                     // The DTD is ignored and no resolver is set, so loading the description never
-                    // fetches external entities. The content itself is a location that
+                    // fetches external entities. The content itself is the checked location that
                     // XmlReader.Create opens.
                     readerSettings.DtdProcessing = DtdProcessing.Ignore;
                     readerSettings.XmlResolver = null;

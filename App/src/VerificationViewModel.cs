@@ -26,7 +26,7 @@ public sealed class VerificationViewModel : ViewModelBase
     #region Constructors
 
     /// <summary>
-    /// The callback is stored but not invoked by any code in this class.
+    /// The callback runs once a submitted code is taken.
     /// </summary>
     public VerificationViewModel(Action callback)
     {
@@ -355,9 +355,9 @@ public sealed class VerificationViewModel : ViewModelBase
                 if (!string.IsNullOrWhiteSpace(old))
                 {
                     IsSending = true;
-                    // The submit result is not inspected; completion only clears the busy flag,
-                    // and only if the screen is still active.
-                    Task.Factory.StartNew((Func<int>)(
+                    // If the screen is still active, completion clears the busy flag; a taken
+                    // code runs the callback, a refused one shows the code error.
+                    var submit = Task.Factory.StartNew((Func<int>)(
                         () =>
                         {
                             return CloudPipeClient2.GetInstance().SubmitVerificationCode(
@@ -365,11 +365,18 @@ public sealed class VerificationViewModel : ViewModelBase
                                 phoneInfoId,
                                 old);
                         }),
-                        TaskCreationOptions.PreferFairness).ConfigureAwait(true).GetAwaiter().OnCompleted(
+                        TaskCreationOptions.PreferFairness);
+                    submit.ConfigureAwait(true).GetAwaiter().OnCompleted(
                         () =>
                         {
                             if (_Running) return;
                             IsSending = false;
+                            if (submit.Result == 0)
+                                _Callback?.Invoke();
+                            else if (isPhone)
+                                SMSError = ErrorKind.CodeError;
+                            else
+                                DeviceError = ErrorKind.CodeError;
                         });
                 }
                 else

@@ -23,13 +23,18 @@ namespace App.Tests
         /// <summary>
         /// An SSDP reply from this machine names a description served here (its path as written,
         /// capitals kept); the device it describes is kept unless its maker is one of the skipped
-        /// ones (TVs, cameras).
+        /// ones (TVs, cameras). A long reply is read whole; a location that is a local file is not
+        /// opened.
         /// </summary>
         [Theory]
-        [InlineData("Synology Inc.", true)]
-        [InlineData("Hisense", false)]
-        public void DiscoveryKeepsNasDevicesAndSkipsTvs(string maker, bool kept)
+        [InlineData("Synology Inc.", 0, false, true)]
+        [InlineData("Hisense", 0, false, false)]
+        [InlineData("Synology Inc.", 600, false, true)]
+        [InlineData("Synology Inc.", 0, true, false)]
+        public void DiscoveryKeepsNasDevicesAndSkipsTvs(string maker, int serverLength, bool fileLocation, bool kept)
         {
+            string descFile = Path.Combine(Path.GetTempPath(), "desc-" + Guid.NewGuid().ToString("N") + ".xml");
+            File.WriteAllText(descFile, $"<root><device><friendlyName>DS220</friendlyName><manufacturer>{maker}</manufacturer></device></root>");
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int httpPort = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -56,12 +61,14 @@ namespace App.Tests
             {
                 var from = new IPEndPoint(IPAddress.Any, 0);
                 responder.Receive(ref from);
-                var reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nUSN: uuid:1::upnp:rootdevice\r\nLOCATION: http://127.0.0.1:{httpPort}/ssdp/desc-DSM-eth0.xml\r\n\r\n");
+                string location = fileLocation ? descFile : $"http://127.0.0.1:{httpPort}/ssdp/desc-DSM-eth0.xml";
+                var reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nST: upnp:rootdevice\r\nSERVER: {new string('x', serverLength)}\r\nUSN: uuid:1::upnp:rootdevice\r\nLOCATION: {location}\r\n\r\n");
                 responder.Send(reply, reply.Length, from);
             });
             UpnpDevice.SearchEndPoint = (IPEndPoint)responder.Client.LocalEndPoint;
 
             var devices = UpnpDevice.DiscoverDevices();
+            File.Delete(descFile);
 
             Assert.Equal(kept, devices.TryGetValue("127.0.0.1", out var device));
             if (kept)

@@ -73,20 +73,34 @@ namespace App.Tests
             Assert.False(status.HasCheckedItems);
         }
 
+        /// <summary>
+        /// A second pass during the scan adds the new file to the file block, before the folders.
+        /// </summary>
         [Fact]
         public void SortedRebuildPutsFoldersThenFilesInOrder()
         {
-            ScanBatch();
+            ScanParseTests.ParseBatch(
+                new DiskFile { TempFullPath = @"Users\a.jpg", Size = 100, IsExist = false },
+                new DiskFile { TempFullPath = @"Users\b.png", Size = 300, IsExist = false },
+                new DiskFile { TempFullPath = @"Users\sub\d.txt", Size = 5, IsExist = false });
             var vm = new FileListViewModel();
             vm.DataSource = new ConcurrentCollection<DiskBaseWrapper>(new System.Collections.ObjectModel.ObservableCollection<DiskBaseWrapper>());
             DiskFolder users = DataParseHelper.FolderDic.Values.First(a => a.FileName == "Users");
 
             vm.RebuildItemsInPlace(users, nameof(DiskFile.Length), System.ComponentModel.ListSortDirection.Descending);
 
-            Assert.Equal(new[] { "b.png", "a.jpg" }, vm.DataSource.Select(a => a.DiskData.FileName));
+            Assert.Equal(new[] { "b.png", "a.jpg", "sub" }, vm.DataSource.Select(a => a.DiskData.FileName));
             Assert.Equal(0, vm.FileStartIndex);
             Assert.Equal(2, vm.FileCount);
-            Assert.Equal(0, vm.FolderCount);
+            Assert.Equal(1, vm.FolderCount);
+
+            DataParseHelper.ParseBuffer(SerializableHelper.ProtoBufSerialize(new DiskDataWrapper { Uuid = "u1", File_list = new List<DiskFile> { new DiskFile { TempFullPath = @"Users\e.bin", Size = 50, IsExist = false } } }));
+            vm.RebuildItemsInPlace(users, nameof(DiskFile.Length), System.ComponentModel.ListSortDirection.Descending);
+
+            Assert.Equal(new[] { "b.png", "a.jpg", "e.bin", "sub" }, vm.DataSource.Select(a => a.DiskData.FileName));
+            Assert.Equal(3, vm.FileCount);
+            Assert.Equal(3, vm.FolderStartIndex);
+            Assert.Equal(1, vm.FolderCount);
         }
 
         [Fact]

@@ -54,6 +54,9 @@ namespace ValbeRia.Behaviors
 
         protected override void OnAttached()
         {
+            // The drag adds vertical offsets to pixel positions, so the list scrolls by pixels,
+            // not by items.
+            VirtualizingPanel.SetScrollUnit(AssociatedObject, ScrollUnit.Pixel);
             AssociatedObject.Loaded += Hook;
             AssociatedObject.Unloaded += OnUnloaded;
             base.OnAttached();

@@ -20,9 +20,6 @@ public interface IItemEnumerator
     void Next(uint count, out IDeviceDescriptor item,
         out uint fetched);
 
-    void Previous(uint count, out IDeviceDescriptor item,
-        out uint fetched);
-
     void Skip(uint count);
 
     void Reset();
